@@ -1,0 +1,17 @@
+using UnityEngine;
+using QuabeRex;
+using UnityEngine.UI;
+using HWService;
+
+public class HeadShot : MonoBehaviour {
+    public Image headImage;
+
+ 
+    /// <summary>
+    /// Replaces the shown sprite; a null sprite is passed straight through.
+    /// </summary>
+    public void UpdateHeadImage(Sprite newImage)
+    {
+        headImage.sprite = newImage;
+    }
+}
