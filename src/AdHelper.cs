@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using QuabeRex;
 using QuabeRex.Utils;
-using RuleElimate;
 
 /// <summary>
 /// AVID类广告源的云控

@@ -1520,14 +1520,6 @@ public enum WaffleType
     WeeksObstacle
 }
 
-/// <summary>
-/// 周赛被点击的时候弹出的弹窗样式
-/// </summary>
-public enum WeekRaceRewardBoxType
-{
-    Describe, // 获得奖励描述样式，主界面用
-    Claim, // 领取奖励样式，关区关卡内开始，出现环节封面排版
-}
 
 /*
 广告播放的时间类型

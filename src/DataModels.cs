@@ -1,6 +1,5 @@
 using QuabeRex.Utils;
 using UnityEngine;
-using UnityEngine.Purchasing;
 
 /// <summary>
 /// IData data.

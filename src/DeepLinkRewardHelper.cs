@@ -2,15 +2,6 @@ using System;
 using System.Collections.Generic;
 using QuabeRex;
 
-public enum DeepLinkRewardType
-{
-    //link没有领取
-    NotGot,
-    //玩家没登录领取
-    NotLoginGot,
-    //玩家登录领取
-    LoginGot
-}
 
 public class DeepLinkRewardHelper : Singleton<DeepLinkRewardHelper>
 {

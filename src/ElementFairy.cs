@@ -4,7 +4,6 @@ using UnityEngine;
 using DG.Tweening;
 using Spine;
 using QuabeRex.Actions;
-using LitJson;
 
 public class ElementFairy : Element
 {

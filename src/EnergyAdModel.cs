@@ -1,4 +1,3 @@
-using QuabeRex.Singleton;
 
 
 /// <summary>

@@ -1,4 +1,3 @@
-using LitJson;
 using QuabeRex.Utils;
 using UnityEngine;
 

@@ -1,9 +1,7 @@
 using UnityEngine;
 using System;
-using Assets.Scripts.Common.Managers;
 using QuabeRex.Utils;
 using QuabeRex;
-using QuabeRex.OpenAd;
 
 [Serializable]
 public class EnergyStatus

@@ -2,7 +2,6 @@ using QuabeRex.Actions;
 using QuabeRex.Utils;
 using System;
 using UnityEngine;
-using Facebook.Unity;
 
 [Serializable]
 public class SystemAwardItem

@@ -1,4 +1,3 @@
-using QuabeRex.Singleton;
 using QuabeRex.Utils;
 using System;
 using System.Collections.Generic;

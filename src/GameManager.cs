@@ -8,7 +8,6 @@ using MTXxtea;
 using System;
 using System.IO;
 using QuabeRex.Purchase;
-using Holaverse;
 
 /// <summary>
 /// Boots the game, owns the local user save and scene switching, and keeps per-run start-prop

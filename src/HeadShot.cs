@@ -1,7 +1,6 @@
 using UnityEngine;
 using QuabeRex;
 using UnityEngine.UI;
-using HWService;
 
 public class HeadShot : MonoBehaviour {
     public Image headImage;

@@ -4,7 +4,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using DG.Tweening;
 using QuabeRex.Utils;
-using I2.Loc;
 using Spine.Unity;
 
 /// <summary>

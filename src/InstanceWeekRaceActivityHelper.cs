@@ -4,20 +4,11 @@ using System;
 using UnityEngine;
 using Spine.Unity;
 
-using Zennoren;
 using QuabeRex;
-using QuabeRex.Event;
 using QuabeRex.Utils;
 using QuabeRex.UI;
-using QuabeRex.AssetManage;
-using QuabeRex.ModelBind;
-using QuabeRex.Utils.Tween;
 using System.Collections.Generic;
-using BestHTTP;
-using TTSDK;
 using UnityEngine.SceneManagement;
-using QuabeRex.UI.MTButton;
-using Com.BrameTecFramework.Managers;
 
 public class InstanceWeekRaceActivityHelper : QuabeRex.Singleton<InstanceWeekRaceActivityHelper> {
 

@@ -4,7 +4,6 @@ using System.Collections;
 using QuabeRex;
 using QuabeRex.Actions;
 using QuabeRex.Utils;
-using Facebook.Unity;
 using UnityEngine.UI;
 
 /// <summary>

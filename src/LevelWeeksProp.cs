@@ -4,7 +4,6 @@ using QuabeRex;
 using QuabeRex.Actions;
 using QuabeRex.Utils;
 using DG.Tweening;
-using TableTennis;
 using System.Collections.Generic;
 
 public class LevelWeeksProp : MonoBehaviour 

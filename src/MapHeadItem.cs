@@ -3,7 +3,6 @@ using UnityEngine.UI;
 using System;
 using DG.Tweening;
 using QuabeRex;
-using QuabeRex.Common;
 
 /// <summary>
 /// Map head item.

@@ -1,5 +1,4 @@
 using DG.Tweening;
-using Message;
 using QuabeRex;
 using QuabeRex.Utils;
 using System;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using QuabeRex;
 using QuabeRex.Actions;
-using QuabeRex.Uis;
 using QuabeRex.Utils;
 
 /// <summary>

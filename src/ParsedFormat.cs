@@ -119,18 +119,6 @@ public enum KeyFiveLevelsZoneEnum
     levelId = 2,
 }
 
-/// <summary>
-/// Five levels zone item.
-/// </summary>
-public struct FiveLevelsZoneItem
-{
-    /// <summary>
-    /// A default-constructed struct leaves both lists null. Copying the struct copies only the list
-    /// references, so the copies share the same lists.
-    /// </summary>
-    public List<SystemAwardItem> _rewards;
-    public List<int> _levelIds;
-}
 
 public enum KeyEightLevelsZoneEnum
 {
@@ -144,11 +132,10 @@ public enum KeyEightLevelsZoneEnum
 /// <summary>
 /// Eight levels zone item.
 /// </summary>
-public struct EightLevelsZoneItem
+public class EightLevelsZoneItem
 {
     /// <summary>
-    /// As with FiveLevelsZoneItem, a default instance holds four null lists, and copies share the
-    /// list instances.
+    /// A new instance holds four null lists.
     /// </summary>
     public List<SystemAwardItem> _rewards1;
     public List<int> _levelIds1;

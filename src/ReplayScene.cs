@@ -3,7 +3,6 @@ using System.Collections.Generic;
 
 using QuabeRex.Utils;
 
-using TableTool;
 
 using Spine.Unity;
 using Spine;

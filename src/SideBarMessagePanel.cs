@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using MogoEngine.UISystem;
 using QuabeRex;
 using UnityEngine.UI;
-using NsBrateTra.Gameplay;
 
 /// <summary>
 /// Side-bar panel that lists friend messages of the Accept type when logged in to Facebook. When

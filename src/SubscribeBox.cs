@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
 using System.Collections;
-using NsBrateTra.Gameplay;
 using Spine.Unity;
 using DG.Tweening;
 using QuabeRex.Purchase;

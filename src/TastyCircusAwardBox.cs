@@ -1,7 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using NsBrateTra.Gameplay;
-using NsBrateTra.Music;
 
 /// <summary>
 /// Converts unexchanged event coins into diamonds and resets the event coin counts when closed.

@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections.Generic;
-using NsBrateTra.Configuration;
 
 /// <summary>
 /// Holds the award list for one level group of the event.

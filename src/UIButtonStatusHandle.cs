@@ -1,11 +1,5 @@
 using UnityEngine;
 
-public enum UIButtonStatus
-{
-    disenable,
-    enable,
-    loading
-}
 
 /// <summary>
 /// Shows exactly one of the three views to match status; views that are not assigned are skipped.

@@ -4,7 +4,6 @@ using UnityEngine.UI;
 using System.Collections.Generic;
 using QuabeRex;
 using QuabeRex.Actions;
-using TTAudioTrack;
 using DG.Tweening;
 
 /// <summary>

@@ -1,16 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
 
-/// <summary>
-/// Describes how a UI object is cached: its holder type, whether the cache is global, and which
-/// object is cached.
-/// </summary>
-public interface UICacheInfo
-{
-    UIHolderType HolderType();
-    bool GlobalCache();
-    GameObject CacheGameObject();
-}
 
 public class UILayer : MonoBehaviour, UICacheInfo
 {

@@ -3,7 +3,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using QuabeRex;
-using QuabeRex.GameModel;
 using QuabeRex.Utils;
 using System.Text;
 

@@ -2,10 +2,7 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using QuabeRex;
-using QuabeRex.DataStructure;
-using QuabeRex.ObjectPool;
 using QuabeRex.Utils;
-using Facebook.Unity;
 
 /// <summary>
 /// Profile of one player, either the local one (currUser) or another loaded from data. Cash and

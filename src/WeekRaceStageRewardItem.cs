@@ -151,7 +151,7 @@ public class WeekRaceStageRewardItem : MonoBehaviour
         }
         else
         {
-            PopupPanelManager.Current.ShowWeekRaceRewardBox(new WeekRaceRewardInfo(WeekRaceRewardBoxType.Describe, rewards, TrackSourceType.WeekRaceStageReward, index, false, null));
+            PopupPanelManager.Current.ShowWeekRaceRewardBox(new WeekRaceRewardInfo(WeekRaceRewardBoxType.Display, rewards, TrackSourceType.WeekRaceStageReward, index, false, null));
         }
     }
 }

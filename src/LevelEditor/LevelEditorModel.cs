@@ -1,5 +1,4 @@
 using System.Text;
-using Facebook.Unity;
 using UnityEngine;
 
 namespace LevelEditor
