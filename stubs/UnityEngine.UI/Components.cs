@@ -1,0 +1,169 @@
+// Stand-in for the Unity engine's render, animation, particle, canvas and 2D collider components,
+// and the Gizmos, GUILayout and Profiler calls. They draw, play and collide nothing, and keep what is set on them.
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }
+
+    public class Renderer : Component
+    {
+        Material[] m_Materials = new Material[0];
+        bool m_Instanced;
+
+        public bool enabled { get; set; } = true;
+        public string sortingLayerName { get; set; } = "Default";
+        public virtual Bounds bounds => new Bounds(transform.position, Vector3.zero);
+
+        public Material sharedMaterial
+        {
+            get => m_Materials.Length > 0 ? m_Materials[0] : null;
+            set { m_Materials = new[] { value }; m_Instanced = false; }
+        }
+
+        public Material[] sharedMaterials
+        {
+            get => (Material[])m_Materials.Clone();
+            set { m_Materials = (Material[])value.Clone(); m_Instanced = false; }
+        }
+
+        // The renderer's own copy of its shared material, made on first use.
+        public Material material
+        {
+            get
+            {
+                if (!m_Instanced && sharedMaterial != null)
+                {
+                    m_Materials[0] = new Material(sharedMaterial) { name = sharedMaterial.name + " (Instance)" };
+                    m_Instanced = true;
+                }
+                return sharedMaterial;
+            }
+            set { sharedMaterial = value; m_Instanced = true; }
+        }
+    }
+
+    public class SpriteRenderer : Renderer
+    {
+        public Sprite sprite { get; set; }
+        public Color color { get; set; } = Color.white;
+
+        // The sprite's size in world units around its pivot, scaled by the transform.
+        public override Bounds bounds
+        {
+            get
+            {
+                if (sprite == null) return base.bounds;
+                Rect r = sprite.rect;
+                float ppu = sprite.pixelsPerUnit;
+                Vector3 s = transform.lossyScale;
+                var size = new Vector3(r.width / ppu * Mathf.Abs(s.x), r.height / ppu * Mathf.Abs(s.y), 0f);
+                var offset = new Vector3((r.width / 2f - sprite.pivot.x) / ppu * s.x, (r.height / 2f - sprite.pivot.y) / ppu * s.y, 0f);
+                return new Bounds(transform.position + offset, size);
+            }
+        }
+    }
+
+    public class MeshRenderer : Renderer { }
+
+    public class TrailRenderer : Renderer
+    {
+        public float startWidth { get; set; } = 1f;
+        public float endWidth { get; set; } = 1f;
+    }
+
+    public class TextMesh : Component
+    {
+        string m_Text = "";
+        public string text { get => m_Text; set => m_Text = value ?? ""; }
+        public TextAnchor anchor { get; set; }
+        public float characterSize { get; set; } = 1f;
+        public bool richText { get; set; } = true;
+        public Color color { get; set; } = Color.white;
+    }
+
+    public class ParticleSystem : Component
+    {
+        public float startSize { get; set; } = 1f;
+        public float startSpeed { get; set; } = 5f;
+        public float gravityModifier { get; set; }
+    }
+
+    // The legacy particle components.
+    public class ParticleEmitter : Component
+    {
+        public float minSize { get; set; } = 0.1f;
+        public float maxSize { get; set; } = 0.1f;
+        public Vector3 worldVelocity { get; set; }
+        public Vector3 localVelocity { get; set; }
+        public Vector3 rndVelocity { get; set; }
+    }
+
+    public class ParticleAnimator : Component
+    {
+        public Vector3 force { get; set; }
+        public Vector3 rndForce { get; set; }
+    }
+
+    // Keeps its parameters; a trigger stays set until the state machine (absent here) would consume it.
+    public class Animator : Behaviour
+    {
+        readonly Dictionary<string, object> parameters = new Dictionary<string, object>();
+
+        public bool GetBool(string name) => parameters.TryGetValue(name, out var v) && v is bool b && b;
+        public void SetBool(string name, bool value) => parameters[name] = value;
+        public void SetInteger(string name, int value) => parameters[name] = value;
+        public void SetTrigger(string name) => parameters[name] = true;
+    }
+
+    public class Canvas : Behaviour
+    {
+        public bool overrideSorting { get; set; }
+        public float planeDistance { get; set; } = 100f;
+        public string sortingLayerName { get; set; } = "Default";
+        public int sortingOrder { get; set; }
+        public Camera worldCamera { get; set; }
+    }
+
+    public class CanvasGroup : Behaviour
+    {
+        float m_Alpha = 1f;
+        public float alpha { get => m_Alpha; set => m_Alpha = Mathf.Clamp01(value); }
+    }
+
+    public class CanvasRenderer : Component
+    {
+        // Set by Graphic.CrossFadeAlpha.
+        internal float alpha = 1f;
+    }
+
+    public class Collider2D : Behaviour
+    {
+        public Vector2 offset { get; set; }
+    }
+
+    public class BoxCollider2D : Collider2D
+    {
+        public Vector2 size { get; set; } = new Vector2(1f, 1f);
+    }
+
+    public static class Gizmos
+    {
+        public static Color color { get; set; } = Color.white;
+        public static void DrawSphere(Vector3 center, float radius) { }
+    }
+
+    public static class GUILayout
+    {
+        // Nothing is drawn, so the button is never clicked.
+        public static bool Button(string text) => false;
+    }
+}
+
+namespace UnityEngine.Profiling
+{
+    public static class Profiler
+    {
+        public static uint usedHeapSize => (uint)System.Math.Min(System.GC.GetTotalMemory(false), uint.MaxValue);
+    }
+}
