@@ -8,8 +8,11 @@ namespace UnityEngine
 
     public class Renderer : Component
     {
-        Material[] m_Materials = new Material[0];
+        Material[] m_Materials;
         bool m_Instanced;
+
+        public Renderer() : this(null) { }
+        protected Renderer(Material defaultMaterial) { m_Materials = defaultMaterial != null ? new[] { defaultMaterial } : new Material[0]; }
 
         public bool enabled { get; set; } = true;
         public string sortingLayerName { get; set; } = "Default";
@@ -45,6 +48,10 @@ namespace UnityEngine
 
     public class SpriteRenderer : Renderer
     {
+        static Material defaultSpriteMaterial;
+        // Starts with the engine's shared sprite material.
+        public SpriteRenderer() : base(defaultSpriteMaterial ??= new Material(Shader.Find("Sprites/Default")) { name = "Sprites-Default" }) { }
+
         public Sprite sprite { get; set; }
         public Color color { get; set; } = Color.white;
 

@@ -174,8 +174,6 @@ namespace UnityEngine
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit = 100f)
         {
             if (texture == null) throw new ArgumentNullException(nameof(texture));
-            if (rect.x < 0 || rect.y < 0 || rect.xMax > texture.width || rect.yMax > texture.height)
-                throw new ArgumentException("Could not create sprite: rect is outside the texture");
             return new Sprite(texture, rect, pivot, pixelsPerUnit);
         }
 
