@@ -375,9 +375,11 @@ namespace UnityEngine
             CopyFields(s, d, map, 0);
         }
         static bool IsBase(Type t) => t == null || t == typeof(object) || t == typeof(Object) || t == typeof(Component) || t == typeof(Behaviour) || t == typeof(MonoBehaviour) || t == typeof(ValueType);
+#pragma warning disable SYSLIB0050
         internal static bool Serialized(FieldInfo f, bool stub) =>
             (f.Attributes & FieldAttributes.NotSerialized) == 0 && !f.IsInitOnly && !f.IsLiteral && !typeof(Delegate).IsAssignableFrom(f.FieldType)
             && (stub || f.IsPublic || f.IsDefined(typeof(SerializeField), false));
+#pragma warning restore SYSLIB0050
         static void CopyFields(object s, object d, Dictionary<Object, Object> map, int depth)
         {
             for (var t = s.GetType(); !IsBase(t); t = t.BaseType)
