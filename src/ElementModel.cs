@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using QuabeRex.Actions;
-using QuabeRex.Extensions;
 
 using Object = UnityEngine.Object;
 

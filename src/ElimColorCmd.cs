@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using QuabeRex;
 using QuabeRex.Utils;
 using QuabeRex.Actions;
-using QuabeRex.Effects;
 using Spine.Unity;
 
 /// <summary>

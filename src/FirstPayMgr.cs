@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using QuabeRex;
-using QuabeRex.ADModule;
 using QuabeRex.Purchase;
 using QuabeRex.Utils;
 

@@ -1,5 +1,4 @@
 using UnityEngine;
-using QuabeRex.GUI;
 using QuabeRex;
 
 /// <summary>

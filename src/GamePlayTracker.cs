@@ -4,7 +4,6 @@ using System.Linq;
 using UnityEngine;
 using QuabeRex;
 using QuabeRex.Utils;
-using QuabeRex.Extensions;
 
 
 public class GamePlayTracker:MonoBehaviour

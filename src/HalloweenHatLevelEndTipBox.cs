@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using QuabeRex.GUI;
 using QuabeRex;
 using System;
 using QuabeRex.Utils;

@@ -6,7 +6,6 @@ using Spine.Unity;
 
 using QuabeRex;
 using QuabeRex.Utils;
-using QuabeRex.UI;
 using System.Collections.Generic;
 using UnityEngine.SceneManagement;
 

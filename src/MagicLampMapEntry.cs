@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using QuabeRex.UI;
 using QuabeRex;
 using QuabeRex.Utils;
 

@@ -1,7 +1,6 @@
 using QuabeRex;
 using UnityEngine;
 using UnityEngine.UI;
-using QuabeRex.UI;
 using Spine.Unity;
 /// <summary>
 /// One tile on the board event, showing its type's icon or a Spine animation and a count.

@@ -1,6 +1,5 @@
 using UnityEngine;
 using QuabeRex.Actions;
-using QuabeRex.Effects;
 
 public class TrailTest : MonoBehaviour {
 	// the trail use to move

@@ -2,7 +2,6 @@ using UnityEngine;
 using QuabeRex.Actions;
 using QuabeRex.Utils;
 using Object = UnityEngine.Object;
-using QuabeRex.Extensions;
 using System;
 
 public class TrailTest2 : MonoBehaviour {

@@ -1,7 +1,6 @@
 using UnityEngine;
 using QuabeRex.Utils;
 using QuabeRex.Actions;
-using QuabeRex.Effects;
 
 /// <summary>
 /// Applies a power-up to a cell, plays its animation, and finishes after a delay that depends on

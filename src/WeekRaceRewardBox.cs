@@ -328,7 +328,7 @@ public class WeekRaceRewardBox : PopupPanel {
         }
     }
 
-	private void OnRewardReceive(int ret, GameServerRequestItem requstItem, Utils.MTJSONObject res)
+	private void OnRewardReceive(int ret, GameServerRequestItem requstItem, QuabeRex.Utils.MTJSONObject res)
 	{
 		// The loading panel is hidden before the result check, so both success and failure leave
 		// it closed.

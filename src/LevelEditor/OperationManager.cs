@@ -470,7 +470,7 @@ namespace LevelEditor
             /// state before a change, odd indices the state after. For SetGrid it holds the removed
             /// cells and borders, a null separator, then the added cells.
             /// </summary>
-            public MELVITOObject[] cellDatas;
+            public MTJSONObject[] cellDatas;
         }
 
         /// <summary>
@@ -505,7 +505,7 @@ namespace LevelEditor
 
         // private function
 
-        private List<MELVITOObject> _changedCellDatas = new List<MELVITOObject>();
+        private List<MTJSONObject> _changedCellDatas = new List<MTJSONObject>();
 
         private void AddChangedCellData(LECellView cellView)
         {
@@ -531,7 +531,7 @@ namespace LevelEditor
         {
             var data = _gridModel.GetCellBorder(row, col);
             if (data == null)
-                data = MELVITOObject.CreateDict();
+                data = MTJSONObject.CreateDict();
             else
                 data = data.Clone();
             // Tags border data with type, row and col, so an entry with only these three keys
