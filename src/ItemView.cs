@@ -223,7 +223,7 @@ public abstract class ItemView : MonoBehaviour {
     }
 
     //get a string like "_lu" by a 2-dim vector
-    public string GetDirectionalName(Vector2 direction, bool hasHorizontalInfo) {
+    public string GetDirectionalName(Vector2 direction, bool hasHorizontalInfo = false) {
         // With four directions only, diagonals fold to vertical. For example, v2LeftDown gives
         // "_d".
         if (!hasHorizontalInfo) {//如果只有4个方向的信息

@@ -1,0 +1,6 @@
+/// <summary>
+/// The customer of a level whose goal is collections.
+/// </summary>
+public class CollectionCustomerView : CustomerAnimator
+{
+}

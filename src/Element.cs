@@ -1,0 +1,141 @@
+using System.Collections;
+using UnityEngine;
+using QuabeRex.Utils;
+
+/// <summary>
+/// View of an ElementModel. Each Show call asks the skeleton for an animation named after the
+/// action and, for moves, the direction ("falling_d", "dropped_u"...); lastAnim keeps the last
+/// one asked for, also when the art has no skeleton.
+/// </summary>
+public class Element : ItemView
+{
+    private string _lastAnim;
+    private bool _isElementShaking;
+
+    public ElementModel element { get { return _model as ElementModel; } }
+
+    public string lastAnim { get { return _lastAnim; } }
+
+    public bool isElementShaking { get { return _isElementShaking; } }
+
+    void Play(string animName, bool loop = false, float startTime = 0f)
+    {
+        _lastAnim = animName;
+        ShowAnim(animName, loop, startTime);
+    }
+
+    public override void UpdateView(bool isFirst = false)
+    {
+        base.UpdateView(isFirst);
+        if (element != null && !element.isDead)
+        {
+            ShowStillAnim(isFirst);
+        }
+    }
+
+    /// <summary>
+    /// Only pieces that fall have falling and landing animations.
+    /// </summary>
+    public bool CanShowFallingOrDroppedAnim()
+    {
+        return element != null && element.isMovable && !element.isDead;
+    }
+
+    public virtual void ShowStillAnim(bool isFirst = false)
+    {
+        Play("still", true);
+    }
+
+    public void ShowIdleAnim() { Play("idle"); }
+    public void ShowBombAnim() { Play("bomb"); }
+    public void ShowTriggerAnim() { Play("trigger"); }
+    public void ShowExplodeColor() { Play("explode"); }
+    public void ShowGroup() { Play("group"); }
+    public void ShowSecondrySquare() { Play("secondary"); }
+    public void ShowShakeAnim() { Play("shake"); }
+    public void ShowFallingAnim(Vector2 direction) { Play("falling" + GetDirectionalName(direction)); }
+    public void ShowDroppedAnim(Vector2 direction) { Play("dropped" + GetDirectionalName(direction)); }
+    public void ShowHintAnim(Vector2 direction) { Play("hint" + GetDirectionalName(direction), true); }
+    public void ShowCombineAnim(Vector2 direction) { Play("combine" + GetDirectionalName(direction)); }
+    public void ShowBorderBlockAnim(Vector2 direction) { Play("move3" + GetDirectionalName(direction)); }
+
+    public void ShowBubbleMove(Vector2 direction, float startTime = 0)
+    {
+        Play("move2" + GetDirectionalName(direction, true), false, startTime);
+    }
+
+    /// <summary>
+    /// active: the move to the swap target; otherwise the move back to the own cell.
+    /// </summary>
+    public void ShowMoveAnim(bool active, Vector2 direction, float startTime = 0)
+    {
+        Play((active ? "move0" : "move1") + GetDirectionalName(direction, !active), false, startTime);
+    }
+
+    public void StopAnim()
+    {
+        _lastAnim = null;
+        if (anim != null) anim.AnimationName = null;
+    }
+
+    public void OnTriggerCDChange()
+    {
+        if (element != null && element.isTrigger) Play("cd" + Mathf.Max(0, element.triggerCD));
+    }
+
+    /// <summary>
+    /// Sends num copies of the collected piece to the top-bar slot of target index (none for a
+    /// negative index); with randomPos they scatter first.
+    /// </summary>
+    public bool ShowCollectAnim(int index, int num, bool randomPos)
+    {
+        if (!ShowCollectAnim(index) || LevelController.Current == null) return false;
+        TargetModel target = LevelController.Current.level.targets[index];
+        for (int i = 0; i < num; i++)
+        {
+            GameObject flying = AssetUtility.CreateFlyingTarget(target, element != null ? element.type : ElementType.None);
+            if (flying == null) continue;
+            flying.transform.position = transform.position;
+            EffectController.Current.ItemFlyToTargetByAnimCurve(flying, index, randomPos);
+        }
+        return true;
+    }
+
+    public void SetSortingLayer(string layerName)
+    {
+        foreach (var r in GetComponentsInChildren<Renderer>())
+        {
+            r.sortingLayerName = layerName;
+        }
+    }
+
+    /// <summary>
+    /// Nudges the view by each shake in turn (direction times magnitude, over its time) and puts
+    /// it back where it was.
+    /// </summary>
+    public void ShakeSlightly(ElementShakeInfo[] shakeInfos)
+    {
+        if (shakeInfos == null || shakeInfos.Length == 0 || _isElementShaking) return;
+        StartCoroutine(Shake(shakeInfos));
+    }
+
+    IEnumerator Shake(ElementShakeInfo[] shakeInfos)
+    {
+        _isElementShaking = true;
+        Vector3 origin = transform.localPosition;
+        foreach (var info in shakeInfos)
+        {
+            Vector3 offset = new Vector3(info.direction.x, info.direction.y, 0) * Mathf.Abs(info.magnitude);
+            float half = info.time * 0.5f, t = 0;
+            while (t < info.time)
+            {
+                t += Time.deltaTime;
+                float k = t < half ? t / half : Mathf.Max(0, (info.time - t) / half);
+                transform.localPosition = origin + offset * k;
+                yield return null;
+            }
+        }
+        transform.localPosition = origin;
+        _isElementShaking = false;
+    }
+}

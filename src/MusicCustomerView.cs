@@ -1,0 +1,6 @@
+/// <summary>
+/// The customer of a music-note level.
+/// </summary>
+public class MusicCustomerView : CustomerAnimator
+{
+}
