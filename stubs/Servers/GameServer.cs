@@ -1,0 +1,125 @@
+// Stand-in for the game's own server (the one GameServerHelper talks to): keeps what a `save` sent,
+// per user, and answers each command plainly. POST /api takes {cmd, devId, uid, ...}; GET
+// /time/real, /time/user, /time/user/set?offset=N and /time/user/reset answer seconds as text.
+using System;
+using System.Collections.Generic;
+using System.Collections.Specialized;
+using System.Linq;
+using System.Text.Json.Nodes;
+
+namespace Servers
+{
+    public class GameServer : LocalHttpServer
+    {
+        public const int NoActivity = -11, BadSign = -2, BadCommand = -1;
+        static GameServer _server;
+        public static GameServer Current => _server;
+        public static string Start(int port) { Stop(); _server = new GameServer(); _server.Open(port); return _server.Url; }
+        public static void Stop() { _server?.Close(); _server = null; }
+
+        /// <summary>When set, a request whose sign is not md5(body + SignKey) is refused.</summary>
+        public string SignKey;
+        /// <summary>The last user each `save` sent, by uid (or devId when uid is empty).</summary>
+        public readonly Dictionary<string, JsonObject> Users = new Dictionary<string, JsonObject>();
+        /// <summary>Feature switches sent by getFunctionInfo: function id -> open, and its config.</summary>
+        public readonly JsonObject FunctionSwitches = new JsonObject(), FunctionConfigs = new JsonObject();
+        /// <summary>Deep-link rewards by link id ("itemId_num;..."); each user gets each once.</summary>
+        public readonly Dictionary<int, string> DeepLinks = new Dictionary<int, string>();
+        /// <summary>Every command received, in order.</summary>
+        public readonly List<string> Commands = new List<string>();
+        public Func<DateTime> Now = () => DateTime.UtcNow;
+        readonly Dictionary<string, JsonObject> _state = new Dictionary<string, JsonObject>();
+
+        JsonObject State(string key)
+        {
+            if (!_state.TryGetValue(key, out var s)) _state[key] = s = new JsonObject { ["inbox"] = new JsonArray(), ["links"] = new JsonArray() };
+            return s;
+        }
+
+        long Seconds => (long)(Now() - DateTime.UnixEpoch).TotalSeconds;
+
+        protected override string Answer(string path, NameValueCollection query, string body, string sign)
+        {
+            if (path.StartsWith("time"))
+            {
+                var st = State(query["devId"] ?? "");
+                if (path == "time/user/set") st["offset"] = long.Parse(query["offset"] ?? "0");
+                if (path == "time/user/reset") st["offset"] = 0L;
+                return (Seconds + (path == "time/real" ? 0 : (long?)st["offset"] ?? 0)).ToString();
+            }
+            var res = new JsonObject { ["ret"] = 0 };
+            if (SignKey != null && !string.Equals(sign, Md5(body + SignKey), StringComparison.OrdinalIgnoreCase)) { res["ret"] = BadSign; return res.ToJsonString(); }
+            var msg = JsonNode.Parse(body).AsObject();
+            string cmd = (string)msg["cmd"], uid = (string)msg["uid"], dev = (string)msg["devId"];
+            string key = string.IsNullOrEmpty(uid) ? dev ?? "" : uid;
+            Commands.Add(cmd);
+            var s = State(key);
+            Users.TryGetValue(key, out var user);
+            switch (cmd)
+            {
+                case "user": res["user"] = user?.DeepClone(); break;
+                case "save":
+                case "fbSync":
+                    if (msg["user"] is JsonObject sent) Users[key] = user = (JsonObject)sent.DeepClone();
+                    res["user"] = user?.DeepClone(); break;
+                case "getContinuousLoginInfo":
+                {
+                    long today = Seconds / 86400, last = (long?)s["bonusDay"] ?? -2;
+                    int day = last == today ? (int?)s["dayIndex"] ?? 1 : last == today - 1 ? (int)((((int?)s["dayIndex"] ?? 0) % 7) + 1) : 1;
+                    res["hasReceivedToday"] = last == today;
+                    res["dayIndex"] = day;
+                    res["cycleIndex"] = (int?)s["cycleIndex"] ?? 0;
+                    res["remainingSeconds"] = (today + 1) * 86400 - Seconds;
+                    break;
+                }
+                case "getTodayBonus":
+                {
+                    long today = Seconds / 86400, last = (long?)s["bonusDay"] ?? -2;
+                    if (last == today) { res["ret"] = 1; break; }
+                    int day = last == today - 1 ? (((int?)s["dayIndex"] ?? 0) % 7) + 1 : 1;
+                    if (day == 1 && last >= 0) s["cycleIndex"] = ((int?)s["cycleIndex"] ?? 0) + 1;
+                    s["bonusDay"] = today; s["dayIndex"] = day; res["dayIndex"] = day;
+                    break;
+                }
+                case "getFunctionInfo":
+                    res["functionSwitchStatus"] = FunctionSwitches.DeepClone();
+                    res["functionConfigStatus"] = FunctionConfigs.DeepClone(); break;
+                case "getDeeplinkReward":
+                {
+                    int id = (int?)msg["id"] ?? 0;
+                    var links = s["links"].AsArray();
+                    bool got = links.Any(n => (int)n == id);
+                    res["type"] = !DeepLinks.ContainsKey(id) ? 4 : got ? 2 : 1;
+                    res["award"] = DeepLinks.ContainsKey(id) && !got ? DeepLinks[id] : "";
+                    if (DeepLinks.ContainsKey(id) && !got) links.Add(id);
+                    break;
+                }
+                case "sendGift":
+                    foreach (var to in msg["friends"]?.AsArray() ?? new JsonArray())
+                        State((string)to)["inbox"].AsArray().Add(new JsonObject { ["id"] = key, ["actionType"] = (int?)msg["actionType"] ?? 0, ["type"] = (int?)msg["type"] ?? 0, ["time"] = Seconds });
+                    break;
+                case "getInboxMessages": res["messages"] = s["inbox"].DeepClone(); break;
+                case "acceptGift":
+                {
+                    var inbox = s["inbox"].AsArray();
+                    var m = inbox.FirstOrDefault(n => (string)n["id"] == (string)msg["id"] && (int)n["type"] == ((int?)msg["type"] ?? 0));
+                    if (m == null) res["ret"] = 1; else inbox.Remove(m);
+                    break;
+                }
+                case "friends": case "levelScores": res["friends"] = new JsonObject(); break;
+                case "saveEmail": s["email"] = (string)msg["email"]; break;
+                case "getEmailInfo": case "getMailResult": res["hasGotEmail"] = s["email"] != null; res["hasGotBonus"] = false; break;
+                case "syncFbEmail": case "clearEmail": s.Remove("email"); break;
+                case "addNotifyToken": s["token"] = (string)msg["token"]; break;
+                case "getAdConfig": break;
+                case "getLevelActivityInfo": case "getBuyDiamondActivityInfo": case "getWeekRaceActivityInfo":
+                case "joinWeekRace": case "updateWeekRaceScore": case "claimWeekRaceTotalScoreReward":
+                case "claimWeekRaceEndReward": case "getWeekRaceGroupRankList": case "getLastJoinedWeekRace":
+                case "confirmLastWeekRaceEndReward": case "requestTastyCircusActivityInfo":
+                    res["ret"] = NoActivity; break;
+                default: res["ret"] = BadCommand; break;
+            }
+            return res.ToJsonString();
+        }
+    }
+}
