@@ -94,8 +94,8 @@ public class EmailManager : MonoBehaviour {
 
     private string GetIdInfo()
     {
-        DeviceIDType type = QuabeRex.Tracker.Instance.TrackId.type;
-        string tempId = QuabeRex.Tracker.Instance.TrackId.id;
+        DeviceIDType type = Tracker.Instance.TrackId.type;
+        string tempId = Tracker.Instance.TrackId.id;
 
         if (type == DeviceIDType.IDFA)
         {
@@ -122,7 +122,7 @@ public class EmailManager : MonoBehaviour {
     {
         if (UnityEmail.IsValidEmail(email))
         {
-            QuabeRex.Tracker.Instance.TrackAskForMail((int)MailSourceType.Manual, (int)MailActionType.Send);
+            Tracker.Instance.TrackAskForMail((int)MailSourceType.Manual, (int)MailActionType.Send);
             GameServerHelper.Instance.UploadInputMail(email);
             return true;
         }

@@ -68,6 +68,8 @@ public class GameManager : Singleton<GameManager>,MTCheatListener
 		}
 	}
 
+	public HolaverseHelper EvtelorHelper { get { return HolaverseHelper.Instance; } }
+
   public DeepLinkHelper DLHelper{
     get{
       return _deepLinkHelper;
@@ -116,16 +118,16 @@ public class GameManager : Singleton<GameManager>,MTCheatListener
 		Tracker tracker = gameObject.AddComponent<Tracker>();
 		tracker.appId = appID;
 		tracker.signKey = signKey;
-		tracker.baseUrl = "http://track.games-studio.example/track.do";
+		tracker.baseUrl = ServerSettings.TrackUrl;
 		
 		PurchaseBillingHelper purchaseHelper = gameObject.AddComponent<PurchaseBillingHelper>();
 		purchaseHelper.appId = appID;
 		purchaseHelper.signKey = signKey;
-		purchaseHelper.baseUrl = "https://b-api.games-studio.example/api";
+		purchaseHelper.baseUrl = ServerSettings.PurchaseCheckUrl;
 		
 		LevelRobot.appId = appID;
 		LevelRobot.signKey = signKey;
-		LevelRobot.baseUrl = "https://gw-test.games-studio.example/gateway";
+		LevelRobot.baseUrl = ServerSettings.RobotUrl;
 		// Screen fade animations are only enabled on devices reporting at least 1024 MB of system
 		// memory.
 		isFadeAnim = SystemInfo.systemMemorySize > 1023;
