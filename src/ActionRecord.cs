@@ -90,7 +90,7 @@ public class ActionRecord {
 		}
 	}
 
-	public void IncCountVariation(int num,bool mark){
+	public void IncCountVariation(int num,bool mark = true){
 		_countVariation += num*incRate;
 
 		if (mark && _currUser) {

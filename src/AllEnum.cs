@@ -477,7 +477,8 @@ public enum PopupPanelCloseType
     /// <summary>
     /// 去往别的方向
     /// </summary>
-    Goto
+    Goto,
+    usertouch,
 }
 /// <summary>
 /// 对象池面板类型
@@ -1485,6 +1486,7 @@ public enum UnLimitEnergyGainType
     HalloweenLottery, //20 万圣节抽奖奖励
     NewVersionAward,//版本更新补偿
     HatLottery,//发放无限体力：万圣节帽子获得无限体力
+	DeepLinkGetNotInstall,
 }
 /// <summary>
 /// 使用钻石的类型

@@ -23,7 +23,7 @@ public class DiamondShopBoxInfo
 
 	public Action callBack;
 
-	public DiamondShopBoxInfo(PaySourceVia paySourceVia_, object data_, Type backType_, Action callBack_ = null)
+	public DiamondShopBoxInfo(PaySourceVia paySourceVia_, object data_ = null, Type backType_ = null, Action callBack_ = null)
 	{
 		this.paySourceVia = paySourceVia_;
 		this.data = data_;

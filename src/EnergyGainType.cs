@@ -31,7 +31,8 @@ public enum EnergyGainType
 	HalloweenPassAward,
 	HalloweenLottery,
 	NewVersionAward,
-    HatLottery
+    HatLottery,
+	DeepLinkGetNotInstall,
 }
 
 public enum GotCashSourceType
@@ -73,7 +74,8 @@ public enum GotCashSourceType
 	NewVersionAward,
 	HalloweenSpider,
     HatLottery,
-    LevelDiamondBox
+    LevelDiamondBox,
+	DeepLinkGetNotInstall,
 }
 
 public enum GotPropSourceType
@@ -112,5 +114,6 @@ public enum GotPropSourceType
 	NewVersionAward,
 	HatLottery,
 	TastyCircusLevelFail,
-	HalloweenLevelFail
+	HalloweenLevelFail,
+	DeepLinkGetNotInstall,
 }

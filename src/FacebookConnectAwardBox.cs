@@ -11,7 +11,7 @@ public class FacebookConnectAwardBoxInfo
     public OnExitEvent exitEvent;
     public FacebookConnectAwardBoxType type;
 
-    public FacebookConnectAwardBoxInfo(FacebookConnectAwardBoxType type_, OnExitEvent eEvent, object parameter_)
+    public FacebookConnectAwardBoxInfo(FacebookConnectAwardBoxType type_, OnExitEvent eEvent = null, object parameter_ = null)
     {
         type = type_;
         parameter = parameter_;

@@ -68,7 +68,7 @@ public class MessageInfo
     public int type;
     public int time;
 
-    public MessageInfo(string id_, FriendActionType actionType_, int type_, int time_)
+    public MessageInfo(string id_, FriendActionType actionType_, int type_, int time_ = 0)
     {
         id = id_;
         actionType = actionType_;

@@ -416,7 +416,7 @@ public class GameManager : Singleton<GameManager>,MTCheatListener
 			int count = enumerator.Current.Value;
 			// No.151474 【第一局使用免费道具后仍消耗免费道具】详见倒数第二条备注
 			if(curType != LevelFailAdMgr.freeStartProp)
-				_user.ReduceStartProp(curType, count, realReduce:true);
+				_user.ReduceStartProp(curType, count, isVariation:true);
 			
 
 			int id = UserModel.GetSystemId(SysteItemType.StartProp, (int)curType);

@@ -784,7 +784,7 @@ public class PopupPanelManager : MonoBehaviour, UICacheInfo, IEscape {
     /// The caller picks the show animation way, and the matching hide should pass the way it wants
     /// for closing.
     /// </summary>
-    public void ShowEnergyBox(EnergyBoxInfo data, PopupPanelWayType wayType) {
+    public void ShowEnergyBox(EnergyBoxInfo data, PopupPanelWayType wayType = PopupPanelWayType.Normal) {
         PopupPanelAnimInfo animInfo = CreateDefaultPopupPanelAnimInfo<EnergyBox>();
         animInfo.data = data;
         animInfo.wayType = wayType;
@@ -874,7 +874,7 @@ public class PopupPanelManager : MonoBehaviour, UICacheInfo, IEscape {
     /// trackV4 is the system id built from the item type and id, and the hide call computes the
     /// same value.
     /// </summary>
-    public void ShowPropBuyBox(PropBuyInfo data, PopupPanelWayType wayType) {
+    public void ShowPropBuyBox(PropBuyInfo data, PopupPanelWayType wayType = PopupPanelWayType.Normal) {
         PopupPanelAnimInfo animInfo = CreateDefaultPopupPanelAnimInfo<PropBuyBox>();
         animInfo.data = data;
         animInfo.wayType = wayType;
@@ -1967,7 +1967,7 @@ public class PopupPanelManager : MonoBehaviour, UICacheInfo, IEscape {
     /// <summary>
     /// 新框架Pop的模板
     /// </summary>
-    public void ShowGeneralBox<T>(PopupPanelWayType wayType,object data = null,bool userInfo = false ,string trackV4 = "", string trackV5 = "", string url = "") where T : PopupPanel {
+    public void ShowGeneralBox<T>(PopupPanelWayType wayType = PopupPanelWayType.Normal,object data = null,bool userInfo = false ,string trackV4 = "", string trackV5 = "", string url = "") where T : PopupPanel {
         var type = typeof(T);
         PopupPanelAnimInfo animInfo = new PopupPanelAnimInfo();
         animInfo.popupPanelType = type;

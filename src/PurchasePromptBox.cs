@@ -15,7 +15,7 @@ public class PurchasePromptBoxInfo
 	public IAPItem item;
 	public bool sendEnergy;
 
-	public PurchasePromptBoxInfo(SolreTraResult type_, IAPItem item_, OnExitEvent eEvent, object parameter_, bool sendEnergy_ = true)
+	public PurchasePromptBoxInfo(SolreTraResult type_, IAPItem item_, OnExitEvent eEvent = null, object parameter_ = null, bool sendEnergy_ = true)
 	{
 		this.type = type_;
 		this.item = item_;

@@ -97,7 +97,7 @@ public class SendMessageBox : PopupPanel
         // Gifts carry which tab was active so the receiver side can tell all friends from game
         // friends.
         if (_info.actionType == FriendActionType.Send)
-            GameManager.Instance.User.SendGift(ids, _info.type, "SendMessageBox",null, allFriendsToggle.isOn ? FriendType.All : FriendType.GameFriend);
+            GameManager.Instance.User.SendGift(ids, _info.type, "SendMessageBox",null, allFriendsToggle.isOn ? FriendType.All : FriendType.Game);
         if (_info.actionType == FriendActionType.Invite)
         {
             FacebookHelper.Instance.InviteByRequest(ids, null);

@@ -26,7 +26,7 @@ public class SendMessageBoxInfo
     /// Optional action run on sending; may be null.
     /// </summary>
     public Action onSendFunc;
-    public SendMessageBoxInfo(Type backType_, object data_, FriendActionType actionType_, int type_, OnExitEvent eEvent, Action onSendFunc=null)
+    public SendMessageBoxInfo(Type backType_, object data_, FriendActionType actionType_, int type_, OnExitEvent eEvent = null, Action onSendFunc=null)
     {
         backType = backType_;
         data = data_;

@@ -603,7 +603,7 @@ public class Tracker : MTTracker
 
 	#region "神灯"
 
-	public void TrackGotFiveMoves(int num, int source, int price)
+	public void TrackGotFiveMoves(int num, int source, int price = 0)
 	{
 		Track("gotFiveMoves", CurrentLevel, new string[] { num.ToString(), source.ToString(), price.ToString() });
 	}
@@ -726,7 +726,7 @@ public class Tracker : MTTracker
 		Track("rabbitDraw", UserLevel, new string[] { action.ToString(), rewardIndex.ToString() });
 	}
 
-	public void TrackTentDraw(int enterType, int action, string rewardGroup)
+	public void TrackTentDraw(int enterType, int action, string rewardGroup = "")
 	{
 		Track("tentDraw", UserLevel, new string[] { enterType.ToString(), action.ToString(), rewardGroup });
 	}

@@ -172,7 +172,7 @@ public class UserModel
         _currUser = currUser;
     }
     //update: reload all local info
-    public static UserModel Create(bool currUser, MTJSONObject curJson, bool updateJson) {
+    public static UserModel Create(bool currUser, MTJSONObject curJson = null, bool updateJson = true) {
         var user = new UserModel(currUser);
         user.Reset();
 		if (curJson != null) {
@@ -1050,9 +1050,9 @@ public class UserModel
         _propsVariation.Clear();
         // Starting stock goes into the base counts. Variations were emptied just above, so each
         // total equals its initial number.
-        SetPropBase(GetSystemId(SysteItemType.StartProp, (int)StartPropType.Strip), CommonConfig.InitStartStripNum);
+        SetPropBase(GetSystemId(SysteItemType.StartProp, (int)StartPropType.Stripe), CommonConfig.InitStartStripNum);
         SetPropBase(GetSystemId(SysteItemType.StartProp, (int)StartPropType.Square), CommonConfig.InitStartSquareNum);
-        SetPropBase(GetSystemId(SysteItemType.StartProp, (int)StartPropType.Color), CommonConfig.InitStartColorNum);
+        SetPropBase(GetSystemId(SysteItemType.StartProp, (int)StartPropType.ColorBomb), CommonConfig.InitStartColorNum);
         
         SetPropBase(GetSystemId(SysteItemType.Prop, (int)PropsType.Spoon), CommonConfig.Instance.GetPropInitNum(PropsType.Spoon));
         SetPropBase(GetSystemId(SysteItemType.Prop, (int)PropsType.Cross), CommonConfig.Instance.GetPropInitNum(PropsType.Cross));
@@ -1497,7 +1497,7 @@ public class UserModel
     /// num is the amount to remove and must be positive; zero or a negative value only logs an
     /// error.
     /// </summary>
-    public void ReduceProp(PropsType type, int num, bool isVariation, object trackInfo, bool notification = true)
+    public void ReduceProp(PropsType type, int num, bool isVariation = true, object trackInfo = null, bool notification = true)
     {
         if (num > 0)
         {
@@ -1549,7 +1549,7 @@ public class UserModel
     /// num must be positive. A negative value is ignored without any log, and only zero logs a
     /// warning.
     /// </summary>
-    public void ReduceStartProp(StartPropType type, int num, bool isVariation, object trackInfo, bool notification = true)
+    public void ReduceStartProp(StartPropType type, int num, bool isVariation = true, object trackInfo = null, bool notification = true)
     {
         if (num > 0)
         {
@@ -2464,7 +2464,7 @@ public class UserModel
     /// Only ElimJelly keeps its subtype; every other type shares one record under subtype 0. A
     /// record not yet held is created on lookup without marking data dirty.
     /// </summary>
-    public ActionRecord GetRecord(ActionType type, int subType)
+    public ActionRecord GetRecord(ActionType type, int subType = 0)
     {
         if (type != ActionType.ElimJelly)
         {
@@ -3015,7 +3015,7 @@ public class UserModel
     /// Packs type and subtype into one int: type value 2 with subtype 15 gives 20015. subType must
     /// stay within 0..9999, or it spills into the type.
     /// </summary>
-    public static int GetSystemId(SysteItemType systemType, int subType) {
+    public static int GetSystemId(SysteItemType systemType, int subType = 0) {
         return (int)systemType * 10000 + subType;
     }
 
@@ -3203,7 +3203,7 @@ public class UserModel
                 }
                 else
                 {
-                    if(type == FreeGiftType.Normal)
+                    if(type == FreeGiftType.Gift)
                     {
                         rewardtype = GotPropSourceType.FreeGift;
                     }
@@ -3223,7 +3223,7 @@ public class UserModel
                 }
                 else
                 {
-                    if (type == FreeGiftType.Normal)
+                    if (type == FreeGiftType.Gift)
                     {
                         rewardtype = GotCashSourceType.FreeGift;
                     }
@@ -3243,7 +3243,7 @@ public class UserModel
                 }
                 else
                 {
-                    if (type == FreeGiftType.Normal)
+                    if (type == FreeGiftType.Gift)
                     {
                         rewardtype = UnLimitEnergyGainType.FreeGift;
                     }

@@ -93,6 +93,7 @@ public enum FacebookConnectAwardBoxType
 	connect,
 	award,
 	got,
+	auto,
 }
 public enum FacebookConnectAwardStatus
 {
@@ -167,6 +168,7 @@ public enum FriendActionType
 	Send,
 	Accept,
 	Invite,
+	Ask,
 }
 public enum FriendAwardBoxItemStatus
 {
