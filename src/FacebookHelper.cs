@@ -219,7 +219,7 @@ public class FacebookHelper : MonoBehaviour
 
     public void TrackPay(float amount, string currency)
     {
-        FB.LogPurchase((decimal)amount, currency);
+        FB.LogPurchase(amount, currency);
     }
 
     /// <summary>Whether a share is offered now: only to a connected player.</summary>

@@ -1,8 +1,8 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
-using DG.Tweening;
 using Spine.Unity;
 
 /// <summary>
@@ -25,10 +25,21 @@ public class ProgressElement : MonoBehaviour
         float to = Mathf.Clamp01((float)current / total);
         fill.fillAmount = Mathf.Clamp01((float)last / total);
         progressText.text = Mathf.Min(current, total) + "/" + total;
+        StopAllCoroutines();
         if (current != last)
-            DOTween.To(() => fill.fillAmount, v => fill.fillAmount = v, to, duration);
+            StartCoroutine(Fill(fill.fillAmount, to));
         else
             fill.fillAmount = to;
+    }
+
+    private IEnumerator Fill(float from, float to)
+    {
+        for (float t = 0f; t < duration; t += Time.deltaTime)
+        {
+            fill.fillAmount = Mathf.Lerp(from, to, t / duration);
+            yield return null;
+        }
+        fill.fillAmount = to;
     }
 
     public void CreateRewardsIcon(List<SystemAwardItem> rewards)
