@@ -38,7 +38,7 @@ public class AdHelper : Singleton<AdHelper>
 	/// </summary>
 	private bool _debug;
 
-	private string _apiUrl = "http://config.example/games/api/adConfig";
+	private string _apiUrl = ServerSettings.ConfigUrl + "games/api/adConfig";
 	private Dictionary<string, AvidAdConfig> _avidConfDic = new Dictionary<string, AvidAdConfig>();
 	public bool _isGetConfig = false;
 	public bool needCheck = true;

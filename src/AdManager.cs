@@ -11,7 +11,7 @@ public class AdManager : QuabeRex.Singleton<AdManager>
     public static readonly string TAG = "AdManager";
     public static readonly Color COLOR = new Color(0.5f, 0, 0.5f);
 
-    private string URL = "http://config.example/games/api/adConfig";
+    private string URL = ServerSettings.ConfigUrl + "games/api/adConfig";
 
     public bool NeedCheck
     {

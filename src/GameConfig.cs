@@ -24,8 +24,8 @@ public class GameConfig : Singleton<GameConfig>
 	public  const string AB_SMALL_POLICY			= "s";
 	public	static string[]	AB_SMALL_NECESSARY_NAMES = new string[0];
 	
-	public  const string VERSION_SERVICE			= "https://version.example/version";
-	public  const string VERSION_SERVICE_CHEAT		= "https://version-beta.example/version";
+	public  static string VERSION_SERVICE			{ get { return ServerSettings.VersionUrl + "version"; } }
+	public  static string VERSION_SERVICE_CHEAT		{ get { return ServerSettings.VersionUrl + "version-beta"; } }
 
 	public	const int WINDOW_BG_PER_LEVEL			= 15;
 	public	const int WINDOW_BG_COUNT				= 8;
@@ -142,7 +142,7 @@ public class GameConfig : Singleton<GameConfig>
 	public	static bool useCheatServer              = false;
 	public	static string ServerAssetsUrl {
 		get {
-			string url = "http://game-assets.example/" + APP_VERSION_ID;
+			string url = ServerSettings.AssetsUrl + APP_VERSION_ID;
 			url += useCheatServer ? "/test/" : "/production/";
 			url += platform + "/";
 			return url;

@@ -1,7 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
 using QuabeRex;
-using QuabeRex.GameAdvert;
 using QuabeRex.Utils;
 using QuabeRex.Data;
 using MTXxtea;

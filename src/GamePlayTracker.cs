@@ -37,8 +37,8 @@ public class GamePlayTracker:MonoBehaviour
     private int _suffleNum;
     private List<GridStateItem> _gridStateList = new List<GridStateItem>();
     private List<OperationItem> _operationList = new List<OperationItem>();
-    private string _replayListUrl = "https://track-admin.example/playback.do/list";
-    private string _replayDataUrl = "https://track-admin.example/playback.do/snapshot";
+    private string _replayListUrl = ServerSettings.TrackUrl + "playback.do/list";
+    private string _replayDataUrl = ServerSettings.TrackUrl + "playback.do/snapshot";
 
     private List<Vector2> _exchangeRecord = new List<Vector2>();
 

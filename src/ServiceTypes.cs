@@ -127,17 +127,6 @@ public static class TrackEvaluationModule
     public const int NoOrLaterEvaluate = 3;
 }
 
-/// <summary>Tracking source of the cash a new user starts with.</summary>
-public static class GainCashResource
-{
-    public const int NEW_USER_INIT_GIVE = 1;
-}
-
-/// <summary>Tracking source of the props a new user starts with.</summary>
-public static class GainPropsResource
-{
-    public const int NEW_USER_INIT_GIVE = 1;
-}
 
 public static class PropBuyFrom
 {
@@ -228,6 +217,21 @@ public class LTSItem
     public bool isDailyItem()
     {
         return type == 0;
+    }
+}
+
+namespace QuabeRex.Data
+{
+    /// <summary>Tracking source of the cash a new user starts with.</summary>
+    public static class GainCashResource
+    {
+        public const int NEW_USER_INIT_GIVE = 1;
+    }
+
+    /// <summary>Tracking source of the props a new user starts with.</summary>
+    public static class GainPropsResource
+    {
+        public const int NEW_USER_INIT_GIVE = 1;
     }
 }
 

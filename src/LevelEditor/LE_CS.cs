@@ -12,7 +12,7 @@ namespace LevelEditor
 	/// </summary>
 	public class LE_CS
 	{
-		private const string rootUrl = "http://level-api.example/";
+		private static string rootUrl { get { return ServerSettings.LevelServerUrl; } }
 
 		public string appId
 		{
@@ -30,7 +30,7 @@ namespace LevelEditor
 			Dictionary<string, string> headers = form.headers;
 			byte[] rawData = form.data;
 
-			string url = "https://level-auth.example";
+			string url = ServerSettings.LevelServerUrl + "auth";
 			// Credentials go in a Basic Authorization header; the form carries only the app id and
 			// user name.
 			headers["Authorization"] = "Basic " + Convert.ToBase64String(System.Text.Encoding.ASCII.GetBytes(username + ":" + password));
