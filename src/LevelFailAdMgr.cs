@@ -30,7 +30,7 @@ public static class LevelFailAdMgr
         LevelFailAdItem item = LevelFailAdConfig.Current.GetItem(GameManager.Instance.currLevel);
         if (item != null)
         {
-            return MathUtil.RandomByWeight(item.propRate);
+            return (StartPropType)(MathUtil.RandomByWeight(item.propRate) + 1);
         }
         return StartPropType.None;
     }

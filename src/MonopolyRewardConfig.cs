@@ -81,3 +81,13 @@ public class MonopolyRewardConfig
 
 	private static MonopolyRewardConfig _instance = null;
 }
+
+/// <summary>
+/// One weighted reward of a reward index.
+/// </summary>
+public class MonopolyRewardConfigItem
+{
+	public int index;
+	public int weight;
+	public List<SystemAwardItem> rewards;
+}
