@@ -439,7 +439,7 @@ public class CircusLotteryBox : PopupPanel
 
     public void OnClose()
     {
-        PopupPanelManager.Current.HideCircusLotteryBox(this);
+        PopupPanelManager.Current.HideCircusLotteryBox(this, PopupPanelCloseType.Close);
     }
 
 

@@ -282,7 +282,7 @@ public class HalloweenHatLevelLotteryBox : PopupPanel
         yield return new WaitForSeconds(flyTime);
 
         // Hides this box before opening the end-win box, which gets the saved level info.
-        PopupPanelManager.Current.HideHalloweenHatLevelLotteryBox(this);
+        PopupPanelManager.Current.HideHalloweenHatLevelLotteryBox(this, PopupPanelCloseType.OK);
         PopupPanelManager.Current.ShowEndWinBox(this._levelSuccInfo);
     }
 

@@ -43,6 +43,6 @@ public class HalloweenHatLevelStartTipBox : PopupPanel
     {
         // The level is started before the tip box hides.
         LevelController.Current.LevelDoStart();
-        PopupPanelManager.Current.HideHalloweenHatLevelStartTipBox(this);
+        PopupPanelManager.Current.HideHalloweenHatLevelStartTipBox(this, PopupPanelCloseType.Close);
     }
 }

@@ -271,9 +271,9 @@ public class LevelSucc : PopupPanel
 
         GameManager gameManager = GameManager.Instance;
 
-        // Instance, StarBattle and Halloween levels use the normal layout; only Weeks uses the
+        // Instance and Halloween levels use the normal layout; only Weeks uses the
         // weeks layout.
-        normal.SetActive(gameManager.levelPlaySource == LevelLaunchSource.Normal || gameManager.levelPlaySource == LevelLaunchSource.Instance || gameManager.levelPlaySource == LevelLaunchSource.StarBattle || gameManager.levelPlaySource == LevelLaunchSource.Halloween);
+        normal.SetActive(gameManager.levelPlaySource == LevelLaunchSource.Normal || gameManager.levelPlaySource == LevelLaunchSource.Instance || gameManager.levelPlaySource == LevelLaunchSource.Halloween);
         weeks.SetActive(gameManager.levelPlaySource == LevelLaunchSource.Weeks);
 
         _levelSuccInfo = _popupPanelAnimInfo.data as LevelSuccInfo;

@@ -25,6 +25,8 @@ public class MonopolyCommonConfig
     public static int monopolyIncrease;
     public static int monopolyCloseReward;
     public static int monopolyCloseLoopReward;
+    public static int monopolyBuyDice = 5;
+    public static int monopolyDiamondPriceOfBuyDice = 10;
     /// <summary>The dice value shown with the special dice face.</summary>
     public static int monopolySpecialDiceNum = 6;
 
@@ -41,6 +43,8 @@ public class MonopolyCommonConfig
         monopolyIncrease = ConfigSheet.Int(v, monopolyCommonConfEnum.monopolyIncrease.ToString(), monopolyIncrease);
         monopolyCloseReward = ConfigSheet.Int(v, monopolyCommonConfEnum.monopolyCloseReward.ToString(), monopolyCloseReward);
         monopolyCloseLoopReward = ConfigSheet.Int(v, monopolyCommonConfEnum.monopolyCloseLoopReward.ToString(), monopolyCloseLoopReward);
+        monopolyBuyDice = ConfigSheet.Int(v, monopolyCommonConfEnum.monopolyBuyDice.ToString(), monopolyBuyDice);
+        monopolyDiamondPriceOfBuyDice = ConfigSheet.Int(v, monopolyCommonConfEnum.monopolyDiamondPriceOfBuyDice.ToString(), monopolyDiamondPriceOfBuyDice);
         monopolySpecialDiceNum = ConfigSheet.Int(v, "monopolySpecialDiceNum", monopolySpecialDiceNum);
     }
 }
