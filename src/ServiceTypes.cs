@@ -81,15 +81,6 @@ public enum AwardGainType
     mapADEnergy,
 }
 
-/// <summary>Result of the last event level, saved with the user as an int.</summary>
-public enum ActivityResult
-{
-    None,
-    CircusSucc,
-    HalloweenSucc,
-    ChristmasSucc,
-}
-
 public enum AwardMailType
 {
     Weekrace,
@@ -187,36 +178,6 @@ public class MagicLampInfo
     public MagicLampInfo(Vector3 position)
     {
         this.position = position;
-    }
-}
-
-/// <summary>Data of the Christmas award box: the awards it shows.</summary>
-public class ChristmasRewardInfo
-{
-    public List<SystemAwardItem> awards;
-
-    public ChristmasRewardInfo(List<SystemAwardItem> awards)
-    {
-        this.awards = awards;
-    }
-}
-
-/// <summary>A limited-time sale: type 0 is the daily sale, any other a dated (holiday) one.</summary>
-public class LTSItem
-{
-    public int id;
-    public int type;
-    public int order;
-    public string iapKey = string.Empty;
-    public int discount;
-    public string titleLangKey = string.Empty;
-    public string descLangKey = string.Empty;
-    public DateTime startTime;
-    public int timeLimitInSeconds;
-
-    public bool isDailyItem()
-    {
-        return type == 0;
     }
 }
 
