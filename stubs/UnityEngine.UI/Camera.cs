@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine's Camera: renders nothing, keeps its settings and maps
+// Stand-in for the Unity engine's Camera and RectTransformUtility: renders nothing, keeps its settings and maps
 // screen and world points for real (full-screen viewport, orthographic or 60° perspective).
 namespace UnityEngine
 {
@@ -55,6 +55,32 @@ namespace UnityEngine
             Vector3 local = new Quaternion(-q.x, -q.y, -q.z, q.w) * (position - transform.position);
             float hh = HalfHeight(local.z), hw = hh * aspect;
             return new Vector3((local.x / hw + 1f) * 0.5f * PixelWidth, (local.y / hh + 1f) * 0.5f * PixelHeight, local.z);
+        }
+    }
+}
+
+namespace UnityEngine
+{
+    public static class RectTransformUtility
+    {
+        // Casts the ray through screenPoint (from cam, or straight into the screen without one) onto the rect's plane.
+        public static bool ScreenPointToWorldPointInRectangle(RectTransform rect, Vector2 screenPoint, Camera cam, out Vector3 worldPoint)
+        {
+            worldPoint = Vector2.zero;
+            Vector3 origin, dir;
+            if (cam == null) { origin = new Vector3(screenPoint.x, screenPoint.y, -100f); dir = Vector3.forward; }
+            else
+            {
+                origin = cam.ScreenToWorldPoint(new Vector3(screenPoint.x, screenPoint.y, cam.nearClipPlane));
+                dir = cam.ScreenToWorldPoint(new Vector3(screenPoint.x, screenPoint.y, cam.nearClipPlane + 1f)) - origin;
+            }
+            Vector3 n = rect.rotation * new Vector3(0f, 0f, -1f), d = rect.position - origin;
+            float denom = dir.x * n.x + dir.y * n.y + dir.z * n.z;
+            if (System.Math.Abs(denom) < 1e-6f) return false;
+            float t = (d.x * n.x + d.y * n.y + d.z * n.z) / denom;
+            if (t < 0f) return false;
+            worldPoint = origin + dir * t;
+            return true;
         }
     }
 }
