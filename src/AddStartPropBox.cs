@@ -11,8 +11,8 @@ using QuabeRex;
 public class AddStartPropBox : PopupPanel
 {
     [SerializeField] private StartPropType[] _types = { StartPropType.Stripe, StartPropType.Square, StartPropType.ColorBomb };
-    [SerializeField] private Toggle[] _toggles;
-    [SerializeField] private Text[] _nums;
+    [SerializeField] private Toggle[] _toggles = new Toggle[0];
+    [SerializeField] private Text[] _nums = new Text[0];
     [SerializeField] private Text _descText;
 
     private UserModel user

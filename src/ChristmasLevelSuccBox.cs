@@ -11,6 +11,7 @@ public class ChristmasLevelSuccBox : PopupPanel
     [SerializeField] private Text _levelText;
     [SerializeField] private Text _descText;
     [SerializeField] private Text _claimText;
+    [SerializeField] private Button _claimButton;
 
     public override bool CanEscape()
     {
@@ -26,12 +27,13 @@ public class ChristmasLevelSuccBox : PopupPanel
         _descText.text = LangConfig.Current.GetLangByKey("christmas.winPage.desc");
         _claimText.text = LangConfig.Current.GetLangByKey("christmas.winPage.button");
         user.actResult = ActivityResult.ChristmasSucc;
+        _claimButton.gameObject.SetActive(true);
     }
 
     public void OnClaim()
     {
-        if (_claimText.transform.parent.gameObject.activeSelf == false) return;
-        _claimText.transform.parent.gameObject.SetActive(false);
+        if (!_claimButton.gameObject.activeSelf) return;
+        _claimButton.gameObject.SetActive(false);
         PopupPanelManager.Current.HideChristmasLevelSuccBox(this, PopupPanelCloseType.OK);
         Singleton<GameManager>.Instance.GotoMapScene();
     }

@@ -10,6 +10,7 @@ public class ChristmasTaskBox : PopupPanel
     [SerializeField] private Text _titleText;
     [SerializeField] private Text _storyText;
     [SerializeField] private Text _playText;
+    [SerializeField] private Button _playButton;
     [SerializeField] private GameObject _awardItem;
 
     protected override void OnShowEffectStart()
@@ -20,7 +21,7 @@ public class ChristmasTaskBox : PopupPanel
         _titleText.text = LangConfig.Current.GetLangByKeyFormat("christmas.task.title", index + 1);
         _storyText.text = item == null ? LangConfig.Current.GetLangByKey("christmas.task.allPassed") : LangConfig.Current.GetLangByKey(item.story);
         _playText.text = LangConfig.Current.GetLangByKey("christmas.task.play");
-        _playText.transform.parent.gameObject.SetActive(item != null);
+        _playButton.gameObject.SetActive(item != null);
         CircusLevelFailBox.InitItemsPanel(item == null ? new List<SystemAwardItem>() : item.reward, _awardItem);
     }
 

@@ -27,6 +27,7 @@ public class CircusLevelSuccBox : PopupPanel
         UserModel user = Singleton<GameManager>.Instance.User;
         user.TastyCircus.ChangeCoin(gold, true, TastyCircusCoinGainType.TastyCircusLevelSucc);
         user.actResult = ActivityResult.CircusSucc;
+        claimBtn.gameObject.SetActive(true);
         SoundManager.Instance.OpenPigUI();
     }
 
