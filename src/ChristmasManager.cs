@@ -83,12 +83,20 @@ public class ChristmasManager : TimedEventManager<ChristmasManager>
     {
         base.Awake();
         QuabeRex.EventManager.RegisterEvent<bool>(TTEvent.OnSyncUserData.ToString(), OnSyncUserData);
+        QuabeRex.EventManager.RegisterEvent(TTEvent.OnNewDayStart.ToString(), OnNewDayStart);
     }
 
     protected override void OnDestroy()
     {
         QuabeRex.EventManager.UnregisterEvent<bool>(TTEvent.OnSyncUserData.ToString(), OnSyncUserData);
+        QuabeRex.EventManager.UnregisterEvent(TTEvent.OnNewDayStart.ToString(), OnNewDayStart);
         base.OnDestroy();
+    }
+
+    /// <summary>The start box shows again on the first map visit of each day.</summary>
+    private void OnNewDayStart()
+    {
+        Data.TodayFirstEnter = true;
     }
 
     private void OnSyncUserData(bool sync)

@@ -19,7 +19,7 @@ public abstract class LevelGroupEventModel
     private int _lastOpenedActivityId;
     private int _lotteryHasExchangeTimes;
     private int _lotteryNoBigAwardTimes;
-    private string _startBoxDay = string.Empty;
+    private long _startBoxTime;
     private bool _needPopupActivityAwardBox;
     private bool _needPopupPassAwardBox;
     private bool _lotteryAutoPopped;
@@ -81,13 +81,8 @@ public abstract class LevelGroupEventModel
 
     public bool HasShowStartBoxToday
     {
-        get { return _startBoxDay == Today; }
-        set { _startBoxDay = value ? Today : string.Empty; MarkDirty(); }
-    }
-
-    private static string Today
-    {
-        get { return DateTime.Now.ToString("yyyyMMdd"); }
+        get { return _startBoxTime > 0 && TimeUtil.IsToday(_startBoxTime); }
+        set { _startBoxTime = value ? TimeUtil.GetTimeStamp(TimeUtil.TimeUnit.Seconds) : 0; MarkDirty(); }
     }
 
     public bool NeedPopupActivityAwardBox
@@ -185,7 +180,7 @@ public abstract class LevelGroupEventModel
         _lotteryHasExchangeTimes = 0;
         _lotteryNoBigAwardTimes = 0;
         _lotteryHasGotAwardList.Clear();
-        _startBoxDay = string.Empty;
+        _startBoxTime = 0;
         _needPopupPassAwardBox = false;
         _lotteryAutoPopped = false;
         MarkDirty();
@@ -203,7 +198,7 @@ public abstract class LevelGroupEventModel
             json.Add("GroupCount", _groupCount);
             json.Add("LotteryHasExchangeTimes", _lotteryHasExchangeTimes);
             json.Add("LotteryNoBigAwardTimes", _lotteryNoBigAwardTimes);
-            json.Add("StartBoxDay", _startBoxDay);
+            json.Add("StartBoxTime", _startBoxTime);
             json.Add("NeedPopupActivityAwardBox", _needPopupActivityAwardBox);
             json.Add("NeedPopupPassAwardBox", _needPopupPassAwardBox);
             json.Add("LotteryAutoPopped", _lotteryAutoPopped);
@@ -226,7 +221,7 @@ public abstract class LevelGroupEventModel
         _groupCount = json.GetInt("GroupCount", _groupCount);
         _lotteryHasExchangeTimes = json.GetInt("LotteryHasExchangeTimes", _lotteryHasExchangeTimes);
         _lotteryNoBigAwardTimes = json.GetInt("LotteryNoBigAwardTimes", _lotteryNoBigAwardTimes);
-        _startBoxDay = json.GetString("StartBoxDay", _startBoxDay);
+        _startBoxTime = json.GetLong("StartBoxTime", _startBoxTime);
         _needPopupActivityAwardBox = json.GetBool("NeedPopupActivityAwardBox", _needPopupActivityAwardBox);
         _needPopupPassAwardBox = json.GetBool("NeedPopupPassAwardBox", _needPopupPassAwardBox);
         _lotteryAutoPopped = json.GetBool("LotteryAutoPopped", _lotteryAutoPopped);
