@@ -4,6 +4,33 @@ using System.Globalization;
 using QuabeRex.Utils;
 
 /// <summary>
+/// One limited time sale. Type 0 is a daily sale started when triggered; any other type is a
+/// holiday sale that runs from its configured startTime.
+/// </summary>
+public class LTSItem
+{
+    public int id;
+    public string titleLangKey = "limitedTimeSale.dailySale";
+    public string descLangKey = string.Empty;
+    public string iapKey = string.Empty;
+    public int discount;
+    public int timeLimitInSeconds;
+    public DateTime startTime;
+    public int order;
+    public int type;
+
+    public bool isDailyItem()
+    {
+        return type == 0;
+    }
+
+    public override string ToString()
+    {
+        return string.Format("[LTSItem: id={0}, type={1}, order={2}, iapKey={3}, limit={4}]", id, type, order, iapKey, timeLimitInSeconds);
+    }
+}
+
+/// <summary>
 /// The "TimeLimitedSale" sheet, rows in file order; the row key is the item id.
 /// </summary>
 public class LimitedTimeSaleConfig

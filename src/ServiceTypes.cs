@@ -79,6 +79,7 @@ public enum AwardGainType
     levelFreeDiamond,
     mapADDiamond,
     mapADEnergy,
+    Christmas,
 }
 
 public enum AwardMailType
