@@ -40,6 +40,12 @@ namespace QuabeRex.Utils
             _str = value;
         }
 
+        /// <summary>A string value (null gives a JSON null).</summary>
+        public static implicit operator MTJSONObject(string value)
+        {
+            return new MTJSONObject(value);
+        }
+
         public static MTJSONObject CreateDict()
         {
             MTJSONObject o = new MTJSONObject();
@@ -160,18 +166,21 @@ namespace QuabeRex.Utils
             if (type == Kind.Null) { type = Kind.Dict; _dict = new Dictionary<string, MTJSONObject>(); }
             if (isDict) _dict[key] = value ?? new MTJSONObject();
         }
-        public void Set(string key, string value) { Set(key, new MTJSONObject(value)); }
         public void Set(string key, long value) { Set(key, new MTJSONObject(value)); }
         public void Set(string key, double value) { Set(key, new MTJSONObject(value)); }
         public void Set(string key, bool value) { Set(key, new MTJSONObject(value)); }
-        public void Set(string key, int[] value) { Set(key, FromArray(value)); }
 
         public void Add(string key, MTJSONObject value) { Set(key, value); }
-        public void Add(string key, string value) { Set(key, value); }
         public void Add(string key, long value) { Set(key, value); }
         public void Add(string key, double value) { Set(key, value); }
         public void Add(string key, bool value) { Set(key, value); }
-        public void Add(string key, int[] value) { Set(key, value); }
+        /// <summary>Puts a list of the numbers under a key.</summary>
+        public void Add<T>(string key, T[] values) where T : struct, IConvertible
+        {
+            MTJSONObject o = CreateList();
+            foreach (T v in values) o.Add(v.ToDouble(CultureInfo.InvariantCulture));
+            Set(key, o);
+        }
 
         /// <summary>Appends to a list; a null value becomes a list first.</summary>
         public void Add(MTJSONObject value)
@@ -179,22 +188,11 @@ namespace QuabeRex.Utils
             if (type == Kind.Null) { type = Kind.List; _list = new List<MTJSONObject>(); }
             if (isList) _list.Add(value ?? new MTJSONObject());
         }
-        public void Add(string value) { Add(new MTJSONObject(value)); }
         public void Add(long value) { Add(new MTJSONObject(value)); }
         public void Add(double value) { Add(new MTJSONObject(value)); }
         public void Add(bool value) { Add(new MTJSONObject(value)); }
 
         public void Remove(string key) { if (isDict && key != null) _dict.Remove(key); }
-
-        private static MTJSONObject FromArray(int[] values)
-        {
-            MTJSONObject o = CreateList();
-            if (values != null)
-            {
-                foreach (int v in values) o.Add(v);
-            }
-            return o;
-        }
 
         /// <summary>A deep copy.</summary>
         public MTJSONObject Clone()

@@ -43,5 +43,22 @@ namespace QuabeRex.Utils
             int index = RandomByWeight(values);
             return index < 0 ? default(T) : keys[index];
         }
+
+        /// <summary>Shuffles the list in place (Fisher-Yates).</summary>
+        public static void RandomShuffle<T>(this List<T> list)
+        {
+            for (int i = list.Count - 1; i > 0; i--)
+            {
+                int j = MTRandom.Next(i + 1);
+                T t = list[i];
+                list[i] = list[j];
+                list[j] = t;
+            }
+        }
+
+        public static void ShuffleList<T>(this List<T> list)
+        {
+            RandomShuffle(list);
+        }
     }
 }
