@@ -284,7 +284,7 @@ public class GameManager : Singleton<GameManager>,MTCheatListener
 	private void InitActivityLevel()
 	{
         LevelLog log = User.OfflinelevelLog;
-        if(log != null && log.result == LevelLogResult.QuiteApp && Singleton<GameManager>.Instance.User.actResult == LevelResult.None)
+        if(log != null && log.result == LevelLogResult.QuiteApp && Singleton<GameManager>.Instance.User.actResult == ActivityResult.None)
         {
             switch(log.source)
             {
