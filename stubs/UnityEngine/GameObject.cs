@@ -35,6 +35,8 @@ namespace UnityEngine
         public int layer { get; set; }
         public bool activeSelf => selfActive;
         public bool activeInHierarchy => !destroyed && !isAsset && selfActive && (_t._parent == null || _t._parent.gameObject.activeInHierarchy);
+        // Prefab assets are never live, but their own active flags still count for lookups.
+        internal bool ActiveChain => !destroyed && selfActive && (_t._parent == null || _t._parent.gameObject.ActiveChain);
         public SceneManagement.Scene scene => new SceneManagement.Scene(sceneName);
         public bool CompareTag(string t) => tag == t;
         public void SetActive(bool value)
@@ -57,7 +59,7 @@ namespace UnityEngine
 
         internal IEnumerable<GameObject> Tree(bool includeInactive)
         {
-            if (!includeInactive && !activeInHierarchy) yield break;
+            if (!includeInactive && !ActiveChain) yield break;
             yield return this;
             foreach (var ch in _t.children.ToArray())
                 foreach (var g in ch.gameObject.Tree(includeInactive)) yield return g;
@@ -66,7 +68,7 @@ namespace UnityEngine
         internal IEnumerable<Component> InParent(Type t, bool inactive)
         {
             for (var tr = _t; tr != null; tr = tr._parent)
-                if (inactive || tr.gameObject.activeInHierarchy)
+                if (inactive || tr.gameObject.ActiveChain)
                     foreach (var c in tr.gameObject.comps.ToArray()) if (Fits(c, t)) yield return c;
         }
         public T GetComponentInChildren<T>() => GetComponentInChildren<T>(false);

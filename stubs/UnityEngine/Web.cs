@@ -12,7 +12,7 @@ namespace UnityEngine
 {
     internal sealed class Web
     {
-        static readonly HttpClient http = new HttpClient { Timeout = TimeSpan.FromSeconds(30) };
+        static readonly HttpClient http = new HttpClient(new HttpClientHandler { UseProxy = false }) { Timeout = TimeSpan.FromSeconds(30) };
         readonly Task task;
         readonly int startFrame = Time.frameCount;
         public byte[] data = new byte[0];
