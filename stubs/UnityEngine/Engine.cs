@@ -198,6 +198,7 @@ namespace UnityEngine
                 foreach (var mb in snap) if (!mb.destroyed && mb.started && mb.liveEnabled) Call(mb, "LateUpdate");
                 RunCoroutines(true);
                 RunDestroyQueue();
+                Web.Settle();
                 foreach (var t in tickers.ToArray())
                 {
                     bool finished;

@@ -20,7 +20,15 @@ namespace UnityEngine
         public long status;
         public Dictionary<string, string> headers = new Dictionary<string, string>();
 
-        public Web(string url, string method, byte[] body, IDictionary<string, string> reqHeaders) { task = Run(url, method, body, reqHeaders); }
+        static readonly List<Task> pending = new List<Task>();
+        public Web(string url, string method, byte[] body, IDictionary<string, string> reqHeaders) { task = Run(url, method, body, reqHeaders); lock (pending) pending.Add(task); }
+        // Called at the end of each frame: a request ends within the frame it was sent in, so it is done
+        // on the next frame whatever the wall clock says (the host runs frames as fast as it likes).
+        internal static void Settle()
+        {
+            Task[] all; lock (pending) { all = pending.ToArray(); pending.Clear(); }
+            foreach (var t in all) t.Wait(TimeSpan.FromSeconds(35));
+        }
         public bool Done => task.IsCompleted && Time.frameCount > startFrame;
         public float Progress => Done ? 1f : 0f;
         public static string Decode(byte[] b)
@@ -39,7 +47,7 @@ namespace UnityEngine
                 {
                     string path = uri.LocalPath;
                     if (!File.Exists(path)) { error = "Couldn't open file " + path; status = 404; return; }
-                    data = await Task.Run(() => File.ReadAllBytes(path)); status = 200;
+                    data = await Task.Run(() => File.ReadAllBytes(path)).ConfigureAwait(false); status = 200;
                     return;
                 }
                 if ((uri.Scheme != "http" && uri.Scheme != "https") || !(uri.Host == "127.0.0.1" || uri.Host == "localhost"))
@@ -57,10 +65,10 @@ namespace UnityEngine
                     req.Content = new ByteArrayContent(body);
                     req.Content.Headers.TryAddWithoutValidation("Content-Type", ctype ?? "application/x-www-form-urlencoded");
                 }
-                using (var resp = await http.SendAsync(req))
+                using (var resp = await http.SendAsync(req).ConfigureAwait(false))
                 {
                     status = (long)resp.StatusCode;
-                    data = await resp.Content.ReadAsByteArrayAsync();
+                    data = await resp.Content.ReadAsByteArrayAsync().ConfigureAwait(false);
                     foreach (var h in resp.Headers.Concat(resp.Content.Headers)) headers[h.Key.ToUpperInvariant()] = string.Join(", ", h.Value);
                     if (!resp.IsSuccessStatusCode) error = status + " " + resp.ReasonPhrase;
                 }
