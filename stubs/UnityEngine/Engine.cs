@@ -186,6 +186,7 @@ namespace UnityEngine
             inFrame = true;
             try
             {
+                Web.Settle();
                 Time.Advance();
                 Input.BeginFrame();
                 var snap = behaviours.ToArray();
