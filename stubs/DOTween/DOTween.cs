@@ -96,6 +96,7 @@ namespace DG.Tweening
         {
             if (runner == null)
             {
+                active.Clear(); // tweens left from an engine run that was reset
                 var go = new GameObject("[DOTween]");
                 UnityEngine.Object.DontDestroyOnLoad(go);
                 runner = go.AddComponent<DOTweenRunner>();
