@@ -322,7 +322,7 @@ public class ElementModel : ItemModel
                 // Subtype 0 means no side was chosen, so one of the two sides is picked at random.
                 if (_subType == 0)
                 {
-                    _subType = MTRandom.GetRandomInt(0, 99) % 2 == 0 ? (int)HoneyJarType.Left : (int)HoneyJarType.Right;
+                    _subType = MTRandom.GetRandomInt(0, 99) % 2 == 0 ? (int)HoneyJarType.Horizontal : (int)HoneyJarType.Vertical;
                 }
                 break;
 

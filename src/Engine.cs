@@ -629,7 +629,7 @@ public class Engine : MonoBehaviour
 		return affectedCells;
 	}
 
-	public void GetAllSwapableInfo(GridRange range, ref int count, ref int bombCount)
+	public void GetAllSwapableInfo(GridRange range, out int count, out int bombCount)
 	{
 		count = 0;
 		bombCount = 0;
@@ -2455,7 +2455,7 @@ public class Engine : MonoBehaviour
 	/// Spends the prop before the command runs. A null cell falls back to the centre of the active
 	/// grid.
 	/// </summary>
-	public bool UseProps(PropsType propType, CellModel curModel)
+	public bool UseProps(PropsType propType, CellModel curModel = null)
 	{
 		curModel = curModel ?? LevelController.Current.level.currentGrid.GetActiveCenterCell();
 		_commander.AddCommand(new UsePropsCmd(curModel, propType));
@@ -2466,7 +2466,7 @@ public class Engine : MonoBehaviour
 		LevelController.Current.levelLog.AddPropUsed(propType, 1);
         int itemId = UserModel.GetSystemId(SysteItemType.Prop, (int)propType);
         GameManager.Instance.EvtelorHelper.UseItem(itemId);
-		Tracker.Instance.TrackUseProp(user.GetProp(propType), itemId, _level.moves);
+		Tracker.Instance.TrackUseProp(user.GetProp(propType, true), itemId, _level.moves);
 		GamePlayTracker.Instance.TrackUsePropOperation(propType, curModel.row, curModel.col);
 		EventManager.ExecuteEvent<PropsType>(TTEvent.OnUseProp.ToString(), propType);
 		return true;
@@ -4133,7 +4133,7 @@ public class Engine : MonoBehaviour
 		}
 	}
 
-	public ElementColor GetMajorColor(List<ElementColor> exceptColors)
+	public ElementColor GetMajorColor(List<ElementColor> exceptColors = null)
 	{
 		var colorCountMap = new Dictionary<ElementColor, int>();
 

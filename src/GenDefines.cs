@@ -16,6 +16,7 @@ public enum ItemType
     Obstacle,
     OutElement,
     Jam = 7,
+    SuperBomb = 1000,
 }
 
 /// <summary>

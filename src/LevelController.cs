@@ -2017,9 +2017,9 @@ public class LevelController : MonoBehaviour {
         if (pairs != null && pairs.Count > 0)
         {
             bool isPerfectSwapExist = false;
-            // Pairs of type Rainbow_Rainbow or higher come first in the list. If the first pair is
+            // Pairs of type Color_Color or higher come first in the list. If the first pair is
             // one of those, it is used directly, with no search and no random pick.
-            if (pairs[0].type < SwapType.Rainbow_Rainbow)
+            if (pairs[0].type < SwapType.Color_Color)
             {
                 for (int i = 0; i < pairs.Count; i++)
                 {
@@ -2029,7 +2029,7 @@ public class LevelController : MonoBehaviour {
                         var activeMatched = model.activeMatchInfo.matchCells;
                         // Picks the first pair whose match, on either side, the AI expects to
                         // eliminate something.
-                        if (QuabeRex.Singleton<AI>.Instance.EstimateEliminateResult(activeMatched, level) != EliminateResult.Unmatched)
+                        if (QuabeRex.Singleton<AI>.Instance.EstimateEliminateResult(activeMatched, level) != EliminateResult.None)
                         {
                             isPerfectSwapExist = true;
                         }
@@ -2037,7 +2037,7 @@ public class LevelController : MonoBehaviour {
                     if (model.passiveMatchInfo != null)
                     {
                         var passiveMatched = model.passiveMatchInfo.matchCells;
-                        if (QuabeRex.Singleton<AI>.Instance.EstimateEliminateResult(passiveMatched, level) != EliminateResult.Unmatched)
+                        if (QuabeRex.Singleton<AI>.Instance.EstimateEliminateResult(passiveMatched, level) != EliminateResult.None)
                         {
                             isPerfectSwapExist = true;
                         }
@@ -2055,7 +2055,7 @@ public class LevelController : MonoBehaviour {
             if (isPerfectSwapExist == false)
             {
                 int randomPairIndex = 0;
-                if (pairs[0].type < SwapType.Rainbow_Rainbow) {
+                if (pairs[0].type < SwapType.Color_Color) {
                     randomPairIndex = UnityEngine.Random.Range(0, pairs.Count);
                 }
                 _swapHintPair = pairs[randomPairIndex];

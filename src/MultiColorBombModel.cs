@@ -23,7 +23,7 @@ public class MultiColorBombModel : ElementModel
     public MultiColorBombModel(ElementConfig conf)
         : base(conf)
     {
-        if (subType == (int)ElementType.QuintupleColorBomb)
+        if (subType == (int)MultiColorBombType.Four1)
         {
             _colors = new ElementColor[]{
                 ElementColor.Red,
@@ -32,7 +32,7 @@ public class MultiColorBombModel : ElementModel
                 ElementColor.Green,
             };
         }
-        else if (subType == (int)ElementType.ColorChange)
+        else if (subType == (int)MultiColorBombType.Four2)
         {
             _colors = new ElementColor[]{
                 ElementColor.Red,
@@ -41,7 +41,7 @@ public class MultiColorBombModel : ElementModel
                 ElementColor.Green,
             };
         }
-        else if (subType == (int)ElementType.SeptupleColorBomb)
+        else if (subType == (int)MultiColorBombType.Five)
         {
             _colors = new ElementColor[]{
                 ElementColor.Red,
@@ -51,7 +51,7 @@ public class MultiColorBombModel : ElementModel
                 ElementColor.Green,
             };
         }
-        else if (subType == (int)ElementType.NinetupleColorBomb)
+        else if (subType == (int)MultiColorBombType.Six)
         {
             _colors = new ElementColor[]{
                 ElementColor.Red,
