@@ -1,0 +1,62 @@
+using System.Collections.Generic;
+
+namespace QuabeRex
+{
+    /// <summary>The bundle index: the bundles the game may download (none here).</summary>
+    public class AssetBundleConfig
+    {
+        private static AssetBundleConfig _current;
+
+        public static AssetBundleConfig Current
+        {
+            get { return _current ?? (_current = new AssetBundleConfig()); }
+            set { _current = value; }
+        }
+
+        public List<AssetBundleItem> items = new List<AssetBundleItem>();
+    }
+
+    public class AssetBundleItem
+    {
+        public string name;
+    }
+
+    /// <summary>Starts the downloads of the bundles in the index that are still missing.</summary>
+    public static class AssetBundleDownloader
+    {
+        public static void Init()
+        {
+            foreach (AssetBundleItem item in AssetBundleConfig.Current.items)
+            {
+                if (AssetBundleManager.Instance.HasMissingAssets(true, item.name))
+                {
+                    AssetBundleManager.Instance.DownloadMissingAssets(true, item.name);
+                }
+            }
+        }
+    }
+
+    public static class AssetManager
+    {
+        /// <summary>The URL WWW reads a file by: a local path gets file://.</summary>
+        public static string GetFileURL(string path)
+        {
+            return path.Contains("://") ? path : "file://" + path;
+        }
+
+        /// <summary>A small texture of one colour.</summary>
+        public static UnityEngine.Texture2D GetSmallTexture(UnityEngine.Color color)
+        {
+            var texture = new UnityEngine.Texture2D(2, 2);
+            for (int x = 0; x < 2; x++)
+            {
+                for (int y = 0; y < 2; y++)
+                {
+                    texture.SetPixel(x, y, color);
+                }
+            }
+            texture.Apply();
+            return texture;
+        }
+    }
+}

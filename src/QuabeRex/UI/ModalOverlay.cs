@@ -1,0 +1,26 @@
+using System;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+
+namespace QuabeRex.UI
+{
+    /// <summary>A full-size image that takes the clicks under a dialog and passes them to clickHandler.</summary>
+    public class ModalOverlay : Image, IPointerClickHandler
+    {
+        public Action clickHandler;
+
+        protected override void Awake()
+        {
+            base.Awake();
+            raycastTarget = true;
+        }
+
+        public void OnPointerClick(PointerEventData eventData)
+        {
+            if (clickHandler != null)
+            {
+                clickHandler();
+            }
+        }
+    }
+}
