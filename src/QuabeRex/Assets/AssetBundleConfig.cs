@@ -48,14 +48,8 @@ namespace QuabeRex
         public static UnityEngine.Texture2D GetSmallTexture(UnityEngine.Color color)
         {
             var texture = new UnityEngine.Texture2D(2, 2);
-            for (int x = 0; x < 2; x++)
-            {
-                for (int y = 0; y < 2; y++)
-                {
-                    texture.SetPixel(x, y, color);
-                }
-            }
-            texture.Apply();
+            texture.SetPixels(new[] { color, color, color, color });
+            texture.Apply(false, false);
             return texture;
         }
     }

@@ -9,12 +9,6 @@ namespace QuabeRex.UI
     {
         public Action clickHandler;
 
-        protected override void Awake()
-        {
-            base.Awake();
-            raycastTarget = true;
-        }
-
         public void OnPointerClick(PointerEventData eventData)
         {
             if (clickHandler != null)
