@@ -42,6 +42,9 @@ namespace Spine.Unity
             valid = true;
         }
 
+        /// <summary>Builds the skeleton (and, on SkeletonAnimation, the animation state) anew, as Initialize(true).</summary>
+        public virtual void Reset() => Initialize(true);
+
         public virtual void LateUpdate() { }
     }
 
