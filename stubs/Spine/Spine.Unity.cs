@@ -1,7 +1,8 @@
 // Stand-in for the Spine runtime's engine side (spine-unity, namespace Spine.Unity): the components
-// that hold a skeleton (SkeletonGraphic, the UI one, is in SkeletonGraphic.cs) and play its animation state on the engine's clock each frame. With no art
-// here, a component without a SkeletonDataAsset gets a blank skeleton (see Spine.cs for what a blank
-// skeleton does); drawing produces no output.
+// that hold a skeleton and play its animation state on the engine's clock each frame (the UI one,
+// SkeletonGraphic, is in SkeletonGraphic.cs). With no art here, a component without a
+// SkeletonDataAsset gets a blank skeleton (Spine.cs tells what a blank skeleton does); drawing
+// produces no output.
 using System;
 using Spine;
 using UnityEngine;
@@ -14,7 +15,7 @@ namespace Spine.Unity
         [NonSerialized] SkeletonData skeletonData;
 
         public SkeletonData GetSkeletonData(bool quiet)
-            => skeletonData ?? (skeletonData = new SkeletonData { Name = name });
+            => skeletonData ?? (skeletonData = new SkeletonData());
     }
 
     public static class SkeletonExtensions
@@ -54,7 +55,7 @@ namespace Spine.Unity
         [SerializeField] protected string _animationName;
         public bool loop;
 
-        public Spine.AnimationState AnimationState => state;
+        public Spine.AnimationState AnimationState { get { Initialize(false); return state; } }
 
         /// <summary>Setting a new name plays it on track 0 (with the current loop flag); null or empty clears track 0.</summary>
         public string AnimationName

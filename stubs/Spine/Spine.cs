@@ -22,7 +22,6 @@ namespace Spine
 
     public class SkeletonData
     {
-        public string Name;
         internal readonly List<Animation> animations = new List<Animation>();
         internal readonly Dictionary<string, Skin> skins = new Dictionary<string, Skin>();
 
