@@ -1,9 +1,7 @@
 using UnityEngine;
 using System.Collections.Generic;
 using QuabeRex;
-using QuabeRex.GameAdvert;
 using QuabeRex.Utils;
-using QuabeRex.Data;
 using MTXxtea;
 using System;
 using System.IO;
@@ -68,6 +66,8 @@ public class GameManager : Singleton<GameManager>,MTCheatListener
 		}
 	}
 
+	public HolaverseHelper EvtelorHelper { get { return HolaverseHelper.Instance; } }
+
   public DeepLinkHelper DLHelper{
     get{
       return _deepLinkHelper;
@@ -116,16 +116,16 @@ public class GameManager : Singleton<GameManager>,MTCheatListener
 		Tracker tracker = gameObject.AddComponent<Tracker>();
 		tracker.appId = appID;
 		tracker.signKey = signKey;
-		tracker.baseUrl = "http://track.games-studio.example/track.do";
+		tracker.baseUrl = ServerSettings.TrackUrl;
 		
 		PurchaseBillingHelper purchaseHelper = gameObject.AddComponent<PurchaseBillingHelper>();
 		purchaseHelper.appId = appID;
 		purchaseHelper.signKey = signKey;
-		purchaseHelper.baseUrl = "https://b-api.games-studio.example/api";
+		purchaseHelper.baseUrl = ServerSettings.PurchaseCheckUrl;
 		
 		LevelRobot.appId = appID;
 		LevelRobot.signKey = signKey;
-		LevelRobot.baseUrl = "https://gw-test.games-studio.example/gateway";
+		LevelRobot.baseUrl = ServerSettings.RobotUrl;
 		// Screen fade animations are only enabled on devices reporting at least 1024 MB of system
 		// memory.
 		isFadeAnim = SystemInfo.systemMemorySize > 1023;
@@ -283,7 +283,7 @@ public class GameManager : Singleton<GameManager>,MTCheatListener
 	private void InitActivityLevel()
 	{
         LevelLog log = User.OfflinelevelLog;
-        if(log != null && log.result == LevelLogResult.QuiteApp && Singleton<GameManager>.Instance.User.actResult == LevelResult.None)
+        if(log != null && log.result == LevelLogResult.QuiteApp && Singleton<GameManager>.Instance.User.actResult == ActivityResult.None)
         {
             switch(log.source)
             {
@@ -414,7 +414,7 @@ public class GameManager : Singleton<GameManager>,MTCheatListener
 			int count = enumerator.Current.Value;
 			// No.151474 【第一局使用免费道具后仍消耗免费道具】详见倒数第二条备注
 			if(curType != LevelFailAdMgr.freeStartProp)
-				_user.ReduceStartProp(curType, count, realReduce:true);
+				_user.ReduceStartProp(curType, count, isVariation:true);
 			
 
 			int id = UserModel.GetSystemId(SysteItemType.StartProp, (int)curType);
