@@ -868,7 +868,7 @@ public class Engine : MonoBehaviour
 	/// nothing. When both elements exist, their min position weights are swapped; otherwise the
 	/// remaining element recomputes its weight for its new cell.
 	/// </summary>
-	public void SwapCell(CellModel cell1, CellModel cell2, bool obstacle, bool element)
+	public void SwapCell(CellModel cell1, CellModel cell2, bool obstacle = true, bool element = true)
 	{
 		if (cell1 == null || cell2 == null)
 		{
@@ -1090,7 +1090,7 @@ public class Engine : MonoBehaviour
 		return true;
 	}
 
-	public bool SprawlJam(CellModel cell, float delay)
+	public bool SprawlJam(CellModel cell, float delay = 0)
 	{
 		if(cell.hasJam) return false;
 		cell.hasJam = true;
