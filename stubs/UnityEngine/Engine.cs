@@ -31,6 +31,7 @@ namespace UnityEngine
         static readonly Dictionary<string, Object> assets = new Dictionary<string, Object>();
         internal static Scene activeScene = new Scene("");
         static int suspend;
+        static readonly List<GameObject> deferred = new List<GameObject>();
         internal static bool inFrame;
 
         class Inv { public MonoBehaviour mb; public string name; public float time, rate; public bool dead; }
@@ -40,7 +41,7 @@ namespace UnityEngine
             foreach (var r in roots.ToArray()) Kill(r.gameObject);
             roots.Clear(); behaviours.Clear(); coroutines.Clear(); invokes.Clear(); destroyQueue.Clear(); tickers.Clear();
             scenes.Clear(); sceneOrder.Clear(); prefabs.Clear(); assets.Clear();
-            activeScene = new Scene(""); suspend = 0; inFrame = false;
+            activeScene = new Scene(""); suspend = 0; inFrame = false; deferred.Clear();
         }
         static void Kill(GameObject g)
         {
@@ -72,6 +73,14 @@ namespace UnityEngine
         }
 
         // ---------- lifecycle ----------
+        // While a tree is being built (suspend > 0) new objects wait; they go live when the build ends.
+        internal static void Created(GameObject g) { if (suspend > 0) deferred.Add(g); else Refresh(g); }
+        static void Resume()
+        {
+            if (--suspend > 0) return;
+            var d = deferred.ToArray(); deferred.Clear();
+            foreach (var g in d) Refresh(g);
+        }
         internal static void Refresh(GameObject g)
         {
             if (suspend > 0 || g.destroyed) return;
@@ -347,7 +356,7 @@ namespace UnityEngine
                 if (parent == null || worldStays) { clone._t.position = src._t.position; clone._t.rotation = src._t.rotation; }
                 if (pos.HasValue) { clone._t.position = pos.Value; clone._t.rotation = rot ?? Quaternion.identity; }
             }
-            finally { suspend--; }
+            finally { Resume(); }
             Refresh(clone);
             return original is GameObject ? clone : map[original];
         }
@@ -488,7 +497,7 @@ namespace UnityEngine
                 var c = rootType != null ? AddComponent(g, rootType) : null;
                 if (c != null) FillSerialized(c, g, 1);
             }
-            finally { suspend--; }
+            finally { Resume(); }
             if (!asset) Refresh(g);
             return g;
         }
@@ -507,7 +516,7 @@ namespace UnityEngine
             var made = new List<GameObject>();
             suspend++;
             try { foreach (var t in types) made.Add(Build(t, t.Name, false)); }
-            finally { suspend--; }
+            finally { Resume(); }
             foreach (var g in made) Refresh(g);
             return true;
         }
@@ -526,7 +535,7 @@ namespace UnityEngine
                 if (c == null && !prefabs.ContainsKey(path) && !type.IsAbstract)
                 {
                     suspend++;
-                    try { c = AddComponent(g, type); if (c != null) FillSerialized(c, g, 1); } finally { suspend--; }
+                    try { c = AddComponent(g, type); if (c != null) FillSerialized(c, g, 1); } finally { Resume(); }
                 }
                 return c;
             }

@@ -26,7 +26,7 @@ namespace UnityEngine
             _t._go = this;
             comps.Add(_t);
             Engine.AddRoot(this);
-            Engine.Refresh(this);
+            Engine.Created(this);
         }
 
         public GameObject gameObject => this;
