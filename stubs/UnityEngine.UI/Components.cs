@@ -16,6 +16,7 @@ namespace UnityEngine
 
         public bool enabled { get; set; } = true;
         public string sortingLayerName { get; set; } = "Default";
+        public int sortingOrder { get; set; }
         public virtual Bounds bounds => new Bounds(transform.position, Vector3.zero);
 
         public Material sharedMaterial

@@ -68,7 +68,7 @@ namespace QuabeRex.Utils
         public static MTFiniteTimeAction CreateBreatheEffect(GameObject go, float minScale, float maxScale, float period)
         {
             Vector3 s = go.transform.localScale;
-            return new MTRepeatForever(new MTSequence(
+            return new Forever(new MTSequence(
                 new MTEaseInOut(Scale(period * 0.5f, s, maxScale, maxScale), 2f),
                 new MTEaseInOut(Scale(period * 0.5f, s, minScale, minScale), 2f)));
         }
@@ -77,7 +77,7 @@ namespace QuabeRex.Utils
         public static MTFiniteTimeAction CreateScaleEffct(GameObject go, float minScale, float maxScale, float period)
         {
             Vector3 s = go.transform.localScale;
-            return new MTRepeatForever(new MTSequence(
+            return new Forever(new MTSequence(
                 Scale(period * 0.5f, s, maxScale, maxScale),
                 Scale(period * 0.5f, s, minScale, minScale)));
         }
@@ -86,7 +86,7 @@ namespace QuabeRex.Utils
         public static MTFiniteTimeAction CreateNoticeAction(GameObject go)
         {
             Vector3 s = go.transform.localScale;
-            return new MTRepeatForever(new MTSequence(
+            return new Forever(new MTSequence(
                 Scale(0.1f, s, 1.15f, 1.15f),
                 Scale(0.1f, s, 1f, 1f),
                 Scale(0.1f, s, 1.15f, 1.15f),
@@ -97,7 +97,7 @@ namespace QuabeRex.Utils
         /// <summary>Hops up by height (local units) and back, then waits interval seconds, for ever.</summary>
         public static MTFiniteTimeAction CreateNoticeJumpAction(GameObject go, float interval, int height)
         {
-            return new MTRepeatForever(new MTSequence(
+            return new Forever(new MTSequence(
                 new MTMoveBy(0.15f, new Vector3(0f, height, 0f)),
                 new MTMoveBy(0.15f, new Vector3(0f, -height, 0f)),
                 new MTDelayTime(interval)));
@@ -106,6 +106,34 @@ namespace QuabeRex.Utils
         private static MTScaleTo Scale(float time, Vector3 s, float x, float y)
         {
             return new MTScaleTo(time, s.x * x, s.y * y, s.z);
+        }
+
+        /// <summary>MTRepeatForever as a finite-time action (one that never ends until stopped), so it can carry a tag.</summary>
+        private class Forever : MTFiniteTimeAction
+        {
+            private readonly MTRepeatForever _repeat;
+
+            public Forever(MTFiniteTimeAction action) : base(float.PositiveInfinity)
+            {
+                _repeat = new MTRepeatForever(action);
+            }
+
+            public override void StartWithTarget(GameObject t)
+            {
+                base.StartWithTarget(t);
+                _repeat.StartWithTarget(t);
+            }
+
+            public override float Step(float dt)
+            {
+                return done ? dt : _repeat.Step(dt);
+            }
+
+            public override void Stop()
+            {
+                base.Stop();
+                _repeat.Stop();
+            }
         }
     }
 }

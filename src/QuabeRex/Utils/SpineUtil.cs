@@ -11,8 +11,8 @@ namespace QuabeRex.Utils
         {
             SkeletonAnimation anim = go.GetComponentInChildren<SkeletonAnimation>(true);
             if (anim == null || anim.AnimationState == null) return;
-            Spine.TrackEntry entry = anim.AnimationState.SetAnimation(0, animName, loop);
-            if (entry != null && startTime > 0f) entry.TrackTime = startTime;
+            anim.AnimationState.SetAnimation(0, animName, loop);
+            if (startTime > 0f) anim.Update(startTime);
         }
 
         /// <summary>Shows the skin in its setup pose.</summary>
