@@ -4086,7 +4086,7 @@ public class Engine : MonoBehaviour
 	/// Square of radius `distance` around the cell. With amount &gt; 0 and more hits, a random
 	/// subset is returned.
 	/// </summary>
-	public List<CellModel> GetAdjacentCells(int row, int col, int distance, int amount, CellFilter filter, bool includeSelf)
+	public List<CellModel> GetAdjacentCells(int row, int col, int distance = 1, int amount = 0, CellFilter filter = null, bool includeSelf = false)
 	{
 		var cells = new List<CellModel>();
 

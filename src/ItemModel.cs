@@ -48,7 +48,11 @@ public class ItemModel
     public int centerRow { get { return _row + (_rowSpan - 1) / 2; } }
     public int centerCol { get { return _col + (_colSpan - 1) / 2; } }
 
-    public GridPosition position { get { return new GridPosition(_row, _col); } }
+    public GridPosition position
+    {
+        get { return new GridPosition(_row, _col); }
+        set { _row = value.row; _col = value.col; }
+    }
 
     public GridRange range { get { return new GridRange(_row, _col, _rowSpan, _colSpan); } }
 
