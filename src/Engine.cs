@@ -868,7 +868,7 @@ public class Engine : MonoBehaviour
 	/// nothing. When both elements exist, their min position weights are swapped; otherwise the
 	/// remaining element recomputes its weight for its new cell.
 	/// </summary>
-	public void SwapCell(CellModel cell1, CellModel cell2, bool obstacle, bool element)
+	public void SwapCell(CellModel cell1, CellModel cell2, bool obstacle = true, bool element = true)
 	{
 		if (cell1 == null || cell2 == null)
 		{
@@ -1090,7 +1090,7 @@ public class Engine : MonoBehaviour
 		return true;
 	}
 
-	public bool SprawlJam(CellModel cell, float delay)
+	public bool SprawlJam(CellModel cell, float delay = 0)
 	{
 		if(cell.hasJam) return false;
 		cell.hasJam = true;
@@ -4086,7 +4086,7 @@ public class Engine : MonoBehaviour
 	/// Square of radius `distance` around the cell. With amount &gt; 0 and more hits, a random
 	/// subset is returned.
 	/// </summary>
-	public List<CellModel> GetAdjacentCells(int row, int col, int distance, int amount, CellFilter filter, bool includeSelf)
+	public List<CellModel> GetAdjacentCells(int row, int col, int distance = 1, int amount = 0, CellFilter filter = null, bool includeSelf = false)
 	{
 		var cells = new List<CellModel>();
 
