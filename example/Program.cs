@@ -1,0 +1,42 @@
+// The start: does only the engine's part. Packs the config, sets the folders, names the scenes' root
+// classes and the screens' prefabs, loads the first scene (Main) and runs frames, printing what the
+// game logs, until the game waits for the player or for the number of frames given.
+// Usage: dotnet run --project example [persistent-data-folder] [frames]
+using System;
+using System.IO;
+using UnityEngine;
+
+namespace Example
+{
+    public static class Program
+    {
+        const int QuietFrames = 90, MaxFrames = 3000;
+
+        public static int Main(string[] args)
+        {
+            string persistent = null; int frames = 0;
+            foreach (string a in args) { if (int.TryParse(a, out int n)) frames = n; else persistent = a; }
+            persistent ??= Path.Combine(Path.GetTempPath(), "game-persistent-" + Guid.NewGuid().ToString("N").Substring(0, 8));
+            string streaming = Path.Combine(AppContext.BaseDirectory, "StreamingAssets");
+
+            GameStart.SetFolders(streaming, persistent);
+            Console.WriteLine("streaming assets: " + EngineHost.StreamingAssetsPath + " (config packed from " + ConfigPack.DataFolder() + ")");
+            Console.WriteLine("persistent data:  " + EngineHost.PersistentDataPath);
+            foreach (string m in GameStart.Register()) Console.WriteLine("not in the build yet: " + m);
+
+            EngineHost.ConsoleLog = false;
+            int lastLog = 0, frame = 0;
+            EngineHost.Log += (type, text) => { lastLog = frame; Console.WriteLine("[" + frame + "] " + type + ": " + text); };
+            EngineHost.Start(GameStart.FirstScene);
+            for (frame = 1; frames > 0 ? frame <= frames : frame <= MaxFrames; frame++)
+            {
+                EngineHost.Step();
+                if (frames == 0 && GameStart.Launched && GameStart.LauncherButtons().Length > 0 && frame - lastLog >= QuietFrames) break;
+            }
+
+            Console.WriteLine(GameStart.Launched ? "launched; frames run: " + (frame - 1) : "not launched after " + (frame - 1) + " frames");
+            foreach (var (button, text) in GameStart.LauncherButtons()) Console.WriteLine("shown: " + button + " \"" + text + "\"");
+            return GameStart.Launched ? 0 : 1;
+        }
+    }
+}
