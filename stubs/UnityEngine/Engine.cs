@@ -503,8 +503,16 @@ namespace UnityEngine
         }
 
         // ---------- scenes ----------
+        // A scene is found by its name or by a path ending in it ("Scenes/Map", "Assets/Scenes/Map.unity"), as in the engine.
+        internal static string ResolveScene(string name)
+        {
+            if (name == null || scenes.ContainsKey(name)) return name;
+            string n = Path.GetFileNameWithoutExtension(name);
+            return scenes.ContainsKey(n) ? n : scenes.Keys.FirstOrDefault(k => Path.GetFileNameWithoutExtension(k) == n) ?? name;
+        }
         internal static bool LoadScene(string name, LoadSceneMode mode)
         {
+            name = ResolveScene(name);
             if (name == null || !scenes.TryGetValue(name, out var types))
             {
                 Debug.LogError("Scene '" + name + "' couldn't be loaded because it has not been added to the build settings.");

@@ -34,6 +34,7 @@ namespace UnityEngine.SceneManagement
         public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode = LoadSceneMode.Single)
         {
             var op = new AsyncOperation();
+            sceneName = Engine.ResolveScene(sceneName);
             if (sceneName == null || !Engine.scenes.ContainsKey(sceneName)) { Engine.LoadScene(sceneName, mode); return null; }
             int frames = 0;
             Engine.tickers.Add(() =>
