@@ -123,7 +123,8 @@ namespace Spine
         public Animation animation;
         public Animation Animation => animation;
         internal bool loop;
-        internal float trackTime;
+        /// <summary>Seconds played on the track (set to start part-way in).</summary>
+        public float TrackTime { get; set; }
         public event AnimationState.TrackEntryDelegate Complete, End;
         internal void OnComplete() => Complete?.Invoke(this);
         internal void OnEnd() => End?.Invoke(this);
@@ -170,11 +171,11 @@ namespace Spine
             {
                 var entry = tracks[i];
                 if (entry == null) continue;
-                float before = entry.trackTime, duration = entry.animation.duration;
-                entry.trackTime += delta;
+                float before = entry.TrackTime, duration = entry.animation.duration;
+                entry.TrackTime += delta;
                 bool complete = entry.loop
-                    ? duration <= 0f || Math.Floor(entry.trackTime / duration) > Math.Floor(before / duration)
-                    : entry.trackTime >= duration && (before < duration || (duration <= 0f && before <= 0f && delta > 0f));
+                    ? duration <= 0f || Math.Floor(entry.TrackTime / duration) > Math.Floor(before / duration)
+                    : entry.TrackTime >= duration;
                 if (!complete) continue;
                 entry.OnComplete();
                 Complete?.Invoke(entry);
