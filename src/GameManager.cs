@@ -2,6 +2,7 @@ using UnityEngine;
 using System.Collections.Generic;
 using QuabeRex;
 using QuabeRex.Utils;
+using QuabeRex.Data;
 using MTXxtea;
 using System;
 using System.IO;
