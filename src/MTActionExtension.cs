@@ -3,7 +3,7 @@ using UnityEngine;
 using UnityEngine.UI;
 
 /// <summary>
-/// Runs and stops actions on an object (or on a component's object), and sets the alpha the fade
+/// Runs and stops actions on an object (or on a component's object); holds the alpha the fade
 /// actions work on.
 /// </summary>
 public static class MTActionExtension
@@ -55,8 +55,8 @@ public static class MTActionExtension
         return MTActionManager.GetActionState(go, tag);
     }
 
-    /// <summary>Sets the alpha of the object's sprites, UI graphics and text meshes.</summary>
-    public static void SetAlpha(this GameObject go, float alpha)
+    /// <summary>Sets the alpha of the object's sprites, UI graphics and text meshes (the fades' alpha).</summary>
+    internal static void ApplyAlpha(GameObject go, float alpha)
     {
         if (go == null)
         {
@@ -73,32 +73,6 @@ public static class MTActionExtension
         foreach (var m in go.GetComponentsInChildren<TextMesh>())
         {
             m.color = WithAlpha(m.color, alpha);
-        }
-    }
-
-    /// <summary>Opacity 0..255, as SetAlpha.</summary>
-    public static void setOpacity(this GameObject go, int opacity)
-    {
-        go.SetAlpha(opacity / 255f);
-    }
-
-    public static void setTextOpacity(this Text text, int opacity)
-    {
-        text.color = WithAlpha(text.color, opacity / 255f);
-    }
-
-    /// <summary>Makes the object transparent (it stays active, so a fade can bring it back).</summary>
-    public static void Hide(this GameObject go)
-    {
-        go.SetAlpha(0);
-    }
-
-    /// <summary>Shows or hides the object's renderers without deactivating it.</summary>
-    public static void setVisible(this GameObject go, bool visible)
-    {
-        foreach (var r in go.GetComponentsInChildren<Renderer>())
-        {
-            r.enabled = visible;
         }
     }
 

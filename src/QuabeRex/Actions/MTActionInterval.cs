@@ -244,7 +244,7 @@ namespace QuabeRex.Actions
 
         public override void Update(float t)
         {
-            MTActionExtension.SetAlpha(target, _from + (_to - _from) * t);
+            MTActionExtension.ApplyAlpha(target, _from + (_to - _from) * t);
         }
     }
 
