@@ -31,7 +31,7 @@ public class AddStartPropBox : PopupPanel
     {
         for (int i = 0; i < _types.Length && i < _toggles.Length; i++)
         {
-            int num = user.GetStartProp(_types[i], false);
+            int num = user.GetStartProp(_types[i]);
             if (i < _nums.Length) _nums[i].text = num.ToString();
             if (num <= 0) _toggles[i].isOn = false;
         }
@@ -40,7 +40,7 @@ public class AddStartPropBox : PopupPanel
     /// <summary>A tap on a prop the player has none of opens the shop for it.</summary>
     public void OnClickProp(int index)
     {
-        if (user.GetStartProp(_types[index], false) > 0) return;
+        if (user.GetStartProp(_types[index]) > 0) return;
         _toggles[index].isOn = false;
         PopupPanelManager.Current.ShowPropBuyBox(new PropBuyInfo((int)_types[index], 1, typeof(AddStartPropBox)), PopupPanelWayType.SLIDE_UP);
     }
@@ -51,7 +51,7 @@ public class AddStartPropBox : PopupPanel
         Dictionary<StartPropType, int> props = new Dictionary<StartPropType, int>();
         for (int i = 0; i < _types.Length && i < _toggles.Length; i++)
         {
-            if (_toggles[i].isOn && user.GetStartProp(_types[i], false) > 0)
+            if (_toggles[i].isOn && user.GetStartProp(_types[i]) > 0)
             {
                 props[_types[i]] = 1;
                 game.AddSelectedStatrProp(_types[i]);

@@ -1,3 +1,4 @@
+using QuabeRex.ADModule;
 using UnityEngine;
 using QuabeRex;
 using System;

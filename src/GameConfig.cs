@@ -754,7 +754,7 @@ public class GameConfig : Singleton<GameConfig>
 			return StartPropConfEnum.startSquare;
 		}
 	}
-	public bool IsStartPropUnlock(StartPropType curType,int curLv){
+	public bool IsStartPropUnlock(StartPropType curType,int curLv = 0){
 		StartPropConfEnum convert = ConvertToStartType(curType);
 		int curUnlockLv = CommonConfig.Instance.GetStartPropValue(convert.ToString(), KeyStartPropConfEnum.unlockLv.ToString())-1;
 		if(GameManager.Instance.User.CurrMaxLevel >= curUnlockLv){

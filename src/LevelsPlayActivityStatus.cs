@@ -307,7 +307,7 @@ public class LevelsPlayActivityStatus
 	/// remains; after the end it is 0.
 	/// </summary>
 	public void SetActivityInfo(int id, long startTime, int duration, int minInterval, int maxInterval,
-        bool isReset)
+        bool isReset = true)
 	{
 		_startTime = startTime;
 		_activityID = id;

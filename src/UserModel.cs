@@ -1517,7 +1517,7 @@ public class UserModel
         }
     }
 
-    public int GetStartProp(StartPropType type, bool correct)
+    public int GetStartProp(StartPropType type, bool correct = true)
     {
         return GetProp(GetSystemId(SysteItemType.StartProp, (int)type), correct);
     }
