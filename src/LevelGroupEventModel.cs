@@ -166,9 +166,10 @@ public abstract class LevelGroupEventModel
         EventManager.ExecuteEvent(ResetLevelEvent.ToString());
     }
 
+    /// <summary>The groups repeat in config order for as long as the event runs.</summary>
     protected T GroupItem<T>(List<T> groups) where T : class
     {
-        return _groupCount >= 0 && _groupCount < groups.Count ? groups[_groupCount] : null;
+        return groups.Count == 0 ? null : groups[Math.Max(0, _groupCount) % groups.Count];
     }
 
     /// <summary>A new activity: progress and lottery history start over; the activity id is kept.</summary>
