@@ -186,6 +186,7 @@ namespace UnityEngine
             inFrame = true;
             try
             {
+                Web.Settle();
                 Time.Advance();
                 Input.BeginFrame();
                 var snap = behaviours.ToArray();
@@ -198,6 +199,7 @@ namespace UnityEngine
                 foreach (var mb in snap) if (!mb.destroyed && mb.started && mb.liveEnabled) Call(mb, "LateUpdate");
                 RunCoroutines(true);
                 RunDestroyQueue();
+                Web.Settle();
                 foreach (var t in tickers.ToArray())
                 {
                     bool finished;
