@@ -35,7 +35,7 @@ public abstract class AbstractActivityManager : Manager
 
     public bool IsOpen
     {
-        get { return ActivityModel != null && ActivityModel.IsOpen; }
+        get { return Countdown > 0; }
     }
 
     /// <summary>
@@ -86,7 +86,7 @@ public abstract class AbstractActivityManager : Manager
     /// </summary>
     private void OnFunctionInfoResult()
     {
-        if (!AssetBundleExist() || ActivityModel != null || User.CurrMaxLevel < GetUnlockLevel()) return;
+        if (!AssetBundleExist() || IsOpen || User.CurrMaxLevel < GetUnlockLevel()) return;
         FunctionType func = GetFunctionType();
         if (!User.FunctionStatus.IsOpen(func)) return;
         MTJSONObject data = User.FunctionStatus.GetFunctionConfig(func);
@@ -128,7 +128,7 @@ public abstract class AbstractActivityManager : Manager
     /// </summary>
     public virtual bool CheckDailyBox()
     {
-        if (ActivityModel == null) OnFunctionInfoResult();
+        if (!IsOpen) OnFunctionInfoResult();
         BaseActivityDataModel dm = GetBaseDataModel();
         if (dm.TodayFirstEnter && IsOpen && AssetBundleExist())
         {

@@ -77,7 +77,7 @@ public abstract class TimedEventManager<T> : Singleton<T> where T : MonoBehaviou
     private void OnFunctionInfoResult()
     {
         UserModel user = User;
-        if (user == null || user.FunctionStatus == null || EventActivityModel != null) return;
+        if (user == null || user.FunctionStatus == null || IsOpen) return;
         if (!user.FunctionStatus.IsOpen(Function)) return;
         MTJSONObject data = user.FunctionStatus.GetFunctionConfig(Function);
         if (data == null || !data.isDict) return;
