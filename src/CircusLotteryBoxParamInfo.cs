@@ -1,5 +1,5 @@
 /// <summary>
-/// Opens the circus lottery box; isAutoPop tells a box the map opened by itself from a click.
+/// Opens the circus lottery box; isAutoPop is true when the map opened it by itself, not on a click.
 /// </summary>
 public class CircusLotteryBoxParamInfo
 {

@@ -1,5 +1,5 @@
 /// <summary>
-/// Opens the Halloween lottery box; isAutoPop tells a box the map opened by itself from a click.
+/// Opens the Halloween lottery box; isAutoPop is true when the map opened it by itself, not on a click.
 /// </summary>
 public class HalloweenLotteryBoxParamInfo
 {
