@@ -18,6 +18,7 @@ namespace QuabeRex.Utils
         private double _num;
         private long _long;
         private bool _isInt;
+        private bool _isSingle;
         private string _str;
         private List<MTJSONObject> _list;
         private Dictionary<string, MTJSONObject> _dict;
@@ -26,7 +27,7 @@ namespace QuabeRex.Utils
         public MTJSONObject(bool value) { type = Kind.Bool; _isInt = true; _long = value ? 1 : 0; _num = _long; }
         public MTJSONObject(int value) : this((long)value) { }
         public MTJSONObject(long value) { type = Kind.Number; _isInt = true; _long = value; _num = value; }
-        public MTJSONObject(float value) : this((double)value) { }
+        public MTJSONObject(float value) : this((double)value) { _isSingle = !_isInt; }
         public MTJSONObject(double value)
         {
             type = Kind.Number;
@@ -168,11 +169,13 @@ namespace QuabeRex.Utils
         }
         public void Set(string key, long value) { Set(key, new MTJSONObject(value)); }
         public void Set(string key, double value) { Set(key, new MTJSONObject(value)); }
+        public void Set(string key, float value) { Set(key, new MTJSONObject(value)); }
         public void Set(string key, bool value) { Set(key, new MTJSONObject(value)); }
 
         public void Add(string key, MTJSONObject value) { Set(key, value); }
         public void Add(string key, long value) { Set(key, value); }
         public void Add(string key, double value) { Set(key, value); }
+        public void Add(string key, float value) { Set(key, value); }
         public void Add(string key, bool value) { Set(key, value); }
         /// <summary>Puts a list of the numbers under a key.</summary>
         public void Add<T>(string key, T[] values) where T : struct, IConvertible
@@ -190,6 +193,7 @@ namespace QuabeRex.Utils
         }
         public void Add(long value) { Add(new MTJSONObject(value)); }
         public void Add(double value) { Add(new MTJSONObject(value)); }
+        public void Add(float value) { Add(new MTJSONObject(value)); }
         public void Add(bool value) { Add(new MTJSONObject(value)); }
 
         public void Remove(string key) { if (isDict && key != null) _dict.Remove(key); }
@@ -226,6 +230,7 @@ namespace QuabeRex.Utils
                 case Kind.Bool: sb.Append(_long != 0 ? "true" : "false"); break;
                 case Kind.Number:
                     if (_isInt) sb.Append(_long.ToString(CultureInfo.InvariantCulture));
+                    else if (_isSingle) sb.Append(((float)_num).ToString("R", CultureInfo.InvariantCulture));
                     else MTJSON.WriteNumber(sb, _num);
                     break;
                 case Kind.String: MTJSON.WriteString(sb, _str); break;
