@@ -34,7 +34,7 @@ public class ActivityModel
         get
         {
             var curStamp = isUTCTime ?
-                TimeUtil.GetUTCTimestamp()
+                (long)TimeUtil.GetUTCTimestamp()
                 :
                 TimeUtil.GetTimeStamp();
             
@@ -86,7 +86,7 @@ public class ActivityModel
         if (start != startTime)
         {
             gotReward = false;
-            cdTimeStamp = utcTime ?TimeUtil.GetUTCTimestamp():TimeUtil.GetTimeStamp();
+            cdTimeStamp = utcTime ?(long)TimeUtil.GetUTCTimestamp():TimeUtil.GetTimeStamp();
             // Seconds from now to the end, e.g. start 1000, dur 600, now 1200 gives 400.
             countdown = (int)(start + dur - cdTimeStamp);
         }

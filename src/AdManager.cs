@@ -572,7 +572,7 @@ public class AdManager : QuabeRex.Singleton<AdManager>
     {
         isPaying = false;
 
-        if (e == SolreTraResult.Success)
+        if (e == SolreTraResult.Succ)
         {
             // Starts a new request loop, which may run alongside one still retrying.
             StartCoroutine(RequestAvidlyAdConfig());

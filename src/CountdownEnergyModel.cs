@@ -25,7 +25,7 @@ public class CountdownEnergyModel : EnergyModel
         {
             if (value < upLimit && curEnergy == upLimit)
             {
-                long curStamp = TimeUtil.GetUTCTimestamp();
+                long curStamp = (long)TimeUtil.GetUTCTimestamp();
                 if (curStamp > cdTimeStamp)
                 {
                     cdTimeStamp = curStamp;
@@ -37,7 +37,7 @@ public class CountdownEnergyModel : EnergyModel
 
     protected override long Refresh()
     {
-        long curStamp = TimeUtil.GetUTCTimestamp();
+        long curStamp = (long)TimeUtil.GetUTCTimestamp();
         
         // 作弊更改时间处理
         if (cdTimeStamp - curStamp > cdPunish)

@@ -25,7 +25,7 @@ public class CrossDayEnergyModel : EnergyModel
 
     protected override long Refresh()
     {
-        long curStamp = TimeUtil.GetUTCTimestamp();
+        long curStamp = (long)TimeUtil.GetUTCTimestamp();
         // A future stamp is pulled back to now so a set-back clock cannot block the daily refill.
         if (cdTimeStamp > curStamp)
         {

@@ -247,7 +247,7 @@ public class EnergyStatus
             var deltaTime = Math.Max(curTime - LastEnergyTime, 0);
             // recoverInterval must be positive; a zero makes the integer division and modulo
             // throw.
-            var recoverCount = (int)(Math.Floor(deltaTime / MaxEnergyTime)); //可恢复次数
+            var recoverCount = (int)(Math.Floor((double)(deltaTime / MaxEnergyTime))); //可恢复次数
             var remain = (int)(deltaTime % MaxEnergyTime);
 
             if (recoverCount > 0)  //满足恢复次数
@@ -376,7 +376,7 @@ public class EnergyStatus
     }
     #endregion
 
-    public void AddUnLimitTime(int minutes, object trackInfo, bool notify)
+    public void AddUnLimitTime(int minutes, object trackInfo, bool notify = true)
     {
         var seconds = minutes * 60;
         if (GameManager.Instance.User == null)
@@ -433,7 +433,7 @@ public class EnergyStatus
         return true;
     }
 
-    public void ReSetUnLimtTime(bool isReduceLastTime)   // 获得无限病
+    public void ReSetUnLimtTime(bool isReduceLastTime = false)   // 获得无限病
     {
         // Subtracts the time that passed since queuing. With 1800 seconds queued and 600 elapsed,
         // 1200 seconds are added.

@@ -25,7 +25,7 @@ public static class FirstPayMgr
     {
         EventManager.RegisterEvent(SolreTraEvent.OnSolreTraFinishedWithoutVerify.ToString(), (SolreTraResult result) =>
         {
-            if (result == SolreTraResult.Sucessed)
+            if (result == SolreTraResult.Succ)
             {
                 Singleton<GameManager>.Instance.User.HasPaid = true;
 				EventManager.ExecuteEvent(TTEvent.OnPurchaseSucc.ToString());

@@ -374,7 +374,7 @@ public class LimitedTimeSaleBox : PopupPanel, SolreTraManagerPurchaseListener
 
     public void OnPurchaseFinished(String key, SolreTraResult result)
     {
-        if (result == SolreTraResult.success || result == SolreTraResult.CheckTimeOut) {
+        if (result == SolreTraResult.Succ || result == SolreTraResult.CheckTimeOut) {
             helper.UnregisterLtsItem(true);
             string iapKey = string.Empty;
             var lts = LimitedTimeSaleHelper.Instance.CurrentLtsItem;

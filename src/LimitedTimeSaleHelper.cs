@@ -213,7 +213,7 @@ public class LimitedTimeSaleHelper
 		return result;
     }
 
-	public void UnregisterLtsItem(bool byBuy)
+	public void UnregisterLtsItem(bool byBuy = false)
 	{
 		if(_currentItem == null)
 			return;

@@ -291,7 +291,7 @@ public class MapController : MonoBehaviour {
                 var failedLevelIndex = User.TastyCircus.CurrentLevelIndex;
                 TastyCircusController.Instance.OnLevelLightOff(() => {
                     LevelLog log = GameManager.Instance.lastLevelLog;
-                    if(log != null && log.result == LevelResult.Failed) {
+                    if(log != null && log.result == LevelLogResult.Failed) {
                         PopupPanelManager.Current.ShowCircusLevelFailBox(failedLevelIndex);
                     }
                 });
@@ -318,7 +318,7 @@ public class MapController : MonoBehaviour {
                 var failedLevelIndex = User.Halloween.CurrentLevelIndex;
                 HalloweenController.Instance.OnLevelLightOff(false, () => {
                     LevelLog log = GameManager.Instance.lastLevelLog;
-                    if(log != null && log.result == LevelResult.Failed) {
+                    if(log != null && log.result == LevelLogResult.Failed) {
                         PopupPanelManager.Current.ShowHalloweenLevelFailBox(failedLevelIndex);
                     }
                 });
@@ -341,7 +341,7 @@ public class MapController : MonoBehaviour {
             } else {
                 int nowFailCount = User.GetDataModel<ChristmasDataModel>().FailTimes;
                 LevelLog log = GameManager.Instance.lastLevelLog;
-                if(log != null && log.result == LevelResult.Failed) {
+                if(log != null && log.result == LevelLogResult.Failed) {
                     // Walks down from the current fail count to just above the last rewarded count
                     // and shows the box for the highest count that has a config entry. Example:
                     // FailTimes 5, LastFailRewardTime 2, config keys {3} checks 5, 4, 3 and shows

@@ -284,7 +284,7 @@ public class OnlineSaleBox : PopupPanel, SolreTraManagerPurchaseListener
             model.InBuyProgress = false;
             model.LastBuyItemKey = string.Empty;
         }
-        if (result == SolreTraResult.Success)
+        if (result == SolreTraResult.Succ)
         {
             if (model != null)
             {

@@ -727,7 +727,7 @@ public class PopupPanelManager : MonoBehaviour, UICacheInfo, IEscape {
     public void ShowPurchasePromptBox(PurchasePromptBoxInfo data) {
         PopupPanelAnimInfo animInfo = CreateDefaultPopupPanelAnimInfo<PurchasePromptBox>();
 
-        if (data.type == QuabeRex.Purchase.SolreTraResult.SUCCEED) {
+        if (data.type == QuabeRex.Purchase.SolreTraResult.Succ) {
             animInfo.trackV1 = PopupPanelType.PurchasePromptBox_Succ;
         } else if (data.type == QuabeRex.Purchase.SolreTraResult.Failed) {
             animInfo.trackV1 = PopupPanelType.PurchasePromptBox_Failed;
@@ -754,7 +754,7 @@ public class PopupPanelManager : MonoBehaviour, UICacheInfo, IEscape {
         }
         PopupPanelAnimInfo animInfo = CreateDefaultPopupPanelAnimInfo<PurchasePromptBox>();
 
-        if (data.type == QuabeRex.Purchase.SolreTraResult.SUCCEED) {
+        if (data.type == QuabeRex.Purchase.SolreTraResult.Succ) {
             animInfo.trackV1 = PopupPanelType.PurchasePromptBox_Succ;
         } else if (data.type == QuabeRex.Purchase.SolreTraResult.Failed) {
             animInfo.trackV1 = PopupPanelType.PurchasePromptBox_Failed;

@@ -157,7 +157,7 @@ public class PurchasePromptBox : PopupPanel
         }
 
         this.isBlock = true;
-        if (this._info.type == SolreTraResult.Success)
+        if (this._info.type == SolreTraResult.Succ)
         {
             for (int i = 0; i < _info.item.awardItems.Count; i++)
             {
@@ -207,7 +207,7 @@ public class PurchasePromptBox : PopupPanel
     {
         DebugEx.Log("UpdatePurchaseResult", "_info.type==" + _info.type, ColorEx.DarkGreen, true);
         PurchaseBillingHelper billHelper = PurchaseBillingHelper.Instance;
-        if (this._info.type == SolreTraResult.Success)
+        if (this._info.type == SolreTraResult.Succ)
         {
             // 移除购买结果
             billHelper.GetFristPurchaseResult(this._info.item.iapKey);

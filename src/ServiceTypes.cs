@@ -79,6 +79,7 @@ public enum AwardGainType
     levelFreeDiamond,
     mapADDiamond,
     mapADEnergy,
+    Christmas,
 }
 
 public enum AwardMailType
@@ -181,32 +182,26 @@ public class MagicLampInfo
     }
 }
 
-namespace QuabeRex.Data
+/// <summary>Tracking source of the cash a new user starts with.</summary>
+public static class GainCashResource
 {
-    /// <summary>Tracking source of the cash a new user starts with.</summary>
-    public static class GainCashResource
-    {
-        public const int NEW_USER_INIT_GIVE = 1;
-    }
-
-    /// <summary>Tracking source of the props a new user starts with.</summary>
-    public static class GainPropsResource
-    {
-        public const int NEW_USER_INIT_GIVE = 1;
-    }
+    public const int NEW_USER_INIT_GIVE = 1;
 }
 
-namespace QuabeRex.ADModule
+/// <summary>Tracking source of the props a new user starts with.</summary>
+public static class GainPropsResource
 {
-    public enum MailSourceType
-    {
-        Manual = 0,
-        Facebook = 1,
-    }
+    public const int NEW_USER_INIT_GIVE = 1;
+}
 
-    public enum MailActionType
-    {
-        Send = 1,
-        Reward = 2,
-    }
+public enum MailSourceType
+{
+    Manual = 0,
+    Facebook = 1,
+}
+
+public enum MailActionType
+{
+    Send = 1,
+    Reward = 2,
 }

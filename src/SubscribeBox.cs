@@ -209,7 +209,7 @@ public class SubscribeBox : PopupPanel, SolreTraManagerPurchaseListener
 
     public void OnPurchaseFinished(string key, SolreTraResult result)
     {
-        if (result == SolreTraResult.Success)
+        if (result == SolreTraResult.Succ)
         {
             // On success the box switches to Claim in place, so the rewards and the gift animation
             // follow at once.

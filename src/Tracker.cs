@@ -400,7 +400,7 @@ public class Tracker : MTTracker
         Track("collect", UserLevel, new string[] { type.ToString(), curPeriod.ToString(), dayIndexCurPeriod.ToString(), collectIndexCurPeriod.ToString(), systemId + "." + count });
     }
     
-    public void TrackAds(TrackAdsType type, TrackAdsAction action, AdEntry adEntry, int systemId, int count, TrackAdsLoseCause cause = TrackAdsLoseCause.None)
+    public void TrackAds(TrackAdsType type, TrackAdsAction action, AdEntry adEntry, int systemId = 0, int count = 0, TrackAdsLoseCause cause = TrackAdsLoseCause.None)
     {
         // Sends the numeric reachability value. The lose cause is sent by enum name, not by
         // number.

@@ -1464,7 +1464,7 @@ public class UserModel
         }
     }
 
-    public int GetProp(PropsType type, bool correct)
+    public int GetProp(PropsType type, bool correct = true)
     {
         return GetProp(GetSystemId(SysteItemType.Prop, (int)type), correct);
     }
@@ -1517,7 +1517,7 @@ public class UserModel
         }
     }
 
-    public int GetStartProp(StartPropType type, bool correct)
+    public int GetStartProp(StartPropType type, bool correct = true)
     {
         return GetProp(GetSystemId(SysteItemType.StartProp, (int)type), correct);
     }
@@ -2761,7 +2761,7 @@ public class UserModel
     /// subject to the cooldown unless check is false. The cooldown starts only after a successful
     /// send.
     /// </summary>
-    public void ClickHead(string id, MessageInfo info, string source, bool check) {
+    public void ClickHead(string id, MessageInfo info, string source, bool check = true) {
         if (id == uid) {
             return;
         }
@@ -3040,7 +3040,7 @@ public class UserModel
     /// is cast to the event enum for subtypes 2 and 3, and unboxed to int by the prop and cash
     /// paths. Unknown subtypes and unlisted item types are ignored.
     /// </summary>
-    public void GetAward(SystemAwardItem item, object trackInfo, bool notification = true, int rate = 1)
+    public void GetAward(SystemAwardItem item, object trackInfo = null, bool notification = true, int rate = 1)
     {
         if(item == null){ return; }
 

@@ -313,7 +313,7 @@ public class WeekRaceGetChanceBox : PopupPanel
     void OnRewardFinished(bool success)
     {
         isBlock = false;
-        Tracker.Instance.TrackAds(TrackAdsType.AppLovin, success ? TrackAdsAction.RewardBonus : TrackAdsAction.PlayFailedWithoutReward, AdEntry.rewardVideoAd_WeekRace_GetChance, 0, 1);
+        Tracker.Instance.TrackAds(TrackAdsType.AppLovin, success ? TrackAdsAction.RewardBonus : TrackAdsAction.PlayFailed, AdEntry.rewardVideoAd_WeekRace_GetChance, 0, 1);
         if (Singleton<GameManager>.Instance.User.MusicEnabled)
         {
             SoundManager.Instance.ResumeBGMusic();
