@@ -637,6 +637,8 @@ public enum PopupPanelWayType{
     SLIDE_DOWN,
     SLIDE_LEFT,
     SLIDE_RIGHT,
+    Jelly,
+    Popup,
 }
 /// <summary>
 /// 空间隧道类型
@@ -722,7 +724,8 @@ public enum RequireType
 {
     LevelRequirePreview,    //因为有关卡依赖需弹出提示
     LevelTopBar,            //关卡需求弹窗
-    LevelFailed             //关卡失败
+    LevelFailed,            //关卡失败
+    LevelWin
 }
 public struct RoundData
 {
@@ -1450,6 +1453,7 @@ public enum UIHolderType
 	Box,
     Info,
     Effect,
+    Temp,
 }
 /// <summary>
 /// 无限体力的获得方式

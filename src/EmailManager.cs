@@ -1,4 +1,3 @@
-using QuabeRex.ADModule;
 using UnityEngine;
 using QuabeRex;
 using System;

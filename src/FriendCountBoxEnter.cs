@@ -59,7 +59,7 @@ public class FriendCountBoxEnter : LeftIconEntry
             // The effect is stopped before changing its type so the new normal animation restarts
             // cleanly.
             effect.StopEffect();
-            effect.effectInfo.normalEffect = canGetAward ? UIElementNormalEffectType.Type2 : UIElementNormalEffectType.Type0;
+            effect.effectInfo.normalEffect = canGetAward ? UIElementNormalEffectType.Notice : UIElementNormalEffectType.None;
             effect.ShowNormalAnim();
 
         }

@@ -2,7 +2,6 @@ using UnityEngine;
 using System.Collections.Generic;
 using QuabeRex;
 using QuabeRex.Utils;
-using QuabeRex.Data;
 using MTXxtea;
 using System;
 using System.IO;

@@ -112,7 +112,7 @@ public class LevelBottomBar : MonoBehaviour
     /// Returns true whenever a booster is active, so the tap is used up. A tap on no cell cancels
     /// the booster, except during a tutorial.
     /// </summary>
-    public bool UsingProps(CellModel cell)
+    public bool UsingProps(CellModel cell = null)
     {
         if (activeProp != PropsType.None)
         {

@@ -87,7 +87,7 @@ public class LevelStart : PopupPanel, UICacheInfo
     /// </summary>
     protected override void Awake()
     {
-        if (!UIManager.Instance.AddCacheGameObject(this))
+        if (!UIManager.Instance.AddCacheGameObject<LevelStart>(this))
         {
             return;
         }

@@ -447,7 +447,7 @@ public class MapController : MonoBehaviour {
         InstanceWeekRaceActivityHelper.Instance.GetWeekRaceActivityInfo();
 
         bool guideActive = QuabeRex.Singleton<TutorManager>.Instance.CheckActive(
-            0, 0.01f, GameManager.Instance.User.CurrMaxLevel, specificTutorial: -1);
+            0, 0.01f, GameManager.Instance.User.CurrMaxLevel);
         
 
         EventManager.ExecuteEvent<bool, bool>(TTEvent.OnEnterMap.ToString(), g.lastLevelResult == LevelResult.Win, guideActive );

@@ -270,6 +270,7 @@ public enum DownloadState
     None = 0,
     Downloading = 1,
     Done = 2,
+    Waiting = 3,
 }
 
 /// <summary>

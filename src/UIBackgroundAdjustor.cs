@@ -35,7 +35,7 @@ public class UIBackgroundAdjustor : MonoBehaviour {
 		Vector3 bgScale = Vector3.zero;
 		
 		/*如果没有设置fitter 则使用FitterPattern.Width */
-		if (fitter == FitterPattern.None || fitter == FitterPattern.Width)
+		if (fitter == FitterPattern.Default || fitter == FitterPattern.Width)
 		{
 			bgScale = new Vector3(scaleWidth, scaleWidth, 1);
 		}

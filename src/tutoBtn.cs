@@ -150,7 +150,7 @@ public class tutoBtn : MonoBehaviour
     /// 10 picks a side from the sign of posOffset and snaps to the layer's bounds. posOffset is a
     /// percentage of the design height added after placement.
     /// </summary>
-    public void SetBottomPanelPos(int posId,float posOffset = 0)
+    public void SetBottomPanelPos(int posId = 0,float posOffset = 0)
     {
         PopupPanel popupPanel = BottomPanel.GetComponent<PopupPanel>();
         if (popupPanel != null)
