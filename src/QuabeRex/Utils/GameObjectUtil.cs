@@ -13,7 +13,7 @@ namespace QuabeRex.Utils
             SetAlpha(go, 0f);
         }
 
-        /// <summary>Sets the alpha of every sprite, UI graphic and skeleton in the object and its children.</summary>
+        /// <summary>Sets the alpha of every sprite, UI graphic, text mesh and skeleton in the object and its children.</summary>
         public static void SetAlpha(this GameObject go, float alpha)
         {
             foreach (SpriteRenderer sr in go.GetComponentsInChildren<SpriteRenderer>(true))
@@ -27,6 +27,12 @@ namespace QuabeRex.Utils
                 Color c = g.color;
                 c.a = alpha;
                 g.color = c;
+            }
+            foreach (TextMesh m in go.GetComponentsInChildren<TextMesh>(true))
+            {
+                Color c = m.color;
+                c.a = alpha;
+                m.color = c;
             }
             foreach (SkeletonRenderer sk in go.GetComponentsInChildren<SkeletonRenderer>(true))
             {
