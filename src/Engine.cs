@@ -629,7 +629,7 @@ public class Engine : MonoBehaviour
 		return affectedCells;
 	}
 
-	public void GetAllSwapableInfo(GridRange range, ref int count, ref int bombCount)
+	public void GetAllSwapableInfo(GridRange range, out int count, out int bombCount)
 	{
 		count = 0;
 		bombCount = 0;
@@ -868,7 +868,7 @@ public class Engine : MonoBehaviour
 	/// nothing. When both elements exist, their min position weights are swapped; otherwise the
 	/// remaining element recomputes its weight for its new cell.
 	/// </summary>
-	public void SwapCell(CellModel cell1, CellModel cell2, bool obstacle, bool element)
+	public void SwapCell(CellModel cell1, CellModel cell2, bool obstacle = true, bool element = true)
 	{
 		if (cell1 == null || cell2 == null)
 		{
@@ -1090,7 +1090,7 @@ public class Engine : MonoBehaviour
 		return true;
 	}
 
-	public bool SprawlJam(CellModel cell, float delay)
+	public bool SprawlJam(CellModel cell, float delay = 0)
 	{
 		if(cell.hasJam) return false;
 		cell.hasJam = true;
@@ -2455,7 +2455,7 @@ public class Engine : MonoBehaviour
 	/// Spends the prop before the command runs. A null cell falls back to the centre of the active
 	/// grid.
 	/// </summary>
-	public bool UseProps(PropsType propType, CellModel curModel)
+	public bool UseProps(PropsType propType, CellModel curModel = null)
 	{
 		curModel = curModel ?? LevelController.Current.level.currentGrid.GetActiveCenterCell();
 		_commander.AddCommand(new UsePropsCmd(curModel, propType));
@@ -2466,7 +2466,7 @@ public class Engine : MonoBehaviour
 		LevelController.Current.levelLog.AddPropUsed(propType, 1);
         int itemId = UserModel.GetSystemId(SysteItemType.Prop, (int)propType);
         GameManager.Instance.EvtelorHelper.UseItem(itemId);
-		Tracker.Instance.TrackUseProp(user.GetProp(propType), itemId, _level.moves);
+		Tracker.Instance.TrackUseProp(user.GetProp(propType, true), itemId, _level.moves);
 		GamePlayTracker.Instance.TrackUsePropOperation(propType, curModel.row, curModel.col);
 		EventManager.ExecuteEvent<PropsType>(TTEvent.OnUseProp.ToString(), propType);
 		return true;
@@ -4086,7 +4086,7 @@ public class Engine : MonoBehaviour
 	/// Square of radius `distance` around the cell. With amount &gt; 0 and more hits, a random
 	/// subset is returned.
 	/// </summary>
-	public List<CellModel> GetAdjacentCells(int row, int col, int distance, int amount, CellFilter filter, bool includeSelf)
+	public List<CellModel> GetAdjacentCells(int row, int col, int distance = 1, int amount = 0, CellFilter filter = null, bool includeSelf = false)
 	{
 		var cells = new List<CellModel>();
 
@@ -4133,7 +4133,7 @@ public class Engine : MonoBehaviour
 		}
 	}
 
-	public ElementColor GetMajorColor(List<ElementColor> exceptColors)
+	public ElementColor GetMajorColor(List<ElementColor> exceptColors = null)
 	{
 		var colorCountMap = new Dictionary<ElementColor, int>();
 

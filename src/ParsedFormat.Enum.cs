@@ -270,6 +270,7 @@ public enum DownloadState
     None = 0,
     Downloading = 1,
     Done = 2,
+    Waiting = 3,
 }
 
 /// <summary>
@@ -352,6 +353,32 @@ public enum ElementType
     Lollipop = 111,
     FairyDestination = 112,
     Rabbit = 113,
+    // Names other versions' callers compare against; no board piece has them.
+    JellyCat = 1000,
+    JellyDog = 1001,
+    JellySheep = 1002,
+    JellyCat3 = 1003,
+    Cookie = 1004,
+    ColorBomb = 1005,
+    ChocolateBone = 1006,
+    LA_SHANG_LES = 1007,
+    MOVING_GROUND = 1008,
+    MAKE_PROGRESS_ONLY = 1009,
+    Brick = 1010,
+    Cake = 1011,
+    AngryBirds = 1012,
+    Bat = 1013,
+    Gift = 1014,
+    StickBall = 1015,
+    Mantis = 1016,
+    SuperDroplet = 1017,
+    CocoOre = 1018,
+    EveryWeek = 1019,
+    Empty = 1020,
+    Road = 1021,
+    RandomRabbit = 1022,
+    CandyRange = 1023,
+    SugarOre = 1024,
 }
 
 /// <summary>
