@@ -30,6 +30,7 @@ public static partial class AssetUtility
     /// <summary>The prefab's copy with its component T (added if the prefab lacks it).</summary>
     private static T Instantiate<T>(string path) where T : Component
     {
+        ResourceUtils.Load<T>(path);
         GameObject go = InstantiatePrefab(path);
         if (go == null)
         {

@@ -112,13 +112,13 @@ namespace QuabeRex.Actions
         }
     }
 
-    /// <summary>Restarts its action each time it ends, until stopped.</summary>
-    public class MTRepeatForever : MTAction
+    /// <summary>Restarts its action each time it ends, until stopped (it never ends by itself).</summary>
+    public class MTRepeatForever : MTFiniteTimeAction
     {
         private readonly MTFiniteTimeAction _action;
         private bool _stopped;
 
-        public MTRepeatForever(MTFiniteTimeAction action)
+        public MTRepeatForever(MTFiniteTimeAction action) : base(action.Duration)
         {
             _action = action;
         }
@@ -150,6 +150,7 @@ namespace QuabeRex.Actions
 
         public override void Stop()
         {
+            base.Stop();
             _stopped = true;
             _action.Stop();
         }
