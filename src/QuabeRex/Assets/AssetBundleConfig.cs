@@ -21,21 +21,6 @@ namespace QuabeRex
         public string name;
     }
 
-    /// <summary>Starts the downloads of the bundles in the index that are still missing.</summary>
-    public static class AssetBundleDownloader
-    {
-        public static void Init()
-        {
-            foreach (AssetBundleItem item in AssetBundleConfig.Current.items)
-            {
-                if (AssetBundleManager.Instance.HasMissingAssets(true, item.name))
-                {
-                    AssetBundleManager.Instance.DownloadMissingAssets(true, item.name);
-                }
-            }
-        }
-    }
-
     public static class AssetManager
     {
         /// <summary>The URL WWW reads a file by: a local path gets file://.</summary>
