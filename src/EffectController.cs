@@ -1161,7 +1161,7 @@ public class EffectController : MonoBehaviour {
         ObjectPool.PoolDestroy(effect, destroyTime, string.Empty);
     }
 
-    public static GameObject PlaySpineAnim(string path, Vector3 pos, string animName, float duration, bool isLoop) {
+    public static GameObject PlaySpineAnim(string path, Vector3 pos, string animName, float duration, bool isLoop = false) {
         var effect = AssetUtility.InstantiatePrefab(path);
         effect.transform.position = pos;
         var anim = effect.GetComponent<SkeletonAnimation>();

@@ -517,7 +517,7 @@ public class LevelTopBar : MonoBehaviour
                         rq.Completed = true;
                         rq.ShowNum = false;
                         //对于完成大目标替换成大的images/todoList/item_158_10.png后，目标sprit->SetNativeSize()就会报错，暂时不让露出这张图
-                        if(!(td.type == ItemType.Element && td.subType == ElementType.SuperDroplet))
+                        if(!(td.type == ItemType.Element && td.subType == (int)ElementType.SuperDroplet))
                         {
                             rq.ShowCompleted = true;
                         }
@@ -526,7 +526,7 @@ public class LevelTopBar : MonoBehaviour
                     }
                     else
                     {
-                        if (td.type == ItemType.Element && td.subType == ElementType.CocoOre)
+                        if (td.type == ItemType.Element && td.subType == (int)ElementType.CocoOre)
                         {
                             // CocoOre counts up by the absolute change, whatever its sign, and the
                             // new count is broadcast for weekly targets.
