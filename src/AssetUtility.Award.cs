@@ -6,6 +6,11 @@ using UnityEngine.UI;
 /// <summary>The award icons, numbers and award views.</summary>
 public static partial class AssetUtility
 {
+    public static Sprite GetSystemAwardSprite(int systemId)
+    {
+        return GetSystemAwardSprite(new SystemAwardItem(systemId, 0));
+    }
+
     public static Sprite GetSystemAwardSprite(SystemAwardItem item)
     {
         switch (item.type)
