@@ -24,7 +24,8 @@ namespace Spine.Unity
         public void Initialize(bool overwrite)
         {
             if (skeleton != null && !overwrite) return;
-            var data = skeletonDataAsset != null ? skeletonDataAsset.GetSkeletonData(false) : new SkeletonData();
+            if (skeletonDataAsset == null) skeletonDataAsset = new SkeletonDataAsset();
+            var data = skeletonDataAsset.GetSkeletonData(false);
             skeleton = new Skeleton(data);
             state = new Spine.AnimationState(new AnimationStateData(data));
             if (!string.IsNullOrEmpty(initialSkinName) && initialSkinName != "default") skeleton.SetSkin(initialSkinName);

@@ -1,7 +1,7 @@
 // Stand-in for the Spine runtime's engine side (spine-unity, namespace Spine.Unity): the components
 // that hold a skeleton and play its animation state on the engine's clock each frame (the UI one,
 // SkeletonGraphic, is in SkeletonGraphic.cs). With no art here, a component without a
-// SkeletonDataAsset gets a blank skeleton (Spine.cs tells what a blank skeleton does); drawing
+// SkeletonDataAsset gets a blank one, so a blank skeleton (Spine.cs tells what a blank skeleton does); drawing
 // produces no output.
 using System;
 using Spine;
@@ -38,7 +38,8 @@ namespace Spine.Unity
         public virtual void Initialize(bool overwrite)
         {
             if (valid && !overwrite) return;
-            skeleton = new Skeleton(skeletonDataAsset != null ? skeletonDataAsset.GetSkeletonData(false) : new SkeletonData());
+            if (skeletonDataAsset == null) skeletonDataAsset = new SkeletonDataAsset();
+            skeleton = new Skeleton(skeletonDataAsset.GetSkeletonData(false));
             if (!string.IsNullOrEmpty(initialSkinName) && initialSkinName != "default") skeleton.SetSkin(initialSkinName);
             valid = true;
         }

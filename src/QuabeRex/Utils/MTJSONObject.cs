@@ -161,11 +161,12 @@ namespace QuabeRex.Utils
         public bool GetBool(string key, bool def = false) { MTJSONObject v = Get(key); return v == null || v.isNull ? def : v.b; }
         public string GetString(string key, string def = null) { MTJSONObject v = Get(key); return v == null || v.isNull ? def : v.s; }
 
-        /// <summary>Puts a value under a key (replacing any); a list or null value becomes a dict first.</summary>
+        /// <summary>Puts a value under a key (replacing any); a list or null value becomes a dict first.
+        /// A null value leaves the key out, so Get answers null as the savers' readers check.</summary>
         public void Set(string key, MTJSONObject value)
         {
             if (type == Kind.Null) { type = Kind.Dict; _dict = new Dictionary<string, MTJSONObject>(); }
-            if (isDict) _dict[key] = value ?? new MTJSONObject();
+            if (isDict) { if (value == null) _dict.Remove(key); else _dict[key] = value; }
         }
         public void Set(string key, long value) { Set(key, new MTJSONObject(value)); }
         public void Set(string key, double value) { Set(key, new MTJSONObject(value)); }

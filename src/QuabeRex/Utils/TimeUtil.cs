@@ -13,7 +13,7 @@ namespace QuabeRex.Utils
     }
 
     [Obsolete("此函数已过时，请使用带有 TimeUnit 参数的重载函数,此函数返回的时间戳加上了本地时区的时间差，是一个无意义的值，禁止再用！请使用GetUTCTimestamp")]
-    public static long GetTimeStamp(bool second = false)
+    public static long GetTimeStamp(bool second = true)
     {
       TimeSpan ts = DateTime.Now - DateTime.Parse("1970-1-1");
       if (second)
