@@ -68,6 +68,17 @@ namespace Example
         /// <summary>GameManager.isLaunched: LaunchComplete has been raised.</summary>
         public static bool Launched => GameManager is object g && (bool)g.GetType().GetProperty("isLaunched").GetValue(g);
 
+        /// <summary>GameManager.User.devId and GameManager.NewInstallUser (null while there is no user).</summary>
+        public static (string devId, bool isNew)? User
+        {
+            get
+            {
+                object g = GameManager, u = g?.GetType().GetProperty("User").GetValue(g);
+                if (u == null) return null;
+                return ((string)u.GetType().GetProperty("devId").GetValue(u), (bool)g.GetType().GetProperty("NewInstallUser").GetValue(g));
+            }
+        }
+
         /// <summary>The launcher's buttons that are shown, with their texts (empty while none is shown).</summary>
         public static (string button, string text)[] LauncherButtons()
         {

@@ -35,6 +35,8 @@ namespace Example
             }
 
             Console.WriteLine(GameStart.Launched ? "launched; frames run: " + (frame - 1) : "not launched after " + (frame - 1) + " frames");
+            if (GameStart.User is var (devId, isNew))
+                Console.WriteLine("user " + devId + (isNew ? ": new, saved to " : ": loaded from ") + Path.Combine(EngineHost.PersistentDataPath, "user.db"));
             foreach (var (button, text) in GameStart.LauncherButtons()) Console.WriteLine("shown: " + button + " \"" + text + "\"");
             return GameStart.Launched ? 0 : 1;
         }
