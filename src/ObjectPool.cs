@@ -85,7 +85,7 @@ public class ObjectPool : Singleton<ObjectPool>
     }
 
     /// <summary>A copy of the prefab at path: a pooled one when there is one, else a new one; null when there is no such prefab.</summary>
-    public static GameObject Spawn(string path)
+    internal static GameObject Spawn(string path)
     {
         ObjectPool pool = Instance;
         Stack<GameObject> stack = pool.PoolOf(path);

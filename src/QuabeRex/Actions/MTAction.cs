@@ -12,8 +12,6 @@ namespace QuabeRex.Actions
         public int Tag = (int)MTActionTag.Invalid;
         protected GameObject target;
 
-        public GameObject Target { get { return target; } }
-
         public abstract bool IsDone { get; }
 
         public virtual void StartWithTarget(GameObject t)
@@ -80,10 +78,10 @@ namespace QuabeRex.Actions
     /// <summary>A running action with the target it runs on; returned by RunActions, taken by StopAction.</summary>
     public class MTActionState
     {
-        public readonly MTAction action;
-        public readonly GameObject target;
+        internal readonly MTAction action;
+        internal readonly GameObject target;
         internal readonly bool hasTarget;
-        public bool isDone;
+        internal bool isDone;
 
         internal MTActionState(MTAction action, GameObject target)
         {
@@ -91,8 +89,6 @@ namespace QuabeRex.Actions
             this.target = target;
             hasTarget = target != null;
         }
-
-        public int Tag { get { return action.Tag; } }
     }
 
     /// <summary>Steps every running action once a frame on the engine clock.</summary>
@@ -105,7 +101,7 @@ namespace QuabeRex.Actions
             return Run(null, actions.Length == 1 ? actions[0] : new MTSequence(actions));
         }
 
-        public static MTActionState Run(GameObject target, MTAction action)
+        internal static MTActionState Run(GameObject target, MTAction action)
         {
             var state = new MTActionState(action, target);
             action.StartWithTarget(target);
@@ -123,7 +119,7 @@ namespace QuabeRex.Actions
             state.action.Stop();
         }
 
-        public static void StopActions(GameObject target, int tag, bool anyTag)
+        internal static void StopActions(GameObject target, int tag, bool anyTag)
         {
             foreach (var s in Instance._states.ToArray())
             {
@@ -134,7 +130,7 @@ namespace QuabeRex.Actions
             }
         }
 
-        public static MTActionState GetActionState(GameObject target, int tag)
+        internal static MTActionState GetActionState(GameObject target, int tag)
         {
             foreach (var s in Instance._states)
             {

@@ -12,7 +12,7 @@ namespace QuabeRex
             Log("logger ready");
         }
 
-        public static void Log(string message)
+        internal static void Log(string message)
         {
             if (isDebug)
             {
