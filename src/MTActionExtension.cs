@@ -1,4 +1,5 @@
 using QuabeRex.Actions;
+using Spine.Unity;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -55,7 +56,7 @@ public static class MTActionExtension
         return MTActionManager.GetActionState(go, tag);
     }
 
-    /// <summary>Sets the alpha of the object's sprites, UI graphics and text meshes (the fades' alpha).</summary>
+    /// <summary>Sets the alpha of the object's sprites, UI graphics, text meshes and skeletons (the fades' alpha).</summary>
     internal static void ApplyAlpha(GameObject go, float alpha)
     {
         if (go == null)
@@ -73,6 +74,13 @@ public static class MTActionExtension
         foreach (var m in go.GetComponentsInChildren<TextMesh>())
         {
             m.color = WithAlpha(m.color, alpha);
+        }
+        foreach (var a in go.GetComponentsInChildren<SkeletonAnimation>())
+        {
+            if (a.skeleton != null)
+            {
+                a.skeleton.A = alpha;
+            }
         }
     }
 
