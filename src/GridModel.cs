@@ -244,7 +244,7 @@ public class GridModel
 
     public CellModel GetCellAt(GridPosition pos)
     {
-        return pos == null ? null : GetCellAt(pos.row, pos.col);
+        return GetCellAt(pos.row, pos.col);
     }
 
     public CellModel GetCellByDirection(int row, int col, Vector2 dir)

@@ -1,8 +1,7 @@
 /// <summary>
-/// A cell position on the board; row 0 is the bottom row. Two positions are equal when row and
-/// column are.
+/// A cell position on the board (a value); row 0 is the bottom row.
 /// </summary>
-public class GridPosition
+public struct GridPosition
 {
     public int row;
     public int col;
@@ -15,8 +14,6 @@ public class GridPosition
 
     public static bool operator ==(GridPosition a, GridPosition b)
     {
-        if (ReferenceEquals(a, b)) return true;
-        if (ReferenceEquals(a, null) || ReferenceEquals(b, null)) return false;
         return a.row == b.row && a.col == b.col;
     }
 
@@ -27,7 +24,7 @@ public class GridPosition
 
     public override bool Equals(object obj)
     {
-        return this == (obj as GridPosition);
+        return obj is GridPosition && this == (GridPosition)obj;
     }
 
     public override int GetHashCode()

@@ -37,7 +37,7 @@ public class GridRange
 
     public bool Contains(GridPosition pos)
     {
-        return pos != null && Contains(pos.row, pos.col);
+        return Contains(pos.row, pos.col);
     }
 
     public bool Contains(GridRange other)
