@@ -184,7 +184,7 @@ public class GameServerHelper : MonoBehaviour
     {
         MTJSONObject msg = Msg(null);
         msg.Set("type", type);
-        msg.Set("actionType", (int)FriendActionType.Send);
+        msg.Set("actionType", (int)FriendActionType.Accept); // what the receivers can do with it
         MTJSONObject friends = MTJSONObject.CreateList();
         foreach (string id in ids)
             friends.Add(id);
@@ -210,6 +210,7 @@ public class GameServerHelper : MonoBehaviour
             if (user == null || list == null || !list.isList)
                 return;
             Dictionary<FriendActionType, List<MessageInfo>> byType = new Dictionary<FriendActionType, List<MessageInfo>>();
+            byType[FriendActionType.Accept] = new List<MessageInfo>();
             foreach (MTJSONObject m in list.list)
             {
                 FriendActionType t = (FriendActionType)m.GetInt("actionType", 0);
