@@ -18,6 +18,7 @@ namespace QuabeRex.Utils
         private double _num;
         private long _long;
         private bool _isInt;
+        private bool _isSingle;
         private string _str;
         private List<MTJSONObject> _list;
         private Dictionary<string, MTJSONObject> _dict;
@@ -26,7 +27,7 @@ namespace QuabeRex.Utils
         public MTJSONObject(bool value) { type = Kind.Bool; _isInt = true; _long = value ? 1 : 0; _num = _long; }
         public MTJSONObject(int value) : this((long)value) { }
         public MTJSONObject(long value) { type = Kind.Number; _isInt = true; _long = value; _num = value; }
-        public MTJSONObject(float value) : this((double)value) { }
+        public MTJSONObject(float value) : this((double)value) { _isSingle = !_isInt; }
         public MTJSONObject(double value)
         {
             type = Kind.Number;
@@ -38,6 +39,12 @@ namespace QuabeRex.Utils
         {
             type = value == null ? Kind.Null : Kind.String;
             _str = value;
+        }
+
+        /// <summary>A string value (null gives a JSON null).</summary>
+        public static implicit operator MTJSONObject(string value)
+        {
+            return new MTJSONObject(value);
         }
 
         public static MTJSONObject CreateDict()
@@ -160,18 +167,23 @@ namespace QuabeRex.Utils
             if (type == Kind.Null) { type = Kind.Dict; _dict = new Dictionary<string, MTJSONObject>(); }
             if (isDict) _dict[key] = value ?? new MTJSONObject();
         }
-        public void Set(string key, string value) { Set(key, new MTJSONObject(value)); }
         public void Set(string key, long value) { Set(key, new MTJSONObject(value)); }
         public void Set(string key, double value) { Set(key, new MTJSONObject(value)); }
+        public void Set(string key, float value) { Set(key, new MTJSONObject(value)); }
         public void Set(string key, bool value) { Set(key, new MTJSONObject(value)); }
-        public void Set(string key, int[] value) { Set(key, FromArray(value)); }
 
         public void Add(string key, MTJSONObject value) { Set(key, value); }
-        public void Add(string key, string value) { Set(key, value); }
         public void Add(string key, long value) { Set(key, value); }
         public void Add(string key, double value) { Set(key, value); }
+        public void Add(string key, float value) { Set(key, value); }
         public void Add(string key, bool value) { Set(key, value); }
-        public void Add(string key, int[] value) { Set(key, value); }
+        /// <summary>Puts a list of the numbers under a key.</summary>
+        public void Add<T>(string key, T[] values) where T : struct, IConvertible
+        {
+            MTJSONObject o = CreateList();
+            foreach (T v in values) o.Add(v.ToDouble(CultureInfo.InvariantCulture));
+            Set(key, o);
+        }
 
         /// <summary>Appends to a list; a null value becomes a list first.</summary>
         public void Add(MTJSONObject value)
@@ -179,22 +191,12 @@ namespace QuabeRex.Utils
             if (type == Kind.Null) { type = Kind.List; _list = new List<MTJSONObject>(); }
             if (isList) _list.Add(value ?? new MTJSONObject());
         }
-        public void Add(string value) { Add(new MTJSONObject(value)); }
         public void Add(long value) { Add(new MTJSONObject(value)); }
         public void Add(double value) { Add(new MTJSONObject(value)); }
+        public void Add(float value) { Add(new MTJSONObject(value)); }
         public void Add(bool value) { Add(new MTJSONObject(value)); }
 
         public void Remove(string key) { if (isDict && key != null) _dict.Remove(key); }
-
-        private static MTJSONObject FromArray(int[] values)
-        {
-            MTJSONObject o = CreateList();
-            if (values != null)
-            {
-                foreach (int v in values) o.Add(v);
-            }
-            return o;
-        }
 
         /// <summary>A deep copy.</summary>
         public MTJSONObject Clone()
@@ -228,6 +230,7 @@ namespace QuabeRex.Utils
                 case Kind.Bool: sb.Append(_long != 0 ? "true" : "false"); break;
                 case Kind.Number:
                     if (_isInt) sb.Append(_long.ToString(CultureInfo.InvariantCulture));
+                    else if (_isSingle) sb.Append(((float)_num).ToString("R", CultureInfo.InvariantCulture));
                     else MTJSON.WriteNumber(sb, _num);
                     break;
                 case Kind.String: MTJSON.WriteString(sb, _str); break;
