@@ -9,7 +9,7 @@ namespace UnityEngine
     {
         [NonSerialized] internal readonly List<Component> comps = new List<Component>();
         [NonSerialized] internal Transform _t;
-        [NonSerialized] internal bool selfActive = true, live, isAsset, dontDestroy;
+        [NonSerialized] internal bool selfActive = true, live, isAsset, dontDestroy, placeholder;
         [NonSerialized] internal string sceneName;
 
         public GameObject() : this("New Game Object") { }
@@ -50,7 +50,7 @@ namespace UnityEngine
         public Component AddComponent(Type type) => Engine.AddComponent(this, type);
 
         internal static bool Fits(Component c, Type t) => !c.destroyed && t.IsInstanceOfType(c);
-        public T GetComponent<T>() => (T)(object)GetComponent(typeof(T));
+        public T GetComponent<T>() => (T)(object)(GetComponent(typeof(T)) ?? Part(typeof(T)));
         public Component GetComponent(Type type) => comps.FirstOrDefault(c => Fits(c, type));
         public Component GetComponent(string type) => comps.FirstOrDefault(c => !c.destroyed && c.GetType().Name == type);
         public T[] GetComponents<T>() => comps.Where(c => Fits(c, typeof(T))).Cast<T>().ToArray();
@@ -72,7 +72,9 @@ namespace UnityEngine
                     foreach (var c in tr.gameObject.comps.ToArray()) if (Fits(c, t)) yield return c;
         }
         public T GetComponentInChildren<T>() => GetComponentInChildren<T>(false);
-        public T GetComponentInChildren<T>(bool includeInactive) => (T)(object)InChildren(typeof(T), includeInactive).FirstOrDefault();
+        public T GetComponentInChildren<T>(bool includeInactive) => (T)(object)(InChildren(typeof(T), includeInactive).FirstOrDefault() ?? Part(typeof(T)));
+        // A placeholder (missing art) carries whatever part the code asks of it: a blank one is added on first ask.
+        Component Part(Type t) => placeholder && !destroyed && typeof(Component).IsAssignableFrom(t) && !t.IsAbstract ? GetComponent(t) ?? Engine.AddPlaceholderPart(this, t) : null;
         public Component GetComponentInChildren(Type type) => InChildren(type, false).FirstOrDefault();
         public Component GetComponentInChildren(Type type, bool includeInactive) => InChildren(type, includeInactive).FirstOrDefault();
         public T[] GetComponentsInChildren<T>() => GetComponentsInChildren<T>(false);
