@@ -398,7 +398,7 @@ public class GamePlayTracker:MonoBehaviour
         if (_bTracking)
         {
             OperationItem item = new OperationItem();
-            item.OperType = (int)OperationType.EXCHANGE;
+            item.OperType = (int)OperationType.Exchange;
             _roundId++;
             item.roundId = _roundId;
             // Swap coordinates are made relative to the active range's top-left corner as set by
@@ -430,7 +430,7 @@ public class GamePlayTracker:MonoBehaviour
         if (_bTracking)
         {
             OperationItem item = new OperationItem();
-            item.OperType = (int)OperationType.PROPUSE;
+            item.OperType = (int)OperationType.UseProp;
             _roundId++;
             item.roundId = _roundId;
             item.propIdx = type;
@@ -451,7 +451,7 @@ public class GamePlayTracker:MonoBehaviour
         if (_bTracking)
         {
             OperationItem item = new OperationItem();
-            item.OperType = (int)OperationType.SUFFDLE;
+            item.OperType = (int)OperationType.Shuffle;
             _roundId++;
             item.roundId = _roundId;
             long unixNow = QuabeRex.Utils.TimeUtil.GetTimeStamp(false);

@@ -925,7 +925,7 @@ public class ReplayScene : MonoBehaviour {
 		GameObject operText = GameObject.Find("operationText");
 
 		if (_isPlaying == false) {
-			if (GamePlayTracker.Instance.Result == GameResult.Win) {
+			if (GamePlayTracker.Instance.Result == GameResult.Pass) {
 				stateText.GetComponent<Text>().text = "过关!"; 
 			}else if (GamePlayTracker.Instance.Result == GameResult.Fail) {
 				stateText.GetComponent<Text>().text = "失败!";

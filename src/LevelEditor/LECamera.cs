@@ -94,9 +94,9 @@ namespace LevelEditor
         public override bool Serialize(MTJSONObject cellData)
         {
             cellData.Set("cameraTarget", _id);
-            // Zero is the default and is left out of the file, so every other offset is written
+            // Center is the default and is left out of the file, so every other offset is written
             // explicitly.
-            if (_offset != CameraDirection.Zero)
+            if (_offset != CameraDirection.Center)
             {
                 cellData.Set("cameraTargetOffset", (int)_offset);
             }

@@ -278,6 +278,10 @@ namespace LevelEditor
             return false;
         }
 
+        public bool UpdateDirection(Direction direction) { return UpdateDirection(direction, false, true); }
+
+        public bool UpdateDirection(Direction direction, bool isOut) { return UpdateDirection(direction, isOut, false); }
+
         public virtual string PropertyName()
         {
             return "Cell Property";

@@ -669,7 +669,7 @@ namespace LevelEditor
                 LEElementWeight weight = items.GetChild(i).GetComponent<LEElementWeight>();
                 // Rows whose type was left as None are dropped, so the saved array can be shorter
                 // than the visible list.
-                if (weight.type != ItemType.None)
+                if (weight.type != ElementType.None)
                 {
                     weights.Add(weight);
                 }

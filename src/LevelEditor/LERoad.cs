@@ -10,6 +10,18 @@ namespace LevelEditor
     /// </summary>
     public class LERoad : LECellProperty
     {
+        /// <summary>
+        /// The node kinds as the level data stores them: a checkpoint tail is a teleport's entry
+        /// (teleInId) and a checkpoint head its exit (teleOutId).
+        /// </summary>
+        public static class RoadNodeType
+        {
+            public const int Start = (int)RoadNodeModel.RoadNodeType.Head;
+            public const int End = (int)RoadNodeModel.RoadNodeType.Destination;
+            public const int TeleportIn = (int)RoadNodeModel.RoadNodeType.CheckPointTail;
+            public const int TeleportOut = (int)RoadNodeModel.RoadNodeType.CheckPointHead;
+        }
+
         [SerializeField] private RoadNodeModel.RoadNodeType _type;
         [SerializeField] private int _inDirectionIndex;
         [SerializeField] private int _outDirectionIndex;

@@ -568,7 +568,7 @@ namespace LevelEditor{
                 if(succ)
                 {
                     var hasUpdate = false;
-                    for(var i = 0, imax = levels.Length; i < imax; i++)
+                    for(int i = 0, imax = levels.Length; i < imax; i++)
                     {
                         var levelId = levels[i]["level"].i;
                         var modifyTime = levels[i]["modifyTime"].i;

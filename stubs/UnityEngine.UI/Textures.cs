@@ -58,7 +58,7 @@ namespace UnityEngine
             colors.CopyTo(pixels, 0);
         }
 
-        public void Apply(bool updateMipmaps, bool makeNoLongerReadable) { }
+        public void Apply(bool updateMipmaps = true, bool makeNoLongerReadable = false) { }
 
         // Copies a block of the active render texture (blank: nothing is rendered) to (destX, destY).
         public void ReadPixels(Rect source, int destX, int destY)

@@ -1,0 +1,14 @@
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace LevelEditor
+{
+    public class PropertyTitleView : MonoBehaviour
+    {
+        public Text title;
+
+        public void SetView(string text) { title.text = text; }
+    }
+}
