@@ -41,7 +41,7 @@ public class LevelWeeksProp : MonoBehaviour
             if (_energyValue < CommonConfig.lemonBoosterEnableCount && value >= CommonConfig.lemonBoosterEnableCount)
             {
                 //追踪用户得到道具
-                Tracker.Instance.TrackGotProp(0, UserModel.GetSystemId(SysteItemType.Prop, PropsType.Weeks), 1, ((int)gotSource).ToString());
+                Tracker.Instance.TrackGotProp(0, UserModel.GetSystemId(SysteItemType.Prop, (int)PropsType.Weeks), 1, ((int)gotSource).ToString());
                 
             }
             updateView = true;
