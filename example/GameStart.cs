@@ -22,25 +22,26 @@ namespace Example
             EngineHost.SetFolders(streamingAssets, persistentData);
         }
 
-        /// <summary>Scenes: the first holds Main; the others are GameManager.GetScenePath(SceneType) with their controller.
+        /// <summary>Scenes: the first holds Main; the others are GameManager.GetScenePath(SceneType) with their controller
+        /// behind the main camera (SceneCamera) and the box manager (PopupPanelManager; the launcher's also holds the loading screen, LoadingTips).
         /// Prefabs: each screen of PopupPanelManager's own table (CreateDefaultPopupPanelAnimInfo) at its path.
         /// Call it before subscribing to EngineHost.Log (the table warns about screens it doesn't list).
         /// Returns the names of the classes not found in the build.</summary>
         public static string[] Register()
         {
             var missing = new System.Collections.Generic.List<string>();
-            void Scene(string scene, string cls)
+            void Scene(string scene, bool camera, params string[] classes)
             {
-                Type t = T(cls);
-                if (t == null) missing.Add(cls);
-                EngineHost.RegisterScene(scene, t == null ? Type.EmptyTypes : new[] { t });
+                foreach (string c in classes) if (T(c) == null) missing.Add(c);
+                var types = classes.Select(T).Where(t => t != null);
+                EngineHost.RegisterScene(scene, (camera ? types.Prepend(typeof(SceneCamera)) : types).ToArray());
             }
-            Scene(FirstScene, "Main");
-            Scene("Scenes/LauncherScene", "Launcher");
-            Scene("Scenes/LoadingScene", "LoadingScene");
-            Scene("Scenes/MapScene", "MapController");
-            Scene("Scenes/LevelScene", "LevelController");
-            Scene("Scenes/LevelEditorScene", "LevelEditor.LevelEditorController");
+            Scene(FirstScene, false, "Main");
+            Scene("Scenes/LauncherScene", true, "Launcher", "PopupPanelManager", "LoadingTips"); // the loading screen lives on from the launcher scene
+            Scene("Scenes/LoadingScene", false, "LoadingScene");
+            Scene("Scenes/MapScene", true, "PopupPanelManager", "MapController");
+            Scene("Scenes/LevelScene", true, "PopupPanelManager", "LevelController");
+            Scene("Scenes/LevelEditorScene", true, "LevelEditor.LevelEditorController");
 
             Type ppm = T("PopupPanelManager"), panel = T("PopupPanel");
             if (ppm == null || panel == null) { missing.Add("PopupPanelManager"); return missing.ToArray(); }
@@ -60,6 +61,18 @@ namespace Example
             }
             finally { EngineHost.ConsoleLog = console; }
             return missing.ToArray();
+        }
+
+        /// <summary>The game scenes' main camera: tagged MainCamera, with the game's CameraAdapter on it.</summary>
+        public class SceneCamera : MonoBehaviour
+        {
+            void Awake()
+            {
+                gameObject.tag = "MainCamera";
+                transform.position = new Vector3(0f, 0f, -10f);
+                gameObject.AddComponent<Camera>().orthographic = true;
+                gameObject.AddComponent(T("QuabeRex.CameraAdapter"));
+            }
         }
 
         /// <summary>The live GameManager, if the game made one.</summary>

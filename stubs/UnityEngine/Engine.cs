@@ -485,7 +485,7 @@ namespace UnityEngine
             suspend++;
             try { var c = AddComponent(g, t); if (c != null && !(c is Transform)) FillSerialized(c, g, 2); return c; } finally { Resume(); }
         }
-        static GameObject NewChild(GameObject host, string name)
+        internal static GameObject NewChild(GameObject host, string name)
         {
             var g = new GameObject(name, true) { placeholder = true };
             Reparent(g._t, host._t);
@@ -516,7 +516,7 @@ namespace UnityEngine
             string n = Path.GetFileNameWithoutExtension(name);
             return scenes.ContainsKey(n) ? n : scenes.Keys.FirstOrDefault(k => Path.GetFileNameWithoutExtension(k) == n) ?? name;
         }
-        internal static bool LoadScene(string name, LoadSceneMode mode)
+        internal static bool LoadScene(string name, LoadSceneMode mode, bool loadedMessage = true)
         {
             name = ResolveScene(name);
             if (name == null || !scenes.TryGetValue(name, out var types))
@@ -532,6 +532,9 @@ namespace UnityEngine
             try { foreach (var t in types) made.Add(Build(t, t.Name, false)); }
             finally { Resume(); }
             foreach (var g in made) Refresh(g);
+            // Every live script hears OnLevelWasLoaded after a load, except for the first scene.
+            if (loadedMessage)
+                foreach (var mb in behaviours.ToArray()) if (!mb.destroyed && mb.liveEnabled) CallMethod(mb, "OnLevelWasLoaded", sceneOrder.IndexOf(name), out _);
             return true;
         }
         internal static string SceneName(int index) => index >= 0 && index < sceneOrder.Count ? sceneOrder[index] : null;

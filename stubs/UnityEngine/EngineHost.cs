@@ -51,7 +51,7 @@ namespace UnityEngine
         /// <summary>Loads the first scene, then runs the [RuntimeInitializeOnLoadMethod] methods of the registered types' assemblies.</summary>
         public static void Start(string firstScene)
         {
-            Engine.LoadScene(firstScene, SceneManagement.LoadSceneMode.Single);
+            Engine.LoadScene(firstScene, SceneManagement.LoadSceneMode.Single, false);
             var asms = Engine.scenes.Values.SelectMany(t => t).Concat(Engine.prefabs.Values).Where(t => t != null)
                 .Select(t => t.Assembly).Where(a => a != typeof(Object).Assembly).Distinct();
             foreach (var m in asms.SelectMany(SafeTypes).SelectMany(t => t.GetMethods(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))

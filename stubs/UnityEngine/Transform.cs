@@ -49,6 +49,8 @@ namespace UnityEngine
                 if (part == "..") { t = t._parent; if (t == null) return null; continue; }
                 Transform next = null;
                 foreach (var c in t.children) if (c.name == part && !c.destroyed) { next = c; break; }
+                // A placeholder (missing art) holds whatever child the code looks for: a blank one is made on first ask.
+                if (next == null && t.gameObject.placeholder && !t.destroyed) next = Engine.NewChild(t.gameObject, part)._t;
                 if (next == null) return null;
                 t = next;
             }
