@@ -23,7 +23,7 @@ namespace Example
         }
 
         /// <summary>Scenes: the first holds Main; the others are GameManager.GetScenePath(SceneType) with their controller
-        /// behind the main camera (SceneCamera) and the box manager (PopupPanelManager; the launcher's also holds the loading screen, LoadingTips).
+        /// behind the main camera (SceneCamera) and the box manager (PopupPanelManager; the level's also the board's touch area, BoardTouch; the launcher's also holds the loading screen, LoadingTips).
         /// Prefabs: each screen of PopupPanelManager's own table (CreateDefaultPopupPanelAnimInfo) at its path.
         /// Call it before subscribing to EngineHost.Log (the table warns about screens it doesn't list).
         /// Returns the names of the classes not found in the build.</summary>
@@ -32,15 +32,16 @@ namespace Example
             var missing = new System.Collections.Generic.List<string>();
             void Scene(string scene, bool camera, params string[] classes)
             {
-                foreach (string c in classes) if (T(c) == null) missing.Add(c);
-                var types = classes.Select(T).Where(t => t != null);
+                Type Of(string c) => c == nameof(BoardTouch) ? typeof(BoardTouch) : T(c);
+                foreach (string c in classes) if (Of(c) == null) missing.Add(c);
+                var types = classes.Select(Of).Where(t => t != null);
                 EngineHost.RegisterScene(scene, (camera ? types.Prepend(typeof(SceneCamera)) : types).ToArray());
             }
             Scene(FirstScene, false, "Main");
             Scene("Scenes/LauncherScene", true, "Launcher", "PopupPanelManager", "LoadingTips"); // the loading screen lives on from the launcher scene
             Scene("Scenes/LoadingScene", false, "LoadingScene");
             Scene("Scenes/MapScene", true, "PopupPanelManager", "MapController");
-            Scene("Scenes/LevelScene", true, "PopupPanelManager", "LevelController");
+            Scene("Scenes/LevelScene", true, "PopupPanelManager", "BoardTouch", "LevelController");
             Scene("Scenes/LevelEditorScene", true, "LevelEditor.LevelEditorController");
 
             Type ppm = T("PopupPanelManager"), panel = T("PopupPanel");
@@ -72,6 +73,16 @@ namespace Example
                 transform.position = new Vector3(0f, 0f, -10f);
                 gameObject.AddComponent<Camera>().orthographic = true;
                 gameObject.AddComponent(T("QuabeRex.CameraAdapter"));
+            }
+        }
+
+        /// <summary>The level scene's touch area for the board: a 2D box with the game's TouchSimulator.</summary>
+        public class BoardTouch : MonoBehaviour
+        {
+            void Awake()
+            {
+                gameObject.AddComponent<BoxCollider2D>();
+                gameObject.AddComponent(T("QuabeRex.TouchSimulator"));
             }
         }
 

@@ -15,6 +15,9 @@ namespace UnityEngine
     {
         const BindingFlags All = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
         const int PlaceholderDepth = 3;
+        // An array of engine objects the prefab would have filled gets this many blank entries
+        // (the most the game reads by fixed index from such an array is six).
+        const int PlaceholderCount = 6;
         static readonly Assembly stubs = typeof(Object).Assembly;
         static readonly object Skip = new object();
 
@@ -453,9 +456,15 @@ namespace UnityEngine
                     if (v == null)
                     {
                         object n = null;
-                        if (typeof(Object).IsAssignableFrom(ft)) { if (depth <= PlaceholderDepth) n = Placeholder(ft, f.Name, host, depth); }
+                        if (typeof(Object).IsAssignableFrom(ft)) { if (depth <= PlaceholderDepth) n = Placeholder(ft, f.Name, host, depth, target); }
                         else if (ft == typeof(string)) n = "";
-                        else if (ft.IsArray) n = Array.CreateInstance(ft.GetElementType(), 0);
+                        else if (ft.IsArray)
+                        {
+                            var et = ft.GetElementType(); bool fill = typeof(Object).IsAssignableFrom(et) && depth <= PlaceholderDepth;
+                            var a = Array.CreateInstance(et, fill ? PlaceholderCount : 0);
+                            for (int i = 0; i < a.Length; i++) a.SetValue(Placeholder(et, f.Name + i, host, depth), i);
+                            n = a;
+                        }
                         else if (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>)) n = Activator.CreateInstance(ft);
                         else if (ft == typeof(AnimationCurve)) n = AnimationCurve.Linear(0, 0, 1, 1);
                         else if (IsSerializableClass(ft) && depth <= PlaceholderDepth) { n = New(ft); FillSerialized(n, host, depth + 1); }
@@ -465,14 +474,20 @@ namespace UnityEngine
                         FillSerialized(v, host, depth + 1);
                 }
         }
-        static object Placeholder(Type ft, string name, GameObject host, int depth)
+        // One scene (or prefab) holds one object of a game class that several of its objects refer to:
+        // a field of such a class in another object gets the one already made.
+        static Dictionary<Type, (Component c, object owner)> shared;
+        static object Placeholder(Type ft, string name, GameObject host, int depth, object owner = null)
         {
             if (ft.IsAbstract) return null;
             if (ft == typeof(GameObject)) return NewChild(host, name);
             if (typeof(Component).IsAssignableFrom(ft))
             {
+                bool game = owner != null && shared != null && ft.Assembly != stubs;
+                if (game && shared.TryGetValue(ft, out var made) && made.owner != owner && !made.c.destroyed) return made.c;
                 var g = NewChild(host, name);
                 var c = AddComponent(g, ft);
+                if (game && c != null && !shared.ContainsKey(ft)) shared[ft] = (c, owner);
                 if (c != null && !(c is Transform)) FillSerialized(c, g, depth + 1);
                 return c;
             }
@@ -495,6 +510,8 @@ namespace UnityEngine
         {
             suspend++;
             GameObject g;
+            bool own = shared == null;
+            if (own) shared = new Dictionary<Type, (Component, object)>();
             try
             {
                 g = new GameObject(name, true);
@@ -503,7 +520,7 @@ namespace UnityEngine
                 var c = rootType != null ? AddComponent(g, rootType) : null;
                 if (c != null) FillSerialized(c, g, 1);
             }
-            finally { Resume(); }
+            finally { if (own) shared = null; Resume(); }
             if (!asset) Refresh(g);
             return g;
         }
@@ -529,8 +546,16 @@ namespace UnityEngine
             activeScene = new Scene(name);
             var made = new List<GameObject>();
             suspend++;
-            try { foreach (var t in types) made.Add(Build(t, t.Name, false)); }
-            finally { Resume(); }
+            shared = new Dictionary<Type, (Component, object)>();
+            try
+            {
+                foreach (var t in types) made.Add(Build(t, t.Name, false));
+                // Within each root of a scene, the objects wake bottom up: the parts it refers to before it.
+                var tree = made.SelectMany(g => g.Tree(true).Reverse()).ToList();
+                var rest = deferred.Except(tree).ToList();
+                deferred.Clear(); deferred.AddRange(rest); deferred.AddRange(tree);
+            }
+            finally { shared = null; Resume(); }
             foreach (var g in made) Refresh(g);
             // Every live script hears OnLevelWasLoaded after a load, except for the first scene.
             if (loadedMessage)
