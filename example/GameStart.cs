@@ -23,7 +23,7 @@ namespace Example
         }
 
         /// <summary>Scenes: the first holds Main; the others are GameManager.GetScenePath(SceneType) with their controller
-        /// behind the main camera (SceneCamera) and the box manager (PopupPanelManager; the level's also the board's touch area, BoardTouch; the launcher's also holds the loading screen, LoadingTips).
+        /// behind the main camera (SceneCamera), the UI canvas (UI) and the box manager (PopupPanelManager; the level's also the board's touch area, BoardTouch; the launcher's also holds the loading screen, LoadingTips).
         /// Prefabs: each screen of PopupPanelManager's own table (CreateDefaultPopupPanelAnimInfo) at its path.
         /// Call it before subscribing to EngineHost.Log (the table warns about screens it doesn't list).
         /// Returns the names of the classes not found in the build.</summary>
@@ -32,17 +32,34 @@ namespace Example
             var missing = new System.Collections.Generic.List<string>();
             void Scene(string scene, bool camera, params string[] classes)
             {
-                Type Of(string c) => c == nameof(BoardTouch) ? typeof(BoardTouch) : T(c);
+                Type Of(string c) => c == nameof(BoardTouch) ? typeof(BoardTouch) : c == nameof(UI) ? typeof(UI) : T(c);
                 foreach (string c in classes) if (Of(c) == null) missing.Add(c);
                 var types = classes.Select(Of).Where(t => t != null);
                 EngineHost.RegisterScene(scene, (camera ? types.Prepend(typeof(SceneCamera)) : types).ToArray());
             }
             Scene(FirstScene, false, "Main");
-            Scene("Scenes/LauncherScene", true, "Launcher", "PopupPanelManager", "LoadingTips"); // the loading screen lives on from the launcher scene
+            Scene("Scenes/LauncherScene", true, "UI", "Launcher", "PopupPanelManager", "LoadingTips"); // the loading screen lives on from the launcher scene
             Scene("Scenes/LoadingScene", false, "LoadingScene");
-            Scene("Scenes/MapScene", true, "PopupPanelManager", "MapController");
-            Scene("Scenes/LevelScene", true, "PopupPanelManager", "BoardTouch", "LevelController");
+            Scene("Scenes/MapScene", true, "UI", "PopupPanelManager", "MapController");
+            Scene("Scenes/LevelScene", true, "UI", "PopupPanelManager", "BoardTouch", "EffectController", "AnimCurveManager", "LevelWeeksProp", "RedGreenPowerProp", "LevelController");
             Scene("Scenes/LevelEditorScene", true, "LevelEditor.LevelEditorController");
+
+            // The map's zone 1: under its level buttons' holder a place (Level<id>) for each level of the levels sheet,
+            // and a first child named by its last level, as GameConfig and MapController read a zone.
+            Type zone = T("MapZone");
+            if (zone != null) EngineHost.RegisterPrefab("Map/Zone1", zone, z =>
+            {
+                int[] ids = LevelIds();
+                var holder = (Transform)zone.GetField("levelButtonsHolder").GetValue(z.GetComponent(zone));
+                for (int i = 0; i < ids.Length; i++)
+                {
+                    var place = new GameObject("Level" + ids[i]).transform;
+                    place.SetParent(holder, false);
+                    place.localPosition = new Vector3(0f, 200f * i, 0f);
+                }
+                new GameObject(ids.Max().ToString()).transform.SetParent(z.transform, false);
+                z.transform.GetChild(z.transform.childCount - 1).SetAsFirstSibling();
+            });
 
             Type ppm = T("PopupPanelManager"), panel = T("PopupPanel");
             if (ppm == null || panel == null) { missing.Add("PopupPanelManager"); return missing.ToArray(); }
@@ -64,6 +81,12 @@ namespace Example
             return missing.ToArray();
         }
 
+        static int[] LevelIds()
+        {
+            using var doc = System.Text.Json.JsonDocument.Parse(ConfigPack.Sheets(ConfigPack.DataFolder())["levels"]);
+            return doc.RootElement.GetProperty("levels").EnumerateArray().Select(l => l.GetProperty("id").GetInt32()).ToArray();
+        }
+
         /// <summary>The game scenes' main camera: tagged MainCamera, with the game's CameraAdapter on it.</summary>
         public class SceneCamera : MonoBehaviour
         {
@@ -76,13 +99,24 @@ namespace Example
             }
         }
 
-        /// <summary>The level scene's touch area for the board: a 2D box with the game's TouchSimulator.</summary>
+        /// <summary>The scenes' UI canvas, the "/UI" root the game's UIManager builds its layers on.</summary>
+        [RequireComponent(typeof(Canvas))]
+        public class UI : MonoBehaviour { }
+
+        /// <summary>The level scene's touch area for the board: a 2D box with the game's TouchSimulator. It rides,
+        /// with the main camera, on the grid camera's holder, so the box stays over the board the camera shows.</summary>
         public class BoardTouch : MonoBehaviour
         {
             void Awake()
             {
                 gameObject.AddComponent<BoxCollider2D>();
                 gameObject.AddComponent(T("QuabeRex.TouchSimulator"));
+                var gridCamera = FindObjectOfType(T("GridCamera"));
+                if (gridCamera?.GetType().GetField("cameraHolder").GetValue(gridCamera) is Transform holder)
+                {
+                    transform.SetParent(holder, false);
+                    Camera.main.transform.SetParent(holder, false);
+                }
             }
         }
 

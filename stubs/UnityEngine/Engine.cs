@@ -31,6 +31,7 @@ namespace UnityEngine
         internal static readonly Dictionary<string, Type[]> scenes = new Dictionary<string, Type[]>();
         internal static readonly List<string> sceneOrder = new List<string>();
         internal static readonly Dictionary<string, Type> prefabs = new Dictionary<string, Type>();
+        internal static readonly Dictionary<string, Action<GameObject>> prefabFills = new Dictionary<string, Action<GameObject>>();
         static readonly Dictionary<string, Object> assets = new Dictionary<string, Object>();
         internal static Scene activeScene = new Scene("");
         static int suspend;
@@ -43,7 +44,7 @@ namespace UnityEngine
         {
             foreach (var r in roots.ToArray()) Kill(r.gameObject);
             roots.Clear(); behaviours.Clear(); coroutines.Clear(); invokes.Clear(); destroyQueue.Clear(); tickers.Clear();
-            scenes.Clear(); sceneOrder.Clear(); prefabs.Clear(); assets.Clear();
+            scenes.Clear(); sceneOrder.Clear(); prefabs.Clear(); prefabFills.Clear(); assets.Clear();
             activeScene = new Scene(""); suspend = 0; inFrame = false; deferred.Clear();
         }
         static void Kill(GameObject g)
@@ -498,7 +499,10 @@ namespace UnityEngine
         internal static Component AddPlaceholderPart(GameObject g, Type t)
         {
             suspend++;
-            try { var c = AddComponent(g, t); if (c != null && !(c is Transform)) FillSerialized(c, g, 2); return c; } finally { Resume(); }
+            Component c = null;
+            try { c = AddComponent(g, t); if (c != null && !(c is Transform)) FillSerialized(c, g, 2); } finally { Resume(); }
+            if (c is MonoBehaviour mb && g.live && !mb.awoken) Activate(mb); // a part added to a live object wakes at once
+            return c;
         }
         internal static GameObject NewChild(GameObject host, string name)
         {
@@ -516,7 +520,7 @@ namespace UnityEngine
             {
                 g = new GameObject(name, true);
                 if (asset) { roots.Remove(g._t); g.isAsset = true; g.sceneName = null; }
-                g.placeholder = rootType == null;
+                g.placeholder = true; // all but its root class is missing art
                 var c = rootType != null ? AddComponent(g, rootType) : null;
                 if (c != null) FillSerialized(c, g, 1);
             }
@@ -600,6 +604,7 @@ namespace UnityEngine
             prefabs.TryGetValue(path, out var t);
             var g = Build(t, Path.GetFileName(path), true);
             assets[path] = g;
+            if (prefabFills.TryGetValue(path, out var fill)) fill(g);
             return g;
         }
     }

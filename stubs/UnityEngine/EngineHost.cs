@@ -47,6 +47,8 @@ namespace UnityEngine
 
         /// <summary>Resources.Load(resourcePath) gives a prefab carrying this root component (its serialized fields filled with placeholders).</summary>
         public static void RegisterPrefab(string resourcePath, Type rootComponent) => Engine.prefabs[resourcePath] = rootComponent;
+        /// <summary>As above, and <paramref name="fill"/> adds to the prefab what the game reads from its layout (named children...).</summary>
+        public static void RegisterPrefab(string resourcePath, Type rootComponent, Action<GameObject> fill) { Engine.prefabs[resourcePath] = rootComponent; Engine.prefabFills[resourcePath] = fill; }
 
         /// <summary>Loads the first scene, then runs the [RuntimeInitializeOnLoadMethod] methods of the registered types' assemblies.</summary>
         public static void Start(string firstScene)

@@ -18,7 +18,12 @@ namespace UnityEngine
         public Transform parent { get => _parent; set => SetParent(value, true); }
         public Transform root { get { var t = this; while (t._parent != null) t = t._parent; return t; } }
         public int childCount => children.Count;
-        public Transform GetChild(int index) => children[index];
+        public Transform GetChild(int index)
+        {
+            // A placeholder (missing art) has the children the code counts on: blank ones are made on first ask.
+            while (gameObject.placeholder && !destroyed && index >= children.Count && index < 64) Engine.NewChild(gameObject, "child" + children.Count);
+            return children[index];
+        }
         public IEnumerator GetEnumerator() => children.ToArray().GetEnumerator();
         public bool hasChanged { get; set; }
 
