@@ -23,25 +23,31 @@ namespace Example
         }
 
         /// <summary>Scenes: the first holds Main; the others are GameManager.GetScenePath(SceneType) with their controller
-        /// behind the main camera (SceneCamera), the UI canvas (UI) and the box manager (PopupPanelManager; the level's also the board's touch area, BoardTouch; the launcher's also holds the loading screen, LoadingTips).
+        /// behind the main camera (SceneCamera) and the UI (the canvas, UI, the box manager and the bars the game keeps
+        /// across scenes; the level's also holds the board's touch area, BoardTouch; the launcher's the loading screen, LoadingTips).
         /// Prefabs: each screen of PopupPanelManager's own table (CreateDefaultPopupPanelAnimInfo) at its path.
         /// Call it before subscribing to EngineHost.Log (the table warns about screens it doesn't list).
         /// Returns the names of the classes not found in the build.</summary>
         public static string[] Register()
         {
             var missing = new System.Collections.Generic.List<string>();
-            void Scene(string scene, bool camera, params string[] classes)
+            // A root is named by its class; "A+B" is a root of class A that also carries B.
+            void Scene(string scene, bool camera, params string[] roots)
             {
                 Type Of(string c) => c == nameof(BoardTouch) ? typeof(BoardTouch) : c == nameof(UI) ? typeof(UI) : T(c);
-                foreach (string c in classes) if (Of(c) == null) missing.Add(c);
-                var types = classes.Select(Of).Where(t => t != null);
+                foreach (string c in roots.SelectMany(r => r.Split('+'))) if (Of(c) == null) missing.Add(c);
+                var types = roots.Select(r => Of(r.Split('+')[0])).Where(t => t != null);
                 EngineHost.RegisterScene(scene, (camera ? types.Prepend(typeof(SceneCamera)) : types).ToArray());
+                foreach (string[] parts in roots.Select(r => r.Split('+')).Where(p => p.Length > 1 && Of(p[0]) != null))
+                    EngineHost.RegisterSceneParts(scene, Of(parts[0]), parts.Skip(1).Select(Of).Where(t => t != null).ToArray());
             }
             Scene(FirstScene, false, "Main");
-            Scene("Scenes/LauncherScene", true, "UI", "Launcher", "PopupPanelManager", "LoadingTips"); // the loading screen lives on from the launcher scene
+            // The UI every game scene holds; the first of each is kept across scenes (UIManager's global cache).
+            string[] ui = { "UI", "PopupPanelManager", "UIBoxOverlay", "RankBar+CanvasGroupFade", "UserInfo", "PromptInfo" };
+            Scene("Scenes/LauncherScene", true, ui.Append("Launcher").Append("LoadingTips").ToArray()); // the loading screen lives on from the launcher scene
             Scene("Scenes/LoadingScene", false, "LoadingScene");
-            Scene("Scenes/MapScene", true, "UI", "PopupPanelManager", "MapController");
-            Scene("Scenes/LevelScene", true, "UI", "PopupPanelManager", "BoardTouch", "EffectController", "AnimCurveManager", "LevelWeeksProp", "RedGreenPowerProp", "LevelController");
+            Scene("Scenes/MapScene", true, ui.Append("MapController").ToArray());
+            Scene("Scenes/LevelScene", true, ui.Concat(new[] { "BoardTouch", "EffectController", "AnimCurveManager", "LevelWeeksProp+EventTriggerListener", "RedGreenPowerProp", "LevelController" }).ToArray());
             Scene("Scenes/LevelEditorScene", true, "LevelEditor.LevelEditorController");
 
             // The map's zone 1: under its level buttons' holder a place (Level<id>) for each level of the levels sheet,
@@ -99,9 +105,18 @@ namespace Example
             }
         }
 
-        /// <summary>The scenes' UI canvas, the "/UI" root the game's UIManager builds its layers on.</summary>
+        /// <summary>The scenes' UI canvas, the "/UI" root the game's UIManager builds its layers on; the scene's
+        /// UI parts kept in UIManager's cache are its children.</summary>
         [RequireComponent(typeof(Canvas))]
-        public class UI : MonoBehaviour { }
+        public class UI : MonoBehaviour
+        {
+            void Awake()
+            {
+                Type cached = T("UICacheInfo");
+                foreach (GameObject root in gameObject.scene.GetRootGameObjects())
+                    if (root.GetComponents<Component>().Any(c => cached.IsInstanceOfType(c))) root.transform.SetParent(transform, false);
+            }
+        }
 
         /// <summary>The level scene's touch area for the board: a 2D box with the game's TouchSimulator. It rides,
         /// with the main camera, on the grid camera's holder, so the box stays over the board the camera shows.</summary>

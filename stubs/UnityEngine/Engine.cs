@@ -29,6 +29,7 @@ namespace UnityEngine
         internal static readonly List<Func<bool>> tickers = new List<Func<bool>>();
         static readonly Dictionary<(Type, string, int), MethodInfo> methods = new Dictionary<(Type, string, int), MethodInfo>();
         internal static readonly Dictionary<string, Type[]> scenes = new Dictionary<string, Type[]>();
+        internal static readonly Dictionary<(string, Type), Type[]> rootParts = new Dictionary<(string, Type), Type[]>();
         internal static readonly List<string> sceneOrder = new List<string>();
         internal static readonly Dictionary<string, Type> prefabs = new Dictionary<string, Type>();
         internal static readonly Dictionary<string, Action<GameObject>> prefabFills = new Dictionary<string, Action<GameObject>>();
@@ -44,7 +45,7 @@ namespace UnityEngine
         {
             foreach (var r in roots.ToArray()) Kill(r.gameObject);
             roots.Clear(); behaviours.Clear(); coroutines.Clear(); invokes.Clear(); destroyQueue.Clear(); tickers.Clear();
-            scenes.Clear(); sceneOrder.Clear(); prefabs.Clear(); prefabFills.Clear(); assets.Clear();
+            scenes.Clear(); rootParts.Clear(); sceneOrder.Clear(); prefabs.Clear(); prefabFills.Clear(); assets.Clear();
             activeScene = new Scene(""); suspend = 0; inFrame = false; deferred.Clear();
         }
         static void Kill(GameObject g)
@@ -520,7 +521,7 @@ namespace UnityEngine
             {
                 g = new GameObject(name, true);
                 if (asset) { roots.Remove(g._t); g.isAsset = true; g.sceneName = null; }
-                g.placeholder = true; // all but its root class is missing art
+                g.placeholder = rootType == null || asset; // a prefab is missing art but for its root class
                 var c = rootType != null ? AddComponent(g, rootType) : null;
                 if (c != null) FillSerialized(c, g, 1);
             }
@@ -553,7 +554,12 @@ namespace UnityEngine
             shared = new Dictionary<Type, (Component, object)>();
             try
             {
-                foreach (var t in types) made.Add(Build(t, t.Name, false));
+                foreach (var t in types)
+                {
+                    var g = Build(t, t.Name, false); made.Add(g);
+                    if (rootParts.TryGetValue((name, t), out var parts))
+                        foreach (var p in parts) { var c = AddComponent(g, p); if (c != null) FillSerialized(c, g, 1); }
+                }
                 // Within each root of a scene, the objects wake bottom up: the parts it refers to before it.
                 var tree = made.SelectMany(g => g.Tree(true).Reverse()).ToList();
                 var rest = deferred.Except(tree).ToList();

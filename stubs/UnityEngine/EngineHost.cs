@@ -45,6 +45,9 @@ namespace UnityEngine
             Engine.scenes[sceneName] = rootComponents ?? Type.EmptyTypes;
         }
 
+        /// <summary>The root object of <paramref name="root"/> in that scene also carries <paramref name="parts"/>.</summary>
+        public static void RegisterSceneParts(string sceneName, Type root, params Type[] parts) => Engine.rootParts[(sceneName, root)] = parts;
+
         /// <summary>Resources.Load(resourcePath) gives a prefab carrying this root component (its serialized fields filled with placeholders).</summary>
         public static void RegisterPrefab(string resourcePath, Type rootComponent) => Engine.prefabs[resourcePath] = rootComponent;
         /// <summary>As above, and <paramref name="fill"/> adds to the prefab what the game reads from its layout (named children...).</summary>
