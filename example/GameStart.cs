@@ -46,8 +46,8 @@ namespace Example
             string[] ui = { "UI", "PopupPanelManager", "UIBoxOverlay", "RankBar+CanvasGroupFade", "UserInfo", "PromptInfo" };
             Scene("Scenes/LauncherScene", true, ui.Append("Launcher").Append("LoadingTips").ToArray()); // the loading screen lives on from the launcher scene
             Scene("Scenes/LoadingScene", false, "LoadingScene");
-            Scene("Scenes/MapScene", true, ui.Append("MapController").ToArray());
-            Scene("Scenes/LevelScene", true, ui.Concat(new[] { "BoardTouch", "EffectController", "AnimCurveManager", "LevelWeeksProp+EventTriggerListener", "RedGreenPowerProp", "LevelController" }).ToArray());
+            Scene("Scenes/MapScene", true, ui.Concat(new[] { "SideBar", "SettingsBar", "UIDailyBonusEntry", "MagicLampMapEntry", "UIAwardEmailEntry", "UIEmailBonusEntry", "UIFreeGfitEntry", "UILimitedTimeSaleEntry", "FacebookLikeEntry", "MapController" }).ToArray());
+            Scene("Scenes/LevelScene", true, ui.Concat(new[] { "BoardTouch", "CameraShake", "EffectController", "AnimCurveManager", "LevelWeeksProp+EventTriggerListener", "RedGreenPowerProp", "LevelController" }).ToArray());
             Scene("Scenes/LevelEditorScene", true, "LevelEditor.LevelEditorController");
 
             // The map's zone 1: under its level buttons' holder a place (Level<id>) for each level of the levels sheet,
