@@ -90,14 +90,13 @@ public class GameServerHelper : MonoBehaviour
         _syncing = true;
         Send(GameServerRequestCmd.user, Msg(user), (ret, req, res) =>
         {
+            _syncing = false;
             if (ret != 0 || user != GameManager.Instance.User)
-            {
-                _syncing = false;
                 return;
-            }
             MTJSONObject saved = res.Get("user");
             if (saved != null && saved.isDict)
                 user.DeserializeFromJson(saved, false, true);
+            _syncing = true;
             user.CacheServerVariation();
             MTJSONObject msg = Msg(user);
             msg.Set("user", user.SerializeToJson(true));
