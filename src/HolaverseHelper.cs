@@ -1,22 +1,18 @@
-using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
 /// The game's analytics and login reports to the Holaverse/Evtelor bridge (GameManager hands it
-/// out as both HolaverseHelper and EvtelorHelper). On Android each report goes to the bridge; on
-/// other platforms reports are only kept in Reports.
+/// out as both HolaverseHelper and EvtelorHelper). On Android each report goes to the bridge; other
+/// platforms have no bridge, so the reports are dropped.
 /// </summary>
 public class HolaverseHelper
 {
-    public const string ProductId = "YOUR_PRODUCT_ID", ChannelId = "default";
+    private const string ProductId = "YOUR_PRODUCT_ID", ChannelId = "default";
     private static HolaverseHelper _instance;
     public static HolaverseHelper Instance
     {
         get { return _instance ?? (_instance = new HolaverseHelper()); }
     }
-
-    /// <summary>The last reports made, oldest first (at most 100).</summary>
-    public readonly List<string> Reports = new List<string>();
 
     private static bool OnAndroid
     {
@@ -25,12 +21,9 @@ public class HolaverseHelper
 
     private void Log(string key, params object[] values)
     {
-        string value = string.Join(".", System.Array.ConvertAll(values, v => v == null ? string.Empty : v.ToString()));
-        Reports.Add(key + ":" + value);
-        if (Reports.Count > 100)
-            Reports.RemoveAt(0);
         if (!OnAndroid)
             return;
+        string value = string.Join(".", System.Array.ConvertAll(values, v => v == null ? string.Empty : v.ToString()));
         if (values.Length == 0)
             Holaverse.Log(key);
         else
