@@ -1,9 +1,7 @@
 // The engine's part of the start, shared by the example and the tests: folders, the packed config,
 // the root class of each scene the game loads and the prefabs it loads by path asking for a class.
 using System;
-using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Runtime.CompilerServices;
 using UnityEngine;
 
@@ -12,8 +10,6 @@ namespace Example
     public static class GameStart
     {
         public const string FirstScene = "Main";
-        static Assembly Game => typeof(QuabeRex.Utils.LZF).Assembly;
-        static Type T(string name) => Game.GetType(name);
 
         /// <summary>Packs the config into <paramref name="streamingAssets"/> and sets the engine's folders.</summary>
         public static void SetFolders(string streamingAssets, string persistentData)
@@ -23,72 +19,47 @@ namespace Example
         }
 
         /// <summary>Scenes: the first holds Main; the others are GameManager.GetScenePath(SceneType) with their controller.
-        /// Prefabs: each screen of PopupPanelManager's own table (CreateDefaultPopupPanelAnimInfo) at its path.
-        /// Call it before subscribing to EngineHost.Log (the table warns about screens it doesn't list).
-        /// Returns the names of the classes not found in the build.</summary>
-        public static string[] Register()
+        /// Prefabs: each screen of PopupPanelManager's own table (CreateDefaultPopupPanelAnimInfo) at its path.</summary>
+        public static void Register()
         {
-            var missing = new System.Collections.Generic.List<string>();
-            void Scene(string scene, string cls)
-            {
-                Type t = T(cls);
-                if (t == null) missing.Add(cls);
-                EngineHost.RegisterScene(scene, t == null ? Type.EmptyTypes : new[] { t });
-            }
-            Scene(FirstScene, "Main");
-            Scene("Scenes/LauncherScene", "Launcher");
-            Scene("Scenes/LoadingScene", "LoadingScene");
-            Scene("Scenes/MapScene", "MapController");
-            Scene("Scenes/LevelScene", "LevelController");
-            Scene("Scenes/LevelEditorScene", "LevelEditor.LevelEditorController");
+            EngineHost.RegisterScene(FirstScene, typeof(Main));
+            EngineHost.RegisterScene(global::GameManager.GetScenePath(SceneType.LauncherScene), typeof(Launcher));
+            EngineHost.RegisterScene(global::GameManager.GetScenePath(SceneType.LoadingScene), typeof(LoadingScene));
+            EngineHost.RegisterScene(global::GameManager.GetScenePath(SceneType.MapScene), typeof(MapController));
+            EngineHost.RegisterScene(global::GameManager.GetScenePath(SceneType.LevelScene), typeof(LevelController));
+            EngineHost.RegisterScene(global::GameManager.GetScenePath(SceneType.LevelEditorScene), typeof(LevelEditor.LevelEditorController));
 
-            Type ppm = T("PopupPanelManager"), panel = T("PopupPanel");
-            if (ppm == null || panel == null) { missing.Add("PopupPanelManager"); return missing.ToArray(); }
-            // The table is a plain lookup on the type; it is asked on a bare manager (no scene object, no log).
-            object manager = RuntimeHelpers.GetUninitializedObject(ppm);
-            MethodInfo table = ppm.GetMethod("CreateDefaultPopupPanelAnimInfo", new[] { typeof(Type) });
+            // The table is a plain lookup on the type, asked on a bare manager (no scene object); it warns
+            // about screens it doesn't list, so the console is off meanwhile.
+            var manager = (PopupPanelManager)RuntimeHelpers.GetUninitializedObject(typeof(PopupPanelManager));
             bool console = EngineHost.ConsoleLog;
             EngineHost.ConsoleLog = false;
             try
             {
-                foreach (Type t in Game.GetTypes().Where(x => panel.IsAssignableFrom(x) && !x.IsAbstract && !x.IsGenericTypeDefinition))
+                foreach (Type t in typeof(PopupPanel).Assembly.GetTypes().Where(x => typeof(PopupPanel).IsAssignableFrom(x) && !x.IsAbstract && !x.ContainsGenericParameters))
                 {
-                    object info = table.Invoke(manager, new object[] { t });
-                    string url = info?.GetType().GetField("url")?.GetValue(info) as string;
+                    string url = manager.CreateDefaultPopupPanelAnimInfo(t).url;
                     if (!string.IsNullOrEmpty(url)) EngineHost.RegisterPrefab(url, t);
                 }
             }
             finally { EngineHost.ConsoleLog = console; }
-            return missing.ToArray();
         }
 
-        /// <summary>The live GameManager, if the game made one.</summary>
-        public static object GameManager => T("GameManager") == null ? null : UnityEngine.Object.FindObjectOfType(T("GameManager"));
+        /// <summary>The live GameManager, if the game made one (GameManager.Instance would make one).</summary>
+        public static GameManager GameManager => UnityEngine.Object.FindObjectOfType<GameManager>();
 
         /// <summary>GameManager.isLaunched: LaunchComplete has been raised.</summary>
-        public static bool Launched => GameManager is object g && (bool)g.GetType().GetProperty("isLaunched").GetValue(g);
+        public static bool Launched => GameManager != null && GameManager.isLaunched;
 
-        /// <summary>GameManager.User.devId and GameManager.NewInstallUser (null while there is no user).</summary>
-        public static (string devId, bool isNew)? User
-        {
-            get
-            {
-                object g = GameManager, u = g?.GetType().GetProperty("User").GetValue(g);
-                if (u == null) return null;
-                return ((string)u.GetType().GetProperty("devId").GetValue(u), (bool)g.GetType().GetProperty("NewInstallUser").GetValue(g));
-            }
-        }
-
-        /// <summary>The launcher's buttons that are shown, with their texts (empty while none is shown).</summary>
+        /// <summary>The launcher's buttons that are shown, with their texts (none while the launcher is loading or gone).</summary>
         public static (string button, string text)[] LauncherButtons()
         {
-            Type lt = T("Launcher");
-            var launcher = lt == null ? null : UnityEngine.Object.FindObjectOfType(lt);
-            if (launcher == null) return new (string, string)[0];
-            return new[] { "playButton", "facebookLogoutButton", "normalLogoutButton", "normalButton", "facebookButton", "guestButton" }
-                .Select(f => (f, go: lt.GetField(f).GetValue(launcher) as GameObject))
-                .Where(p => p.go != null && p.go.activeInHierarchy)
-                .Select(p => (p.f, p.go.GetComponentInChildren<UnityEngine.UI.Text>()?.text))
+            var l = UnityEngine.Object.FindObjectOfType<Launcher>();
+            if (l == null) return new (string, string)[0];
+            return new[] { ("play", l.playButton), ("facebookLogout", l.facebookLogoutButton), ("normalLogout", l.normalLogoutButton),
+                           ("normal", l.normalButton), ("facebook", l.facebookButton), ("guest", l.guestButton) }
+                .Where(p => p.Item2 != null && p.Item2.activeInHierarchy)
+                .Select(p => (p.Item1, p.Item2.GetComponentInChildren<UnityEngine.UI.Text>()?.text))
                 .ToArray();
         }
     }

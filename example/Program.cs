@@ -22,22 +22,25 @@ namespace Example
             GameStart.SetFolders(streaming, persistent);
             Console.WriteLine("streaming assets: " + EngineHost.StreamingAssetsPath + " (config packed from " + ConfigPack.DataFolder() + ")");
             Console.WriteLine("persistent data:  " + EngineHost.PersistentDataPath);
-            foreach (string m in GameStart.Register()) Console.WriteLine("not in the build yet: " + m);
+            GameStart.Register();
 
             EngineHost.ConsoleLog = false;
-            int lastLog = 0, frame = 0;
+            int lastLog = 0, frame = 0, limit = frames > 0 ? frames : MaxFrames;
             EngineHost.Log += (type, text) => { lastLog = frame; Console.WriteLine("[" + frame + "] " + type + ": " + text); };
             EngineHost.Start(GameStart.FirstScene);
-            for (frame = 1; frames > 0 ? frame <= frames : frame <= MaxFrames; frame++)
+            while (frame < limit)
             {
+                frame++;
                 EngineHost.Step();
+                // Waiting for the player: launched, the launcher's buttons shown, and nothing logged for a while.
                 if (frames == 0 && GameStart.Launched && GameStart.LauncherButtons().Length > 0 && frame - lastLog >= QuietFrames) break;
             }
 
-            Console.WriteLine(GameStart.Launched ? "launched; frames run: " + (frame - 1) : "not launched after " + (frame - 1) + " frames");
-            if (GameStart.User is var (devId, isNew))
-                Console.WriteLine("user " + devId + (isNew ? ": new, saved to " : ": loaded from ") + Path.Combine(EngineHost.PersistentDataPath, "user.db"));
-            foreach (var (button, text) in GameStart.LauncherButtons()) Console.WriteLine("shown: " + button + " \"" + text + "\"");
+            Console.WriteLine((GameStart.Launched ? "launched" : "not launched") + "; frames run: " + frame);
+            var user = GameStart.GameManager?.User;
+            if (user != null)
+                Console.WriteLine("user " + user.devId + (GameStart.GameManager.NewInstallUser ? ": new, saved to " : ": loaded from ") + Path.Combine(EngineHost.PersistentDataPath, "user.db"));
+            foreach (var (button, text) in GameStart.LauncherButtons()) Console.WriteLine("shown: " + button + " button \"" + text + "\"");
             return GameStart.Launched ? 0 : 1;
         }
     }
