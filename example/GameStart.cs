@@ -7,6 +7,33 @@ using UnityEngine;
 
 namespace Example
 {
+    /// <summary>A scene's main camera: orthographic, tagged MainCamera, with the game's CameraAdapter.</summary>
+    public class SceneCamera : MonoBehaviour
+    {
+        void Awake()
+        {
+            gameObject.name = "Main Camera";
+            gameObject.tag = "MainCamera";
+            transform.position = new Vector3(0f, 0f, -10f);
+            gameObject.AddComponent<Camera>().orthographic = true;
+            gameObject.AddComponent<QuabeRex.CameraAdapter>();
+        }
+    }
+
+    /// <summary>A scene's UI: the root canvas "/UI" that UIManager builds its layers in, holding the
+    /// PopupPanelManager (a later scene's copy gives way to the one kept over scene loads).</summary>
+    public class SceneUI : MonoBehaviour
+    {
+        void Awake()
+        {
+            gameObject.name = "UI";
+            gameObject.AddComponent<Canvas>();
+            var popups = new GameObject("PopupPanelManager", typeof(RectTransform));
+            popups.transform.SetParent(transform, false);
+            popups.AddComponent<PopupPanelManager>();
+        }
+    }
+
     public static class GameStart
     {
         public const string FirstScene = "Main";
@@ -18,16 +45,21 @@ namespace Example
             EngineHost.SetFolders(streamingAssets, persistentData);
         }
 
-        /// <summary>Scenes: the first holds Main; the others are GameManager.GetScenePath(SceneType) with their controller.
+        /// <summary>Scenes: the first holds Main; the others are GameManager.GetScenePath(SceneType) with their controller
+        /// (the launcher's also the loading screen); each has its main camera and, but the first and the loading
+        /// scene (its screen is the kept LoadingTips), its UI canvas.
         /// Prefabs: each screen of PopupPanelManager's own table (CreateDefaultPopupPanelAnimInfo) at its path.</summary>
         public static void Register()
         {
-            EngineHost.RegisterScene(FirstScene, typeof(Main));
-            EngineHost.RegisterScene(global::GameManager.GetScenePath(SceneType.LauncherScene), typeof(Launcher));
-            EngineHost.RegisterScene(global::GameManager.GetScenePath(SceneType.LoadingScene), typeof(LoadingScene));
-            EngineHost.RegisterScene(global::GameManager.GetScenePath(SceneType.MapScene), typeof(MapController));
-            EngineHost.RegisterScene(global::GameManager.GetScenePath(SceneType.LevelScene), typeof(LevelController));
-            EngineHost.RegisterScene(global::GameManager.GetScenePath(SceneType.LevelEditorScene), typeof(LevelEditor.LevelEditorController));
+            // Each scene has its main camera and UI canvas (first, so the controllers' Awake finds them).
+            EngineHost.RegisterScene(FirstScene, typeof(SceneCamera), typeof(Main));
+            // LoadingTips is the persistent loading screen that GameManager.ChangeScene shows; it keeps
+            // itself over scene loads and drops the copy of a later load of this scene.
+            EngineHost.RegisterScene(global::GameManager.GetScenePath(SceneType.LauncherScene), typeof(SceneCamera), typeof(SceneUI), typeof(Launcher), typeof(LoadingTips));
+            EngineHost.RegisterScene(global::GameManager.GetScenePath(SceneType.LoadingScene), typeof(SceneCamera), typeof(LoadingScene));
+            EngineHost.RegisterScene(global::GameManager.GetScenePath(SceneType.MapScene), typeof(SceneCamera), typeof(SceneUI), typeof(MapController));
+            EngineHost.RegisterScene(global::GameManager.GetScenePath(SceneType.LevelScene), typeof(SceneCamera), typeof(SceneUI), typeof(LevelController));
+            EngineHost.RegisterScene(global::GameManager.GetScenePath(SceneType.LevelEditorScene), typeof(SceneCamera), typeof(SceneUI), typeof(LevelEditor.LevelEditorController));
 
             // The table is a plain lookup on the type, asked on a bare manager (no scene object); it warns
             // about screens it doesn't list, so the console is off meanwhile.

@@ -136,7 +136,7 @@ public class UIManager : Singleton<UIManager>
         rt.offsetMin = new Vector2(0.0f, 0.0f);
         rt.offsetMax = new Vector2(0.0f, 0.0f);
 
-        if (holderType == UIHolderType.Temp)
+        if (holderType == UIHolderType.Overlay)
         {
             go.AddComponent<ModalOverlay>();
         }
@@ -214,8 +214,6 @@ public class UIManager : Singleton<UIManager>
         RectTransform holder = GetHolderByType(UIHolderType.Overlay);
         if (holder != null)
         {
-            // Needs a ModalOverlay on the Overlay holder; CreateHolder only adds one to Temp, and
-            // a missing component makes this line throw.
             var o = holder.GetComponent<ModalOverlay>();
             o.clickHandler = touchHandler;
             o.gameObject.SetActive(true);

@@ -526,12 +526,16 @@ namespace UnityEngine
             }
             if (mode == LoadSceneMode.Single)
                 foreach (var r in Roots().Where(g => !g.dontDestroy).ToList()) DestroyNow(r);
+            bool first = string.IsNullOrEmpty(activeScene.name);
             activeScene = new Scene(name);
             var made = new List<GameObject>();
             suspend++;
             try { foreach (var t in types) made.Add(Build(t, t.Name, false)); }
             finally { Resume(); }
             foreach (var g in made) Refresh(g);
+            // OnLevelWasLoaded(index): after the new objects' Awake, to every active behaviour, not for the first scene.
+            if (!first)
+                foreach (var mb in behaviours.ToArray()) if (mb && mb.isActiveAndEnabled) CallMessage(mb, "OnLevelWasLoaded", sceneOrder.IndexOf(name));
             return true;
         }
         internal static string SceneName(int index) => index >= 0 && index < sceneOrder.Count ? sceneOrder[index] : null;
