@@ -466,7 +466,7 @@ namespace LevelEditor
                     {
                         // colSpan already equals _colSpan here, because it was set above.
                         MTJSONObject cellData = cellsData[row * colSpan + col];
-                        if (cellData == null)
+                        if (cellData == null || cellData.isNull)
                         {
                             // A null saved slot still becomes a cell, but a disabled one. The cell
                             // count therefore always equals rowSpan*colSpan after Init.

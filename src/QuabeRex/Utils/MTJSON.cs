@@ -13,14 +13,14 @@ namespace QuabeRex.Utils
     public static class MTJSON
     {
         /// <summary>
-        /// Parses JSON text. With quiet set, empty or bad text gives null (with a warning in the
-        /// log) instead of an exception.
+        /// Parses JSON text; no text (null) gives null. With quiet set, empty or bad text gives
+        /// null (with a warning in the log) instead of an exception.
         /// </summary>
         public static MTJSONObject Deserialize(string json, bool quiet = false)
         {
+            if (json == null) return null;
             try
             {
-                if (json == null) throw new FormatException("no JSON text");
                 int pos = 0;
                 MTJSONObject result = ParseValue(json, ref pos);
                 SkipSpace(json, ref pos);
@@ -147,6 +147,8 @@ namespace QuabeRex.Utils
                 while (true)
                 {
                     SkipSpace(s, ref pos);
+                    // A comma before the closing brace is allowed, as the level templates have it.
+                    if (pos < s.Length && s[pos] == '}') { pos++; return o; }
                     if (pos >= s.Length || s[pos] != '"') throw Bad(s, pos);
                     string key = ParseString(s, ref pos);
                     SkipSpace(s, ref pos);
@@ -167,6 +169,8 @@ namespace QuabeRex.Utils
                 if (pos < s.Length && s[pos] == ']') { pos++; return o; }
                 while (true)
                 {
+                    SkipSpace(s, ref pos);
+                    if (pos < s.Length && s[pos] == ']') { pos++; return o; }
                     o.Add(ParseValue(s, ref pos));
                     SkipSpace(s, ref pos);
                     if (pos < s.Length && s[pos] == ',') { pos++; continue; }
