@@ -1,9 +1,9 @@
 // Stand-in for the Spine runtime (spine-csharp, namespace Spine): skeleton data, skeletons and the
 // animation state that plays animations on tracks. There is no Spine art here: every skeleton is a
-// blank placeholder. Its data starts with no animations and FindAnimation answers null for a name it
-// does not have; SetAnimation with a name the data lacks adds a 1 s clip of that name without events
-// (standing in for the art's clip, so the game's flow, which waits on Complete/End, goes on; the
-// real runtime would throw here only because the art is missing). Skins, slots, bones and
+// blank placeholder. Its data starts with no animations; FindAnimation or SetAnimation with a name the
+// data lacks adds a 1 s clip of that name without events (standing in for the art's clip, so the
+// game's flow, which reads its duration or waits on Complete/End, goes on; the real runtime would
+// fail here only because the art is missing). Skins, slots, bones and
 // attachments that the game names are likewise made on first use. Playing follows the 3.5 runtime:
 // a looping entry raises Complete at each loop; a non-looping one raises Complete at its end and
 // then End, and leaves its track; an entry replaced or cleared raises End.
@@ -25,15 +25,12 @@ namespace Spine
         internal readonly List<Animation> animations = new List<Animation>();
         internal readonly Dictionary<string, Skin> skins = new Dictionary<string, Skin>();
 
-        public Animation FindAnimation(string animationName)
-        {
-            if (animationName == null) throw new ArgumentNullException(nameof(animationName));
-            return animations.Find(a => a.name == animationName);
-        }
+        public Animation FindAnimation(string animationName) => FindOrAddAnimation(animationName);
 
         internal Animation FindOrAddAnimation(string animationName)
         {
-            var animation = FindAnimation(animationName);
+            if (animationName == null) throw new ArgumentNullException(nameof(animationName));
+            var animation = animations.Find(a => a.name == animationName);
             if (animation == null) animations.Add(animation = new Animation(animationName, 1f));
             return animation;
         }

@@ -362,7 +362,7 @@ namespace UnityEngine
         }
         static GameObject CloneTree(GameObject src, Dictionary<Object, Object> map)
         {
-            var g = new GameObject(src._name, src._t is RectTransform) { tag = src.tag, layer = src.layer, selfActive = src.selfActive };
+            var g = new GameObject(src._name, src._t is RectTransform) { tag = src.tag, layer = src.layer, selfActive = src.selfActive, placeholder = src.placeholder };
             map[src] = g; map[src._t] = g._t;
             foreach (var c in src.comps.ToArray())
             {
@@ -480,9 +480,14 @@ namespace UnityEngine
             var o = (Object)Activator.CreateInstance(ft, true); o.name = name;
             return o;
         }
+        internal static Component AddPlaceholderPart(GameObject g, Type t)
+        {
+            suspend++;
+            try { var c = AddComponent(g, t); if (c != null && !(c is Transform)) FillSerialized(c, g, 2); return c; } finally { Resume(); }
+        }
         static GameObject NewChild(GameObject host, string name)
         {
-            var g = new GameObject(name, true);
+            var g = new GameObject(name, true) { placeholder = true };
             Reparent(g._t, host._t);
             return g;
         }
@@ -494,6 +499,7 @@ namespace UnityEngine
             {
                 g = new GameObject(name, true);
                 if (asset) { roots.Remove(g._t); g.isAsset = true; g.sceneName = null; }
+                g.placeholder = rootType == null;
                 var c = rootType != null ? AddComponent(g, rootType) : null;
                 if (c != null) FillSerialized(c, g, 1);
             }
