@@ -1,0 +1,52 @@
+using System.IO;
+using Example;
+using Xunit;
+
+public class StartTests
+{
+    // J1-J3: Main -> launcher -> config pack -> new user saved -> LaunchComplete with the launcher's buttons.
+    [Fact]
+    public void FirstStartMakesAndSavesAUserAndShowsTheLauncher() => Isolated.Run(GetType(), nameof(FirstStart), GameRun.NewFolder());
+
+    public static string FirstStart(string folder)
+    {
+        using (var run = new GameRun(folder).Launch())
+        {
+            Assert.True(run.Game.NewInstallUser);
+            Assert.True(run.RunUntil(() => GameStart.LauncherButtons().Length > 0 && File.Exists(Path.Combine(folder, "user.db"))));
+            Assert.Contains(GameStart.LauncherButtons(), b => b.button == "guest" && b.text == "Play as Guest");
+            return run.Game.User.devId;
+        }
+    }
+
+    // J3: a second start reads user.db (XXTEA) back instead of making a new user.
+    [Fact]
+    public void SecondStartLoadsTheSavedUser()
+    {
+        string folder = GameRun.NewFolder();
+        string devId = (string)Isolated.Run(GetType(), nameof(FirstStart), folder);
+        Assert.Equal(devId, Isolated.Run(GetType(), nameof(LoadedUser), folder));
+    }
+
+    public static string LoadedUser(string folder)
+    {
+        using (var run = new GameRun(folder).Launch())
+        {
+            Assert.False(run.Game.NewInstallUser);
+            return run.Game.User.devId;
+        }
+    }
+
+    // J2: a sheet the pack does not hold is reported as GameConfig reports it.
+    [Fact]
+    public void AMissingSheetIsReported() => Isolated.Run(GetType(), nameof(MissingSheet));
+
+    public static void MissingSheet()
+    {
+        using (var run = new GameRun().Launch())
+        {
+            Assert.Null(QuabeRex.Singleton<GameConfig>.Instance.GetConfig("noSuchSheet"));
+            Assert.Contains(run.Log, l => l.Contains("Get config(noSuchSheet) failed!"));
+        }
+    }
+}
