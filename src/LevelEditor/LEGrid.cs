@@ -31,20 +31,36 @@ namespace LevelEditor
 
         public LEGridModel model { get { return _model; } }
 
+        private bool _isListening;
+
         private void Awake()
         {
+            Listen();
+        }
+
+        /// <summary>
+        /// The controller may wake after this board; the level it opened meanwhile is shown here.
+        /// </summary>
+        private void Start()
+        {
+            Listen();
             var levelModel = LevelEditorController.levelModel;
-            if (levelModel != null)
-            {
-                levelModel.GridInitStart += OnGridInitStart;
-                levelModel.GridInitEnd += Init;
-            }
+            if (_model == null && levelModel != null && levelModel.isValid) Init(levelModel.grid);
+        }
+
+        private void Listen()
+        {
+            var levelModel = LevelEditorController.levelModel;
+            if (_isListening || levelModel == null) return;
+            levelModel.GridInitStart += OnGridInitStart;
+            levelModel.GridInitEnd += Init;
+            _isListening = true;
         }
 
         private void OnDestroy()
         {
             var levelModel = LevelEditorController.levelModel;
-            if (levelModel != null)
+            if (_isListening && levelModel != null)
             {
                 levelModel.GridInitStart -= OnGridInitStart;
                 levelModel.GridInitEnd -= Init;
