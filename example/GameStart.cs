@@ -48,10 +48,11 @@ namespace Example
         /// <summary>Scenes: the first holds Main; the others are GameManager.GetScenePath(SceneType) with their controller
         /// (the launcher's also the loading screen); each has its main camera and, but the first and the loading
         /// scene (its screen is the kept LoadingTips), its UI canvas.
-        /// Prefabs: each screen of PopupPanelManager's own table (CreateDefaultPopupPanelAnimInfo) at its path.</summary>
+        /// Prefabs: each screen of PopupPanelManager's own table (CreateDefaultPopupPanelAnimInfo) at its path.
+        /// Call it before subscribing to EngineHost.Log: the table warns about every class it does not list.</summary>
         public static void Register()
         {
-            // Each scene has its main camera and UI canvas (first, so the controllers' Awake finds them).
+            // The main camera and UI canvas come first, so the controllers' Awake finds them.
             EngineHost.RegisterScene(FirstScene, typeof(SceneCamera), typeof(Main));
             // LoadingTips is the persistent loading screen that GameManager.ChangeScene shows; it keeps
             // itself over scene loads and drops the copy of a later load of this scene.
@@ -68,7 +69,7 @@ namespace Example
             EngineHost.ConsoleLog = false;
             try
             {
-                foreach (Type t in typeof(PopupPanel).Assembly.GetTypes().Where(x => typeof(PopupPanel).IsAssignableFrom(x) && !x.IsAbstract && !x.ContainsGenericParameters))
+                foreach (Type t in typeof(PopupPanel).Assembly.GetTypes().Where(x => typeof(MonoBehaviour).IsAssignableFrom(x) && !x.IsAbstract && !x.ContainsGenericParameters))
                 {
                     string url = manager.CreateDefaultPopupPanelAnimInfo(t).url;
                     if (!string.IsNullOrEmpty(url)) EngineHost.RegisterPrefab(url, t);
