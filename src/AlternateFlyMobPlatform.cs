@@ -6,7 +6,7 @@ using UnityEngine;
 /// </summary>
 public class AlternateFlyMobPlatform : MonoBehaviour
 {
-    public float slotWidth = 0.8f;
+    private const float slotWidth = 0.8f;
     private List<ElementModel> _mobs = new List<ElementModel>();
 
     public void Init(bool show = true)

@@ -36,7 +36,7 @@ public class GridModel
     public int maxActiveBubbleNum;
     public int maxActiveFlyMobNum;
     public int maxHoneyNum;
-    public int maxRandomBearBiscuitNum;
+    private int maxRandomBearBiscuitNum;
     public int cameraRowCount;
     public int cameraColCount;
     public float backLines;

@@ -40,7 +40,6 @@ public class ItemModel
     /// </summary>
     public ElementModel elimLocker;
 
-    public string name { get { return _name; } }
     public int row { get { return _row; } }
     public int col { get { return _col; } }
     public int rowSpan { get { return _rowSpan; } }
@@ -85,7 +84,6 @@ public class ItemModel
     public bool isMatchElement { get { return _isMatchElement; } }
     public bool isSwappable { get { return _isSwappable; } }
     public bool isMovable { get { return _isMovable; } }
-    public bool isSteady { get { return _isSteady; } }
     public bool isExitable { get { return _isExitable; } }
     public bool isReverse { get { return _isReverse; } }
     public bool isPassElim { get { return _isPassElim; } }
