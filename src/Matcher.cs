@@ -52,8 +52,7 @@ public class Matcher
 
     static bool IsMatchCell(GridModel grid, CellModel cell)
     {
-        return cell != null && grid.IsActiveCell(cell) && cell.matchable && !cell.element.isElimLocked &&
-            cell.element.color != ElementColor.MagicMirror;
+        return cell != null && grid.IsActiveCell(cell) && cell.matchable && !cell.element.isElimLocked;
     }
 
     static bool Same(GridModel grid, CellModel a, CellModel b)
