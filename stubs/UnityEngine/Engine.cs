@@ -538,7 +538,7 @@ namespace UnityEngine
             string n = Path.GetFileNameWithoutExtension(name);
             return scenes.ContainsKey(n) ? n : scenes.Keys.FirstOrDefault(k => Path.GetFileNameWithoutExtension(k) == n) ?? name;
         }
-        internal static bool LoadScene(string name, LoadSceneMode mode, bool loadedMessage = true)
+        internal static bool LoadScene(string name, LoadSceneMode mode)
         {
             name = ResolveScene(name);
             if (name == null || !scenes.TryGetValue(name, out var types))
@@ -548,6 +548,7 @@ namespace UnityEngine
             }
             if (mode == LoadSceneMode.Single)
                 foreach (var r in Roots().Where(g => !g.dontDestroy).ToList()) DestroyNow(r);
+            bool first = string.IsNullOrEmpty(activeScene.name);
             activeScene = new Scene(name);
             var made = new List<GameObject>();
             suspend++;
@@ -567,9 +568,9 @@ namespace UnityEngine
             }
             finally { shared = null; Resume(); }
             foreach (var g in made) Refresh(g);
-            // Every live script hears OnLevelWasLoaded after a load, except for the first scene.
-            if (loadedMessage)
-                foreach (var mb in behaviours.ToArray()) if (!mb.destroyed && mb.liveEnabled) CallMethod(mb, "OnLevelWasLoaded", sceneOrder.IndexOf(name), out _);
+            // OnLevelWasLoaded(index): after the new objects' Awake, to every active behaviour, not for the first scene.
+            if (!first)
+                foreach (var mb in behaviours.ToArray()) if (mb && mb.isActiveAndEnabled) CallMessage(mb, "OnLevelWasLoaded", sceneOrder.IndexOf(name));
             return true;
         }
         internal static string SceneName(int index) => index >= 0 && index < sceneOrder.Count ? sceneOrder[index] : null;
