@@ -521,7 +521,7 @@ namespace UnityEngine
             {
                 g = new GameObject(name, true);
                 if (asset) { roots.Remove(g._t); g.isAsset = true; g.sceneName = null; }
-                g.placeholder = rootType == null || asset; // a prefab is missing art but for its root class
+                g.placeholder = rootType == null;
                 var c = rootType != null ? AddComponent(g, rootType) : null;
                 if (c != null) FillSerialized(c, g, 1);
             }
