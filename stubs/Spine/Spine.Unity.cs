@@ -1,8 +1,8 @@
 // Stand-in for the Spine runtime's engine side (spine-unity, namespace Spine.Unity): the components
 // that hold a skeleton and play its animation state on the engine's clock each frame (the UI one,
 // SkeletonGraphic, is in SkeletonGraphic.cs). With no art here, a component without a
-// SkeletonDataAsset gets a blank one, so a blank skeleton (Spine.cs tells what a blank skeleton does); drawing
-// produces no output.
+// SkeletonDataAsset gets a blank one, whose skeleton is blank (Spine.cs tells what a blank skeleton
+// does); drawing produces no output.
 using System;
 using Spine;
 using UnityEngine;

@@ -1,12 +1,12 @@
 // Stand-in for the Spine runtime (spine-csharp, namespace Spine): skeleton data, skeletons and the
 // animation state that plays animations on tracks. There is no Spine art here: every skeleton is a
-// blank placeholder. Its data starts with no animations; FindAnimation or SetAnimation with a name the
-// data lacks adds a 1 s clip of that name without events (standing in for the art's clip, so the
+// blank placeholder. Its data starts with no animations; FindAnimation or SetAnimation with a name
+// the data lacks adds a 1 s clip of that name without events (standing in for the art's clip, so the
 // game's flow, which reads its duration or waits on Complete/End, goes on; the real runtime would
-// fail here only because the art is missing). Skins, slots, bones and
-// attachments that the game names are likewise made on first use. Playing follows the 3.5 runtime:
-// a looping entry raises Complete at each loop; a non-looping one raises Complete at its end and
-// then End, and leaves its track; an entry replaced or cleared raises End.
+// fail here only because the art is missing). Skins, slots, bones and attachments that the game
+// names are likewise made on first use. Playing follows the 3.5 runtime: a looping entry raises
+// Complete at each loop; a non-looping one raises Complete at its end and then End, and leaves its
+// track; an entry replaced or cleared raises End.
 using System;
 using System.Collections.Generic;
 
