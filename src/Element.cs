@@ -129,13 +129,15 @@ public class Element : ItemView
             float half = info.time * 0.5f, t = 0;
             while (t < info.time)
             {
+                // A piece that starts to fall leaves the shake: its move places the view from now on.
+                if (element != null && element.isMoving) { _isElementShaking = false; yield break; }
                 t += Time.deltaTime;
                 float k = t < half ? t / half : Mathf.Max(0, (info.time - t) / half);
                 transform.localPosition = origin + offset * k;
                 yield return null;
             }
         }
-        transform.localPosition = origin;
+        if (element == null || !element.isMoving) transform.localPosition = origin;
         _isElementShaking = false;
     }
 }
