@@ -54,6 +54,22 @@ namespace Example
         }
     }
 
+    /// <summary>The level scene's bottom bar layout: a booster button (LevelBottomBarItem) per in-level booster.</summary>
+    public class BottomBarItems : MonoBehaviour
+    {
+        void Awake()
+        {
+            var bar = FindObjectOfType<LevelBottomBar>();
+            if (bar == null) return;
+            foreach (PropsType type in new[] { PropsType.Spoon, PropsType.Cross, PropsType.ColorBomb })
+            {
+                var item = Instantiate(Resources.Load<LevelBottomBarItem>("Level/LevelBottomBarItem"), bar.Props, false);
+                item.name = type.ToString();
+                item.type = type;
+            }
+        }
+    }
+
     public static class GameStart
     {
         public const string FirstScene = "Main";
@@ -68,7 +84,8 @@ namespace Example
         /// <summary>Scenes: the first holds Main; the others are GameManager.GetScenePath(SceneType) with their controller
         /// (the launcher's also the loading screen); each has its main camera and, but the first and the loading
         /// scene (its screen is the kept LoadingTips), its UI canvas with the bars kept over scene loads, and the
-        /// objects of the map and the level that the game finds by their static Current; the map's zone 1.
+        /// objects of the map and the level that the game finds by their static Current (the level's booster
+        /// buttons too); the map's zone 1.
         /// Prefabs: each screen of PopupPanelManager's own table (CreateDefaultPopupPanelAnimInfo) at its path.
         /// Call it before subscribing to EngineHost.Log: the table warns about every class it does not list.</summary>
         public static void Register()
@@ -87,7 +104,7 @@ namespace Example
             EngineHost.RegisterScene(map, ui.Concat(new[] { typeof(SideBar), typeof(SettingsBar), typeof(UIDailyBonusEntry), typeof(MagicLampMapEntry), typeof(UIAwardEmailEntry),
                 typeof(UIEmailBonusEntry), typeof(UIFreeGfitEntry), typeof(UILimitedTimeSaleEntry), typeof(FacebookLikeEntry), typeof(MapController) }).ToArray());
             EngineHost.RegisterScene(level, ui.Concat(new[] { typeof(BoardTouch), typeof(CameraShake), typeof(EffectController), typeof(AnimCurveManager),
-                typeof(LevelWeeksProp), typeof(RedGreenPowerProp), typeof(LevelController) }).ToArray());
+                typeof(LevelWeeksProp), typeof(RedGreenPowerProp), typeof(BottomBarItems), typeof(LevelController) }).ToArray());
             foreach (string scene in new[] { launcher, map, level }) EngineHost.RegisterSceneParts(scene, typeof(RankBar), typeof(CanvasGroupFade)); // its fade
             EngineHost.RegisterSceneParts(level, typeof(LevelWeeksProp), typeof(EventTriggerListener)); // its tap
 
