@@ -102,11 +102,13 @@ public class DevToolsTests
         }
     }
 
-    // Issue 11, editor: a generator without a defined id fails validation; the test button saves and refuses the test with the reason.
+    // Issue 11, editor: a generator without a defined id fails validation, so the test button (which
+    // saves first) refuses the test with the reason; once undone, the level is tested in the game:
+    // GameManager.TestLevelSeed loads the level scene with the editor's level.
     [Fact]
-    public void EditorRefusesToTestAnInvalidLevel() => Isolated.Run(GetType(), nameof(Invalid));
+    public void EditorRefusesAnInvalidLevelAndTestsAValidOne() => Isolated.Run(GetType(), nameof(TestInGame));
 
-    public static void Invalid()
+    public static void TestInGame()
     {
         using (var run = new GameRun().Launch())
         {
@@ -114,7 +116,13 @@ public class DevToolsTests
             Brush(run, c, OperationManager.Current.buttonDraw, 2, 5, 5);
             c.Test(); run.RunUntil(() => false, 2);
             Assert.Equal("Can not test this level, because:\n1. Undefined generator ID(0) at cell(5, 5).\n", EditorScene.Alert);
-            Assert.NotEqual(SceneType.LevelScene, run.Game.CurrSceneType);
+            Assert.Equal(SceneType.LevelEditorScene, run.Game.CurrSceneType);
+            OperationManager.Current.DoOperation(EditOp.Undo);
+            c.Test();
+            Assert.True(run.RunUntil(() => LevelController.Current != null, 300));
+            Assert.Equal(SceneType.LevelScene, run.Game.CurrSceneType);
+            Assert.Same(LevelEditorController.testLevelConf, LevelController.Current.conf);
+            Assert.Equal(1, LevelController.Current.conf.id);
         }
     }
 }

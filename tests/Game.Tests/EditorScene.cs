@@ -90,5 +90,5 @@ public static class EditorScene
         return LevelEditorController.current;
     }
 
-    public static string Alert => LEAlertPanel.current.panel.activeSelf ? LEAlertPanel.current.textMessage.text : null;
+    public static string Alert => LEAlertPanel.current != null && LEAlertPanel.current.panel.activeSelf ? LEAlertPanel.current.textMessage.text : null;
 }
