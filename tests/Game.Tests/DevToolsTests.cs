@@ -3,6 +3,7 @@ using LevelEditor;
 using QuabeRex.Utils;
 using Servers;
 using UnityEngine;
+using Object = UnityEngine.Object;
 using UnityEngine.UI;
 using Xunit;
 using EditOp = LevelEditor.OperationType;
@@ -123,6 +124,47 @@ public class DevToolsTests
             Assert.Equal(SceneType.LevelScene, run.Game.CurrSceneType);
             Assert.Same(LevelEditorController.testLevelConf, LevelController.Current.conf);
             Assert.Equal(1, LevelController.Current.conf.id);
+        }
+    }
+
+    // Opens the cheat box as the cheat button would (its Popup/CheatButton prefab: a Button with a child Text).
+    static CheatPanel OpenCheat(GameRun run)
+    {
+        PopupPanelManager.Current.ShowCheatBox();
+        run.RunUntil(() => Object.FindObjectOfType<CheatPanel>() != null, 60); run.RunUntil(() => false, 30);
+        return Object.FindObjectOfType<CheatPanel>();
+    }
+    static void Command(CheatPanel p, string name, string input = "")
+    {
+        p._inputField.text = input;
+        p.onButtonClick(System.Array.Find(p.GetComponentsInChildren<Button>(true), b => b.name == name).gameObject);
+    }
+
+    // Issue 11, cheat panel (its authorisation stays closed; the test opens the panel): the launcher's
+    // Set Group ID writes the group, the map's +1000 Cash pays and Go to Level starts that level, the
+    // level's Moves To 1 leaves one move.
+    [Fact]
+    public void CheatCommandsOfTheLauncherMapAndLevel() => Isolated.Run(GetType(), nameof(Cheat));
+
+    public static void Cheat()
+    {
+        using (var run = new GameRun().Launch())
+        {
+            Assert.False(run.Game.IsCheat);
+            EngineHost.RegisterPrefab("Popup/CheatButton", typeof(Button));
+            new GameObject("Text", typeof(RectTransform), typeof(Text)).transform.SetParent(Resources.Load<GameObject>("Popup/CheatButton").transform, false);
+            Command(OpenCheat(run), "Set Group ID", "0");
+            Assert.Equal(0, run.Game.ReadLocalGroupId());
+            run.Game.GotoMapScene();
+            Assert.True(run.RunUntil(() => MapController.current != null, 600));
+            var p = OpenCheat(run); int cash = run.Game.User.Cash;
+            Command(p, "+1000 Cash");
+            Assert.Equal(cash + 1000, run.Game.User.Cash);
+            Command(p, " Go to Level", "2");
+            Assert.True(run.RunUntil(() => LevelController.Current != null, 600));
+            Assert.Equal(2, run.Game.currLevel);
+            Command(OpenCheat(run), "Moves To 1");
+            Assert.Equal(1, LevelController.Current.level.moves);
         }
     }
 }
