@@ -1,4 +1,3 @@
-using System.IO;
 using LevelEditor;
 using QuabeRex.Utils;
 using Servers;
@@ -17,11 +16,11 @@ public class DevToolsTests
     static void Brush(GameRun run, LevelEditorController c, Button mode, int item, int r, params int[] cols)
     {
         var ops = OperationManager.Current;
-        if (mode != null) { ops.OnOperationButtonClick(mode); run.RunUntil(() => false, 1); }
-        if (item >= 0) { c.mainUI.commonDrawItems.GetChild(item).GetComponent<Button>().onClick.Invoke(); run.RunUntil(() => false, 1); }
+        if (mode != null) { ops.OnOperationButtonClick(mode); EngineHost.RunFrames(1); }
+        if (item >= 0) { c.mainUI.commonDrawItems.GetChild(item).GetComponent<Button>().onClick.Invoke(); EngineHost.RunFrames(1); }
         ops.OnBrushStart(r, cols[0]);
         foreach (int col in cols) ops.OnBrushing(r, col, r, col, col == cols[0] ? Direction.None : Direction.Right, false);
-        ops.OnBrushEnd(r, cols[cols.Length - 1]); run.RunUntil(() => false, 2);
+        ops.OnBrushEnd(r, cols[cols.Length - 1]); EngineHost.RunFrames(2);
     }
 
     // Issue 11, editor: draw, copy and delete change the cells; undo and redo walk them back and forth.
@@ -41,11 +40,11 @@ public class DevToolsTests
             Assert.Equal(Element, Cell(c, 1, 1));
             Brush(run, c, ops.buttonDelete, -1, 0, 0);
             Assert.Equal(Empty, Cell(c, 0, 0));
-            ops.DoOperation(EditOp.Undo); run.RunUntil(() => false, 1);
+            ops.DoOperation(EditOp.Undo); EngineHost.RunFrames(1);
             Assert.Equal(Element, Cell(c, 0, 0));
-            ops.DoOperation(EditOp.Undo); run.RunUntil(() => false, 1);
+            ops.DoOperation(EditOp.Undo); EngineHost.RunFrames(1);
             Assert.Equal(Empty, Cell(c, 1, 1));
-            ops.DoOperation(EditOp.Redo); ops.DoOperation(EditOp.Redo); run.RunUntil(() => false, 1);
+            ops.DoOperation(EditOp.Redo); ops.DoOperation(EditOp.Redo); EngineHost.RunFrames(1);
             Assert.Equal(new[] { Element, Empty }, new[] { Cell(c, 1, 1), Cell(c, 0, 0) });
         }
     }
@@ -67,10 +66,10 @@ public class DevToolsTests
             var target = new GameObject("t").AddComponent<LELevelTarget>();
             target.type = ItemType.Element; target.color = ElementColor.Red; target.amount = 30;
             lm.SetTargets(new[] { target });
-            c.Save(); run.RunUntil(() => false, 2);
+            c.Save(); EngineHost.RunFrames(2);
             Assert.Equal("Save level(1) successfully!", EditorScene.Alert);
             Assert.True(LevelEditorController.db.HasLevelData(7, 1));
-            c.CloseCurrentLevel(); c.OpenLevel(1); run.RunUntil(() => false, 3);
+            c.CloseCurrentLevel(); c.OpenLevel(1); EngineHost.RunFrames(3);
             Assert.Equal(new[] { Element, Element, "{\"enable\":false}", Empty }, new[] { Cell(c, 0, 0), Cell(c, 0, 1), Cell(c, 3, 3), Cell(c, 4, 4) });
             Assert.Equal(new[] { 25, 1000, 2000, 3000 }, new[] { lm.GetMoves(), lm.GetStarScore(1), lm.GetStarScore(2), lm.GetStarScore(3) });
             var back = new GameObject("b").AddComponent<LELevelTarget>(); lm.GetTarget(1, back);
@@ -90,15 +89,15 @@ public class DevToolsTests
         {
             var c = EditorScene.Open(run); var ops = OperationManager.Current;
             Brush(run, c, ops.buttonDraw, 0, 2, 4, 5);
-            c.Save(); run.RunUntil(() => false, 2);
+            c.Save(); EngineHost.RunFrames(2);
             c.Push(); run.RunUntil(() => EditorScene.Alert == "Push level(1) successfully!", 100);
             Assert.Equal("alice", LevelServer.Current.GetLevel(7, 1)?.User);
-            c.DeleteLevel(1); run.RunUntil(() => false, 2);
-            LEAlertPanel.current.buttonYes.onClick.Invoke(); run.RunUntil(() => false, 3);
+            c.DeleteLevel(1); EngineHost.RunFrames(2);
+            LEAlertPanel.current.buttonYes.onClick.Invoke(); EngineHost.RunFrames(3);
             Assert.False(LevelEditorController.db.HasLevelData(7, 1));
             c.StartCoroutine(c.PullLevel(1));
             Assert.True(run.RunUntil(() => EditorScene.Alert == "Pull level(1) successfully!", 100), EditorScene.Alert);
-            c.OpenLevel(1); run.RunUntil(() => false, 3);
+            c.OpenLevel(1); EngineHost.RunFrames(3);
             Assert.Equal(new[] { Element, Element, Empty }, new[] { Cell(c, 2, 4), Cell(c, 2, 5), Cell(c, 2, 6) });
         }
     }
@@ -115,7 +114,7 @@ public class DevToolsTests
         {
             var c = EditorScene.Open(run);
             Brush(run, c, OperationManager.Current.buttonDraw, 2, 5, 5);
-            c.Test(); run.RunUntil(() => false, 2);
+            c.Test(); EngineHost.RunFrames(2);
             Assert.Equal("Can not test this level, because:\n1. Undefined generator ID(0) at cell(5, 5).\n", EditorScene.Alert);
             Assert.Equal(SceneType.LevelEditorScene, run.Game.CurrSceneType);
             OperationManager.Current.DoOperation(EditOp.Undo);
@@ -131,7 +130,7 @@ public class DevToolsTests
     static CheatPanel OpenCheat(GameRun run)
     {
         PopupPanelManager.Current.ShowCheatBox();
-        run.RunUntil(() => Object.FindObjectOfType<CheatPanel>() != null, 60); run.RunUntil(() => false, 30);
+        run.RunUntil(() => Object.FindObjectOfType<CheatPanel>() != null, 60); EngineHost.RunFrames(30);
         return Object.FindObjectOfType<CheatPanel>();
     }
     static void Command(CheatPanel p, string name, string input = "")

@@ -81,12 +81,12 @@ public static class EditorScene
         EngineHost.RegisterScene(GameManager.GetScenePath(SceneType.LevelEditorScene), typeof(SceneCamera), typeof(SceneUI), typeof(Before), typeof(LevelEditorController), typeof(After));
         run.Game.GotoLevelEditorScene();
         if (!run.RunUntil(() => LELoginAndVersionSelect.current != null && LevelEditorController.current != null, 300)) throw new Exception("no editor:\n" + string.Join("\n", run.Log));
-        run.RunUntil(() => false, 3);
+        EngineHost.RunFrames(3);
         var login = LELoginAndVersionSelect.current;
         login.inputUsername.text = "alice"; login.inputPassword.text = "pw";
-        login.OnButtonLoginClick(); run.RunUntil(() => false, 5);
-        login.OnButtonVersionOKClick(); run.RunUntil(() => false, 5);
-        LEAlertPanel.current.buttonNo.onClick.Invoke(); run.RunUntil(() => false, 5);
+        login.OnButtonLoginClick(); EngineHost.RunFrames(5);
+        login.OnButtonVersionOKClick(); EngineHost.RunFrames(5);
+        LEAlertPanel.current.buttonNo.onClick.Invoke(); EngineHost.RunFrames(5);
         return LevelEditorController.current;
     }
 
