@@ -86,12 +86,12 @@ namespace Example
         /// scene (its screen is the kept LoadingTips), its UI canvas with the bars kept over scene loads, and the
         /// objects of the map and the level that the game finds by their static Current (the level's booster
         /// buttons too); the map's zone 1.
-        /// Prefabs: each screen of PopupPanelManager's own table (CreateDefaultPopupPanelAnimInfo) at its path.
+        /// Prefabs: each screen of PopupPanelManager's own table (CreateDefaultPopupPanelAnimInfo) at its path, any other box at ShowGeneralBox's Popup/<class>.
         /// Call it before subscribing to EngineHost.Log: the table warns about every class it does not list.</summary>
         public static void Register()
         {
             // The main camera and UI canvas come first, so the controllers' Awake finds them.
-            EngineHost.RegisterScene(FirstScene, typeof(SceneCamera), typeof(Main));
+            EngineHost.RegisterScene(FirstScene, typeof(SceneCamera), typeof(Main), typeof(EmailManager));
             // LoadingTips is the persistent loading screen that GameManager.ChangeScene shows; it keeps
             // itself over scene loads and drops the copy of a later load of this scene.
             // The UI parts of every game scene that UIManager keeps over scene loads; the map's and the level's
@@ -135,6 +135,8 @@ namespace Example
                 foreach (Type t in typeof(PopupPanel).Assembly.GetTypes().Where(x => typeof(MonoBehaviour).IsAssignableFrom(x) && !x.IsAbstract && !x.ContainsGenericParameters))
                 {
                     string url = manager.CreateDefaultPopupPanelAnimInfo(t).url;
+                    // a box the table does not list opens through ShowGeneralBox<T>, from Popup/<T>
+                    if (string.IsNullOrEmpty(url) && typeof(PopupPanel).IsAssignableFrom(t)) url = "Popup/" + t;
                     if (!string.IsNullOrEmpty(url)) EngineHost.RegisterPrefab(url, t);
                 }
             }

@@ -1,0 +1,129 @@
+using System;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text.Json.Nodes;
+using Servers;
+using UnityEngine;
+using Xunit;
+using Object = UnityEngine.Object;
+
+public class ActivityTests
+{
+    static T Find<T>() where T : Object => Object.FindObjectOfType<T>();
+    static long Now => DateTimeOffset.UtcNow.ToUnixTimeSeconds();
+    static JsonObject Window(int id, int configId, long start, int duration) =>
+        new JsonObject { ["id"] = id, ["configId"] = configId, ["startTime"] = start, ["duration"] = duration };
+
+    /// <summary>Starts the game with the game-server stand-in answering the given function switches and
+    /// configs, the map holding the events' entries; runs <paramref name="body"/>, then stops the server.</summary>
+    static void WithGame(string folder, Action<GameRun> body, params (FunctionType f, JsonObject conf)[] functions)
+    {
+        var free = new TcpListener(IPAddress.Loopback, 0);
+        free.Start(); int port = ((IPEndPoint)free.LocalEndpoint).Port; free.Stop();
+        try
+        {
+            using (var run = new GameRun(folder))
+            {
+                ServerSettings.GameServerUrl = GameServer.Start(port);
+                foreach (var (f, conf) in functions)
+                {
+                    GameServer.Current.FunctionSwitches[((int)f).ToString()] = true;
+                    GameServer.Current.FunctionConfigs[((int)f).ToString()] = conf;
+                }
+                EngineHost.RegisterSceneParts(GameManager.GetScenePath(SceneType.MapScene), typeof(SideBar), typeof(FiveLevelsZoneEntry));
+                body(run.Launch());
+            }
+        }
+        finally { GameServer.Stop(); }
+    }
+
+    /// <summary>A new player: Guest, level 1 won, Next to the map.</summary>
+    static void FirstLevelToMap(GameRun run)
+    {
+        MainLoopTests.ClickGuest(run);
+        Assert.True(run.RunUntil(() => LevelController.Current != null && LevelController.Current.level != null, 1000));
+        MainLoopTests.Play(run, win: true);
+        Assert.True(run.RunUntil(() => Find<LevelSucc>() != null, 3000));
+        Find<LevelSucc>().OnNext();
+        MainLoopTests.ToMap(run);
+    }
+
+    /// <summary>Runs until a <typeparamref name="T"/> shows, closing the next level's start box that the
+    /// map opens when it comes before the sync with the server.</summary>
+    static T Await<T>(GameRun run, int frames = 3000) where T : Object
+    {
+        LevelStart closed = null;
+        Assert.True(run.RunUntil(() =>
+        {
+            var ls = Find<LevelStart>();
+            if (ls != null && ls != closed && typeof(T) != typeof(LevelStart)) { closed = ls; ls.OnClose(); }
+            return Find<T>() != null;
+        }, frames), typeof(T).Name + " not shown: " + string.Join(",", Object.FindObjectsOfType<PopupPanel>().Select(p => p.name)));
+        return Find<T>();
+    }
+
+    static void PlayIn(GameRun run, LevelLaunchSource source, bool win, LevelController prior = null)
+    {
+        Assert.True(run.RunUntil(() => LevelController.Current != null && LevelController.Current != prior && LevelController.Current.level != null, 1000));
+        Assert.Equal(source, GameManager.Instance.levelPlaySource);
+        MainLoopTests.Play(run, win);
+    }
+
+    // Five-levels zone: the server's function info opens it once the player reaches its level; the map
+    // shows its box on the first visit of the day; its button starts the set's first level; won, the zone's
+    // box gives back the life and goes on to the next level; lost, the set starts over.
+    [Fact]
+    public void FiveLevelsZoneOpensAndItsLevelPaysTheAward() => Isolated.Run(GetType(), nameof(FiveLevels), GameRun.NewFolder());
+
+    public static void FiveLevels(string folder) => WithGame(folder, run =>
+    {
+        FirstLevelToMap(run);
+        var manager = QuabeRex.Singleton<FiveLevelsZoneManager>.Instance;
+        var view = Await<FiveLevelsZoneViewBox>(run);
+        Assert.True(manager.IsOpen);
+        var dm = GameManager.Instance.User.GetDataModel<FiveLevelsZoneDataModel>();
+        Assert.Equal((1, 1), (dm.LastOpenedActivityId, dm.CurrentItemIndex));
+        int lives = GameManager.Instance.User.EnergyStatus.Energy;
+        run.RunUntil(() => false, 60);
+        view._tipBtn.onClick.Invoke();
+        PlayIn(run, LevelLaunchSource.FiveLevelsZone, win: true);
+        var box = Await<FiveLevelsZoneBox>(run);
+        Assert.Equal((1, true), (dm.CurrentLevelIndex, dm.LevelSuccessState));
+        Assert.Equal(lives, GameManager.Instance.User.EnergyStatus.Energy); // the life spent is the zone's award for the win
+        Assert.True(manager.IsOpen);
+        var prior = LevelController.Current;
+        run.RunUntil(() => false, 30);
+        box._continueBtn.onClick.Invoke(); // the set's next level
+        Assert.Equal(2, GameManager.Instance.currLevel);
+        PlayIn(run, LevelLaunchSource.FiveLevelsZone, win: false, prior);
+        Assert.True(run.RunUntil(() => Find<AddFiveStep>() != null, 3000));
+        Find<AddFiveStep>().OnClose();
+        Await<FiveLevelsZoneBox>(run);
+        Assert.Equal((0, false), (dm.CurrentLevelIndex, dm.LevelSuccessState)); // lost: the set starts over
+    }, (FunctionType.FiveLevelsZone, Window(1, 1, Now - 60, 3600)));
+
+    // Eight-levels zone: opened by the map's daily check from the function info, its start box plays the
+    // first stage's level; won, the finish box shows the stage's reward paid and the second stage next.
+    [Fact]
+    public void EightLevelsZoneOpensAndItsLevelPaysTheStageAward() => Isolated.Run(GetType(), nameof(EightLevels), GameRun.NewFolder());
+
+    public static void EightLevels(string folder) => WithGame(folder, run =>
+    {
+        FirstLevelToMap(run);
+        var start = Await<EightLevelsZoneStartBox>(run);
+        var manager = EightLevelsZoneManager.Instance;
+        Assert.True(manager.IsOpen);
+        Assert.Equal((1, 0), (manager.CurrentLevel, manager.LevelIndex));
+        int cash = GameManager.Instance.User.Cash, lives = GameManager.Instance.User.EnergyStatus.Energy;
+        run.RunUntil(() => false, 60);
+        start._tipBtn.onClick.Invoke();
+        PlayIn(run, LevelLaunchSource.EightLevelsZone, win: true);
+        var box = Await<EightLevelsZoneFinishBox>(run);
+        Assert.Equal(cash + 10, GameManager.Instance.User.Cash);
+        Assert.Equal(lives, GameManager.Instance.User.EnergyStatus.Energy); // the life spent comes back with the win
+        Assert.True(manager.PassFront);
+        Assert.False(manager.FrontStage);
+        Assert.True(manager.IsOpen);
+    }, (FunctionType.EightLevelsZone, Window(1, 2, Now - 60, 3600)));
+}
