@@ -314,7 +314,7 @@ public class ReplayScene : MonoBehaviour {
             nextHintHolder.transform.AddChild(_hint2.transform);
 		}
 
-		if (opera.OperType == 1) {
+		if (opera != null && opera.OperType == 1) {
 			_hint1.transform.localPosition = new Vector3(opera.c1,opera.r1,hint_z);
 			_hint2.transform.localPosition = new Vector3(opera.c2,opera.r2,hint_z);
 			

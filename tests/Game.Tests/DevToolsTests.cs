@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+using System.Linq;
 using LevelEditor;
 using QuabeRex.Utils;
 using Servers;
@@ -164,6 +166,79 @@ public class DevToolsTests
             Assert.Equal(2, run.Game.currLevel);
             Command(OpenCheat(run), "Moves To 1");
             Assert.Equal(1, LevelController.Current.level.moves);
+        }
+    }
+
+    // Issue 11, robot: StartTest plays levels 1 to 2 by itself through LevelController and Engine,
+    // OnLevelEnd records each, and UploadTestData sends the record to the upload server.
+    [Fact]
+    public void RobotPlaysLevelsAndUploadsItsRecord() => Isolated.Run(GetType(), nameof(Robot));
+
+    public static void Robot()
+    {
+        ServerSettings.RobotUrl = RobotUploadServer.Start(EditorScene.FreePort());
+        using (var run = new GameRun().Launch())
+        {
+            var r = LevelRobot.Instance; r.IsSingleLevelMode = false; r.TestId = "t1"; r.EndLevel = 2;
+            r.StartTest();
+            Assert.True(run.RunUntil(() => !LevelRobot.IsTesting, 30000));
+            Assert.Equal("1-2", r.GetTestDataLevelRange("t1"));
+            bool? sent = null; r.UploadTestData("t1", (ok, m) => sent = ok);
+            Assert.True(run.RunUntil(() => sent == true, 300));
+            var levels = System.Text.Json.Nodes.JsonNode.Parse(RobotUploadServer.Current.Uploads["t1"])["levels"];
+            Assert.Equal(new[] { 1, 1 }, new[] { (int)levels["1"]["plays"], (int)levels["2"]["plays"] });
+        }
+    }
+
+    // The replay scene's texts and target slots, which its scene holds.
+    public class ReplayContent : MonoBehaviour
+    {
+        static Transform Ui(string name, Transform parent, params System.Type[] t)
+        {
+            var g = new GameObject(name, typeof(RectTransform)); g.transform.SetParent(parent, false);
+            foreach (var c in t) g.AddComponent(c);
+            return g.transform;
+        }
+        void Awake()
+        {
+            foreach (var n in new[] { "stateText", "operationText", "speedRate" }) Ui(n, transform, typeof(Text));
+            var root = Ui("targetRoot", transform);
+            for (int i = 1; i <= 4; i++) { var t = Ui("target" + i, root); Ui("Image", t, typeof(Image)); Ui("Text", Ui("textbg", t), typeof(Text)); }
+        }
+    }
+    static string Shown(string name) => GameObject.Find(name).GetComponent<Text>().text;
+
+    // Issue 11, replay: GamePlayTracker records a played level (grid states between its exchanges) and
+    // the replay scene, paused, plays it back step by step until the level's end.
+    [Fact]
+    public void TrackerRecordsALevelAndReplaySceneStepsThroughIt() => Isolated.Run(GetType(), nameof(Replay));
+
+    public static void Replay()
+    {
+        using (var run = new GameRun().Launch())
+        {
+            LevelRobot.Instance.TestTimes = 1; LevelRobot.Instance.StartTest();
+            Assert.True(run.RunUntil(() => !LevelRobot.IsTesting, 30000));
+            var t = GamePlayTracker.Instance; int n = t.ReplayDataOperation.Count;
+            Assert.True(n > 0);
+            Assert.All(t.ReplayDataOperation, o => Assert.Equal((int)global::OperationType.Exchange, o.OperType));
+            Assert.Equal(Enumerable.Range(0, n + 1).Select(i => 2 * i + 1), t.ReplayDataGridState.Select(g => g.roundId));
+            run.Log.Clear();
+            EngineHost.RegisterScene("ReplayScene", typeof(Example.SceneCamera), typeof(ReplayContent), typeof(ReplayScene));
+            UnityEngine.SceneManagement.SceneManager.LoadScene("ReplayScene");
+            Assert.True(run.RunUntil(() => ReplayScene.Instance != null, 10));
+            var rs = ReplayScene.Instance;
+            rs.StartGameReplay(1, 0); rs.Pause(); EngineHost.RunFrames(1);
+            Assert.True(rs.elementHolder.childCount > 0);
+            var left = new List<string> { Shown("operationText") };
+            for (int i = 0; i < 10 * n && Shown("stateText") != "过关!"; i++)
+            {
+                rs.NextStep(); EngineHost.RunFrames(1);
+                if (Shown("operationText") != left[left.Count - 1]) left.Add(Shown("operationText"));
+            }
+            Assert.Equal(Enumerable.Range(0, n + 1).Reverse().Select(k => "剩余操作次数: " + k + " / " + n), left);
+            Assert.Equal("过关!", Shown("stateText"));
+            Assert.DoesNotContain(run.Log, l => l.StartsWith("Exception"));
         }
     }
 }

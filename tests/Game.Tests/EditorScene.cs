@@ -73,9 +73,7 @@ public static class EditorScene
     /// from the launched game, signs in and opens version 7 (declining to pull all levels).</summary>
     public static LevelEditorController Open(GameRun run)
     {
-        var free = new TcpListener(IPAddress.Loopback, 0);
-        free.Start(); int port = ((IPEndPoint)free.LocalEndpoint).Port; free.Stop();
-        ServerSettings.LevelServerUrl = LevelServer.Start(port);
+        ServerSettings.LevelServerUrl = LevelServer.Start(FreePort());
         LevelServer.Current.AddUser("alice", "pw");
         LevelServer.Current.AddVersion(7);
         EngineHost.RegisterScene(GameManager.GetScenePath(SceneType.LevelEditorScene), typeof(SceneCamera), typeof(SceneUI), typeof(Before), typeof(LevelEditorController), typeof(After));
@@ -88,6 +86,13 @@ public static class EditorScene
         login.OnButtonVersionOKClick(); EngineHost.RunFrames(5);
         LEAlertPanel.current.buttonNo.onClick.Invoke(); EngineHost.RunFrames(5);
         return LevelEditorController.current;
+    }
+
+    public static int FreePort()
+    {
+        var free = new TcpListener(IPAddress.Loopback, 0);
+        free.Start(); int port = ((IPEndPoint)free.LocalEndpoint).Port; free.Stop();
+        return port;
     }
 
     public static string Alert => LEAlertPanel.current != null && LEAlertPanel.current.panel.activeSelf ? LEAlertPanel.current.textMessage.text : null;
