@@ -106,7 +106,7 @@ public class DevToolsTests
 
     // Issue 11, editor: a generator without a defined id fails validation, so the test button (which
     // saves first) refuses the test with the reason; once undone, the level is tested in the game:
-    // GameManager.TestLevelSeed loads the level scene with the editor's level.
+    // GameManager.TestLevelSeed loads the level scene with the editor's level and its moves.
     [Fact]
     public void EditorRefusesAnInvalidLevelAndTestsAValidOne() => Isolated.Run(GetType(), nameof(TestInGame));
 
@@ -119,12 +119,12 @@ public class DevToolsTests
             c.Test(); EngineHost.RunFrames(2);
             Assert.Equal("Can not test this level, because:\n1. Undefined generator ID(0) at cell(5, 5).\n", EditorScene.Alert);
             Assert.Equal(SceneType.LevelEditorScene, run.Game.CurrSceneType);
-            OperationManager.Current.DoOperation(EditOp.Undo);
+            OperationManager.Current.DoOperation(EditOp.Undo); LevelEditorController.levelModel.SetMoves(17);
             c.Test();
             Assert.True(run.RunUntil(() => LevelController.Current != null, 300));
             Assert.Equal(SceneType.LevelScene, run.Game.CurrSceneType);
             Assert.Same(LevelEditorController.testLevelConf, LevelController.Current.conf);
-            Assert.Equal(1, LevelController.Current.conf.id);
+            Assert.Equal((1, 17), (LevelController.Current.conf.id, LevelController.Current.level.moves));
         }
     }
 
