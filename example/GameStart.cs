@@ -48,7 +48,7 @@ namespace Example
         /// <summary>Scenes: the first holds Main; the others are GameManager.GetScenePath(SceneType) with their controller
         /// (the launcher's also the loading screen); each has its main camera and, but the first and the loading
         /// scene (its screen is the kept LoadingTips), its UI canvas.
-        /// Prefabs: each screen of PopupPanelManager's own table (CreateDefaultPopupPanelAnimInfo) at its path.
+        /// Prefabs: each screen of PopupPanelManager's own table (CreateDefaultPopupPanelAnimInfo) at its path, and the store's purchase platform.
         /// Call it before subscribing to EngineHost.Log: the table warns about every class it does not list.</summary>
         public static void Register()
         {
@@ -76,6 +76,8 @@ namespace Example
                 }
             }
             finally { EngineHost.ConsoleLog = console; }
+            // The store: SolreTraManager instantiates its purchase platform from this prefab.
+            EngineHost.RegisterPrefab("SolreTraManager/MTIPurchasePlatformItem", typeof(QuabeRex.Purchase.MTIPurchasePlatformSoomlaStore));
         }
 
         /// <summary>The live GameManager, if the game made one (GameManager.Instance would make one).</summary>

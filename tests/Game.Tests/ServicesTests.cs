@@ -1,0 +1,196 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using Example;
+using QuabeRex.Purchase;
+using System.Text.Json.Nodes;
+using Servers;
+using UnityEngine;
+using Xunit;
+
+// Issue 8: the game's own service helpers against the server and SDK stand-ins, from the start.
+public class ServicesTests
+{
+    static int FreePort()
+    {
+        var l = new TcpListener(IPAddress.Loopback, 0);
+        l.Start();
+        int port = ((IPEndPoint)l.LocalEndpoint).Port;
+        l.Stop();
+        return port;
+    }
+
+    static string NoServer() => "http://127.0.0.1:" + FreePort() + "/";
+
+    /// <summary>Points every setting at 127.0.0.1 (unused ports but those given), then launches.</summary>
+    static GameRun Launch(string folder = null, string game = null, string purchase = null, string cheat = null)
+    {
+        ServerSettings.GameServerUrl = game ?? NoServer();
+        ServerSettings.PurchaseCheckUrl = purchase ?? NoServer();
+        ServerSettings.CheatAuthUrl = cheat ?? NoServer();
+        ServerSettings.TrackUrl = ServerSettings.ConfigUrl = ServerSettings.RobotUrl = NoServer();
+        return new GameRun(folder).Launch();
+    }
+
+    // The game server holds the user a first launch saved there, moved on to 4321 diamonds and levels
+    // 1..passed passed; the local save is lost (as on a new install of the device).
+    static string HeldUser(string url, string folder, int passed)
+    {
+        string devId = (string)Isolated.Run(typeof(ServicesTests), nameof(SyncedUser), url, folder, -1, 0);
+        var held = GameServer.Current.Users[devId];
+        held["cash"] = 4321;
+        held["levels"] = new JsonObject(Enumerable.Range(1, passed).Select(i =>
+            KeyValuePair.Create(i.ToString(), (JsonNode)new JsonObject { ["stars"] = 3, ["score"] = 5000 })));
+        File.Delete(Path.Combine(folder, "user.db"));
+        return devId;
+    }
+
+    static int Owned(UserModel u) => u.Cash + System.Enum.GetValues(typeof(PropsType)).Cast<PropsType>().Sum(p => u.GetProp(p))
+        + System.Enum.GetValues(typeof(StartPropType)).Cast<StartPropType>().Sum(p => u.GetStartProp(p));
+
+    // (1) The launch saves the user to the game server, and the next launch takes the user the server
+    // holds back into the game's user.
+    [Fact]
+    public void TheLaunchSyncsTheUserWithTheGameServer()
+    {
+        string url = GameServer.Start(FreePort()), folder = GameRun.NewFolder();
+        try
+        {
+            string devId = HeldUser(url, folder, 0);
+            Assert.Equal(new[] { "user", "save" }, GameServer.Current.Commands.Where(c => c == "user" || c == "save"));
+            Assert.Equal(devId, Isolated.Run(GetType(), nameof(SyncedUser), url, folder, 4321, 0));
+        }
+        finally { GameServer.Stop(); }
+    }
+
+    public static string SyncedUser(string url, string folder, int cash, int level)
+    {
+        using (var run = Launch(folder, url))
+        {
+            Assert.True(run.RunUntil(() => GameServerHelper.HadSyncByServer));
+            if (cash >= 0) Assert.Equal((cash, level), (run.Game.User.Cash, run.Game.User.CurrMaxLevel));
+            return run.Game.User.devId;
+        }
+    }
+
+    class Buyer : SolreTraManagerPurchaseListener
+    {
+        public SolreTraResult? Result;
+        public IAPItem Item;
+        public void OnPurchaseStarted(string key) { }
+        // As the shop's items do: the result goes to the purchase prompt, which grants only a success.
+        public void OnPurchaseFinished(string key, SolreTraResult result)
+        {
+            Result = result;
+            PopupPanelManager.Current.ShowPurchasePromptBox(new PurchasePromptBoxInfo(result, Item, null, null, true));
+        }
+    }
+
+    // (3) A diamond pack bought at the store is checked by the purchase-check server, which answers
+    // unpaid: the purchase fails and no diamonds are granted.
+    [Fact]
+    public void ADiamondPurchaseEndsUnpaid() => Isolated.Run(GetType(), nameof(DiamondPurchase));
+
+    public static void DiamondPurchase()
+    {
+        string url = PurchaseCheckServer.Start(FreePort());
+        try
+        {
+            using (var run = Launch(purchase: url))
+            {
+                var item = IAPConfig.Current.GetIAPItemByKey(DiamondPayConfig.Current.diamondPayItems[0].iapKey);
+                int cash = run.Game.User.Cash;
+                var buyer = new Buyer { Item = item };
+                Soomla.Store.SoomlaStore.TestMarkNextPurchasePaid();
+                run.RunUntil(() => false, 2);
+                SolreTraManager.Instance.PurchaseItem(item.iapKey, PaySourceVia.DiamondShop.ToString(), buyer);
+                Assert.True(run.RunUntil(() => buyer.Result != null));
+                Assert.Equal(SolreTraResult.Failed, buyer.Result);
+                Assert.Contains(item.iapKey, PurchaseCheckServer.Current.Checked);
+                run.RunUntil(() => false, 60);
+                Assert.Equal(cash, run.Game.User.Cash);
+            }
+        }
+        finally { PurchaseCheckServer.Stop(); }
+    }
+
+    // (4) A rewarded video (the energy box's and the daily bonus's) is refused: no ad is ready.
+    [Fact]
+    public void ARewardedVideoHasNoAdReady() => Isolated.Run(GetType(), nameof(RewardedVideo));
+
+    public static void RewardedVideo()
+    {
+        using (var run = Launch())
+        {
+            run.RunUntil(() => false, 5);
+            Assert.False(AdManager.Instance.CanPlay(AdEntry.rewardVideoAd_DailyBonus));
+            Assert.False(AdManager.Instance.ShowAdEx(AdEntry.rewardVideoAd_GetEnergy));
+            Assert.False(AdManager.Instance.BackFromAd);
+            Assert.Contains(run.Log, l => l.Contains("isRewardReady() == false"));
+        }
+    }
+
+    // (5) The launcher's Facebook button: the sign-in ends cancelled, the user stays a guest and the
+    // launcher offers its buttons again, with no failure box.
+    [Fact]
+    public void AFacebookConnectEndsCancelled() => Isolated.Run(GetType(), nameof(FacebookConnect));
+
+    public static void FacebookConnect()
+    {
+        using (var run = Launch())
+        {
+            Assert.True(run.RunUntil(() => GameStart.LauncherButtons().Any(b => b.button == "facebook")));
+            object loggedIn = null;
+            QuabeRex.ModelBinder.BindProp(ModelPropKey.FacebookLoginLogout.ToString(), v => loggedIn = v);
+            EventTriggerListener.Get(Object.FindObjectOfType<Launcher>().facebookButton).OnPointerClick(null);
+            Assert.True(run.RunUntil(() => loggedIn != null));
+            Assert.Equal(false, loggedIn);
+            Assert.False(FacebookHelper.Instance.IsLoggedIn);
+            Assert.Equal(PlatformType.None, run.Game.User.LoginPlatform);
+            Assert.Equal(new[] { "facebook", "guest" }, GameStart.LauncherButtons().Select(b => b.button).OrderBy(b => b));
+            Assert.Null(Object.FindObjectOfType<FacebookLoginLogoutBox>());
+        }
+    }
+
+    // (6) MTCheat asks the cheat-authorisation server, which refuses: a local grant file is dropped,
+    // the cheat gates stay closed and the Cheat button stays hidden and opens nothing.
+    [Fact]
+    public void TheCheatGatesStayClosed() => Isolated.Run(GetType(), nameof(CheatGates));
+
+    public static void CheatGates()
+    {
+        string url = CheatAuthServer.Start(FreePort()), folder = GameRun.NewFolder();
+        try
+        {
+            Directory.CreateDirectory(folder);
+            File.WriteAllText(Path.Combine(folder, "cheat.db"), "granted");
+            using (var run = Launch(folder, cheat: url))
+            {
+                Assert.True(run.RunUntil(() => CheatAuthServer.Current.Asked.Count > 0 && !File.Exists(Path.Combine(folder, "cheat.db"))));
+                Assert.False(MTCheat.Instance.Authorized);
+                Assert.False(run.Game.IsCheat);
+                Assert.False(Cheat.Current.gameObject.activeSelf);
+                EventTriggerListener.Get(Cheat.Current.gameObject).OnPointerClick(null);
+                run.RunUntil(() => false, 5);
+                Assert.Null(Object.FindObjectOfType<CheatPanel>());
+            }
+        }
+        finally { CheatAuthServer.Stop(); }
+    }
+
+    // (7) With no game server listening, the launch completes offline with the local user.
+    [Fact]
+    public void TheLaunchCompletesOfflineWithoutTheServer() => Isolated.Run(GetType(), nameof(Offline));
+
+    public static void Offline()
+    {
+        using (var run = Launch())
+        {
+            Assert.True(run.RunUntil(() => GameStart.LauncherButtons().Length > 0));
+            Assert.False(GameServerHelper.HadSyncByServer);
+            Assert.NotNull(run.Game.User);
+        }
+    }
+}
