@@ -3,9 +3,9 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Text.Json.Nodes;
 using Example;
 using QuabeRex.Purchase;
-using System.Text.Json.Nodes;
 using Servers;
 using UnityEngine;
 using Xunit;
@@ -104,12 +104,12 @@ public class ServicesTests
                 int cash = run.Game.User.Cash;
                 var buyer = new Buyer { Item = item };
                 Soomla.Store.SoomlaStore.TestMarkNextPurchasePaid();
-                run.RunUntil(() => false, 2);
+                EngineHost.RunFrames(2); // the store platform starts a frame after the launch
                 SolreTraManager.Instance.PurchaseItem(item.iapKey, PaySourceVia.DiamondShop.ToString(), buyer);
                 Assert.True(run.RunUntil(() => buyer.Result != null));
                 Assert.Equal(SolreTraResult.Failed, buyer.Result);
                 Assert.Contains(item.iapKey, PurchaseCheckServer.Current.Checked);
-                run.RunUntil(() => false, 60);
+                EngineHost.RunFrames(60);
                 Assert.Equal(cash, run.Game.User.Cash);
             }
         }
@@ -124,7 +124,7 @@ public class ServicesTests
     {
         using (var run = Launch())
         {
-            run.RunUntil(() => false, 5);
+            EngineHost.RunFrames(5);
             Assert.False(AdManager.Instance.CanPlay(AdEntry.rewardVideoAd_DailyBonus));
             Assert.False(AdManager.Instance.ShowAdEx(AdEntry.rewardVideoAd_GetEnergy));
             Assert.False(AdManager.Instance.BackFromAd);
@@ -173,14 +173,14 @@ public class ServicesTests
                 Assert.False(run.Game.IsCheat);
                 Assert.False(Cheat.Current.gameObject.activeSelf);
                 EventTriggerListener.Get(Cheat.Current.gameObject).OnPointerClick(null);
-                run.RunUntil(() => false, 5);
+                EngineHost.RunFrames(5);
                 Assert.Null(Object.FindObjectOfType<CheatPanel>());
             }
         }
         finally { CheatAuthServer.Stop(); }
     }
 
-    // (7) With no game server listening, the launch completes offline with the local user.
+    // (7) With no game server listening, the launch completes offline: the user is kept locally.
     [Fact]
     public void TheLaunchCompletesOfflineWithoutTheServer() => Isolated.Run(GetType(), nameof(Offline));
 
@@ -188,9 +188,8 @@ public class ServicesTests
     {
         using (var run = Launch())
         {
-            Assert.True(run.RunUntil(() => GameStart.LauncherButtons().Length > 0));
+            Assert.True(run.RunUntil(() => GameStart.LauncherButtons().Length > 0 && File.Exists(Path.Combine(run.Persistent, "user.db"))));
             Assert.False(GameServerHelper.HadSyncByServer);
-            Assert.NotNull(run.Game.User);
         }
     }
 }
