@@ -25,13 +25,15 @@ public class ServicesTests
     static string NoServer() => "http://127.0.0.1:" + FreePort() + "/";
 
     /// <summary>Points every setting at 127.0.0.1 (unused ports but those given), then launches.</summary>
-    static GameRun Launch(string folder = null, string game = null, string purchase = null, string cheat = null)
+    static GameRun Launch(string folder = null, string game = null, string purchase = null, string cheat = null, System.Action setUp = null)
     {
         ServerSettings.GameServerUrl = game ?? NoServer();
         ServerSettings.PurchaseCheckUrl = purchase ?? NoServer();
         ServerSettings.CheatAuthUrl = cheat ?? NoServer();
         ServerSettings.TrackUrl = ServerSettings.ConfigUrl = ServerSettings.RobotUrl = NoServer();
-        return new GameRun(folder).Launch();
+        var run = new GameRun(folder);
+        setUp?.Invoke();
+        return run.Launch();
     }
 
     // The game server holds the user a first launch saved there, moved on to 4321 diamonds and levels
@@ -72,6 +74,56 @@ public class ServicesTests
             Assert.True(run.RunUntil(() => GameServerHelper.HadSyncByServer));
             if (cash >= 0) Assert.Equal((cash, level), (run.Game.User.Cash, run.Game.User.CurrMaxLevel));
             return run.Game.User.devId;
+        }
+    }
+
+    // (2) For a user the server holds at level `passed`, with the pack's daily bonus opening there, the
+    // map's daily-bonus entry asks the server and is offered day 1; the claim the panel makes on opening
+    // (its layout is not built here: today's only award is what its roll picks) grants the award and
+    // tells the server, which then answers it received.
+    [Fact]
+    public void TheDailyBonusIsOfferedAndClaimed()
+    {
+        string url = GameServer.Start(FreePort()), folder = GameRun.NewFolder();
+        try
+        {
+            HeldUser(url, folder, Passed);
+            Isolated.Run(GetType(), nameof(DailyBonus), url, folder);
+            Assert.Contains("getTodayBonus", GameServer.Current.Commands);
+        }
+        finally { GameServer.Stop(); }
+    }
+
+    const int Passed = 0;
+
+    static void BonusOpensAt(int level)
+    {
+        var sheets = ConfigPack.Sheets(ConfigPack.DataFolder());
+        var conf = JsonNode.Parse(sheets["CommonConf"]);
+        conf["CommonConf"]["dailyBonuesEnableLevel"]["value"] = level;
+        sheets["CommonConf"] = conf.ToJsonString();
+        File.WriteAllBytes(Path.Combine(EngineHost.StreamingAssetsPath, "config0.dat"), ConfigPack.Pack(sheets));
+    }
+
+    public static void DailyBonus(string url, string folder)
+    {
+        using (var run = Launch(folder, url, setUp: () => BonusOpensAt(Passed)))
+        {
+            Assert.True(run.RunUntil(() => GameServerHelper.HadSyncByServer));
+            Assert.Equal(Passed, run.Game.User.CurrMaxLevel);
+            var entry = UIDailyBonusEntry.current ?? new GameObject("UIDailyBonusEntry").AddComponent<UIDailyBonusEntry>();
+            Assert.True(run.RunUntil(() => entry.needAutoShow));
+            Assert.Equal(1, UIDailyBonusEntry.model.todayIndex);
+            var today = DailyBonusConfig.Current.items[0];
+            Assert.Single(today.items);
+            today.curItem = today.items[0];
+            int before = Owned(run.Game.User);
+            entry.RewardDailybonus(false);
+            Assert.Equal(before + today.curItem.count, Owned(run.Game.User));
+            bool? received = null;
+            GameServerHelper.Instance.GetDailyBonusInfo((ret, req, res) => received = ret == 0 && res.GetBool("hasReceivedToday", false));
+            Assert.True(run.RunUntil(() => received != null));
+            Assert.True(received);
         }
     }
 
