@@ -21,7 +21,8 @@ namespace Example
     }
 
     /// <summary>A scene's UI: the root canvas "/UI" that UIManager builds its layers in, holding the
-    /// PopupPanelManager (a later scene's copy gives way to the one kept over scene loads).</summary>
+    /// PopupPanelManager and the scene's other parts kept in UIManager's cache (a later scene's copy
+    /// gives way to the one kept over scene loads).</summary>
     public class SceneUI : MonoBehaviour
     {
         void Awake()
@@ -31,6 +32,41 @@ namespace Example
             var popups = new GameObject("PopupPanelManager", typeof(RectTransform));
             popups.transform.SetParent(transform, false);
             popups.AddComponent<PopupPanelManager>();
+            foreach (GameObject root in gameObject.scene.GetRootGameObjects())
+                if (root.GetComponent<UICacheInfo>() != null) root.transform.SetParent(transform, false);
+        }
+    }
+
+    /// <summary>The level scene's touch area for the board: a 2D box with the game's TouchSimulator. It rides,
+    /// with the main camera, on the grid camera's holder, so the box stays over the board the camera shows.</summary>
+    public class BoardTouch : MonoBehaviour
+    {
+        void Awake()
+        {
+            gameObject.AddComponent<BoxCollider2D>();
+            gameObject.AddComponent<QuabeRex.TouchSimulator>();
+            var gridCamera = FindObjectOfType<GridCamera>();
+            if (gridCamera != null && gridCamera.cameraHolder != null)
+            {
+                transform.SetParent(gridCamera.cameraHolder, false);
+                Camera.main.transform.SetParent(gridCamera.cameraHolder, false);
+            }
+        }
+    }
+
+    /// <summary>The level scene's bottom bar layout: a booster button (LevelBottomBarItem) per in-level booster.</summary>
+    public class BottomBarItems : MonoBehaviour
+    {
+        void Awake()
+        {
+            var bar = FindObjectOfType<LevelBottomBar>();
+            if (bar == null) return;
+            foreach (PropsType type in new[] { PropsType.Spoon, PropsType.Cross, PropsType.ColorBomb })
+            {
+                var item = Instantiate(Resources.Load<LevelBottomBarItem>("Level/LevelBottomBarItem"), bar.Props, false);
+                item.name = type.ToString();
+                item.type = type;
+            }
         }
     }
 
@@ -47,7 +83,9 @@ namespace Example
 
         /// <summary>Scenes: the first holds Main; the others are GameManager.GetScenePath(SceneType) with their controller
         /// (the launcher's also the loading screen); each has its main camera and, but the first and the loading
-        /// scene (its screen is the kept LoadingTips), its UI canvas.
+        /// scene (its screen is the kept LoadingTips), its UI canvas with the bars kept over scene loads, and the
+        /// objects of the map and the level that the game finds by their static Current (the level's booster
+        /// buttons too); the map's zone 1.
         /// Prefabs: each screen of PopupPanelManager's own table (CreateDefaultPopupPanelAnimInfo) at its path, and the store's purchase platform.
         /// Call it before subscribing to EngineHost.Log: the table warns about every class it does not list.</summary>
         public static void Register()
@@ -56,10 +94,35 @@ namespace Example
             EngineHost.RegisterScene(FirstScene, typeof(SceneCamera), typeof(Main));
             // LoadingTips is the persistent loading screen that GameManager.ChangeScene shows; it keeps
             // itself over scene loads and drops the copy of a later load of this scene.
-            EngineHost.RegisterScene(global::GameManager.GetScenePath(SceneType.LauncherScene), typeof(SceneCamera), typeof(SceneUI), typeof(Launcher), typeof(LoadingTips));
+            // The UI parts of every game scene that UIManager keeps over scene loads; the map's and the level's
+            // own objects that the game reaches through their static Current.
+            Type[] ui = { typeof(SceneCamera), typeof(SceneUI), typeof(UIBoxOverlay), typeof(RankBar), typeof(UserInfo), typeof(PromptInfo) };
+            string launcher = global::GameManager.GetScenePath(SceneType.LauncherScene), map = global::GameManager.GetScenePath(SceneType.MapScene),
+                level = global::GameManager.GetScenePath(SceneType.LevelScene);
+            EngineHost.RegisterScene(launcher, ui.Concat(new[] { typeof(Launcher), typeof(LoadingTips) }).ToArray());
             EngineHost.RegisterScene(global::GameManager.GetScenePath(SceneType.LoadingScene), typeof(SceneCamera), typeof(LoadingScene));
-            EngineHost.RegisterScene(global::GameManager.GetScenePath(SceneType.MapScene), typeof(SceneCamera), typeof(SceneUI), typeof(MapController));
-            EngineHost.RegisterScene(global::GameManager.GetScenePath(SceneType.LevelScene), typeof(SceneCamera), typeof(SceneUI), typeof(LevelController));
+            EngineHost.RegisterScene(map, ui.Concat(new[] { typeof(SideBar), typeof(SettingsBar), typeof(UIDailyBonusEntry), typeof(MagicLampMapEntry), typeof(UIAwardEmailEntry),
+                typeof(UIEmailBonusEntry), typeof(UIFreeGfitEntry), typeof(UILimitedTimeSaleEntry), typeof(FacebookLikeEntry), typeof(MapController) }).ToArray());
+            EngineHost.RegisterScene(level, ui.Concat(new[] { typeof(BoardTouch), typeof(CameraShake), typeof(EffectController), typeof(AnimCurveManager),
+                typeof(LevelWeeksProp), typeof(RedGreenPowerProp), typeof(BottomBarItems), typeof(LevelController) }).ToArray());
+            foreach (string scene in new[] { launcher, map, level }) EngineHost.RegisterSceneParts(scene, typeof(RankBar), typeof(CanvasGroupFade)); // its fade
+            EngineHost.RegisterSceneParts(level, typeof(LevelWeeksProp), typeof(EventTriggerListener)); // its tap
+
+            // The map's zone 1: under its level buttons' holder a place (Level<id>) for each level of the levels sheet,
+            // and a first child named by its last level, as GameConfig and MapController read a zone.
+            EngineHost.RegisterPrefab("Map/Zone1", typeof(MapZone), zone =>
+            {
+                int[] ids = LevelIds();
+                Transform holder = zone.GetComponent<MapZone>().levelButtonsHolder;
+                for (int i = 0; i < ids.Length; i++)
+                {
+                    var place = new GameObject("Level" + ids[i]).transform;
+                    place.SetParent(holder, false);
+                    place.localPosition = new Vector3(0f, 200f * i, 0f);
+                }
+                new GameObject(ids.Max().ToString()).transform.SetParent(zone.transform, false);
+                zone.transform.GetChild(zone.transform.childCount - 1).SetAsFirstSibling();
+            });
             EngineHost.RegisterScene(global::GameManager.GetScenePath(SceneType.LevelEditorScene), typeof(SceneCamera), typeof(SceneUI), typeof(LevelEditor.LevelEditorController));
 
             // The table is a plain lookup on the type, asked on a bare manager (no scene object); it warns
@@ -78,6 +141,12 @@ namespace Example
             finally { EngineHost.ConsoleLog = console; }
             // The store: SolreTraManager instantiates its purchase platform from this prefab.
             EngineHost.RegisterPrefab("SolreTraManager/MTIPurchasePlatformItem", typeof(QuabeRex.Purchase.MTIPurchasePlatformSoomlaStore));
+        }
+
+        static int[] LevelIds()
+        {
+            using var doc = System.Text.Json.JsonDocument.Parse(ConfigPack.Sheets(ConfigPack.DataFolder())["levels"]);
+            return doc.RootElement.GetProperty("levels").EnumerateArray().Select(l => l.GetProperty("id").GetInt32()).ToArray();
         }
 
         /// <summary>The live GameManager, if the game made one (GameManager.Instance would make one).</summary>

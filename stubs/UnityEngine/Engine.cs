@@ -15,6 +15,9 @@ namespace UnityEngine
     {
         const BindingFlags All = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
         const int PlaceholderDepth = 3;
+        // An array of engine objects the prefab would have filled gets this many blank entries
+        // (the most the game reads by fixed index from such an array is six).
+        const int PlaceholderCount = 6;
         static readonly Assembly stubs = typeof(Object).Assembly;
         static readonly object Skip = new object();
 
@@ -26,8 +29,10 @@ namespace UnityEngine
         internal static readonly List<Func<bool>> tickers = new List<Func<bool>>();
         static readonly Dictionary<(Type, string, int), MethodInfo> methods = new Dictionary<(Type, string, int), MethodInfo>();
         internal static readonly Dictionary<string, Type[]> scenes = new Dictionary<string, Type[]>();
+        internal static readonly Dictionary<(string, Type), Type[]> rootParts = new Dictionary<(string, Type), Type[]>();
         internal static readonly List<string> sceneOrder = new List<string>();
         internal static readonly Dictionary<string, Type> prefabs = new Dictionary<string, Type>();
+        internal static readonly Dictionary<string, Action<GameObject>> prefabFills = new Dictionary<string, Action<GameObject>>();
         static readonly Dictionary<string, Object> assets = new Dictionary<string, Object>();
         internal static Scene activeScene = new Scene("");
         static int suspend;
@@ -40,7 +45,7 @@ namespace UnityEngine
         {
             foreach (var r in roots.ToArray()) Kill(r.gameObject);
             roots.Clear(); behaviours.Clear(); coroutines.Clear(); invokes.Clear(); destroyQueue.Clear(); tickers.Clear();
-            scenes.Clear(); sceneOrder.Clear(); prefabs.Clear(); assets.Clear();
+            scenes.Clear(); rootParts.Clear(); sceneOrder.Clear(); prefabs.Clear(); prefabFills.Clear(); assets.Clear();
             activeScene = new Scene(""); suspend = 0; inFrame = false; deferred.Clear();
         }
         static void Kill(GameObject g)
@@ -453,9 +458,15 @@ namespace UnityEngine
                     if (v == null)
                     {
                         object n = null;
-                        if (typeof(Object).IsAssignableFrom(ft)) { if (depth <= PlaceholderDepth) n = Placeholder(ft, f.Name, host, depth); }
+                        if (typeof(Object).IsAssignableFrom(ft)) { if (depth <= PlaceholderDepth) n = Placeholder(ft, f.Name, host, depth, target); }
                         else if (ft == typeof(string)) n = "";
-                        else if (ft.IsArray) n = Array.CreateInstance(ft.GetElementType(), 0);
+                        else if (ft.IsArray)
+                        {
+                            var et = ft.GetElementType(); bool fill = typeof(Object).IsAssignableFrom(et) && depth <= PlaceholderDepth;
+                            var a = Array.CreateInstance(et, fill ? PlaceholderCount : 0);
+                            for (int i = 0; i < a.Length; i++) a.SetValue(Placeholder(et, f.Name + i, host, depth), i);
+                            n = a;
+                        }
                         else if (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>)) n = Activator.CreateInstance(ft);
                         else if (ft == typeof(AnimationCurve)) n = AnimationCurve.Linear(0, 0, 1, 1);
                         else if (IsSerializableClass(ft) && depth <= PlaceholderDepth) { n = New(ft); FillSerialized(n, host, depth + 1); }
@@ -465,14 +476,20 @@ namespace UnityEngine
                         FillSerialized(v, host, depth + 1);
                 }
         }
-        static object Placeholder(Type ft, string name, GameObject host, int depth)
+        // One scene (or prefab) holds one object of a game class that several of its objects refer to:
+        // a field of such a class in another object gets the one already made.
+        static Dictionary<Type, (Component c, object owner)> shared;
+        static object Placeholder(Type ft, string name, GameObject host, int depth, object owner = null)
         {
             if (ft.IsAbstract) return null;
             if (ft == typeof(GameObject)) return NewChild(host, name);
             if (typeof(Component).IsAssignableFrom(ft))
             {
+                bool game = owner != null && shared != null && ft.Assembly != stubs;
+                if (game && shared.TryGetValue(ft, out var made) && made.owner != owner && !made.c.destroyed) return made.c;
                 var g = NewChild(host, name);
                 var c = AddComponent(g, ft);
+                if (game && c != null && !shared.ContainsKey(ft)) shared[ft] = (c, owner);
                 if (c != null && !(c is Transform)) FillSerialized(c, g, depth + 1);
                 return c;
             }
@@ -483,9 +500,12 @@ namespace UnityEngine
         internal static Component AddPlaceholderPart(GameObject g, Type t)
         {
             suspend++;
-            try { var c = AddComponent(g, t); if (c != null && !(c is Transform)) FillSerialized(c, g, 2); return c; } finally { Resume(); }
+            Component c = null;
+            try { c = AddComponent(g, t); if (c != null && !(c is Transform)) FillSerialized(c, g, 2); } finally { Resume(); }
+            if (c is MonoBehaviour mb && g.live && !mb.awoken) Activate(mb); // a part added to a live object wakes at once
+            return c;
         }
-        static GameObject NewChild(GameObject host, string name)
+        internal static GameObject NewChild(GameObject host, string name)
         {
             var g = new GameObject(name, true) { placeholder = true };
             Reparent(g._t, host._t);
@@ -495,6 +515,8 @@ namespace UnityEngine
         {
             suspend++;
             GameObject g;
+            bool own = shared == null;
+            if (own) shared = new Dictionary<Type, (Component, object)>();
             try
             {
                 g = new GameObject(name, true);
@@ -503,7 +525,7 @@ namespace UnityEngine
                 var c = rootType != null ? AddComponent(g, rootType) : null;
                 if (c != null) FillSerialized(c, g, 1);
             }
-            finally { Resume(); }
+            finally { if (own) shared = null; Resume(); }
             if (!asset) Refresh(g);
             return g;
         }
@@ -530,8 +552,21 @@ namespace UnityEngine
             activeScene = new Scene(name);
             var made = new List<GameObject>();
             suspend++;
-            try { foreach (var t in types) made.Add(Build(t, t.Name, false)); }
-            finally { Resume(); }
+            shared = new Dictionary<Type, (Component, object)>();
+            try
+            {
+                foreach (var t in types)
+                {
+                    var g = Build(t, t.Name, false); made.Add(g);
+                    if (rootParts.TryGetValue((name, t), out var parts))
+                        foreach (var p in parts) { var c = AddComponent(g, p); if (c != null) FillSerialized(c, g, 1); }
+                }
+                // Within each root of a scene, the objects wake bottom up: the parts it refers to before it.
+                var tree = made.SelectMany(g => g.Tree(true).Reverse()).ToList();
+                var rest = deferred.Except(tree).ToList();
+                deferred.Clear(); deferred.AddRange(rest); deferred.AddRange(tree);
+            }
+            finally { shared = null; Resume(); }
             foreach (var g in made) Refresh(g);
             // OnLevelWasLoaded(index): after the new objects' Awake, to every active behaviour, not for the first scene.
             if (!first)
@@ -576,6 +611,7 @@ namespace UnityEngine
             prefabs.TryGetValue(path, out var t);
             var g = Build(t, Path.GetFileName(path), true);
             assets[path] = g;
+            if (prefabFills.TryGetValue(path, out var fill)) fill(g);
             return g;
         }
     }

@@ -45,8 +45,13 @@ namespace UnityEngine
             Engine.scenes[sceneName] = rootComponents ?? Type.EmptyTypes;
         }
 
+        /// <summary>The root object of <paramref name="root"/> in that scene also carries <paramref name="parts"/>.</summary>
+        public static void RegisterSceneParts(string sceneName, Type root, params Type[] parts) => Engine.rootParts[(sceneName, root)] = parts;
+
         /// <summary>Resources.Load(resourcePath) gives a prefab carrying this root component (its serialized fields filled with placeholders).</summary>
         public static void RegisterPrefab(string resourcePath, Type rootComponent) => Engine.prefabs[resourcePath] = rootComponent;
+        /// <summary>As above, and <paramref name="fill"/> adds to the prefab what the game reads from its layout (named children...).</summary>
+        public static void RegisterPrefab(string resourcePath, Type rootComponent, Action<GameObject> fill) { Engine.prefabs[resourcePath] = rootComponent; Engine.prefabFills[resourcePath] = fill; }
 
         /// <summary>Loads the first scene, then runs the [RuntimeInitializeOnLoadMethod] methods of the registered types' assemblies.</summary>
         public static void Start(string firstScene)
