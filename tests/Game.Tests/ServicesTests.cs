@@ -30,11 +30,13 @@ public class ServicesTests
         ServerSettings.GameServerUrl = game ?? NoServer();
         ServerSettings.PurchaseCheckUrl = purchase ?? NoServer();
         ServerSettings.CheatAuthUrl = cheat ?? NoServer();
-        ServerSettings.TrackUrl = ServerSettings.ConfigUrl = ServerSettings.RobotUrl = NoServer();
+        ServerSettings.TrackUrl = ServerSettings.ConfigUrl = ServerSettings.VersionUrl = ServerSettings.AssetsUrl = ServerSettings.RobotUrl = NoServer();
         var run = new GameRun(folder);
         setUp?.Invoke();
         return run.Launch();
     }
+
+    const int Passed = 3; // the last level of the sample levels
 
     // The game server holds the user a first launch saved there, moved on to 4321 diamonds and levels
     // 1..passed passed; the local save is lost (as on a new install of the device).
@@ -60,9 +62,9 @@ public class ServicesTests
         string url = GameServer.Start(FreePort()), folder = GameRun.NewFolder();
         try
         {
-            string devId = HeldUser(url, folder, 0);
+            string devId = HeldUser(url, folder, Passed);
             Assert.Equal(new[] { "user", "save" }, GameServer.Current.Commands.Where(c => c == "user" || c == "save"));
-            Assert.Equal(devId, Isolated.Run(GetType(), nameof(SyncedUser), url, folder, 4321, 0));
+            Assert.Equal(devId, Isolated.Run(GetType(), nameof(SyncedUser), url, folder, 4321, Passed));
         }
         finally { GameServer.Stop(); }
     }
@@ -77,10 +79,10 @@ public class ServicesTests
         }
     }
 
-    // (2) For a user the server holds at level `passed`, with the pack's daily bonus opening there, the
-    // map's daily-bonus entry asks the server and is offered day 1; the claim the panel makes on opening
-    // (its layout is not built here: today's only award is what its roll picks) grants the award and
-    // tells the server, which then answers it received.
+    // (2) A user the server holds at level 3 (where this pack opens the daily bonus) goes from the launcher
+    // to the map, whose daily-bonus entry asks the server, is offered day 1 and is shown by the map. The
+    // panel has no layout here, so its claim on opening is made as it would (today's only award is what
+    // its roll picks): the award is granted and the server told, which then answers it received.
     [Fact]
     public void TheDailyBonusIsOfferedAndClaimed()
     {
@@ -93,8 +95,6 @@ public class ServicesTests
         }
         finally { GameServer.Stop(); }
     }
-
-    const int Passed = 0;
 
     static void BonusOpensAt(int level)
     {
@@ -111,9 +111,11 @@ public class ServicesTests
         {
             Assert.True(run.RunUntil(() => GameServerHelper.HadSyncByServer));
             Assert.Equal(Passed, run.Game.User.CurrMaxLevel);
-            var entry = UIDailyBonusEntry.current ?? new GameObject("UIDailyBonusEntry").AddComponent<UIDailyBonusEntry>();
-            Assert.True(run.RunUntil(() => entry.needAutoShow));
-            Assert.Equal(1, UIDailyBonusEntry.model.todayIndex);
+            Assert.True(run.RunUntil(() => GameStart.LauncherButtons().Any(b => b.button == "guest")));
+            EventTriggerListener.Get(Object.FindObjectOfType<Launcher>().guestButton).OnPointerClick(null);
+            Assert.True(run.RunUntil(() => UIDailyBonusEntry.current != null && UIDailyBonusEntry.current.isShowing, 1200));
+            var entry = UIDailyBonusEntry.current;
+            Assert.Equal((true, 1), (UIDailyBonusEntry.model.succ, UIDailyBonusEntry.model.todayIndex));
             var today = DailyBonusConfig.Current.items[0];
             Assert.Single(today.items);
             today.curItem = today.items[0];
