@@ -127,3 +127,51 @@ public class ActivityTests
         Assert.True(manager.IsOpen);
     }, (FunctionType.EightLevelsZone, Window(1, 2, Now - 60, 3600)));
 }
+
+public class ActivityBoxTests
+{
+    // Each box of the week race, the instance zone and Monopoly opens on the map through the
+    // PopupPanelManager call that opens it, without an error.
+    [Fact]
+    public void EachEventBoxOpensThroughItsCall() => Isolated.Run(GetType(), nameof(Boxes), GameRun.NewFolder());
+
+    public static void Boxes(string folder)
+    {
+        using (var run = new GameRun(folder).Launch())
+        {
+            MainLoopTests.ClickGuest(run);
+            Assert.True(run.RunUntil(() => LevelController.Current != null && LevelController.Current.level != null, 1000));
+            run.Game.GotoMapScene();
+            MainLoopTests.ToMap(run);
+            var p = PopupPanelManager.Current;
+#pragma warning disable CS0618 // the instance zone keeps local-time stamps
+            long local = QuabeRex.Utils.TimeUtil.GetTimeStamp();
+#pragma warning restore CS0618
+            // the instance zone's activity as the server's answer sets it
+            QuabeRex.Singleton<InstanceZoneActivityHelper>.Instance.SetCurrentActivity(1, local - 60, 3600, 60, 120, local, true);
+            var calls = new (Type box, Action show)[]
+            {
+                (typeof(WeekRaceStartBox), p.ShowWeekRaceStartBox), (typeof(WeekRaceEndBox), p.ShowWeekRaceEndBox),
+                (typeof(WeekRaceGetChanceBox), p.ShowWeekRaceGetChanceBox),
+                (typeof(WeekRaceRewardBox), () => p.ShowWeekRaceRewardBox(new WeekRaceRewardInfo(WeekRaceRewardBoxType.Claim, new System.Collections.Generic.List<SystemAwardItem>(), TrackSourceType.WeekRaceEndReward, 1, false))),
+                (typeof(InstanceLevelStartBox), () => p.ShowInstanceStartBox(1, PopupPanelWayType.Normal)),
+                (typeof(InstanceLevelFailPanel), p.ShowInstanceTryAgainBox), (typeof(LevelActivityStartPanel), p.ShowLevelActivityStartBox),
+                (typeof(InstancePassRewardBox), p.ShowInstancePassRewardBox), (typeof(InstanceTimeRewardBox), () => p.ShowInstanceTimeRewardBox(false)),
+                (typeof(InstanceLevelFailBox), p.ShowInstanceLevelFailBox), (typeof(InstanceLevelSuccBox), p.ShowInstanceLevelSuccBox),
+                (typeof(MonopolyStartBox), p.ShowMonopolyStartBox), (typeof(MonopolyEnergyBox), p.ShowMonopolyEnergyBox),
+                (typeof(MonopolyAwardBox), p.ShowMonopolyAwardBox),
+            };
+            foreach (var (box, show) in calls)
+            {
+                int logged = run.Log.Count;
+                show();
+                Assert.True(run.RunUntil(() => Object.FindObjectOfType(box) != null, 120), box.Name + " not shown");
+                run.RunUntil(() => false, 30);
+                string errors = string.Join("\n", run.Log.Skip(logged).Where(l => l.StartsWith("Exception") || l.StartsWith("Error")));
+                Assert.True(errors == "", box.Name + ": " + errors);
+                Object.Destroy(((Component)Object.FindObjectOfType(box)).gameObject);
+                run.RunUntil(() => false, 2);
+            }
+        }
+    }
+}
