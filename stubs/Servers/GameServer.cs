@@ -1,6 +1,7 @@
 // Stand-in for the game's own server (the one GameServerHelper talks to): keeps what a `save` sent,
 // per user, and answers each command plainly. POST /api takes {cmd, devId, uid, ...}; GET
 // /time/real, /time/user, /time/user/set?offset=N and /time/user/reset answer seconds as text.
+// A week race or level activity set by the test is answered; scores sent to the race are kept.
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
@@ -28,6 +29,11 @@ namespace Servers
         /// <summary>Every command received, in order.</summary>
         public readonly List<string> Commands = new List<string>();
         public Func<DateTime> Now = () => DateTime.UtcNow;
+        /// <summary>The running week race (weekRaceId, cycleIndex, startTime, duration, levelIds) and the
+        /// running level activity (id, startTime, duration, minRandTime, maxRandTime); null: none.</summary>
+        public JsonObject WeekRace, LevelActivity;
+        /// <summary>Each user's week-race scores sent, by uid (or devId).</summary>
+        public readonly Dictionary<string, List<int>> RaceScores = new Dictionary<string, List<int>>();
         readonly Dictionary<string, JsonObject> _state = new Dictionary<string, JsonObject>();
 
         JsonObject State(string key)
@@ -112,6 +118,22 @@ namespace Servers
                 case "syncFbEmail": case "clearEmail": s.Remove("email"); break;
                 case "addNotifyToken": s["token"] = (string)msg["token"]; break;
                 case "getAdConfig": break;
+                case "getLevelActivityInfo" when LevelActivity != null:
+                    foreach (var p in LevelActivity) res[p.Key] = p.Value?.DeepClone();
+                    res["curTime"] = Seconds; break;
+                case "getWeekRaceActivityInfo" when WeekRace != null:
+                {
+                    foreach (var p in WeekRace) res[p.Key] = p.Value?.DeepClone();
+                    var scores = RaceScores.TryGetValue(key, out var l) ? l : new List<int>();
+                    res["hasJoined"] = (bool?)s["raceJoined"] ?? false;
+                    res["highestScore"] = scores.DefaultIfEmpty(0).Max(); res["totalScore"] = scores.Sum();
+                    res["rewardIdsClaimed"] = s["raceClaimed"]?.DeepClone() ?? new JsonArray();
+                    res["serverTime"] = Seconds; break;
+                }
+                case "joinWeekRace" when WeekRace != null: s["raceJoined"] = true; break;
+                case "updateWeekRaceScore" when WeekRace != null && (bool?)s["raceJoined"] == true:
+                    if (!RaceScores.ContainsKey(key)) RaceScores[key] = new List<int>();
+                    RaceScores[key].Add((int?)msg["score"] ?? 0); break;
                 case "getLevelActivityInfo": case "getBuyDiamondActivityInfo": case "getWeekRaceActivityInfo":
                 case "joinWeekRace": case "updateWeekRaceScore": case "claimWeekRaceTotalScoreReward":
                 case "claimWeekRaceEndReward": case "getWeekRaceGroupRankList": case "getLastJoinedWeekRace":

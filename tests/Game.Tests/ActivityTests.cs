@@ -126,6 +126,29 @@ public class ActivityTests
         Assert.False(manager.FrontStage);
         Assert.True(manager.IsOpen);
     }, (FunctionType.EightLevelsZone, Window(1, 2, Now - 60, 3600)));
+
+    // Weekly race: the server's race shows on the map once the player reaches it; its start box opens
+    // the race screen, whose Play joins the race at the server and starts a race level; won, the
+    // score goes to the server and the race's win box shows.
+    [Fact]
+    public void WeekRaceJoinsPlaysAndSendsTheScore() => Isolated.Run(GetType(), nameof(WeekRace), GameRun.NewFolder());
+
+    public static void WeekRace(string folder) => WithGame(folder, run =>
+    {
+        GameServer.Current.WeekRace = new JsonObject { ["weekRaceId"] = 1, ["cycleIndex"] = 1, ["startTime"] = Now - 60, ["duration"] = 3600, ["levelIds"] = new JsonArray(1) };
+        EngineHost.RegisterPrefab("Prefabs/WeekRace/WeekRaceUI", typeof(WeekRaceUIManager));
+        FirstLevelToMap(run);
+        var helper = InstanceWeekRaceActivityHelper.Instance;
+        Await<WeekRaceStartBox>(run).OnConfirm();
+        Assert.True(helper.IsActive);
+        int chances = GameManager.Instance.User.WeekRaceData.PlayTimes;
+        Assert.True(run.RunUntil(() => WeekRaceUIManager.isInWeekRaceUI, 300));
+        WeekRaceUIManager.instance.OnPlayWeekRaceClick();
+        PlayIn(run, LevelLaunchSource.Weeks, win: true);
+        Assert.Equal(chances - 1, GameManager.Instance.User.WeekRaceData.PlayTimes);
+        Await<LevelSucc>(run);
+        Assert.True(run.RunUntil(() => GameServer.Current.RaceScores.Count == 1, 300));
+    }, (FunctionType.WeekRace, new JsonObject()));
 }
 
 public class ActivityBoxTests
