@@ -134,6 +134,13 @@ namespace Servers
                 case "updateWeekRaceScore" when WeekRace != null && (bool?)s["raceJoined"] == true:
                     if (!RaceScores.ContainsKey(key)) RaceScores[key] = new List<int>();
                     RaceScores[key].Add((int?)msg["score"] ?? 0); break;
+                case "claimWeekRaceTotalScoreReward" when WeekRace != null:
+                {
+                    var claimed = (s["raceClaimed"] ??= new JsonArray()).AsArray();
+                    int id = (int?)msg["rewardId"] ?? 0;
+                    if (claimed.Any(n => (int)n == id)) res["ret"] = 1; else claimed.Add(id);
+                    break;
+                }
                 case "getLevelActivityInfo": case "getBuyDiamondActivityInfo": case "getWeekRaceActivityInfo":
                 case "joinWeekRace": case "updateWeekRaceScore": case "claimWeekRaceTotalScoreReward":
                 case "claimWeekRaceEndReward": case "getWeekRaceGroupRankList": case "getLastJoinedWeekRace":

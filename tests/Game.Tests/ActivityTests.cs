@@ -129,7 +129,8 @@ public class ActivityTests
 
     // Weekly race: the server's race shows on the map once the player reaches it; its start box opens
     // the race screen, whose Play joins the race at the server and starts a race level; won, the
-    // score goes to the server and the race's win box shows.
+    // score goes to the server and the race's win box shows; the stage reward reached is claimed
+    // at the server and paid.
     [Fact]
     public void WeekRaceJoinsPlaysAndSendsTheScore() => Isolated.Run(GetType(), nameof(WeekRace), GameRun.NewFolder());
 
@@ -148,6 +149,22 @@ public class ActivityTests
         Assert.Equal(chances - 1, GameManager.Instance.User.WeekRaceData.PlayTimes);
         Await<LevelSucc>(run);
         Assert.True(run.RunUntil(() => GameServer.Current.RaceScores.Count == 1, 300));
+
+        // the first stage's reward, once the race's total (with earlier plays' scores) reaches its goal:
+        // claimed at the server from the reward box the stage opens, paid once
+        var user = GameManager.Instance.User;
+        var sent = GameServer.Current.RaceScores.Values.Single();
+        Assert.Equal(new[] { -1 }, sent); // the remaining race targets: none on this level
+        int goal = WeekRaceConfig.Instance.stageRewardItems[0].goal;
+        sent.Add(goal + 1);
+        helper.GetWeekRaceActivityInfo();
+        Assert.True(run.RunUntil(() => helper.weekRaceStatus.TotalScore == goal, 300));
+        var stage = WeekRaceConfig.Instance.GetStageRewardItems(helper.weekRaceStatus.TotalScore).Single();
+        int cash = user.Cash;
+        PopupPanelManager.Current.ShowWeekRaceRewardBox(new WeekRaceRewardInfo(WeekRaceRewardBoxType.Claim, stage.rewards, TrackSourceType.WeekRaceStageReward, 0, false, null));
+        Await<WeekRaceRewardBox>(run).OnClick();
+        Assert.True(run.RunUntil(() => user.Cash != cash, 300));
+        Assert.Equal(cash + 10, user.Cash);
     }, (FunctionType.WeekRace, new JsonObject()));
 }
 
