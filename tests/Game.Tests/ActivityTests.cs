@@ -31,7 +31,7 @@ public class ActivityTests
                     GameServer.Current.FunctionSwitches[((int)f).ToString()] = true;
                     GameServer.Current.FunctionConfigs[((int)f).ToString()] = conf;
                 }
-                EngineHost.RegisterSceneParts(GameManager.GetScenePath(SceneType.MapScene), typeof(SideBar), typeof(FiveLevelsZoneEntry));
+                EngineHost.RegisterSceneParts(GameManager.GetScenePath(SceneType.MapScene), typeof(SideBar), typeof(FiveLevelsZoneEntry), typeof(UIInstanceZoneEntry));
                 body(run.Launch());
             }
         }
@@ -50,14 +50,16 @@ public class ActivityTests
     }
 
     /// <summary>Runs until a <typeparamref name="T"/> shows, closing the next level's start box that the
-    /// map opens when it comes before the sync with the server.</summary>
+    /// map opens first (before the sync with the server, or in the instance zone).</summary>
     static T Await<T>(GameRun run, int frames = 3000) where T : Object
     {
-        LevelStart closed = null;
+        LevelStart closed = null; InstanceLevelStartBox closedInstance = null;
         Assert.True(run.RunUntil(() =>
         {
             var ls = Find<LevelStart>();
             if (ls != null && ls != closed && typeof(T) != typeof(LevelStart)) { closed = ls; ls.OnClose(); }
+            var ils = Find<InstanceLevelStartBox>();
+            if (ils != null && ils != closedInstance && typeof(T) != typeof(InstanceLevelStartBox)) { closedInstance = ils; ils.OnClose(); }
             return Find<T>() != null;
         }, frames), typeof(T).Name + " not shown: " + string.Join(",", Object.FindObjectsOfType<PopupPanel>().Select(p => p.name)));
         return Find<T>();
@@ -166,6 +168,38 @@ public class ActivityTests
         Assert.True(run.RunUntil(() => user.Cash != cash, 300));
         Assert.Equal(cash + 10, user.Cash);
     }, (FunctionType.WeekRace, new JsonObject()));
+
+    // Instance zone: the server's level activity shows its box on the map; confirmed, the map switches
+    // to the activity's zone, whose first level's button opens its start box and plays it; won, its
+    // success box, and back in the zone the level's pass reward is paid.
+    [Fact]
+    public void InstanceZoneLevelIsPlayedFromItsZoneAndPaysTheReward() => Isolated.Run(GetType(), nameof(InstanceZone), GameRun.NewFolder());
+
+    public static void InstanceZone(string folder) => WithGame(folder, run =>
+    {
+        GameServer.Current.LevelActivity = new JsonObject { ["id"] = 1, ["startTime"] = Now - 60, ["duration"] = 3600, ["minRandTime"] = 60, ["maxRandTime"] = 120 };
+        EngineHost.RegisterPrefab("Map/Zoneactivity.zone11", typeof(InstanceMapZone), zone =>
+        {
+            for (int i = 0; i < 3; i++) new GameObject("Level" + (i + 1)).transform.SetParent(zone.GetComponent<InstanceMapZone>().levelButtonsHolder, false);
+            var winner = new GameObject("winnerHead").transform; winner.SetParent(zone.transform, false);
+            new GameObject("head", typeof(UnityEngine.UI.Image)).transform.SetParent(winner, false);
+        }); // its level places and the winner's head
+        FirstLevelToMap(run);
+        var helper = QuabeRex.Singleton<InstanceZoneActivityHelper>.Instance;
+        Await<LevelActivityStartPanel>(run).OnConfirm();
+        Assert.True(helper.IsActive);
+        Assert.True(run.RunUntil(() => Find<InstanceMapZone>() != null && Object.FindObjectsOfType<InstanceLevelButton>().Length == 3, 300));
+        run.RunUntil(() => false, 30);
+        Object.FindObjectsOfType<InstanceLevelButton>().Single(b => b.Level == 1).OnClick();
+        Await<InstanceLevelStartBox>(run).OnConfirm();
+        PlayIn(run, LevelLaunchSource.Instance, win: true);
+        Await<InstanceLevelSuccBox>(run);
+        Assert.Equal(1, GameManager.Instance.User.LpaStatus.CurMaxLevel);
+        int cash = GameManager.Instance.User.Cash;
+        Find<InstanceLevelSuccBox>().OnClose();
+        Await<InstancePassRewardBox>(run);
+        Assert.True(run.RunUntil(() => GameManager.Instance.User.Cash == cash + 20, 600));
+    }, (FunctionType.Activity, new JsonObject()));
 }
 
 public class ActivityBoxTests
