@@ -91,7 +91,7 @@ namespace Example
         public static void Register()
         {
             // The main camera and UI canvas come first, so the controllers' Awake finds them.
-            EngineHost.RegisterScene(FirstScene, typeof(SceneCamera), typeof(Main));
+            EngineHost.RegisterScene(FirstScene, typeof(SceneCamera), typeof(Main), typeof(EmailManager)); // the e-mail helper is kept over scene loads
             // LoadingTips is the persistent loading screen that GameManager.ChangeScene shows; it keeps
             // itself over scene loads and drops the copy of a later load of this scene.
             // The UI parts of every game scene that UIManager keeps over scene loads; the map's and the level's
@@ -123,6 +123,24 @@ namespace Example
                 new GameObject(ids.Max().ToString()).transform.SetParent(zone.transform, false);
                 zone.transform.GetChild(zone.transform.childCount - 1).SetAsFirstSibling();
             });
+            // The timed events' screens that MapController lays over the map.
+            EngineHost.RegisterPrefab("TastyCircus/TastyCircusPanel", typeof(TastyCircusController));
+            // The Halloween track: five level places, each with its number text and progress points, fading as one.
+            EngineHost.RegisterPrefab("Halloween/HalloweenPanel", typeof(HalloweenController), panel =>
+            {
+                Transform levels = panel.transform.Find("levelContent");
+                levels.gameObject.AddComponent<CanvasGroup>();
+                for (int i = 0; i < 5; i++)
+                {
+                    var place = new GameObject("Level" + (i + 1), typeof(RectTransform)).transform;
+                    place.SetParent(levels, false);
+                    new GameObject("Text", typeof(RectTransform), typeof(UnityEngine.UI.Text), typeof(UnityEngine.UI.Outline)).transform.SetParent(place, false);
+                    var points = new GameObject("Points", typeof(RectTransform)).transform;
+                    points.SetParent(place, false);
+                    new GameObject("Point", typeof(RectTransform), typeof(UnityEngine.UI.Image)).transform.SetParent(points, false);
+                }
+            });
+            EngineHost.RegisterPrefab("Christmas/ChristmasPanel", typeof(ChristmasController));
             EngineHost.RegisterScene(global::GameManager.GetScenePath(SceneType.LevelEditorScene), typeof(SceneCamera), typeof(SceneUI), typeof(LevelEditor.LevelEditorController));
 
             // The table is a plain lookup on the type, asked on a bare manager (no scene object); it warns

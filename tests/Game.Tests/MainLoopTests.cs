@@ -30,7 +30,7 @@ public class MainLoopTests
     /// <summary>Plays the level until moves run out or it is won: each move is a swap the board offers
     /// (Engine.GetAllSwapablePairs), toward the targets' colour when winning, away from it (and from
     /// the obstacles) when losing. A tutorial step is tapped away as the player would.</summary>
-    static void Play(GameRun run, bool win)
+    internal static void Play(GameRun run, bool win)
     {
         for (int n = 0; n < 60; n++)
         {
@@ -67,14 +67,14 @@ public class MainLoopTests
         return MTXxtea.MTXXTea.DecryptToString(File.ReadAllBytes(Path.Combine(folder, "user.db")), key);
     }
 
-    static void ClickGuest(GameRun run)
+    internal static void ClickGuest(GameRun run)
     {
         Assert.True(run.RunUntil(() => GameStart.LauncherButtons().Any(b => b.button == "guest")));
         var launcher = Find<Launcher>();
         EventTriggerListener.Get(launcher.guestButton).onClick(launcher.guestButton);
     }
 
-    static void ToMap(GameRun run)
+    internal static void ToMap(GameRun run)
     {
         Assert.True(run.RunUntil(() => MapController.current != null, 1000));
         Assert.True(run.RunUntil(() => MapController.current.IsOperable(true, true), 600));
