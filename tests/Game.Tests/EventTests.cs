@@ -13,14 +13,19 @@ public class EventTests
     static T Find<T>() where T : UnityEngine.Object => UnityEngine.Object.FindObjectOfType<T>();
 
     /// <summary>The game server stand-in with the event's function on: activity id, start (seconds from now), duration.</summary>
-    static void Server(FunctionType f, int id, int startIn, int duration)
+    static void Server(FunctionType f, int id, int startIn, int duration, bool keep = false)
+    {
+        if (!keep) StartServer();
+        long now = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
+        GameServer.Current.FunctionSwitches[((int)f).ToString()] = true;
+        GameServer.Current.FunctionConfigs[((int)f).ToString()] = new JsonObject { ["id"] = id, ["startTime"] = now + startIn, ["duration"] = duration };
+    }
+
+    static void StartServer()
     {
         var free = new TcpListener(IPAddress.Loopback, 0);
         free.Start(); int port = ((IPEndPoint)free.LocalEndpoint).Port; free.Stop();
         ServerSettings.GameServerUrl = GameServer.Start(port);
-        long now = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
-        GameServer.Current.FunctionSwitches[((int)f).ToString()] = true;
-        GameServer.Current.FunctionConfigs[((int)f).ToString()] = new JsonObject { ["id"] = id, ["startTime"] = now + startIn, ["duration"] = duration };
     }
 
     /// <summary>Launches, goes to the map and waits for the box MapController opens by itself.</summary>
@@ -139,6 +144,104 @@ public class EventTests
             int cash = user.Cash;
             Find<ChristmasAwardBox>().OnClaim();
             Assert.Equal(cash + 10, user.Cash);
+            Assert.DoesNotContain(run.Log, l => l.StartsWith("Exception"));
+        }
+        GameServer.Stop();
+    }
+
+    /// <summary>The map's function info again (MapController.Start asks for it on each map entry).</summary>
+    static void Reenter(GameRun run)
+    {
+        run.Game.GotoMapScene();
+        MainLoopTests.ToMap(run);
+        run.RunUntil(() => false, 60);
+    }
+
+    // Each event opens only while the server switches it on, between its start and start + duration,
+    // once per activity id: the circus (8 s left) opens and closes itself when its time is up, taking its
+    // tickets and owing its coins' exchange; Halloween (not begun) and Christmas (switched off) stay
+    // closed; the same circus id with new dates stays closed, a new id opens it afresh.
+    [Fact]
+    public void EventsOpenAndCloseByTheirDatesAndSwitches() => Isolated.Run(GetType(), nameof(Dates), GameRun.NewFolder());
+
+    public static void Dates(string folder)
+    {
+        Server(FunctionType.TastyCircus, 1, -60, 68);
+        Server(FunctionType.Halloween, 1, 3600, 3600, keep: true);
+        Server(FunctionType.Christmas, 1, -60, 3600, keep: true);
+        GameServer.Current.FunctionSwitches[((int)FunctionType.Christmas).ToString()] = false;
+        using (var run = new GameRun(folder))
+        {
+            ToMapBox<TastyCircusStartBox>(run).OnClose();
+            var circus = QuabeRex.Singleton<TastyCircusManager>.Instance;
+            Assert.True(circus.IsOpen);
+            Assert.False(QuabeRex.Singleton<HalloweenManager>.Instance.IsOpen);
+            Assert.False(QuabeRex.Singleton<ChristmasManager>.Instance.IsOpen);
+            var user = run.Game.User;
+            var until = DateTime.UtcNow.AddSeconds(12);
+            while (circus.IsOpen && DateTime.UtcNow < until) run.RunUntil(() => false, 10);
+            Assert.False(circus.IsOpen);
+            Assert.Null(EnergyMgr.Get(FunctionType.TastyCircus));
+            Assert.True(user.TastyCircus.NeedPopupActivityAwardBox);
+
+            Server(FunctionType.TastyCircus, 1, -60, 3600, keep: true);
+            Reenter(run);
+            Assert.False(circus.IsOpen);
+            Server(FunctionType.TastyCircus, 2, -60, 3600, keep: true);
+            Reenter(run);
+            Assert.True(circus.IsOpen);
+            Assert.Equal(2, user.TastyCircus.LastOpenedActivityId);
+            Assert.Equal(TastyCircusConfig.tastyCircusTicketsMax, EnergyMgr.Get(FunctionType.TastyCircus).CurEnergy);
+        }
+        GameServer.Stop();
+    }
+
+    // Every box of the three events opens through its PopupPanelManager call and closes through its
+    // Hide call (the level win boxes open in the play tests above).
+    [Fact]
+    public void EachEventBoxOpensThroughItsShowCall() => Isolated.Run(GetType(), nameof(Boxes), GameRun.NewFolder());
+
+    public static void Boxes(string folder)
+    {
+        Server(FunctionType.TastyCircus, 1, -60, 3600);
+        Server(FunctionType.Halloween, 1, -60, 3600, keep: true);
+        Server(FunctionType.Christmas, 1, -60, 3600, keep: true);
+        using (var run = new GameRun(folder))
+        {
+            ToMapBox<TastyCircusStartBox>(run).OnClose();
+            run.RunUntil(() => false, 60);
+            var m = PopupPanelManager.Current;
+            var awards = new System.Collections.Generic.List<SystemAwardItem> { new SystemAwardItem(SysteItemType.Diamond, 0, 10) };
+            const PopupPanelCloseType close = PopupPanelCloseType.Close;
+            var boxes = new (Action show, Type type, Action<PopupPanel> hide)[]
+            {
+                (() => m.ShowTastyCircusStartBox(), typeof(TastyCircusStartBox), p => m.HideTastyCircusStartBox(p, close)),
+                (() => m.ShowCircusLevelFailBox(0), typeof(CircusLevelFailBox), p => m.HideCircusLevelFailBox(p, close)),
+                (() => m.ShowCircusLotteryBox(false), typeof(CircusLotteryBox), p => m.HideCircusLotteryBox(p, close)),
+                (() => m.ShowTastyCircusAwardBox(), typeof(TastyCircusAwardBox), p => m.HideTastyCircusAwardBox(p, close)),
+                (() => m.ShowTastyCircusPassAwardBox(new TastyCircusPassAwardInfo(awards, "g1")), typeof(TastyCircusPassAwardBox), p => m.HideTastyCircusPassAwardBox(p, close)),
+                (() => m.ShowHalloweenStartBox(), typeof(HalloweenStartBox), p => m.HideHalloweenStartBox(p, close)),
+                (() => m.ShowHalloweenLevelFailBox(0), typeof(HalloweenLevelFailBox), p => m.HideHalloweenLevelFailBox(p, close)),
+                (() => m.ShowHalloweenLotteryBox(false), typeof(HalloweenLotteryBox), p => m.HideHalloweenLotteryBox(p, close)),
+                (() => m.ShowHalloweenAwardBox(), typeof(HalloweenAwardBox), p => m.HideHalloweenAwardBox(p, close)),
+                (() => m.ShowHalloweenPassAwardBox(new HalloweenPassAwardInfo(awards, "hg1")), typeof(HalloweenPassAwardBox), p => m.HideHalloweenPassAwardBox(p, close)),
+                (() => m.ShowHalloweenHatLevelStartTipBox(), typeof(HalloweenHatLevelStartTipBox), p => m.HideHalloweenHatLevelStartTipBox(p, close)),
+                (() => m.ShowHalloweenHatLevelEndTipBox(new HalloweenHatLevelEndTipBoxParam(typeof(LevelSucc))), typeof(HalloweenHatLevelEndTipBox), p => m.HideHalloweenHatLevelEndTipBox(p, close)),
+                (() => m.ShowChristmasStartBox(), typeof(ChristmasStartBox), p => m.HideChristmasStartBox(p, close)),
+                (() => m.ShowChristmasTaskBox(), typeof(ChristmasTaskBox), p => m.HideChristmasTaskBox(p, close)),
+                (() => m.ShowChristmasEnergyBuyBox(), typeof(ChristmasEnergyBuyBox), p => m.HideChristmasEnergyBuyBox(p, close)),
+                (() => m.ShowChristmasLevelFailBox(1), typeof(ChristmasLevelFailBox), p => m.HideChristmasLevelFailBox(p, close)),
+                (() => m.ShowChristmasLevelRetryBox(), typeof(ChristmasLevelRetryBox), p => m.HideChristmasLevelRetryBox(p, close)),
+                (() => m.ShowChristmasAwardBox(new ChristmasRewardInfo(awards)), typeof(ChristmasAwardBox), p => m.HideChristmasAwardBox(p, close)),
+            };
+            foreach (var (show, type, hide) in boxes)
+            {
+                show();
+                Assert.True(run.RunUntil(() => UnityEngine.Object.FindObjectOfType(type) != null, 120), type.Name);
+                run.RunUntil(() => false, 30);
+                hide((PopupPanel)UnityEngine.Object.FindObjectOfType(type));
+                Assert.True(run.RunUntil(() => UnityEngine.Object.FindObjectOfType(type) == null, 120), type.Name + " stays");
+            }
             Assert.DoesNotContain(run.Log, l => l.StartsWith("Exception"));
         }
         GameServer.Stop();
