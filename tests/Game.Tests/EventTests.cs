@@ -158,27 +158,32 @@ public class EventTests
     }
 
     // Each event opens only while the server switches it on, between its start and start + duration,
-    // once per activity id: the circus (8 s left) opens and closes itself when its time is up, taking its
-    // tickets and owing its coins' exchange; Halloween (not begun) and Christmas (switched off) stay
-    // closed; the same circus id with new dates stays closed, a new id opens it afresh.
+    // once per activity id: Halloween (not begun) and Christmas (switched off) stay closed; the circus,
+    // given 4 s, opens at the next map entry and closes itself when its time is up, taking its tickets
+    // and owing its coins' exchange; the same id with new dates stays closed, a new id opens it afresh.
     [Fact]
     public void EventsOpenAndCloseByTheirDatesAndSwitches() => Isolated.Run(GetType(), nameof(Dates), GameRun.NewFolder());
 
     public static void Dates(string folder)
     {
-        Server(FunctionType.TastyCircus, 1, -60, 68);
-        Server(FunctionType.Halloween, 1, 3600, 3600, keep: true);
+        Server(FunctionType.Halloween, 1, 3600, 3600);
         Server(FunctionType.Christmas, 1, -60, 3600, keep: true);
         GameServer.Current.FunctionSwitches[((int)FunctionType.Christmas).ToString()] = false;
-        using (var run = new GameRun(folder))
+        using (var run = new GameRun(folder).Launch())
         {
-            ToMapBox<TastyCircusStartBox>(run).OnClose();
+            Reenter(run);
+            Assert.True(run.RunUntil(() => GameServer.Current.Commands.Count(c => c == "getFunctionInfo") >= 2, 300));
+            run.RunUntil(() => false, 30);
             var circus = QuabeRex.Singleton<TastyCircusManager>.Instance;
-            Assert.True(circus.IsOpen);
             Assert.False(QuabeRex.Singleton<HalloweenManager>.Instance.IsOpen);
             Assert.False(QuabeRex.Singleton<ChristmasManager>.Instance.IsOpen);
+            Assert.False(circus.IsOpen);
+
+            Server(FunctionType.TastyCircus, 1, -60, 64, keep: true);
+            Reenter(run);
+            Assert.True(run.RunUntil(() => circus.IsOpen, 300));
             var user = run.Game.User;
-            var until = DateTime.UtcNow.AddSeconds(12);
+            var until = DateTime.UtcNow.AddSeconds(10);
             while (circus.IsOpen && DateTime.UtcNow < until) run.RunUntil(() => false, 10);
             Assert.False(circus.IsOpen);
             Assert.Null(EnergyMgr.Get(FunctionType.TastyCircus));
