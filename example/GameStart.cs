@@ -91,7 +91,7 @@ namespace Example
         public static void Register()
         {
             // The main camera and UI canvas come first, so the controllers' Awake finds them.
-            EngineHost.RegisterScene(FirstScene, typeof(SceneCamera), typeof(Main), typeof(EmailManager)); // the e-mail helper is kept over scene loads
+            EngineHost.RegisterScene(FirstScene, typeof(SceneCamera), typeof(Main), typeof(EmailManager));
             // LoadingTips is the persistent loading screen that GameManager.ChangeScene shows; it keeps
             // itself over scene loads and drops the copy of a later load of this scene.
             // The UI parts of every game scene that UIManager keeps over scene loads; the map's and the level's
