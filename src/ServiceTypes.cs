@@ -120,9 +120,10 @@ public static class TrackEvaluationModule
 }
 
 
+/// <summary>PropBuyInfo.type of a buy box opened from the level: 2, the in-level boosters (1 is the start boosters).</summary>
 public static class PropBuyFrom
 {
-    public const int LEVEL = 1;
+    public const int LEVEL = 2;
 }
 
 /// <summary>Extra tracking parameters by event name.</summary>

@@ -7,11 +7,11 @@ using Xunit;
 
 public class MainLoopTests
 {
-    static T Find<T>() where T : UnityEngine.Object => UnityEngine.Object.FindObjectOfType<T>();
+    internal static T Find<T>() where T : UnityEngine.Object => UnityEngine.Object.FindObjectOfType<T>();
 
     /// <summary>A touch as the player makes it: press on cell a, drag to cell b, release, through the
     /// board's TouchSimulator (EngineHost's mouse), one frame each.</summary>
-    static void Swap(CellModel a, CellModel b)
+    internal static void Swap(CellModel a, CellModel b)
     {
         EngineHost.SetMouse(CellScreen(a.row, a.col), true); EngineHost.Step();
         EngineHost.SetMouse(CellScreen(b.row, b.col), true); EngineHost.Step();
@@ -19,7 +19,7 @@ public class MainLoopTests
     }
 
     // Grid.TouchPointToGridPos inverted: the point in the touch box's space, then to the screen.
-    static Vector3 CellScreen(int row, int col)
+    internal static Vector3 CellScreen(int row, int col)
     {
         var lc = LevelController.Current;
         Transform toucher = Find<QuabeRex.TouchSimulator>().transform;
@@ -30,7 +30,7 @@ public class MainLoopTests
     /// <summary>Plays the level until moves run out or it is won: each move is a swap the board offers
     /// (Engine.GetAllSwapablePairs), toward the targets' colour when winning, away from it (and from
     /// the obstacles) when losing. A tutorial step is tapped away as the player would.</summary>
-    static void Play(GameRun run, bool win)
+    internal static void Play(GameRun run, bool win)
     {
         for (int n = 0; n < 60; n++)
         {
@@ -61,20 +61,20 @@ public class MainLoopTests
         }
     }
 
-    static string Saved(string folder)
+    internal static string Saved(string folder)
     {
         string key = (string)typeof(GameManager).GetField("mtcryKey", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetRawConstantValue();
         return MTXxtea.MTXXTea.DecryptToString(File.ReadAllBytes(Path.Combine(folder, "user.db")), key);
     }
 
-    static void ClickGuest(GameRun run)
+    internal static void ClickGuest(GameRun run)
     {
         Assert.True(run.RunUntil(() => GameStart.LauncherButtons().Any(b => b.button == "guest")));
         var launcher = Find<Launcher>();
         EventTriggerListener.Get(launcher.guestButton).onClick(launcher.guestButton);
     }
 
-    static void ToMap(GameRun run)
+    internal static void ToMap(GameRun run)
     {
         Assert.True(run.RunUntil(() => MapController.current != null, 1000));
         Assert.True(run.RunUntil(() => MapController.current.IsOperable(true, true), 600));
