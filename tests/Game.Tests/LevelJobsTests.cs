@@ -185,7 +185,8 @@ public class LevelJobsTests
     }
 
     // J46/J47: with no lives Play opens the lives box instead of the level; a recovery interval
-    // later (the clock the game reads: now minus the last recovery) the engine's frames give one back.
+    // later (the clock the game reads: now minus the last recovery) the engine's frames give one
+    // back; the box's buy fills them for diamonds.
     [Fact]
     public void NoLivesOpensTheLivesBoxAndLivesRecover() => Isolated.Run(GetType(), nameof(Lives), Won1());
 
@@ -204,6 +205,9 @@ public class LevelJobsTests
             Assert.Equal(0, energy.Energy);
             energy.LastEnergyTime -= energy.MaxEnergyTime;
             Assert.True(run.RunUntil(() => energy.Energy == 1, 60));
+            Find<EnergyBox>().OnBuy(); // the rest for 90 diamonds
+            Assert.Equal(energy.MaxEnergy, energy.Energy);
+            Assert.Equal(10, GameManager.Instance.User.Cash);
         }
     }
 
@@ -220,7 +224,7 @@ public class LevelJobsTests
             int lives = user.EnergyStatus.Energy;
             EngineHost.SetKey(KeyCode.Escape, true); EngineHost.Step();
             EngineHost.SetKey(KeyCode.Escape, false); EngineHost.Step();
-            Assert.True(run.RunUntil(() => Find<QuitConfirm>() != null), string.Join(",", GameObject.FindGameObjectsWithTag("IEscape").Select(g => g.name + ":" + g.activeSelf + ":" + g.GetComponent<IEscape>())) + $" tut={TutorManager.isTutorAct()} op={Lc.IsOperatable()}");
+            Assert.True(run.RunUntil(() => Find<QuitConfirm>() != null));
             Find<QuitConfirm>().OnQuitClick();
             ToMap(run);
             Assert.Equal(lives, user.EnergyStatus.Energy);
@@ -251,7 +255,7 @@ public class LevelJobsTests
             Assert.False(user.MusicEnabled);
             run.RunUntil(() => false, 60);
             Assert.DoesNotContain(sound.GetComponents<AudioSource>(), s => s.isPlaying);
-            sound.PropButtonSelect();
+            bar.OnBtSettingClick(); // closing the bar plays its click sound, now silent
             Assert.DoesNotContain(sound.GetComponents<AudioSource>(), s => s.isPlaying);
             Assert.Contains("\"soundEnabled\":false", Saved(folder));
             Assert.Contains("\"musicEnabled\":false", Saved(folder));
