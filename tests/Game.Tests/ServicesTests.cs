@@ -22,7 +22,15 @@ public class ServicesTests
         return port;
     }
 
-    static string NoServer() => "http://127.0.0.1:" + FreePort() + "/";
+    // A port held bound but not listening: connections to it are refused, and no other process can serve it.
+    static readonly List<Socket> Held = new List<Socket>();
+    static string NoServer()
+    {
+        var s = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
+        s.Bind(new IPEndPoint(IPAddress.Loopback, 0));
+        Held.Add(s);
+        return "http://127.0.0.1:" + ((IPEndPoint)s.LocalEndPoint).Port + "/";
+    }
 
     /// <summary>Points every setting at 127.0.0.1 (unused ports but those given), then launches.</summary>
     static GameRun Launch(string folder = null, string game = null, string purchase = null, string cheat = null, System.Action setUp = null)
