@@ -47,13 +47,13 @@ public class ServicesTests
     const int Passed = 3; // the last level of the sample levels
 
     // The game server holds the user a first launch saved there, moved on to 4321 diamonds and levels
-    // 1..passed passed; the local save is lost (as on a new install of the device).
-    static string HeldUser(string url, string folder, int passed)
+    // 1..Passed passed; the local save is lost (as on a new install of the device).
+    static string HeldUser(string url, string folder)
     {
         string devId = (string)Isolated.Run(typeof(ServicesTests), nameof(SyncedUser), url, folder, -1, 0);
         var held = GameServer.Current.Users[devId];
         held["cash"] = 4321;
-        held["levels"] = new JsonObject(Enumerable.Range(1, passed).Select(i =>
+        held["levels"] = new JsonObject(Enumerable.Range(1, Passed).Select(i =>
             KeyValuePair.Create(i.ToString(), (JsonNode)new JsonObject { ["stars"] = 3, ["score"] = 5000 })));
         File.Delete(Path.Combine(folder, "user.db"));
         return devId;
@@ -70,7 +70,7 @@ public class ServicesTests
         string url = GameServer.Start(FreePort()), folder = GameRun.NewFolder();
         try
         {
-            string devId = HeldUser(url, folder, Passed);
+            string devId = HeldUser(url, folder);
             Assert.Equal(new[] { "user", "save" }, GameServer.Current.Commands.Where(c => c == "user" || c == "save"));
             Assert.Equal(devId, Isolated.Run(GetType(), nameof(SyncedUser), url, folder, 4321, Passed));
         }
@@ -97,7 +97,7 @@ public class ServicesTests
         string url = GameServer.Start(FreePort()), folder = GameRun.NewFolder();
         try
         {
-            HeldUser(url, folder, Passed);
+            HeldUser(url, folder);
             Isolated.Run(GetType(), nameof(DailyBonus), url, folder);
             Assert.Contains("getTodayBonus", GameServer.Current.Commands);
         }
