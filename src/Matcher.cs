@@ -242,10 +242,12 @@ public class Matcher
             var left = new List<ElementModel>(elements);
             foreach (var info in shuffleInfos.Values) if (info.newElement != null) left.Remove(info.newElement);
             DataUtil.ShuffleList(left);
-            int k = 0;
             foreach (var cell in cellsList)
             {
-                if (shuffleInfos[cell].newElement == null) shuffleInfos[cell].newElement = left[k++];
+                if (shuffleInfos[cell].newElement != null) continue;
+                int k = System.Math.Max(0, left.FindIndex(e => !Completes(grid, cell, e, shuffleInfos)));
+                shuffleInfos[cell].newElement = left[k];
+                left.RemoveAt(k);
             }
             Apply(shuffleInfos, true);
             if (GetCollapseMatchInfos(grid, range) == null && HasSwap(grid, range))
@@ -259,6 +261,25 @@ public class Matcher
             Apply(shuffleInfos, false);
         }
         return false;
+    }
+
+    // Whether e dealt to cell ends a run with the two pieces dealt (or fixed) to its left or below it.
+    static bool Completes(GridModel grid, CellModel cell, ElementModel e, Dictionary<CellModel, ShuffleInfo> infos)
+    {
+        for (int d = 0; d < 2; d++)
+        {
+            ElementModel a = Dealt(grid, cell.row - d, cell.col - 1 + d, infos), b = Dealt(grid, cell.row - 2 * d, cell.col - 2 + 2 * d, infos);
+            if (a != null && b != null && a.GetMatchKey() == e.GetMatchKey() && b.GetMatchKey() == e.GetMatchKey()) return true;
+        }
+        return false;
+    }
+
+    static ElementModel Dealt(GridModel grid, int row, int col, Dictionary<CellModel, ShuffleInfo> infos)
+    {
+        CellModel cell = grid.GetActiveCellAt(row, col);
+        ShuffleInfo info;
+        if (cell == null) return null;
+        return infos.TryGetValue(cell, out info) ? info.newElement : (cell.matchable ? cell.element : null);
     }
 
     static void Apply(Dictionary<CellModel, ShuffleInfo> infos, bool useNew)

@@ -11,7 +11,7 @@ public class MainLoopTests
 
     /// <summary>A touch as the player makes it: press on cell a, drag to cell b, release, through the
     /// board's TouchSimulator (EngineHost's mouse), one frame each.</summary>
-    static void Swap(CellModel a, CellModel b)
+    internal static void Swap(CellModel a, CellModel b)
     {
         EngineHost.SetMouse(CellScreen(a.row, a.col), true); EngineHost.Step();
         EngineHost.SetMouse(CellScreen(b.row, b.col), true); EngineHost.Step();
@@ -67,7 +67,7 @@ public class MainLoopTests
         return MTXxtea.MTXXTea.DecryptToString(File.ReadAllBytes(Path.Combine(folder, "user.db")), key);
     }
 
-    static void ClickGuest(GameRun run)
+    internal static void ClickGuest(GameRun run)
     {
         Assert.True(run.RunUntil(() => GameStart.LauncherButtons().Any(b => b.button == "guest")));
         var launcher = Find<Launcher>();
