@@ -86,7 +86,7 @@ namespace Example
         /// scene (its screen is the kept LoadingTips), its UI canvas with the bars kept over scene loads, and the
         /// objects of the map and the level that the game finds by their static Current (the level's booster
         /// buttons too); the map's zone 1.
-        /// Prefabs: each screen of PopupPanelManager's own table (CreateDefaultPopupPanelAnimInfo) at its path.
+        /// Prefabs: each screen of PopupPanelManager's own table (CreateDefaultPopupPanelAnimInfo) at its path, and the store's purchase platform.
         /// Call it before subscribing to EngineHost.Log: the table warns about every class it does not list.</summary>
         public static void Register()
         {
@@ -139,6 +139,8 @@ namespace Example
                 }
             }
             finally { EngineHost.ConsoleLog = console; }
+            // The store: SolreTraManager instantiates its purchase platform from this prefab.
+            EngineHost.RegisterPrefab("SolreTraManager/MTIPurchasePlatformItem", typeof(QuabeRex.Purchase.MTIPurchasePlatformSoomlaStore));
         }
 
         static int[] LevelIds()
