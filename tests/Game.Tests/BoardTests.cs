@@ -7,7 +7,7 @@ using Xunit;
 /// The board as LevelController joins it (InitLevelData: LevelModel from the level's config and seed,
 /// InitEngine: Engine on it) in the running level scene. Level 4 (levels.sample.json) has a preset
 /// board offering, by one swap each: a plain 3 (row 1), a 4 (row 4), a 5 (row 1) and an L (rows 4-6);
-/// level 5's preset board has no move at all.
+/// level 5's preset board has no move at all, level 6's (3x3, no colour three times) none that a shuffle can give.
 /// </summary>
 public class BoardTests
 {
@@ -175,6 +175,22 @@ public class BoardTests
             ViewsInPlace();
             Assert.Equal(20, Lc.level.moves);
             Assert.Null(UnityEngine.Object.FindObjectOfType<LevelFail>());
+        }
+    }
+
+    // Level 6 (3x3, no colour three times): no deal gives a move, so the level is failed at once:
+    // the fail counted for the level and the fail box shown.
+    [Fact]
+    public void ABoardNoShuffleCanSaveFails() => Isolated.Run(GetType(), nameof(Unshufflable));
+
+    public static void Unshufflable()
+    {
+        using (var run = Enter(6, ready: false))
+        {
+            Assert.True(run.RunUntil(() => UnityEngine.Object.FindObjectOfType<LevelFail>() != null, 1500));
+            Assert.Equal(0, Lc.levelLog.shuffleCount);
+            Assert.Equal(20, Lc.level.moves);
+            Assert.Equal(1, GameManager.Instance.User.GetLevelStatus(6).ContinuityFailedCountTotal());
         }
     }
 }
