@@ -7,11 +7,11 @@ using Xunit;
 
 public class MainLoopTests
 {
-    static T Find<T>() where T : UnityEngine.Object => UnityEngine.Object.FindObjectOfType<T>();
+    internal static T Find<T>() where T : UnityEngine.Object => UnityEngine.Object.FindObjectOfType<T>();
 
     /// <summary>A touch as the player makes it: press on cell a, drag to cell b, release, through the
     /// board's TouchSimulator (EngineHost's mouse), one frame each.</summary>
-    static void Swap(CellModel a, CellModel b)
+    internal static void Swap(CellModel a, CellModel b)
     {
         EngineHost.SetMouse(CellScreen(a.row, a.col), true); EngineHost.Step();
         EngineHost.SetMouse(CellScreen(b.row, b.col), true); EngineHost.Step();
@@ -19,7 +19,7 @@ public class MainLoopTests
     }
 
     // Grid.TouchPointToGridPos inverted: the point in the touch box's space, then to the screen.
-    static Vector3 CellScreen(int row, int col)
+    internal static Vector3 CellScreen(int row, int col)
     {
         var lc = LevelController.Current;
         Transform toucher = Find<QuabeRex.TouchSimulator>().transform;
@@ -61,7 +61,7 @@ public class MainLoopTests
         }
     }
 
-    static string Saved(string folder)
+    internal static string Saved(string folder)
     {
         string key = (string)typeof(GameManager).GetField("mtcryKey", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetRawConstantValue();
         return MTXxtea.MTXXTea.DecryptToString(File.ReadAllBytes(Path.Combine(folder, "user.db")), key);
