@@ -432,6 +432,7 @@ public class MonopolyDataModel
     public void DeserializeFromActivityData()
     {
         MTJSONObject activityConfig = Singleton<GameManager>.Instance.User.FunctionStatus.GetFunctionConfig(FunctionType.Monopoly);
+        if (activityConfig == null || !activityConfig.isDict) return;
         int activityId = activityConfig.GetInt("id");
         long startTime = activityConfig.GetLong("startTime");
         int duration = activityConfig.GetInt("duration");

@@ -31,7 +31,7 @@ public class ActivityTests
                     GameServer.Current.FunctionSwitches[((int)f).ToString()] = true;
                     GameServer.Current.FunctionConfigs[((int)f).ToString()] = conf;
                 }
-                EngineHost.RegisterSceneParts(GameManager.GetScenePath(SceneType.MapScene), typeof(SideBar), typeof(FiveLevelsZoneEntry), typeof(UIInstanceZoneEntry));
+                EngineHost.RegisterSceneParts(GameManager.GetScenePath(SceneType.MapScene), typeof(SideBar), typeof(FiveLevelsZoneEntry), typeof(UIInstanceZoneEntry), typeof(UIMonopolyEntry));
                 body(run.Launch());
             }
         }
@@ -61,7 +61,7 @@ public class ActivityTests
             var ils = Find<InstanceLevelStartBox>();
             if (ils != null && ils != closedInstance && typeof(T) != typeof(InstanceLevelStartBox)) { closedInstance = ils; ils.OnClose(); }
             return Find<T>() != null;
-        }, frames), typeof(T).Name + " not shown: " + string.Join(",", Object.FindObjectsOfType<PopupPanel>().Select(p => p.name)));
+        }, frames), typeof(T).Name + " not shown: " + string.Join(",", Object.FindObjectsOfType<PopupPanel>().Select(p => p.name)) + string.Join("\n", run.Log.Where(l => l.StartsWith("Exception")).Take(1)));
         return Find<T>();
     }
 
@@ -200,6 +200,35 @@ public class ActivityTests
         Await<InstancePassRewardBox>(run);
         Assert.True(run.RunUntil(() => GameManager.Instance.User.Cash == cash + 20, 600));
     }, (FunctionType.Activity, new JsonObject()));
+
+    // Monopoly: the server's function info opens it; the map shows its start box, whose OK opens the
+    // board; the first roll lands on a level square, played from the board; won, the life comes back and the
+    // board plays the square's completion and takes dice again.
+    [Fact]
+    public void MonopolyRollsToALevelAndPlaysIt() => Isolated.Run(GetType(), nameof(Monopoly), GameRun.NewFolder());
+
+    public static void Monopoly(string folder) => WithGame(folder, run =>
+    {
+        EngineHost.RegisterPrefab("Monopoly/MonopolyUI", typeof(MonopolyController));
+        FirstLevelToMap(run);
+        var model = GameManager.Instance.User.monopolyModel;
+        Await<MonopolyStartBox>(run).OnClickOK();
+        Assert.True(model.IsOpen());
+        Assert.True(run.RunUntil(() => MonopolyController.Instance != null && MonopolyController.Instance.currentDisplayState == MonopolyController.DisplayState.Still, 600),
+            MonopolyController.Instance?.currentDisplayState + " " + string.Join("\n", run.Log.Where(l => l.StartsWith("Exception")).Take(1)));
+        int dice = model.GetHP();
+        MonopolyController.Instance.OnClickDice();
+        Assert.True(run.RunUntil(() => MonopolyController.Instance.currentDisplayState == MonopolyController.DisplayState.Level, 600),
+            MonopolyController.Instance.currentDisplayState + " " + string.Join("\n", run.Log.Where(l => l.StartsWith("Exception")).Take(1)));
+        Assert.Equal((dice - 1, 3, 1), (model.GetHP(), model.Pos, model.CurrentRandomLevel));
+        int lives = GameManager.Instance.User.EnergyStatus.Energy;
+        MonopolyController.Instance.OnClickGotoLevel();
+        Assert.Equal(lives - 1, GameManager.Instance.User.EnergyStatus.Energy);
+        PlayIn(run, LevelLaunchSource.Monopoly, win: true);
+        Assert.True(run.RunUntil(() => MapController.current != null && MonopolyController.Instance != null && model.isInMonopolyUI, 1000)); // straight back to the board
+        Assert.True(run.RunUntil(() => !model.NeedPlayLevelCompleteEffect && MonopolyController.Instance.currentDisplayState == MonopolyController.DisplayState.Still, 600));
+        Assert.Equal((MonopolyDataModel.MonopolyState.Normal, 0, lives), (model.CurrentState, model.CurrentRandomLevel, GameManager.Instance.User.EnergyStatus.Energy));
+    }, (FunctionType.Monopoly, Window(1, 1, Now - 60, 3600)));
 }
 
 public class ActivityBoxTests
