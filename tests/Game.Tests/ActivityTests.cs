@@ -229,6 +229,32 @@ public class ActivityTests
         Assert.True(run.RunUntil(() => !model.NeedPlayLevelCompleteEffect && MonopolyController.Instance.currentDisplayState == MonopolyController.DisplayState.Still, 600));
         Assert.Equal((MonopolyDataModel.MonopolyState.Normal, 0, lives), (model.CurrentState, model.CurrentRandomLevel, GameManager.Instance.User.EnergyStatus.Energy));
     }, (FunctionType.Monopoly, Window(1, 1, Now - 60, 3600)));
+
+    // The events' dates: a window not yet begun or already past opens nothing; one that is running
+    // opens, closes when its time runs out, and its id does not open again.
+    [Fact]
+    public void EventsOpenOnlyInTheirWindowAndCloseWhenItEnds() => Isolated.Run(GetType(), nameof(Windows), GameRun.NewFolder());
+
+    public static void Windows(string folder) => WithGame(folder, run =>
+    {
+        FirstLevelToMap(run);
+        Func<int> infos = () => GameServer.Current.Commands.Count(c => c == "getFunctionInfo");
+        Assert.True(run.RunUntil(() => GameServerHelper.HadSyncByServer && infos() >= 2, 600));
+        run.RunUntil(() => false, 60);
+        var five = QuabeRex.Singleton<FiveLevelsZoneManager>.Instance;
+        Assert.Equal((false, false, false), (five.IsOpen, EightLevelsZoneManager.Instance.IsOpen, GameManager.Instance.User.monopolyModel.IsOpen()));
+
+        Action ask = () => { int n = infos(); GameServerHelper.Instance.GetFunctionInfo(); Assert.True(run.RunUntil(() => infos() > n, 300)); run.RunUntil(() => false, 5); };
+        GameServer.Current.FunctionConfigs["28"] = Window(2, 1, Now - 60, 63);
+        ask();
+        Assert.True(five.IsOpen);
+        Assert.InRange(five.Countdown, 1, 3);
+        Assert.True(run.RunUntil(() => { System.Threading.Thread.Sleep(50); return !five.IsOpen; }, 100));
+        GameServer.Current.FunctionConfigs["28"] = Window(2, 1, Now - 60, 3600);
+        ask();
+        Assert.False(five.IsOpen);
+    }, (FunctionType.FiveLevelsZone, Window(1, 1, Now + 600, 3600)), (FunctionType.EightLevelsZone, Window(1, 1, Now - 7200, 3600)),
+       (FunctionType.Monopoly, Window(1, 1, Now - 7200, 3600)));
 }
 
 public class ActivityBoxTests
