@@ -101,7 +101,7 @@ namespace Example
                 level = global::GameManager.GetScenePath(SceneType.LevelScene);
             EngineHost.RegisterScene(launcher, ui.Concat(new[] { typeof(Launcher), typeof(LoadingTips) }).ToArray());
             EngineHost.RegisterScene(global::GameManager.GetScenePath(SceneType.LoadingScene), typeof(SceneCamera), typeof(LoadingScene));
-            EngineHost.RegisterScene(map, ui.Concat(new[] { typeof(SideBar), typeof(SettingsBar), typeof(UIDailyBonusEntry), typeof(MagicLampMapEntry), typeof(UIAwardEmailEntry),
+            EngineHost.RegisterScene(map, ui.Concat(new[] { typeof(SideBar), typeof(SettingsBar), typeof(UserBar), typeof(UIDailyBonusEntry), typeof(MagicLampMapEntry), typeof(UIAwardEmailEntry),
                 typeof(UIEmailBonusEntry), typeof(UIFreeGfitEntry), typeof(UILimitedTimeSaleEntry), typeof(FacebookLikeEntry), typeof(MapController) }).ToArray());
             EngineHost.RegisterScene(level, ui.Concat(new[] { typeof(BoardTouch), typeof(CameraShake), typeof(EffectController), typeof(AnimCurveManager),
                 typeof(LevelWeeksProp), typeof(RedGreenPowerProp), typeof(BottomBarItems), typeof(LevelController) }).ToArray());

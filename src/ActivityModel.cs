@@ -86,7 +86,7 @@ public class ActivityModel
         if (start != startTime)
         {
             gotReward = false;
-            cdTimeStamp = utcTime ?(long)TimeUtil.GetUTCTimestamp():TimeUtil.GetTimeStamp();
+            cdTimeStamp = utcTime ? TimeUtil.GetUTCTimestamp(TimeUtil.TimeUnit.Seconds) : TimeUtil.GetTimeStamp();
             // Seconds from now to the end, e.g. start 1000, dur 600, now 1200 gives 400.
             countdown = (int)(start + dur - cdTimeStamp);
         }

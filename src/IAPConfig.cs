@@ -112,6 +112,7 @@ public class IAPConfig
 						iAPItem.awardItems.Add(new SystemAwardItem(type, subType, num));
 					}
 					iAPItem.type = (QuabeRex.Purchase.MTIPurchasePlatformItemType)dict3["type"].i;
+					if (dict3.ContainsKey("subscribeDays")) iAPItem.subscribeDays = dict3["subscribeDays"].i;
 					// Add throws on a duplicate key, and items is never cleared, so Init must run
 					// only once.
 					items.Add(key, iAPItem);

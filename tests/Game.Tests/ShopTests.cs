@@ -1,0 +1,275 @@
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text.Json.Nodes;
+using Example;
+using QuabeRex.Purchase;
+using Servers;
+using UnityEngine;
+using Xunit;
+using static MainLoopTests;
+
+// The shop's jobs (diamond shop, purchase prompt, subscription, sales, first pay, magic lamp, top bar),
+// each from the map of a player with level 1 won; the purchase-check server answers unpaid.
+public class ShopTests
+{
+    static string Won1()
+    {
+        string folder = GameRun.NewFolder();
+        Isolated.Run(typeof(MainLoopTests), nameof(MainLoopTests.FirstLevelWon), folder);
+        return folder;
+    }
+
+    static int FreePort()
+    {
+        var l = new TcpListener(IPAddress.Loopback, 0);
+        l.Start();
+        int port = ((IPEndPoint)l.LocalEndpoint).Port;
+        l.Stop();
+        return port;
+    }
+
+    static GameRun ToMapOf(string folder) => ToMapOf(folder, null, null);
+
+    /// <summary>With a purchase-check server and, when switches are given, a game server sending them
+    /// (function id -> its config) and synced; conf edits the common sheet (key -> value) of this start.</summary>
+    static GameRun ToMapOf(string folder, JsonObject switches, JsonObject conf, System.Action<GameServer> server = null)
+    {
+        ServerSettings.PurchaseCheckUrl = PurchaseCheckServer.Start(FreePort());
+        if (switches != null)
+        {
+            ServerSettings.GameServerUrl = GameServer.Start(FreePort());
+            foreach (var f in switches)
+            {
+                GameServer.Current.FunctionSwitches[f.Key] = true;
+                GameServer.Current.FunctionConfigs[f.Key] = f.Value?.DeepClone() ?? new JsonObject();
+            }
+            server?.Invoke(GameServer.Current);
+        }
+        var run = new GameRun(folder);
+        EngineHost.RegisterPrefab("OnlineSale/skin_skin1/OnlineSaleBox", typeof(OnlineSaleBox)); // the sheet's skin
+        if (conf != null)
+        {
+            var sheets = ConfigPack.Sheets(ConfigPack.DataFolder());
+            var common = JsonNode.Parse(sheets["CommonConf"]);
+            foreach (var c in conf) common["CommonConf"][c.Key]["value"] = c.Value.DeepClone();
+            sheets["CommonConf"] = common.ToJsonString();
+            File.WriteAllBytes(Path.Combine(EngineHost.StreamingAssetsPath, "config0.dat"), ConfigPack.Pack(sheets));
+        }
+        run.Launch();
+        if (switches != null) Assert.True(run.RunUntil(() => GameServerHelper.HadSyncByServer));
+        ClickGuest(run);
+        ToMap(run);
+        return run;
+    }
+
+    static void Stop() { PurchaseCheckServer.Stop(); GameServer.Stop(); }
+
+    // The test's own marks: the next store purchase is paid and the check server counts it paid.
+    static void Paid(string iapKey)
+    {
+        Soomla.Store.SoomlaStore.TestMarkNextPurchasePaid();
+        PurchaseCheckServer.Current.MarkPaid(iapKey);
+    }
+
+    static void Shows<T>(GameRun run) where T : Object
+    {
+        Assert.True(run.RunUntil(() => Find<T>() != null));
+        run.RunUntil(() => false, 30);
+    }
+
+    // The prompt's Continue after a purchase: on success the awards fly, then the box closes.
+    static void Continue(GameRun run, SolreTraResult result)
+    {
+        Shows<PurchasePromptBox>(run);
+        var box = Find<PurchasePromptBox>();
+        Assert.Equal(LangConfig.Current.GetLangByKey("purchase.title." + result), box.title.text);
+        box.OnContinue();
+        Assert.True(run.RunUntil(() => Find<PurchasePromptBox>() == null, 600));
+    }
+
+    // J87/J38/J39: the top bar's "+" opens the diamond shop; an item's buy is checked unpaid and the
+    // prompt shows the failure with nothing granted; paid (the test's own marks at the store and the
+    // check server) the prompt grants the pack's diamonds. The "+" of lives opens the lives box.
+    [Fact]
+    public void DiamondsAreBoughtFromTheTopBar() => Isolated.Run(GetType(), nameof(DiamondShop), Won1());
+
+    public static void DiamondShop(string folder)
+    {
+        try
+        {
+            using (var run = ToMapOf(folder))
+            {
+                var user = GameManager.Instance.User;
+                int cash = user.Cash;
+                var bar = Object.FindObjectOfType<UserBar>();
+                bar.onBtAddMoneyClick();
+                Shows<DiamondShopBox>(run);
+                var item = Find<DiamondShopBox>().items[0];
+                item.OnBuy();
+                Continue(run, SolreTraResult.Cancel);
+                Assert.Equal(cash, user.Cash);
+                string key = IAPConfig.Current.GetIAPItemByKey("diamond1").iapKey;
+                Paid(key);
+                item.OnBuy();
+                Continue(run, SolreTraResult.Succ);
+                Assert.Equal(cash + 100, user.Cash);
+                Assert.Equal(new[] { key }, PurchaseCheckServer.Current.Checked);
+                Find<DiamondShopBox>().OnClose();
+                Assert.True(run.RunUntil(() => Find<DiamondShopBox>() == null));
+                bar.onBtAddHpClick(null);
+                Shows<EnergyBox>(run);
+            }
+        }
+        finally { Stop(); }
+    }
+
+    // J41: the shop's "subscribe" opens the subscription box; subscribing unpaid ends in the prompt
+    // with no gift and no subscription; paid, the box turns to its claim view, grants the gift and
+    // the subscription runs its days; Claim closes it.
+    [Fact]
+    public void SubscriptionIsBoughtAndClaimed() => Isolated.Run(GetType(), nameof(Subscription), Won1());
+
+    public static void Subscription(string folder)
+    {
+        try
+        {
+            using (var run = ToMapOf(folder))
+            {
+                var user = GameManager.Instance.User;
+                int cash = user.Cash;
+                Object.FindObjectOfType<UserBar>().onBtAddMoneyClick();
+                Shows<DiamondShopBox>(run);
+                Find<DiamondShopBox>().OnClickSubscribe();
+                Shows<SubscribeBox>(run);
+                var box = Find<SubscribeBox>();
+                box.OnClickSuscribe();
+                Continue(run, SolreTraResult.Cancel);
+                Assert.False(SubscribeMgr.IsSub);
+                Assert.False(box.giftObj.activeSelf);
+                Assert.Equal(cash, user.Cash);
+                Paid(IAPConfig.Current.GetIAPItemByKey("subscribe").iapKey);
+                box.OnClickSuscribe();
+                Assert.True(run.RunUntil(() => box.giftObj.activeSelf, 600));
+                Assert.Equal(cash + 50, user.Cash);
+                Assert.True(SubscribeMgr.IsSub);
+                Assert.InRange(user.SubscribeExTime - QuabeRex.Utils.TimeUtil.GetUTCTimestamp(QuabeRex.Utils.TimeUtil.TimeUnit.Seconds), 30 * 86400L - 60, 30 * 86400L);
+                box.OnClickClaim();
+                Assert.True(run.RunUntil(() => Find<SubscribeBox>() == null));
+            }
+        }
+        finally { Stop(); }
+    }
+
+    // J42: with the holiday sale switched on by the game server, whose clock stands in the sheet's holiday
+    // window, the map's sale entry opens the sale box; its buy, paid, grants the sale's pack.
+    [Fact]
+    public void HolidaySaleIsBought() => Isolated.Run(GetType(), nameof(HolidaySale), Won1());
+
+    public static void HolidaySale(string folder)
+    {
+        try
+        {
+            var switches = new JsonObject { [((int)FunctionType.Holiaday).ToString()] = null };
+            using (var run = ToMapOf(folder, switches, null, g => g.Now = () => new System.DateTime(2017, 1, 1, 0, 30, 0, System.DateTimeKind.Utc)))
+            {
+                var user = GameManager.Instance.User;
+                Assert.True(run.RunUntil(() => LimitedTimeSaleHelper.Instance.CurrentLtsItem != null));
+                var sale = LimitedTimeSaleHelper.Instance.CurrentLtsItem;
+                Assert.Equal(1, sale.type);
+                run.RunUntil(() => false, 60);
+                if (Find<LimitedTimeSaleBox>() == null) UILimitedTimeSaleEntry.Current.OnClick();
+                Shows<LimitedTimeSaleBox>(run);
+                int cash = user.Cash;
+                var pack = IAPConfig.Current.GetIAPItemByKey(sale.iapKey);
+                Paid(pack.iapKey);
+                Find<LimitedTimeSaleBox>().OnBuy();
+                Continue(run, SolreTraResult.Succ);
+                Assert.Equal(cash + pack.awardItems[0].num, user.Cash);
+            }
+        }
+        finally { Stop(); }
+    }
+
+    // J43: the game server's online sale (level reached, inside its window) shows its box on the
+    // map as the first show of the day; its buy, unpaid, grants nothing and leaves the sale unbought.
+    [Fact]
+    public void OnlineSaleIsOffered() => Isolated.Run(GetType(), nameof(OnlineSale), Won1());
+
+    public static void OnlineSale(string folder)
+    {
+        try
+        {
+            var switches = new JsonObject { [((int)FunctionType.OnlineSale).ToString()] = new JsonObject {
+                ["id"] = 1, ["startTime"] = "2000/01/01/00/00/00", ["endTime"] = "2100/01/01/00/00/00", ["itemId"] = 1 } };
+            using (var run = ToMapOf(folder, switches, new JsonObject { ["onLineSaleEnableLevel"] = 1 }))
+            {
+                var user = GameManager.Instance.User;
+                int cash = user.Cash;
+                Shows<OnlineSaleBox>(run);
+                Assert.True(OnlineSaleManager.Instance.IsOpen);
+                Find<OnlineSaleBox>().OnBuy();
+                Continue(run, SolreTraResult.Cancel);
+                Assert.Equal(cash, user.Cash);
+                Assert.False(OnlineSaleManager.Instance.dataModel.HasBuy);
+            }
+        }
+        finally { Stop(); }
+    }
+
+    // J44: the diamond shop shows the first-pay offer to a synced player who never paid; its buy,
+    // paid, grants the starter pack and the offer is gone.
+    [Fact]
+    public void FirstPayOfferIsBought() => Isolated.Run(GetType(), nameof(FirstPay), Won1());
+
+    public static void FirstPay(string folder)
+    {
+        try
+        {
+            using (var run = ToMapOf(folder, new JsonObject(), null))
+            {
+                var user = GameManager.Instance.User;
+                int cash = user.Cash, stripes = user.GetStartProp(StartPropType.Stripe);
+                Object.FindObjectOfType<UserBar>().onBtAddMoneyClick();
+                Shows<DiamondShopBox>(run);
+                var shop = Find<DiamondShopBox>();
+                Assert.True(shop.firstPayItem.activeSelf);
+                Paid(FirstPayMgr.newIAPKey);
+                shop.FirstBuy();
+                Continue(run, SolreTraResult.Succ);
+                Assert.Equal((cash + 300, stripes + 1), (user.Cash, user.GetStartProp(StartPropType.Stripe)));
+                Assert.True(user.HasPaid);
+                Assert.False(FirstPayMgr.NeedShow);
+                Assert.False(shop.firstPayItem.activeSelf);
+            }
+        }
+        finally { Stop(); }
+    }
+
+    // J45: with the lamp switched on and its level reached, the map opens the magic lamp through the
+    // popup manager; a wish spends its diamonds for more and moves to the next tier.
+    [Fact]
+    public void MagicLampWishGivesDiamonds() => Isolated.Run(GetType(), nameof(MagicLamp), Won1());
+
+    public static void MagicLamp(string folder)
+    {
+        try
+        {
+            var switches = new JsonObject { [((int)FunctionType.MagicLamp).ToString()] = null };
+            using (var run = ToMapOf(folder, switches, new JsonObject { ["wonderfulLampEnableLevel"] = 1 }))
+            {
+                var user = GameManager.Instance.User;
+                Shows<MagicLampBox>(run);
+                int cash = user.Cash;
+                Find<MagicLampBox>().OnWish(); // "10:30:10:20": 10 diamonds for 20
+                Assert.Equal(cash + 10, user.Cash);
+                Assert.Equal(1, user.MagicLamp.LampLevel);
+                Find<MagicLampBox>().OnClose();
+                Assert.True(run.RunUntil(() => Find<MagicLampBox>() == null));
+                Assert.True(MagicLampManager.Instance.ShouldShowIcon);
+            }
+        }
+        finally { Stop(); }
+    }
+}
