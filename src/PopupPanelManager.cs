@@ -627,7 +627,7 @@ public class PopupPanelManager : MonoBehaviour, UICacheInfo, IEscape {
     public void ShowFacebookConnectAwardBox(FacebookConnectAwardBoxInfo data) {
         PopupPanelAnimInfo animInfo = CreateDefaultPopupPanelAnimInfo<FacebookConnectAwardBox>();
 
-        if (data.type == FacebookConnectAwardBoxType.auto) {
+        if (data.type == FacebookConnectAwardBoxType.connect) {
             animInfo.trackV1 = PopupPanelType.FacebookConnectBox_Auto;
         } else if (data.type == FacebookConnectAwardBoxType.award) {
             animInfo.trackV1 = PopupPanelType.FacebookConnectBox_Award;
@@ -651,7 +651,7 @@ public class PopupPanelManager : MonoBehaviour, UICacheInfo, IEscape {
     public void HideFacebookConnectAwardBox(PopupPanel popup, FacebookConnectAwardBoxInfo data, PopupPanelCloseType closeType) {
         PopupPanelAnimInfo animInfo = CreateDefaultPopupPanelAnimInfo<FacebookConnectAwardBox>();
 
-        if (data.type == FacebookConnectAwardBoxType.auto) {
+        if (data.type == FacebookConnectAwardBoxType.connect) {
             animInfo.trackV1 = PopupPanelType.FacebookConnectBox_Auto;
         } else if (data.type == FacebookConnectAwardBoxType.award) {
             animInfo.trackV1 = PopupPanelType.FacebookConnectBox_Award;

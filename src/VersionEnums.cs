@@ -93,7 +93,6 @@ public enum FacebookConnectAwardBoxType
 	connect,
 	award,
 	got,
-	auto,
 }
 public enum FacebookConnectAwardStatus
 {

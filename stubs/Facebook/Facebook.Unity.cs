@@ -16,6 +16,9 @@ namespace Facebook.Unity
         public static AccessToken CurrentAccessToken { get; internal set; }
         public string TokenString { get; }
         public string UserId { get; }
+        AccessToken(string userId) { UserId = userId; TokenString = "test-" + userId; }
+        /// <summary>A test's own call only: a session for the given user (requests still end cancelled).</summary>
+        public static void TestLogIn(string userId) => CurrentAccessToken = new AccessToken(userId);
     }
 
     public interface IResult
