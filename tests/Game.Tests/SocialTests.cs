@@ -44,7 +44,7 @@ public class SocialTests
     static T Box<T>(GameRun run) where T : PopupPanel
     {
         if (!run.RunUntil(() => Find<T>() != null, 900))
-            throw new Exception("no " + typeof(T).Name + ": " + string.Join(",", UnityEngine.Object.FindObjectsOfType<PopupPanel>().Select(p => p.GetType().Name)) + " " + string.Join(";", (System.Collections.Generic.IEnumerable<int>)typeof(MapController).GetField("_autoShowBox", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(MapController.current)) + " t=" + QuabeRex.Utils.TimeUtil.GetTimeStamp() + " last=" + run.Game.User.LastAutoShowFacebookConnnectBoxTime + " social=" + CommonConfig.socialAble + " " + UIBoxOverlay.HasBox() + "\n" + string.Join("\n", run.Log.Where(l => !l.Contains("MagicLamp") && !l.Contains("IAPConfig")).TakeLast(60)));
+            throw new Exception("no " + typeof(T).Name + ": " + string.Join(",", UnityEngine.Object.FindObjectsOfType<PopupPanel>().Select(p => p.GetType().Name)));
         run.RunUntil(() => false, 30);
         return Find<T>();
     }
@@ -79,6 +79,207 @@ public class SocialTests
             run.RunUntil(() => false, 120);
             Assert.Null(Find<FacebookConnectAwardBox>());
             Assert.Equal((PlatformType.None, false, cash), (user.LoginPlatform, user.Got1stFbConnGift, user.Cash));
+        }
+    }
+
+    // J56: with the like function open at the like level the map offers the like box once; Like opens
+    // the page and the award view, whose claim pays the like award once: the entry is then gone.
+    [Fact]
+    public void LikeBoxOpensThePageAndPaysOnce() => Run(nameof(Like));
+
+    public static void Like()
+    {
+        using (var run = ToMap(c => c["facebookLikeEnableLevel"]["value"] = 0, s => Open("FacekBookLike")))
+        {
+            var user = run.Game.User;
+            int cash = user.Cash;
+            Box<FacebookLikeBox>(run).OnFacebookLike();
+            Assert.Contains(FacebookHelper.Instance.appLikeUrl, EngineHost.OpenedUrls);
+            Assert.True(run.RunUntil(() => Find<FacebookLikeBox>() != null && Find<FacebookLikeBox>().awardView.activeSelf, 900));
+            run.RunUntil(() => false, 30);
+            Find<FacebookLikeBox>().OnGetAward();
+            Assert.Equal((cash + CommonConfig.facebookLikeAward, true), (user.Cash, user.IsFacebookLiked));
+            Assert.False(FacebookLikeEntry.Current.NeedShow);
+            Assert.False(FacebookLikeEntry.Current.TryAutoShowLikePanel());
+        }
+    }
+
+    // J57: logged in with no friends, the lives box's "ask" opens the friends box; Send sends to no one:
+    // the request ends cancelled, the server gets no gift and the lives box comes back.
+    [Fact]
+    public void SendingLivesToNoFriendsSendsNothing() => Run(nameof(SendLives));
+
+    public static void SendLives()
+    {
+        using (var run = ToMap(facebook: true))
+        {
+            PopupPanelManager.Current.ShowEnergyBox(new EnergyBoxInfo());
+            Box<EnergyBox>(run).OnAskFriends();
+            var box = Box<SendMessageBox>(run);
+            Assert.Empty(FacebookHelper.Instance.AllFriends);
+            box.OnSend();
+            Box<EnergyBox>(run);
+            run.RunUntil(() => false, 60);
+            Assert.DoesNotContain("sendGift", GameServer.Current.Commands);
+        }
+    }
+
+    // J58: a friend's life in the server inbox reaches the message list on the map; accepting it adds a
+    // life, sends one back and takes it out of the inbox.
+    [Fact]
+    public void AFriendsGiftIsAcceptedForALife() => Run(nameof(AcceptLife));
+
+    public static void AcceptLife()
+    {
+        int energy = UserModel.GetSystemId(SysteItemType.Energy, 0);
+        using (var run = ToMap(server: s => { Open("MessageCenter"); s.FunctionConfigs[((int)FunctionType.MessageCenter).ToString()] = new JsonObject { ["maxAccepted"] = 5 }; }, facebook: true,
+            before: r =>
+            {
+                var user = r.Game.User;
+                user.EnergyStatus.ReduceEnergy(1);
+                var gift = new JsonObject { ["cmd"] = "sendGift", ["uid"] = "friend", ["devId"] = "friend", ["type"] = energy, ["actionType"] = (int)FriendActionType.Accept,
+                    ["friends"] = new JsonArray(string.IsNullOrEmpty(user.uid) ? user.devId : user.uid) };
+                using (var http = new System.Net.Http.HttpClient())
+                    http.PostAsync(ServerSettings.GameServerUrl + "api", new System.Net.Http.StringContent(gift.ToJsonString())).Wait();
+            }))
+        {
+            var user = run.Game.User;
+            Assert.True(run.RunUntil(() => user.HaveFriendsByType(FriendActionType.Accept)));
+            int lives = user.EnergyStatus.Energy;
+            Assert.False(user.EnergyStatus.IsFull);
+            var msg = user.GetFriendsByType(FriendActionType.Accept).Single();
+            Assert.Equal(("friend", energy), (msg.id, msg.type));
+            Assert.True(user.AcceptGift(msg, "message"));
+            Assert.Equal(lives + 1, user.EnergyStatus.Energy);
+            Assert.False(user.HaveFriendsByType(FriendActionType.Accept));
+            Assert.True(run.RunUntil(() => GameServer.Current.Commands.Contains("acceptGift")));
+            Assert.Contains("sendGift", GameServer.Current.Commands.Skip(1));
+        }
+    }
+
+    // J59: the friend-count box offers no tier to a player without friends; Invite asks for the login,
+    // which ends cancelled: nothing is granted.
+    [Fact]
+    public void FriendCountBoxInviteNeedsALogin() => Run(nameof(FriendCount));
+
+    public static void FriendCount()
+    {
+        using (var run = ToMap(c => c["friendCountAwardEnableLevel"]["value"] = 0))
+        {
+            var user = run.Game.User;
+            int cash = user.Cash;
+            PopupPanelManager.Current.ShowFriendAward(); // FriendCountBoxEnter.OnClick: the example's map has no such entry
+            var box = Box<FriendAwardBox>(run);
+            object loggedIn = null;
+            QuabeRex.ModelBinder.BindProp(ModelPropKey.FacebookLoginLogout.ToString(), v => loggedIn = v);
+            box.OnInvite();
+            Assert.Equal(false, loggedIn);
+            Assert.Null(Find<SendMessageBox>());
+            Assert.Equal((0, 0, cash), (user.FriendCount, user.FriendCountAwardLimit, user.Cash));
+        }
+    }
+
+    // J60: a logged-in player's start box shows the rank bar, which asks the server for the friends'
+    // scores of that level: only the player is ranked.
+    [Fact]
+    public void StartBoxAsksForFriendsScores() => Run(nameof(FriendsScores));
+
+    public static void FriendsScores()
+    {
+        using (var run = ToMap(facebook: true))
+        {
+            RankBar.Current._items.Add(new GameObject("row")); // the prefab's row template
+            UnityEngine.Object.FindObjectsOfType<LevelButton>().First(b => b.Level == 1).OnClick();
+            Box<LevelStart>(run);
+            Assert.True(run.RunUntil(() => run.Game.User.HasUpdateScoresByLevel(1)));
+            Assert.Contains("levelScores", GameServer.Current.Commands);
+            Assert.Single(run.Game.User.GetRankItemsByLevel(1));
+        }
+    }
+
+    // J61: a pending share is offered on the map to a logged-in player; the share ends cancelled and
+    // grants nothing.
+    [Fact]
+    public void ShareBoxShareEndsCancelled() => Run(nameof(Share));
+
+    public static void Share()
+    {
+        using (var run = ToMap(facebook: true, before: r => r.Game.shareType = ShareType.NeverGiveUp))
+        {
+            var user = run.Game.User;
+            int cash = user.Cash;
+            object shared = null;
+            QuabeRex.ModelBinder.BindProp(ModelPropKey.FacebookShare.ToString(), v => shared = v);
+            Box<ShareBox>(run).OnShare();
+            Assert.Equal(false, shared);
+            Gone<ShareBox>(run);
+            Assert.Equal((ShareType.None, cash), (run.Game.shareType, user.Cash));
+        }
+    }
+
+    // J62: at the e-mail level the map offers the e-mail box: a guest types an address, which the server
+    // keeps; once the server reports it, a logged-in player's e-mail entry pays the reward. The Facebook
+    // and auto panels open through their own calls.
+    [Fact]
+    public void AnEmailAddressIsGivenForTheReward() => Run(nameof(Email));
+
+    public static void Email()
+    {
+        using (var run = ToMap(c => c["emailUnlocklevel"]["value"] = new JsonArray(0, 20)))
+        {
+            var user = run.Game.User;
+            var input = Box<AskForEmailByInputPanel>(run);
+            var field = (UnityEngine.UI.InputField)typeof(AskForEmailByInputPanel).GetField("_input", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(input);
+            field.text = "not an address";
+            input.OnOK();
+            Assert.NotNull(Find<AskForEmailByInputPanel>());
+            field.text = "player@mail.com";
+            input.OnOK();
+            Gone<AskForEmailByInputPanel>(run);
+            Assert.True(run.RunUntil(() => GameServer.Current.Commands.Contains("saveEmail")));
+            GameServerHelper.Instance.GetMailResult();
+            Assert.True(run.RunUntil(() => GameServer.Current.Commands.Contains("getMailResult")));
+            run.RunUntil(() => false, 30);
+            Facebook.Unity.AccessToken.TestLogIn("fb-me");
+            int cash = user.Cash;
+            UIEmailBonusEntry.current.OnIconClicked();
+            Assert.Equal(cash + CommonConfig.MailRewardDamiondsCount, user.Cash);
+            Box<MailBonusReward>(run).OnConfirm();
+            Gone<MailBonusReward>(run);
+            PopupPanelManager.Current.ShowAskForEmailFB();
+            Box<AskForEmailByFaceBookPanel>(run);
+            PopupPanelManager.Current.ShowAskForEmailAuto();
+            Box<AskForEmailByAutoPanel>(run);
+        }
+    }
+
+    // J63: a week race ended with a rank leaves a reward mail: the mail entry shows and opens the
+    // week race reward box.
+    [Fact]
+    public void AWeekRaceRankLeavesARewardMail() => Run(nameof(AwardMail));
+
+    public static void AwardMail()
+    {
+        using (var run = ToMap(before: r => r.Game.User.WeekRaceData.lastEndRank = 1))
+        {
+            Assert.True(UIAwardEmailEntry.current.button.activeSelf);
+            UIAwardEmailEntry.current.OnClick();
+            Box<WeekRaceRewardBox>(run);
+        }
+    }
+
+    // J64: back on the map after winning level 24 at the frontier, the rate box opens; OK opens the
+    // store page.
+    [Fact]
+    public void RateBoxOpensTheStorePage() => Run(nameof(Rate));
+
+    public static void Rate()
+    {
+        using (var run = ToMap(before: r => { r.Game.currLevel = 24; r.Game.lastLevelResult = LevelResult.Win; r.Game.lastLevelIsClosed = true; }))
+        {
+            Box<EvaluationBox>(run).OnConfirm();
+            Gone<EvaluationBox>(run);
+            Assert.Single(EngineHost.OpenedUrls);
         }
     }
 }
