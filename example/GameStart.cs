@@ -157,6 +157,21 @@ namespace Example
                 }
             }
             finally { EngineHost.ConsoleLog = console; }
+            // The daily bonus: its day cell (with its animator) in the content of a scroll view, laid three to a row.
+            EngineHost.RegisterPrefab("Popup/DailybonusNew", typeof(UIDailyBonus), panel =>
+            {
+                var bonus = panel.GetComponent<UIDailyBonus>();
+                var scroll = new GameObject("Scroll View", typeof(RectTransform), typeof(UnityEngine.UI.ScrollRect)).transform;
+                scroll.SetParent(panel.transform, false);
+                var content = new GameObject("Content", typeof(RectTransform)).transform;
+                content.SetParent(scroll, false);
+                var f = System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic;
+                var cell = (UIDailyBonusCellNew)typeof(UIDailyBonus).GetField("_prototypeCell", f).GetValue(bonus);
+                cell.transform.SetParent(content, false);
+                cell.gameObject.AddComponent<Animator>();
+                foreach (var (name, value) in new[] { ("_countPerLine", (object)3), ("_horDis", 200f), ("_verDis", 200f) })
+                    typeof(UIDailyBonus).GetField(name, f).SetValue(bonus, value);
+            });
             // The store: SolreTraManager instantiates its purchase platform from this prefab.
             EngineHost.RegisterPrefab("SolreTraManager/MTIPurchasePlatformItem", typeof(QuabeRex.Purchase.MTIPurchasePlatformSoomlaStore));
         }

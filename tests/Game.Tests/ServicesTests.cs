@@ -87,10 +87,9 @@ public class ServicesTests
         }
     }
 
-    // (2) A user the server holds at level 3 (where this pack opens the daily bonus) goes from the launcher
-    // to the map, whose daily-bonus entry asks the server, is offered day 1 and is shown by the map. The
-    // panel has no layout here, so its claim on opening is made as it would (today's only award is what
-    // its roll picks): the award is granted and the server told, which then answers it received.
+    // (2) A user the server holds at level 3, where the daily bonus opens, goes from the launcher to the
+    // map, whose daily-bonus entry asks the server and is offered day 1; the map shows the panel, which
+    // claims today's award as it opens: the award is granted and the server told, which then answers it received.
     [Fact]
     public void TheDailyBonusIsOfferedAndClaimed()
     {
@@ -104,32 +103,18 @@ public class ServicesTests
         finally { GameServer.Stop(); }
     }
 
-    static void BonusOpensAt(int level)
-    {
-        var sheets = ConfigPack.Sheets(ConfigPack.DataFolder());
-        var conf = JsonNode.Parse(sheets["CommonConf"]);
-        conf["CommonConf"]["dailyBonuesEnableLevel"]["value"] = level;
-        sheets["CommonConf"] = conf.ToJsonString();
-        File.WriteAllBytes(Path.Combine(EngineHost.StreamingAssetsPath, "config0.dat"), ConfigPack.Pack(sheets));
-    }
-
     public static void DailyBonus(string url, string folder)
     {
-        using (var run = Launch(folder, url, setUp: () => BonusOpensAt(Passed)))
+        using (var run = Launch(folder, url))
         {
             Assert.True(run.RunUntil(() => GameServerHelper.HadSyncByServer));
-            Assert.Equal(Passed, run.Game.User.CurrMaxLevel);
+            int before = Owned(run.Game.User);
             Assert.True(run.RunUntil(() => GameStart.LauncherButtons().Any(b => b.button == "guest")));
             EventTriggerListener.Get(Object.FindObjectOfType<Launcher>().guestButton).OnPointerClick(null);
-            Assert.True(run.RunUntil(() => UIDailyBonusEntry.current != null && UIDailyBonusEntry.current.isShowing, 1200));
-            var entry = UIDailyBonusEntry.current;
+            Assert.True(run.RunUntil(() => Owned(run.Game.User) > before, 1500));
             Assert.Equal((true, 1), (UIDailyBonusEntry.model.succ, UIDailyBonusEntry.model.todayIndex));
-            var today = DailyBonusConfig.Current.items[0];
-            Assert.Single(today.items);
-            today.curItem = today.items[0];
-            int before = Owned(run.Game.User);
-            entry.RewardDailybonus(false);
-            Assert.Equal(before + today.curItem.count, Owned(run.Game.User));
+            Assert.NotNull(UIDailyBonus.Current);
+            Assert.Equal(before + DailyBonusConfig.Current.items[0].curItem.count, Owned(run.Game.User));
             bool? received = null;
             GameServerHelper.Instance.GetDailyBonusInfo((ret, req, res) => received = ret == 0 && res.GetBool("hasReceivedToday", false));
             Assert.True(run.RunUntil(() => received != null));
