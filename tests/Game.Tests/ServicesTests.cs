@@ -13,7 +13,7 @@ using Xunit;
 // Issue 8: the game's own service helpers against the server and SDK stand-ins, from the start.
 public class ServicesTests
 {
-    static int FreePort()
+    internal static int FreePort()
     {
         var l = new TcpListener(IPAddress.Loopback, 0);
         l.Start();
@@ -33,7 +33,7 @@ public class ServicesTests
     }
 
     /// <summary>Points every setting at 127.0.0.1 (unused ports but those given), then launches.</summary>
-    static GameRun Launch(string folder = null, string game = null, string purchase = null, string cheat = null, System.Action setUp = null)
+    internal static GameRun Launch(string folder = null, string game = null, string purchase = null, string cheat = null, System.Action setUp = null)
     {
         ServerSettings.GameServerUrl = game ?? NoServer();
         ServerSettings.PurchaseCheckUrl = purchase ?? NoServer();
@@ -48,7 +48,7 @@ public class ServicesTests
 
     // The game server holds the user a first launch saved there, moved on to 4321 diamonds and levels
     // 1..Passed passed; the local save is lost (as on a new install of the device).
-    static string HeldUser(string url, string folder)
+    internal static string HeldUser(string url, string folder)
     {
         string devId = (string)Isolated.Run(typeof(ServicesTests), nameof(SyncedUser), url, folder, -1, 0);
         var held = GameServer.Current.Users[devId];
@@ -59,7 +59,7 @@ public class ServicesTests
         return devId;
     }
 
-    static int Owned(UserModel u) => u.Cash + System.Enum.GetValues(typeof(PropsType)).Cast<PropsType>().Sum(p => u.GetProp(p))
+    internal static int Owned(UserModel u) => u.Cash + System.Enum.GetValues(typeof(PropsType)).Cast<PropsType>().Sum(p => u.GetProp(p))
         + System.Enum.GetValues(typeof(StartPropType)).Cast<StartPropType>().Sum(p => u.GetStartProp(p));
 
     // (1) The launch saves the user to the game server, and the next launch takes the user the server
