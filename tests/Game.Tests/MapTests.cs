@@ -1,0 +1,239 @@
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text.Json.Nodes;
+using Example;
+using Servers;
+using UnityEngine;
+using Xunit;
+using static MainLoopTests;
+
+// Issue 10: the map's jobs (zones, auto boxes, skins, deep links, notices, alerts, language, group id).
+public class MapTests
+{
+    static int FreePort()
+    {
+        var l = new TcpListener(IPAddress.Loopback, 0);
+        l.Start();
+        int port = ((IPEndPoint)l.LocalEndpoint).Port;
+        l.Stop();
+        return port;
+    }
+
+    /// <summary>A second start of a player's folder (the game server at <paramref name="url"/>), Guest to the map.</summary>
+    static GameRun ToTheMap(string folder, string url)
+    {
+        ServerSettings.GameServerUrl = url;
+        var run = new GameRun(folder).Launch();
+        Assert.True(run.RunUntil(() => GameServerHelper.HadSyncByServer));
+        ClickGuest(run);
+        ToMap(run);
+        return run;
+    }
+
+    /// <summary>Runs <paramref name="scenario"/> on the map of a player whose first start made the folder, and
+    /// whom the game server holds with level 1 passed (the local save lost, so the next start takes it).</summary>
+    void OnTheMap(string scenario, System.Action<GameServer> setUp = null)
+    {
+        string url = GameServer.Start(FreePort()), folder = GameRun.NewFolder();
+        try
+        {
+            setUp?.Invoke(GameServer.Current);
+            string devId = (string)Isolated.Run(GetType(), nameof(FirstStart), folder, url);
+            GameServer.Current.Users[devId]["levels"] = new JsonObject { ["1"] = new JsonObject { ["stars"] = 3, ["score"] = 5000 } };
+            File.Delete(Path.Combine(folder, "user.db"));
+            Isolated.Run(GetType(), scenario, folder, url);
+        }
+        finally { GameServer.Stop(); }
+    }
+
+    public static string FirstStart(string folder, string url)
+    {
+        ServerSettings.GameServerUrl = url;
+        using (var run = new GameRun(folder).Launch())
+        {
+            Assert.True(run.RunUntil(() => GameServerHelper.HadSyncByServer && File.Exists(Path.Combine(folder, "user.db"))));
+            return run.Game.User.devId;
+        }
+    }
+
+    static bool Shown<T>() where T : Object => Find<T>() != null;
+
+    // J11, J14: a won level 1 leads to the map, which unlocks level 2 (its marker moves there) and then opens
+    // level 2's start box by itself; scrolled away, MoveToCurrentLevel brings level 2 back into view.
+    [Fact]
+    public void AfterAWinTheMapUnlocksAndOffersTheNextLevel() => Isolated.Run(GetType(), nameof(AfterAWin));
+
+    public static void AfterAWin()
+    {
+        using (var run = new GameRun().Launch())
+        {
+            ClickGuest(run);
+            Assert.True(run.RunUntil(() => LevelController.Current != null && LevelController.Current.level != null, 1000));
+            Play(run, win: true);
+            Assert.True(run.RunUntil(() => Shown<LevelSucc>(), 3000));
+            Find<LevelSucc>().OnNext();
+            ToMap(run);
+            var map = MapController.current;
+            Assert.True(run.RunUntil(() => Shown<LevelStart>(), 600));
+            Assert.Equal(2, LevelStart.LevelId);
+            Assert.True(Vector3.Distance(map.currZone.GetPosition(2), map.CurrentAnim.transform.position) < 1);
+            Transform content = map.scrollRect.transform.Find("Content");
+            Vector3 atLevel2 = content.position;
+            content.position += new Vector3(0, 500, 0);
+            map.MoveToCurrentLevel();
+            Assert.Equal(atLevel2, content.position);
+        }
+    }
+
+    // J13: the sample levels fill zone 1 only (no data for a zone 2): both arrows are closed, and a tap on
+    // either keeps zone 1 and asks no download.
+    [Fact]
+    public void TheZoneArrowsAreRefusedWithOneZone() => OnTheMap(nameof(ZoneArrows));
+
+    public static void ZoneArrows(string folder, string url)
+    {
+        using (var run = ToTheMap(folder, url))
+        {
+            var map = MapController.current;
+            Assert.Equal(1, QuabeRex.Singleton<GameConfig>.Instance.maxZone);
+            map.nextZoneButton.OnClick();
+            map.preZoneButton.OnClick();
+            EngineHost.RunFrames(10);
+            Assert.Equal(1, map.currZone.zoneIndex);
+            Assert.False(Shown<DownloadBox>());
+        }
+    }
+
+    // J16, J14: a second balloon skin gained, the map's auto chain opens the skin guide once; a long press
+    // (over 0.5 s) on the balloon opens the skin change box, a short one nothing.
+    [Fact]
+    public void ASecondSkinGetsTheGuideAndTheLongPressOpensTheSkinBox() => OnTheMap(nameof(BalloonSkin));
+
+    public static void BalloonSkin(string folder, string url)
+    {
+        using (var run = ToTheMap(folder, url))
+        {
+            var map = MapController.current;
+            var balloon = run.Game.User.Balloon;
+            Assert.True(run.RunUntil(() => GameServerHelper.HadSyncByServer));
+            balloon.AddBalloon(2);
+            Assert.True(run.RunUntil(() => Shown<BallSkinChangeGuideBox>(), 300));
+            Assert.True(balloon.HasShowSkinGuide);
+            Find<BallSkinChangeGuideBox>().OnClose();
+            Assert.True(run.RunUntil(() => !Shown<BallSkinChangeGuideBox>(), 120));
+
+            map.balloonClickArea.onDown(map.balloonClickArea.gameObject);
+            EngineHost.RunFrames(5);
+            map.balloonClickArea.onUp(map.balloonClickArea.gameObject);
+            EngineHost.RunFrames(60);
+            Assert.False(Shown<BalloonSkinChangeBox>());
+            map.balloonClickArea.onDown(map.balloonClickArea.gameObject);
+            Assert.True(run.RunUntil(() => Shown<BalloonSkinChangeBox>(), 120));
+        }
+    }
+
+    // J83: the app opened by a link (the platform's OnDeepLink): the map asks the game server, whose reward
+    // (50 diamonds) the DeepLinkRewardBox grants at OK; with the server gone, a second link gives the
+    // connect-failed box.
+    [Fact]
+    public void ADeepLinkRewardIsGrantedAndAFailedRequestSaysSo() => OnTheMap(nameof(DeepLink), s => s.DeepLinks[7] = "cash_50");
+
+    public static void DeepLink(string folder, string url)
+    {
+        using (var run = ToTheMap(folder, url))
+        {
+            Assert.True(run.RunUntil(() => GameServerHelper.HadSyncByServer));
+            int cash = run.Game.User.Cash;
+            run.Game.DLHelper.OnDeepLink("game://open?id=7&key=k");
+            Assert.True(run.RunUntil(() => Shown<DeepLinkRewardBox>(), 600));
+            Find<DeepLinkRewardBox>().ClickOK();
+            Assert.Equal(cash + 50, run.Game.User.Cash);
+            Assert.True(run.RunUntil(() => !Shown<DeepLinkRewardBox>(), 120));
+
+            var down = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp); // bound, not listening: refused
+            down.Bind(new IPEndPoint(IPAddress.Loopback, 0));
+            ServerSettings.GameServerUrl = "http://127.0.0.1:" + ((IPEndPoint)down.LocalEndPoint).Port + "/";
+            run.Game.DLHelper.OnDeepLink("game://open?id=8&key=k");
+            Assert.True(run.RunUntil(() => Shown<DeepLinkConnectFaildBox>(), 1200));
+            Assert.Equal(cash + 50, run.Game.User.Cash);
+        }
+    }
+
+    // J88: the notification reminder (ShowNotiPromptBox, as the map's code 0 opens it) shows its text; OK
+    // closes it and calls the chain back.
+    [Fact]
+    public void TheNotificationReminderClosesAndCallsBack() => OnTheMap(nameof(NotificationReminder));
+
+    public static void NotificationReminder(string folder, string url)
+    {
+        using (var run = ToTheMap(folder, url))
+        {
+            bool calledBack = false;
+            PopupPanelManager.Current.ShowNotiPromptBox(new NoticeBoxInfo(p => calledBack = true));
+            Assert.True(run.RunUntil(() => Shown<NoticeBox>(), 120));
+            Find<NoticeBox>().OnOK();
+            Assert.True(run.RunUntil(() => !Shown<NoticeBox>(), 120));
+            Assert.True(calledBack);
+        }
+    }
+
+    // J89: a locked booster in level 1's start box is refused with an alert naming its unlock level.
+    [Fact]
+    public void ALockedBoosterGivesAnAlert() => OnTheMap(nameof(LockedBooster));
+
+    public static void LockedBooster(string folder, string url)
+    {
+        using (var run = ToTheMap(folder, url))
+        {
+            Object.FindObjectsOfType<LevelButton>().First(b => b.Level == 1).OnClick();
+            Assert.True(run.RunUntil(() => Shown<LevelStart>()));
+            var start = Find<LevelStart>();
+            EngineHost.RunFrames(5);
+            start.props.Select(p => p.GetComponent<Prop>()).Last(p => p != null && p.gameObject.activeSelf).OnClick(); // startColor, from level 4
+            Assert.True(run.RunUntil(() => Shown<Alert>(), 120));
+            Assert.Equal("Unlocks at level 4", Find<Alert>().contentText.text);
+        }
+    }
+
+    // J90: the launcher's texts come from langConf in the device's language; a language the game has no
+    // code for falls back to English.
+    [Theory]
+    [InlineData(SystemLanguage.French, "Jouer en invité")]
+    [InlineData(SystemLanguage.Korean, "Play as Guest")]
+    public void TheLauncherSpeaksTheDevicesLanguage(SystemLanguage language, string guest) =>
+        Assert.Equal(guest, Isolated.Run(GetType(), nameof(GuestText), (int)language));
+
+    public static string GuestText(int language)
+    {
+        using (var run = new GameRun())
+        {
+            EngineHost.Language = (SystemLanguage)language;
+            run.Launch();
+            Assert.True(run.RunUntil(() => GameStart.LauncherButtons().Any(b => b.button == "guest")));
+            return GameStart.LauncherButtons().First(b => b.button == "guest").text;
+        }
+    }
+
+    // J99: a group id written to group.db is read at the next start; one past the config groups falls back
+    // to a computed group inside them.
+    [Fact]
+    public void TheGroupIdIsKeptAcrossStarts()
+    {
+        string folder = GameRun.NewFolder();
+        Isolated.Run(GetType(), nameof(GroupId), folder, 0, -1);
+        Isolated.Run(GetType(), nameof(GroupId), folder, GameConfig.CONF_VERSIONS.Length, 0);
+        Isolated.Run(GetType(), nameof(GroupId), folder, -1, GameConfig.CONF_VERSIONS.Length);
+    }
+
+    public static void GroupId(string folder, int write, int read)
+    {
+        using (var run = new GameRun(folder).Launch())
+        {
+            Assert.Equal(read, run.Game.ReadLocalGroupId());
+            if (write >= 0) Assert.True(run.Game.WriteLocalGroupId(write));
+            Assert.InRange(QuabeRex.Singleton<GameConfig>.Instance.groupID, 0, GameConfig.CONF_VERSIONS.Length - 1);
+        }
+    }
+}
