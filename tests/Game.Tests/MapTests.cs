@@ -1,4 +1,9 @@
+using System;
+using Object = UnityEngine.Object;
+using System.Globalization;
 using System.IO;
+using System.Reflection;
+using System.Text.RegularExpressions;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
@@ -235,5 +240,29 @@ public class MapTests
             if (write >= 0) Assert.True(run.Game.WriteLocalGroupId(write));
             Assert.InRange(QuabeRex.Singleton<GameConfig>.Instance.groupID, 0, GameConfig.CONF_VERSIONS.Length - 1);
         }
+    }
+
+    // J93: the launch logs the user in: a last login before today's local midnight starts the day's online
+    // time afresh; one from earlier today keeps it.
+    [Theory]
+    [InlineData(true)]
+    [InlineData(false)]
+    public void ALoginOnANewDayRestartsTheDaysOnlineTime(bool yesterday)
+    {
+        string folder = GameRun.NewFolder();
+        Isolated.Run(typeof(StartTests), nameof(StartTests.FirstStart), folder);
+        DateTime now = DateTime.Now, midnight = now.Date;
+        double last = QuabeRex.Utils.TimeUtil.GetUTCTimestamp(yesterday ? midnight.AddHours(-1) : midnight + TimeSpan.FromTicks((now - midnight).Ticks / 2));
+        string key = (string)typeof(GameManager).GetField("mtcryKey", BindingFlags.NonPublic | BindingFlags.Static).GetRawConstantValue();
+        string json = Regex.Replace(Saved(folder), "\"(lastLoginTime|todayOnlineTime)\":\"[^\"]*\"",
+            m => "\"" + m.Groups[1].Value + "\":\"" + (m.Groups[1].Value == "todayOnlineTime" ? "500" : last.ToString(CultureInfo.InvariantCulture)) + "\"");
+        File.WriteAllBytes(Path.Combine(folder, "user.db"), MTXxtea.MTXXTea.Encrypt(json, key));
+        Assert.Equal(yesterday ? 0 : 500, (double)Isolated.Run(GetType(), nameof(OnlineTime), folder));
+    }
+
+    public static double OnlineTime(string folder)
+    {
+        using (var run = new GameRun(folder).Launch())
+            return run.Game.User.TodayOnlineTime;
     }
 }
