@@ -121,7 +121,7 @@ public class ActivityTests
         run.RunUntil(() => false, 60);
         start._tipBtn.onClick.Invoke();
         PlayIn(run, LevelLaunchSource.EightLevelsZone, win: true);
-        var box = Await<EightLevelsZoneFinishBox>(run);
+        Await<EightLevelsZoneFinishBox>(run);
         Assert.Equal(cash + 10, GameManager.Instance.User.Cash);
         Assert.Equal(lives, GameManager.Instance.User.EnergyStatus.Energy); // the life spent comes back with the win
         Assert.True(manager.PassFront);
