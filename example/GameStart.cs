@@ -102,11 +102,12 @@ namespace Example
             EngineHost.RegisterScene(launcher, ui.Concat(new[] { typeof(Launcher), typeof(LoadingTips) }).ToArray());
             EngineHost.RegisterScene(global::GameManager.GetScenePath(SceneType.LoadingScene), typeof(SceneCamera), typeof(LoadingScene));
             EngineHost.RegisterScene(map, ui.Concat(new[] { typeof(SideBar), typeof(SettingsBar), typeof(UIDailyBonusEntry), typeof(MagicLampMapEntry), typeof(UIAwardEmailEntry),
-                typeof(UIEmailBonusEntry), typeof(UIFreeGfitEntry), typeof(UILimitedTimeSaleEntry), typeof(FacebookLikeEntry), typeof(MapController) }).ToArray());
+                typeof(UIEmailBonusEntry), typeof(UIFreeGfitEntry), typeof(UILimitedTimeSaleEntry), typeof(FacebookLikeEntry), typeof(FriendCountBoxEnter), typeof(MapController) }).ToArray());
             EngineHost.RegisterScene(level, ui.Concat(new[] { typeof(BoardTouch), typeof(CameraShake), typeof(EffectController), typeof(AnimCurveManager),
                 typeof(LevelWeeksProp), typeof(RedGreenPowerProp), typeof(BottomBarItems), typeof(LevelController) }).ToArray());
             foreach (string scene in new[] { launcher, map, level }) EngineHost.RegisterSceneParts(scene, typeof(RankBar), typeof(CanvasGroupFade)); // its fade
             EngineHost.RegisterSceneParts(level, typeof(LevelWeeksProp), typeof(EventTriggerListener)); // its tap
+            EngineHost.RegisterSceneParts(map, typeof(FriendCountBoxEnter), typeof(UIElementEffect)); // its glow
 
             // The map's zone 1: under its level buttons' holder a place (Level<id>) for each level of the levels sheet,
             // and a first child named by its last level, as GameConfig and MapController read a zone.

@@ -1,5 +1,6 @@
-// Stand-in for the Facebook SDK for Unity (Facebook.Unity): initializes, but no one is ever logged
-// in; a login, share or app request ends as cancelled, and a Graph API call fails.
+// Stand-in for the Facebook SDK for Unity (Facebook.Unity): initializes, but no one is logged in (only
+// a test's own AccessToken.TestLogIn gives a session); a login, share or app request ends as cancelled,
+// and a Graph API call fails.
 using System;
 using System.Collections.Generic;
 

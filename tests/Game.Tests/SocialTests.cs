@@ -104,17 +104,25 @@ public class SocialTests
         }
     }
 
-    // J57: logged in with no friends, the lives box's "ask" opens the friends box; Send sends to no one:
-    // the request ends cancelled, the server gets no gift and the lives box comes back.
+    // J57: a guest's "ask" on the lives box asks for the login, which ends cancelled; logged in (with no
+    // friends) it opens the friends box, whose Send sends to no one: the request ends cancelled, the
+    // server gets no gift and the lives box comes back.
     [Fact]
     public void SendingLivesToNoFriendsSendsNothing() => Run(nameof(SendLives));
 
     public static void SendLives()
     {
-        using (var run = ToMap(facebook: true))
+        using (var run = ToMap())
         {
             PopupPanelManager.Current.ShowEnergyBox(new EnergyBoxInfo());
+            object loggedIn = null;
+            QuabeRex.ModelBinder.BindProp(ModelPropKey.FacebookLoginLogout.ToString(), v => loggedIn = v);
             Box<EnergyBox>(run).OnAskFriends();
+            Assert.Equal(false, loggedIn);
+            run.RunUntil(() => false, 90);
+            Assert.Null(Find<SendMessageBox>());
+            Facebook.Unity.AccessToken.TestLogIn("fb-me");
+            Find<EnergyBox>().OnAskFriends();
             var box = Box<SendMessageBox>(run);
             Assert.Empty(FacebookHelper.Instance.AllFriends);
             box.OnSend();
@@ -124,7 +132,7 @@ public class SocialTests
         }
     }
 
-    // J58: a friend's life in the server inbox reaches the message list on the map; accepting it adds a
+    // J58: a friend's life in the server inbox reaches a logged-in player's messages on the map; accepting it adds a
     // life, sends one back and takes it out of the inbox.
     [Fact]
     public void AFriendsGiftIsAcceptedForALife() => Run(nameof(AcceptLife));
@@ -149,7 +157,7 @@ public class SocialTests
             Assert.False(user.EnergyStatus.IsFull);
             var msg = user.GetFriendsByType(FriendActionType.Accept).Single();
             Assert.Equal(("friend", energy), (msg.id, msg.type));
-            Assert.True(user.AcceptGift(msg, "message"));
+            user.ClickHead(msg.id, msg, "message", false); // the message row's button (the example's side bar has no message panel)
             Assert.Equal(lives + 1, user.EnergyStatus.Energy);
             Assert.False(user.HaveFriendsByType(FriendActionType.Accept));
             Assert.True(run.RunUntil(() => GameServer.Current.Commands.Contains("acceptGift")));
@@ -168,7 +176,8 @@ public class SocialTests
         {
             var user = run.Game.User;
             int cash = user.Cash;
-            PopupPanelManager.Current.ShowFriendAward(); // FriendCountBoxEnter.OnClick: the example's map has no such entry
+            Assert.True(Find<FriendCountBoxEnter>().effect.gameObject.activeSelf);
+            Find<FriendCountBoxEnter>().OnClick();
             var box = Box<FriendAwardBox>(run);
             object loggedIn = null;
             QuabeRex.ModelBinder.BindProp(ModelPropKey.FacebookLoginLogout.ToString(), v => loggedIn = v);
@@ -237,19 +246,23 @@ public class SocialTests
             input.OnOK();
             Gone<AskForEmailByInputPanel>(run);
             Assert.True(run.RunUntil(() => GameServer.Current.Commands.Contains("saveEmail")));
-            GameServerHelper.Instance.GetMailResult();
-            Assert.True(run.RunUntil(() => GameServer.Current.Commands.Contains("getMailResult")));
-            run.RunUntil(() => false, 30);
             Facebook.Unity.AccessToken.TestLogIn("fb-me");
+            run.Game.GotoMapScene(); // the next map entry's e-mail entry asks the server again
+            MainLoopTests.ToMap(run);
+            Assert.True(run.RunUntil(() => GameServer.Current.Commands.Count(c => c == "getEmailInfo") == 2));
+            run.RunUntil(() => false, 60);
             int cash = user.Cash;
             UIEmailBonusEntry.current.OnIconClicked();
             Assert.Equal(cash + CommonConfig.MailRewardDamiondsCount, user.Cash);
             Box<MailBonusReward>(run).OnConfirm();
             Gone<MailBonusReward>(run);
             PopupPanelManager.Current.ShowAskForEmailFB();
-            Box<AskForEmailByFaceBookPanel>(run);
+            Box<AskForEmailByFaceBookPanel>(run).OnOK(); // the e-mail permission's login ends cancelled: the failure alert
+            Gone<AskForEmailByFaceBookPanel>(run);
+            Box<Alert>(run);
             PopupPanelManager.Current.ShowAskForEmailAuto();
-            Box<AskForEmailByAutoPanel>(run);
+            Box<AskForEmailByAutoPanel>(run).OnOK();
+            Gone<AskForEmailByAutoPanel>(run);
         }
     }
 
@@ -262,9 +275,17 @@ public class SocialTests
     {
         using (var run = ToMap(before: r => r.Game.User.WeekRaceData.lastEndRank = 1))
         {
+            var user = run.Game.User;
             Assert.True(UIAwardEmailEntry.current.button.activeSelf);
             UIAwardEmailEntry.current.OnClick();
-            Box<WeekRaceRewardBox>(run);
+            var awards = WeekRaceConfig.Instance.GetAwardBySettlementRewardItems(1);
+            var award = awards.Single(); // this pack's first rank: 50 diamonds
+            Assert.Equal(SysteItemType.Diamond, award.type);
+            int cash = user.Cash;
+            Box<WeekRaceRewardBox>(run).OnClick();
+            Assert.Equal(0, user.WeekRaceData.lastEndRank);
+            Assert.False(UIAwardEmailEntry.current.button.activeSelf);
+            Assert.Equal(cash + award.num, user.Cash);
         }
     }
 
