@@ -86,7 +86,8 @@ namespace Example
         /// scene (its screen is the kept LoadingTips), its UI canvas with the bars kept over scene loads, and the
         /// objects of the map and the level that the game finds by their static Current (the level's booster
         /// buttons too); the map's zone 1.
-        /// Prefabs: each screen of PopupPanelManager's own table (CreateDefaultPopupPanelAnimInfo) at its path, and the store's purchase platform.
+        /// Prefabs: each screen of PopupPanelManager's own table (CreateDefaultPopupPanelAnimInfo) at its path, any other box at
+        /// ShowGeneralBox's Popup/<class>, and the store's purchase platform.
         /// Call it before subscribing to EngineHost.Log: the table warns about every class it does not list.</summary>
         public static void Register()
         {
@@ -101,7 +102,7 @@ namespace Example
                 level = global::GameManager.GetScenePath(SceneType.LevelScene);
             EngineHost.RegisterScene(launcher, ui.Concat(new[] { typeof(Launcher), typeof(LoadingTips) }).ToArray());
             EngineHost.RegisterScene(global::GameManager.GetScenePath(SceneType.LoadingScene), typeof(SceneCamera), typeof(LoadingScene));
-            EngineHost.RegisterScene(map, ui.Concat(new[] { typeof(SideBar), typeof(SettingsBar), typeof(UIDailyBonusEntry), typeof(MagicLampMapEntry), typeof(UIAwardEmailEntry),
+            EngineHost.RegisterScene(map, ui.Concat(new[] { typeof(SideBar), typeof(SettingsBar), typeof(UserBar), typeof(UIDailyBonusEntry), typeof(MagicLampMapEntry), typeof(UIAwardEmailEntry),
                 typeof(UIEmailBonusEntry), typeof(UIFreeGfitEntry), typeof(UILimitedTimeSaleEntry), typeof(FacebookLikeEntry), typeof(FriendCountBoxEnter), typeof(MapController) }).ToArray());
             EngineHost.RegisterScene(level, ui.Concat(new[] { typeof(BoardTouch), typeof(CameraShake), typeof(EffectController), typeof(AnimCurveManager),
                 typeof(LevelWeeksProp), typeof(RedGreenPowerProp), typeof(BottomBarItems), typeof(LevelController) }).ToArray());
@@ -154,10 +155,27 @@ namespace Example
                 foreach (Type t in typeof(PopupPanel).Assembly.GetTypes().Where(x => typeof(MonoBehaviour).IsAssignableFrom(x) && !x.IsAbstract && !x.ContainsGenericParameters))
                 {
                     string url = manager.CreateDefaultPopupPanelAnimInfo(t).url;
+                    // a box the table does not list opens through ShowGeneralBox<T>, from Popup/<T>
+                    if (string.IsNullOrEmpty(url) && typeof(PopupPanel).IsAssignableFrom(t)) url = "Popup/" + t;
                     if (!string.IsNullOrEmpty(url)) EngineHost.RegisterPrefab(url, t);
                 }
             }
             finally { EngineHost.ConsoleLog = console; }
+            // The daily bonus: its day cell (with its animator) in the content of a scroll view, laid three to a row.
+            EngineHost.RegisterPrefab("Popup/DailybonusNew", typeof(UIDailyBonus), panel =>
+            {
+                var bonus = panel.GetComponent<UIDailyBonus>();
+                var scroll = new GameObject("Scroll View", typeof(RectTransform), typeof(UnityEngine.UI.ScrollRect)).transform;
+                scroll.SetParent(panel.transform, false);
+                var content = new GameObject("Content", typeof(RectTransform)).transform;
+                content.SetParent(scroll, false);
+                var f = System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic;
+                var cell = (UIDailyBonusCellNew)typeof(UIDailyBonus).GetField("_prototypeCell", f).GetValue(bonus);
+                cell.transform.SetParent(content, false);
+                cell.gameObject.AddComponent<Animator>();
+                foreach (var (name, value) in new[] { ("_countPerLine", (object)3), ("_horDis", 200f), ("_verDis", 200f) })
+                    typeof(UIDailyBonus).GetField(name, f).SetValue(bonus, value);
+            });
             // The store: SolreTraManager instantiates its purchase platform from this prefab.
             EngineHost.RegisterPrefab("SolreTraManager/MTIPurchasePlatformItem", typeof(QuabeRex.Purchase.MTIPurchasePlatformSoomlaStore));
         }

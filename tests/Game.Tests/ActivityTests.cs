@@ -1,0 +1,251 @@
+using System;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text.Json.Nodes;
+using Servers;
+using UnityEngine;
+using Xunit;
+using Object = UnityEngine.Object;
+
+public class ActivityTests
+{
+    static T Find<T>() where T : Object => Object.FindObjectOfType<T>();
+    static long Now => DateTimeOffset.UtcNow.ToUnixTimeSeconds();
+    static JsonObject Window(int id, int configId, long start, int duration) =>
+        new JsonObject { ["id"] = id, ["configId"] = configId, ["startTime"] = start, ["duration"] = duration };
+
+    /// <summary>Starts the game with the game-server stand-in answering the given function switches and
+    /// configs, the map holding the events' entries; runs <paramref name="body"/>, then stops the server.</summary>
+    static void WithGame(string folder, Action<GameRun> body, params (FunctionType f, JsonObject conf)[] functions)
+    {
+        var free = new TcpListener(IPAddress.Loopback, 0);
+        free.Start(); int port = ((IPEndPoint)free.LocalEndpoint).Port; free.Stop();
+        try
+        {
+            using (var run = new GameRun(folder))
+            {
+                ServerSettings.GameServerUrl = GameServer.Start(port);
+                foreach (var (f, conf) in functions)
+                {
+                    GameServer.Current.FunctionSwitches[((int)f).ToString()] = true;
+                    GameServer.Current.FunctionConfigs[((int)f).ToString()] = conf;
+                }
+                EngineHost.RegisterSceneParts(GameManager.GetScenePath(SceneType.MapScene), typeof(SideBar), typeof(FiveLevelsZoneEntry), typeof(UIInstanceZoneEntry));
+                body(run.Launch());
+            }
+        }
+        finally { GameServer.Stop(); }
+    }
+
+    /// <summary>A new player: Guest, level 1 won, Next to the map.</summary>
+    static void FirstLevelToMap(GameRun run)
+    {
+        MainLoopTests.ClickGuest(run);
+        Assert.True(run.RunUntil(() => LevelController.Current != null && LevelController.Current.level != null, 1000));
+        MainLoopTests.Play(run, win: true);
+        Assert.True(run.RunUntil(() => Find<LevelSucc>() != null, 3000));
+        Find<LevelSucc>().OnNext();
+        MainLoopTests.ToMap(run);
+    }
+
+    /// <summary>Runs until a <typeparamref name="T"/> shows, closing the next level's start box that the
+    /// map opens first (before the sync with the server, or in the instance zone).</summary>
+    static T Await<T>(GameRun run, int frames = 3000) where T : Object
+    {
+        LevelStart closed = null; InstanceLevelStartBox closedInstance = null;
+        Assert.True(run.RunUntil(() =>
+        {
+            var ls = Find<LevelStart>();
+            if (ls != null && ls != closed && typeof(T) != typeof(LevelStart)) { closed = ls; ls.OnClose(); }
+            var ils = Find<InstanceLevelStartBox>();
+            if (ils != null && ils != closedInstance && typeof(T) != typeof(InstanceLevelStartBox)) { closedInstance = ils; ils.OnClose(); }
+            return Find<T>() != null;
+        }, frames), typeof(T).Name + " not shown: " + string.Join(",", Object.FindObjectsOfType<PopupPanel>().Select(p => p.name)));
+        return Find<T>();
+    }
+
+    static void PlayIn(GameRun run, LevelLaunchSource source, bool win, LevelController prior = null)
+    {
+        Assert.True(run.RunUntil(() => LevelController.Current != null && LevelController.Current != prior && LevelController.Current.level != null, 1000));
+        Assert.Equal(source, GameManager.Instance.levelPlaySource);
+        MainLoopTests.Play(run, win);
+    }
+
+    // Five-levels zone: the server's function info opens it once the player reaches its level; the map
+    // shows its box on the first visit of the day; its button starts the set's first level; won, the zone's
+    // box gives back the life and goes on to the next level; lost, the set starts over.
+    [Fact]
+    public void FiveLevelsZoneOpensAndItsLevelPaysTheAward() => Isolated.Run(GetType(), nameof(FiveLevels), GameRun.NewFolder());
+
+    public static void FiveLevels(string folder) => WithGame(folder, run =>
+    {
+        FirstLevelToMap(run);
+        var manager = QuabeRex.Singleton<FiveLevelsZoneManager>.Instance;
+        var view = Await<FiveLevelsZoneViewBox>(run);
+        Assert.True(manager.IsOpen);
+        var dm = GameManager.Instance.User.GetDataModel<FiveLevelsZoneDataModel>();
+        Assert.Equal((1, 1), (dm.LastOpenedActivityId, dm.CurrentItemIndex));
+        int lives = GameManager.Instance.User.EnergyStatus.Energy;
+        run.RunUntil(() => false, 60);
+        view._tipBtn.onClick.Invoke();
+        PlayIn(run, LevelLaunchSource.FiveLevelsZone, win: true);
+        var box = Await<FiveLevelsZoneBox>(run);
+        Assert.Equal((1, true), (dm.CurrentLevelIndex, dm.LevelSuccessState));
+        Assert.Equal(lives, GameManager.Instance.User.EnergyStatus.Energy); // the life spent is the zone's award for the win
+        Assert.True(manager.IsOpen);
+        var prior = LevelController.Current;
+        run.RunUntil(() => false, 30);
+        box._continueBtn.onClick.Invoke(); // the set's next level
+        Assert.Equal(2, GameManager.Instance.currLevel);
+        PlayIn(run, LevelLaunchSource.FiveLevelsZone, win: false, prior);
+        Assert.True(run.RunUntil(() => Find<AddFiveStep>() != null, 3000));
+        Find<AddFiveStep>().OnClose();
+        Await<FiveLevelsZoneBox>(run);
+        Assert.Equal((0, false), (dm.CurrentLevelIndex, dm.LevelSuccessState)); // lost: the set starts over
+    }, (FunctionType.FiveLevelsZone, Window(1, 1, Now - 60, 3600)));
+
+    // Eight-levels zone: opened by the map's daily check from the function info, its start box plays the
+    // first stage's level; won, the finish box shows the stage's reward paid and the second stage next.
+    [Fact]
+    public void EightLevelsZoneOpensAndItsLevelPaysTheStageAward() => Isolated.Run(GetType(), nameof(EightLevels), GameRun.NewFolder());
+
+    public static void EightLevels(string folder) => WithGame(folder, run =>
+    {
+        FirstLevelToMap(run);
+        var start = Await<EightLevelsZoneStartBox>(run);
+        var manager = EightLevelsZoneManager.Instance;
+        Assert.True(manager.IsOpen);
+        Assert.Equal((1, 0), (manager.CurrentLevel, manager.LevelIndex));
+        int cash = GameManager.Instance.User.Cash, lives = GameManager.Instance.User.EnergyStatus.Energy;
+        run.RunUntil(() => false, 60);
+        start._tipBtn.onClick.Invoke();
+        PlayIn(run, LevelLaunchSource.EightLevelsZone, win: true);
+        var box = Await<EightLevelsZoneFinishBox>(run);
+        Assert.Equal(cash + 10, GameManager.Instance.User.Cash);
+        Assert.Equal(lives, GameManager.Instance.User.EnergyStatus.Energy); // the life spent comes back with the win
+        Assert.True(manager.PassFront);
+        Assert.False(manager.FrontStage);
+        Assert.True(manager.IsOpen);
+    }, (FunctionType.EightLevelsZone, Window(1, 2, Now - 60, 3600)));
+
+    // Weekly race: the server's race shows on the map once the player reaches it; its start box opens
+    // the race screen, whose Play joins the race at the server and starts a race level; won, the
+    // score goes to the server and the race's win box shows; the stage reward reached is claimed
+    // at the server and paid.
+    [Fact]
+    public void WeekRaceJoinsPlaysAndSendsTheScore() => Isolated.Run(GetType(), nameof(WeekRace), GameRun.NewFolder());
+
+    public static void WeekRace(string folder) => WithGame(folder, run =>
+    {
+        GameServer.Current.WeekRace = new JsonObject { ["weekRaceId"] = 1, ["cycleIndex"] = 1, ["startTime"] = Now - 60, ["duration"] = 3600, ["levelIds"] = new JsonArray(1) };
+        EngineHost.RegisterPrefab("Prefabs/WeekRace/WeekRaceUI", typeof(WeekRaceUIManager));
+        FirstLevelToMap(run);
+        var helper = InstanceWeekRaceActivityHelper.Instance;
+        Await<WeekRaceStartBox>(run).OnConfirm();
+        Assert.True(helper.IsActive);
+        int chances = GameManager.Instance.User.WeekRaceData.PlayTimes;
+        Assert.True(run.RunUntil(() => WeekRaceUIManager.isInWeekRaceUI, 300));
+        WeekRaceUIManager.instance.OnPlayWeekRaceClick();
+        PlayIn(run, LevelLaunchSource.Weeks, win: true);
+        Assert.Equal(chances - 1, GameManager.Instance.User.WeekRaceData.PlayTimes);
+        Await<LevelSucc>(run);
+        Assert.True(run.RunUntil(() => GameServer.Current.RaceScores.Count == 1, 300));
+
+        // the first stage's reward, once the race's total (with earlier plays' scores) reaches its goal:
+        // claimed at the server from the reward box the stage opens, paid once
+        var user = GameManager.Instance.User;
+        var sent = GameServer.Current.RaceScores.Values.Single();
+        Assert.Equal(new[] { -1 }, sent); // the remaining race targets: none on this level
+        int goal = WeekRaceConfig.Instance.stageRewardItems[0].goal;
+        sent.Add(goal + 1);
+        helper.GetWeekRaceActivityInfo();
+        Assert.True(run.RunUntil(() => helper.weekRaceStatus.TotalScore == goal, 300));
+        var stage = WeekRaceConfig.Instance.GetStageRewardItems(helper.weekRaceStatus.TotalScore).Single();
+        int cash = user.Cash;
+        PopupPanelManager.Current.ShowWeekRaceRewardBox(new WeekRaceRewardInfo(WeekRaceRewardBoxType.Claim, stage.rewards, TrackSourceType.WeekRaceStageReward, 0, false, null));
+        Await<WeekRaceRewardBox>(run).OnClick();
+        Assert.True(run.RunUntil(() => user.Cash != cash, 300));
+        Assert.Equal(cash + 10, user.Cash);
+    }, (FunctionType.WeekRace, new JsonObject()));
+
+    // Instance zone: the server's level activity shows its box on the map; confirmed, the map switches
+    // to the activity's zone, whose first level's button opens its start box and plays it; won, its
+    // success box, and back in the zone the level's pass reward is paid.
+    [Fact]
+    public void InstanceZoneLevelIsPlayedFromItsZoneAndPaysTheReward() => Isolated.Run(GetType(), nameof(InstanceZone), GameRun.NewFolder());
+
+    public static void InstanceZone(string folder) => WithGame(folder, run =>
+    {
+        GameServer.Current.LevelActivity = new JsonObject { ["id"] = 1, ["startTime"] = Now - 60, ["duration"] = 3600, ["minRandTime"] = 60, ["maxRandTime"] = 120 };
+        EngineHost.RegisterPrefab("Map/Zoneactivity.zone11", typeof(InstanceMapZone), zone =>
+        {
+            for (int i = 0; i < 3; i++) new GameObject("Level" + (i + 1)).transform.SetParent(zone.GetComponent<InstanceMapZone>().levelButtonsHolder, false);
+            var winner = new GameObject("winnerHead").transform; winner.SetParent(zone.transform, false);
+            new GameObject("head", typeof(UnityEngine.UI.Image)).transform.SetParent(winner, false);
+        }); // its level places and the winner's head
+        FirstLevelToMap(run);
+        var helper = QuabeRex.Singleton<InstanceZoneActivityHelper>.Instance;
+        Await<LevelActivityStartPanel>(run).OnConfirm();
+        Assert.True(helper.IsActive);
+        Assert.True(run.RunUntil(() => Find<InstanceMapZone>() != null && Object.FindObjectsOfType<InstanceLevelButton>().Length == 3, 300));
+        run.RunUntil(() => false, 30);
+        Object.FindObjectsOfType<InstanceLevelButton>().Single(b => b.Level == 1).OnClick();
+        Await<InstanceLevelStartBox>(run).OnConfirm();
+        PlayIn(run, LevelLaunchSource.Instance, win: true);
+        Await<InstanceLevelSuccBox>(run);
+        Assert.Equal(1, GameManager.Instance.User.LpaStatus.CurMaxLevel);
+        int cash = GameManager.Instance.User.Cash;
+        Find<InstanceLevelSuccBox>().OnClose();
+        Await<InstancePassRewardBox>(run);
+        Assert.True(run.RunUntil(() => GameManager.Instance.User.Cash == cash + 20, 600));
+    }, (FunctionType.Activity, new JsonObject()));
+}
+
+public class ActivityBoxTests
+{
+    // Each box of the week race, the instance zone and Monopoly opens on the map through the
+    // PopupPanelManager call that opens it, without an error.
+    [Fact]
+    public void EachEventBoxOpensThroughItsCall() => Isolated.Run(GetType(), nameof(Boxes), GameRun.NewFolder());
+
+    public static void Boxes(string folder)
+    {
+        using (var run = new GameRun(folder).Launch())
+        {
+            MainLoopTests.ClickGuest(run);
+            Assert.True(run.RunUntil(() => LevelController.Current != null && LevelController.Current.level != null, 1000));
+            run.Game.GotoMapScene();
+            MainLoopTests.ToMap(run);
+            var p = PopupPanelManager.Current;
+#pragma warning disable CS0618 // the instance zone keeps local-time stamps
+            long local = QuabeRex.Utils.TimeUtil.GetTimeStamp();
+#pragma warning restore CS0618
+            // the instance zone's activity as the server's answer sets it
+            QuabeRex.Singleton<InstanceZoneActivityHelper>.Instance.SetCurrentActivity(1, local - 60, 3600, 60, 120, local, true);
+            var calls = new (Type box, Action show)[]
+            {
+                (typeof(WeekRaceStartBox), p.ShowWeekRaceStartBox), (typeof(WeekRaceEndBox), p.ShowWeekRaceEndBox),
+                (typeof(WeekRaceGetChanceBox), p.ShowWeekRaceGetChanceBox),
+                (typeof(WeekRaceRewardBox), () => p.ShowWeekRaceRewardBox(new WeekRaceRewardInfo(WeekRaceRewardBoxType.Claim, new System.Collections.Generic.List<SystemAwardItem>(), TrackSourceType.WeekRaceEndReward, 1, false))),
+                (typeof(InstanceLevelStartBox), () => p.ShowInstanceStartBox(1, PopupPanelWayType.Normal)),
+                (typeof(InstanceLevelFailPanel), p.ShowInstanceTryAgainBox), (typeof(LevelActivityStartPanel), p.ShowLevelActivityStartBox),
+                (typeof(InstancePassRewardBox), p.ShowInstancePassRewardBox), (typeof(InstanceTimeRewardBox), () => p.ShowInstanceTimeRewardBox(false)),
+                (typeof(InstanceLevelFailBox), p.ShowInstanceLevelFailBox), (typeof(InstanceLevelSuccBox), p.ShowInstanceLevelSuccBox),
+                (typeof(MonopolyStartBox), p.ShowMonopolyStartBox), (typeof(MonopolyEnergyBox), p.ShowMonopolyEnergyBox),
+                (typeof(MonopolyAwardBox), p.ShowMonopolyAwardBox),
+            };
+            foreach (var (box, show) in calls)
+            {
+                int logged = run.Log.Count;
+                show();
+                Assert.True(run.RunUntil(() => Object.FindObjectOfType(box) != null, 120), box.Name + " not shown");
+                run.RunUntil(() => false, 30);
+                string errors = string.Join("\n", run.Log.Skip(logged).Where(l => l.StartsWith("Exception") || l.StartsWith("Error")));
+                Assert.True(errors == "", box.Name + ": " + errors);
+                Object.Destroy(((Component)Object.FindObjectOfType(box)).gameObject);
+                run.RunUntil(() => false, 2);
+            }
+        }
+    }
+}
