@@ -27,10 +27,12 @@ public class MapTests
     }
 
     /// <summary>A second start of a player's folder (the game server at <paramref name="url"/>), Guest to the map.</summary>
-    static GameRun ToTheMap(string folder, string url)
+    static GameRun ToTheMap(string folder, string url, Action setUp = null)
     {
         ServerSettings.GameServerUrl = url;
-        var run = new GameRun(folder).Launch();
+        var run = new GameRun(folder);
+        setUp?.Invoke();
+        run.Launch();
         Assert.True(run.RunUntil(() => GameServerHelper.HadSyncByServer));
         ClickGuest(run);
         ToMap(run);
@@ -52,6 +54,16 @@ public class MapTests
         }
         finally { GameServer.Stop(); }
     }
+
+    /// <summary>A game-server address that refuses connections (a port held bound, not listening).</summary>
+    static string Down()
+    {
+        var down = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
+        down.Bind(new IPEndPoint(IPAddress.Loopback, 0));
+        Held = down;
+        return "http://127.0.0.1:" + ((IPEndPoint)down.LocalEndPoint).Port + "/";
+    }
+    static Socket Held;
 
     public static string FirstStart(string folder, string url)
     {
@@ -157,9 +169,7 @@ public class MapTests
             Assert.Equal(cash + 50, run.Game.User.Cash);
             Assert.True(run.RunUntil(() => !Shown<DeepLinkRewardBox>(), 120));
 
-            var down = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp); // bound, not listening: refused
-            down.Bind(new IPEndPoint(IPAddress.Loopback, 0));
-            ServerSettings.GameServerUrl = "http://127.0.0.1:" + ((IPEndPoint)down.LocalEndPoint).Port + "/";
+            ServerSettings.GameServerUrl = Down();
             run.Game.DLHelper.OnDeepLink("game://open?id=8&key=k");
             Assert.True(run.RunUntil(() => Shown<DeepLinkConnectFaildBox>(), 1200));
             Assert.Equal(cash + 50, run.Game.User.Cash);
@@ -199,6 +209,38 @@ public class MapTests
             start.props.Select(p => p.GetComponent<Prop>()).Last(p => p != null && p.gameObject.activeSelf).OnClick(); // startColor, from level 4
             Assert.True(run.RunUntil(() => Shown<Alert>(), 120));
             Assert.Equal("Unlocks at level 4", Find<Alert>().contentText.text);
+        }
+    }
+
+    // J89: in a running week race, Play with the game server down shows the loading panel, then the
+    // connection-failed box; its Retry, the server back, joins the race, starts the race's level and
+    // leaves no loading panel.
+    [Fact]
+    public void AJoinWithTheServerDownOffersARetry() => OnTheMap(nameof(RetryJoin), s =>
+    {
+        s.WeekRace = new JsonObject { ["weekRaceId"] = 1, ["cycleIndex"] = 1, ["startTime"] = DateTimeOffset.UtcNow.ToUnixTimeSeconds() - 60, ["duration"] = 3600, ["levelIds"] = new JsonArray(1) };
+        s.FunctionSwitches[((int)FunctionType.WeekRace).ToString()] = true;
+        s.FunctionConfigs[((int)FunctionType.WeekRace).ToString()] = new JsonObject();
+    });
+
+    public static void RetryJoin(string folder, string url)
+    {
+        using (var run = ToTheMap(folder, url, () => EngineHost.RegisterPrefab("Prefabs/WeekRace/WeekRaceUI", typeof(WeekRaceUIManager),
+            ui => new GameObject("Rank", typeof(RectTransform), typeof(WeekRaceRank)).transform.SetParent(ui.transform, false))))
+        {
+            Assert.True(run.RunUntil(() => Shown<WeekRaceStartBox>(), 1200));
+            Find<WeekRaceStartBox>().OnConfirm();
+            Assert.True(run.RunUntil(() => WeekRaceUIManager.isInWeekRaceUI, 300));
+            ServerSettings.GameServerUrl = Down();
+            WeekRaceUIManager.instance.OnPlayWeekRaceClick();
+            bool loading = false;
+            Assert.True(run.RunUntil(() => (loading |= Shown<LoadingPanel>()) && Shown<ConnectFailBox>(), 1200));
+            Assert.Null(LevelController.Current);
+            ServerSettings.GameServerUrl = url;
+            Find<ConnectFailBox>().OnRetryClick();
+            Assert.True(run.RunUntil(() => LevelController.Current != null && LevelController.Current.level != null, 1000));
+            Assert.Equal((LevelLaunchSource.Weeks, 1), (run.Game.levelPlaySource, run.Game.currLevel));
+            Assert.False(Shown<LoadingPanel>());
         }
     }
 
