@@ -89,8 +89,8 @@ public class ShopTests
         Assert.True(run.RunUntil(() => Find<PurchasePromptBox>() == null, 600));
     }
 
-    // J87/J38/J39: the top bar's "+" opens the diamond shop; an item's buy is checked unpaid and the
-    // prompt shows the failure with nothing granted; paid (the test's own marks at the store and the
+    // J87/J38/J39: the top bar's "+" opens the diamond shop; an item's buy ends unpaid at the store and
+    // the prompt shows it cancelled with nothing granted; paid (the test's own marks at the store and the
     // check server) the prompt grants the pack's diamonds. The "+" of lives opens the lives box.
     [Fact]
     public void DiamondsAreBoughtFromTheTopBar() => Isolated.Run(GetType(), nameof(DiamondShop), Won1());
@@ -163,7 +163,8 @@ public class ShopTests
     }
 
     // J42: with the holiday sale switched on by the game server, whose clock stands in the sheet's holiday
-    // window, the map's sale entry opens the sale box; its buy, paid, grants the sale's pack.
+    // window, the map shows the sale box; closed, the map's sale entry opens it again; its buy, paid,
+    // grants the sale's pack and ends the sale.
     [Fact]
     public void HolidaySaleIsBought() => Isolated.Run(GetType(), nameof(HolidaySale), Won1());
 
@@ -179,7 +180,10 @@ public class ShopTests
                 var sale = LimitedTimeSaleHelper.Instance.CurrentLtsItem;
                 Assert.Equal(1, sale.type);
                 run.RunUntil(() => false, 60);
-                if (Find<LimitedTimeSaleBox>() == null) UILimitedTimeSaleEntry.Current.OnClick();
+                Shows<LimitedTimeSaleBox>(run); // the map shows a new sale by itself
+                Find<LimitedTimeSaleBox>().OnClose();
+                Assert.True(run.RunUntil(() => Find<LimitedTimeSaleBox>() == null));
+                UILimitedTimeSaleEntry.Current.OnClick();
                 Shows<LimitedTimeSaleBox>(run);
                 int cash = user.Cash;
                 var pack = IAPConfig.Current.GetIAPItemByKey(sale.iapKey);
@@ -187,6 +191,7 @@ public class ShopTests
                 Find<LimitedTimeSaleBox>().OnBuy();
                 Continue(run, SolreTraResult.Succ);
                 Assert.Equal(cash + pack.awardItems[0].num, user.Cash);
+                Assert.Null(LimitedTimeSaleHelper.Instance.CurrentLtsItem);
             }
         }
         finally { Stop(); }
