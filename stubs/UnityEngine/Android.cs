@@ -1,4 +1,5 @@
-// Stand-in for the Unity engine's Android bridge: there is no Java side here, so every call answers nothing.
+// Stand-in for the Unity engine's Android bridge: there is no Java side here, so every call answers nothing;
+// static calls are recorded (class, method, arguments) for a test to read.
 using System;
 
 namespace UnityEngine
@@ -10,10 +11,12 @@ namespace UnityEngine
 
     public class AndroidJavaObject : IDisposable
     {
-        public AndroidJavaObject(string className, params object[] args) { }
+        public static readonly System.Collections.Generic.List<(string cls, string method, object[] args)> StaticCalls = new();
+        readonly string cls;
+        public AndroidJavaObject(string className, params object[] args) { cls = className; }
         public void Call(string methodName, params object[] args) { }
         public T Call<T>(string methodName, params object[] args) => default;
-        public void CallStatic(string methodName, params object[] args) { }
+        public void CallStatic(string methodName, params object[] args) => StaticCalls.Add((cls, methodName, args));
         public T CallStatic<T>(string methodName, params object[] args) => default;
         public T GetStatic<T>(string fieldName) => default;
         public IntPtr GetRawClass() => IntPtr.Zero;

@@ -1,0 +1,123 @@
+using System.Linq;
+using Example;
+using UnityEngine;
+using Xunit;
+using static MainLoopTests;
+
+// Jobs without a screen of their own: event energies, notifications, ads, downloads.
+public class MiscJobsTests
+{
+    static string Won1()
+    {
+        string folder = GameRun.NewFolder();
+        Isolated.Run(typeof(MainLoopTests), nameof(MainLoopTests.FirstLevelWon), folder);
+        return folder;
+    }
+
+    static GameRun Map(string folder)
+    {
+        var run = new GameRun(folder).Launch();
+        ClickGuest(run);
+        ToMap(run);
+        return run;
+    }
+
+    // J48: an event's countdown energy is set full, spent, and comes back one point per interval
+    // (not before the interval has run); a function without energy changes nothing.
+    [Fact]
+    public void EventEnergyRecoversByCountdown() => Isolated.Run(GetType(), nameof(Energy), Won1());
+
+    public static void Energy(string folder)
+    {
+        using (var run = Map(folder))
+        {
+            var m = EnergyMgr.Set(FunctionType.Halloween, 3, 2);
+            m.ChangeEnergy(3);
+            Assert.True(m.IsFull);
+            Assert.Same(m, EnergyMgr.ChangeEnergy(FunctionType.Halloween, -1));
+            System.Threading.Thread.Sleep(300);
+            Assert.Equal(2, EnergyMgr.Get(FunctionType.Halloween).CurEnergy);
+            Assert.InRange(m.Countdown, 1, 2);
+            System.Threading.Thread.Sleep(2800);
+            Assert.Equal(3, m.CurEnergy);
+            Assert.Null(EnergyMgr.ChangeEnergy(FunctionType.Christmas, 1));
+        }
+    }
+
+    // J94: Play spends a life; the lives-full notification is scheduled through the Android bridge
+    // (id 10, due when the missing life has come back).
+    [Fact]
+    public void SpentLifeSchedulesTheLivesFullNotification() => Isolated.Run(GetType(), nameof(Notify), Won1());
+
+    public static void Notify(string folder)
+    {
+        using (var run = Map(folder))
+        {
+            var status = GameManager.Instance.User.EnergyStatus;
+            AndroidJavaObject.StaticCalls.Clear();
+            Object.FindObjectsOfType<LevelButton>().First(b => b.Level == 1).OnClick();
+            Assert.True(run.RunUntil(() => Find<LevelStart>() != null));
+            Find<LevelStart>().OnPlay();
+            var alarm = AndroidJavaObject.StaticCalls.Last(c => c.method == "startAlarm");
+            Assert.Equal("com.renvevan.localpush.AndroidNotificator", alarm.cls);
+            Assert.Equal(NotificationManager.LIFE_FULL_NOTI_ID, alarm.args[5]);
+            Assert.Equal(status.MaxEnergyTime * (status.MaxEnergy - status.Energy), (int)alarm.args[4]);
+            Assert.Contains(AndroidJavaObject.StaticCalls, c => c.method == "cancelNotification");
+        }
+    }
+
+    // J49/J68: the side video buttons with no ad ready grant nothing (no life, no diamonds) and show no ad.
+    [Fact]
+    public void SideVideoButtonsWithoutAdGrantNothing() => Isolated.Run(GetType(), nameof(SideVideo), Won1());
+
+    public static void SideVideo(string folder)
+    {
+        using (var run = Map(folder))
+        {
+            var user = GameManager.Instance.User;
+            user.EnergyStatus.Energy -= 1;
+            int lives = user.EnergyStatus.Energy, cash = user.Cash;
+            var opened = 0;
+            AdSDK.AvidlyRewardDidOpenCallback += (p, m) => opened++;
+            new GameObject("life").AddComponent<SideFreeLiftEntry>().OnClick();
+            new GameObject("diamond").AddComponent<SideDiamondADEntry>().OnClick();
+            run.RunUntil(() => false, 60);
+            Assert.Equal(lives, user.EnergyStatus.Energy);
+            Assert.Equal(cash, user.Cash);
+            Assert.Equal(0, opened);
+        }
+    }
+
+    // J66: an interstitial trigger with no ad ready shows nothing and the map goes on.
+    [Fact]
+    public void InterstitialWithoutAdShowsNothing() => Isolated.Run(GetType(), nameof(Interstitial), Won1());
+
+    public static void Interstitial(string folder)
+    {
+        using (var run = Map(folder))
+        {
+            var shown = 0;
+            AdSDK.AvidlyInterstitialDidShowCallback += (p, m) => shown++;
+            QuabeRex.EventManager.ExecuteEvent(TTEvent.OnAdShow.ToString(), AdEntry.interstitialAd_LevelPass_ShowInMap);
+            run.RunUntil(() => false, 60);
+            Assert.Equal(0, shown);
+            Assert.False(QuabeRex.Singleton<AdManager>.Instance.InterstitialAdIsShowing);
+            Assert.True(MapController.current.IsOperable(true, true));
+        }
+    }
+
+    // J98: the launch's asset download finds nothing missing here: the map is built, no download box.
+    [Fact]
+    public void NothingMissingMeansNoDownloadBox() => Isolated.Run(GetType(), nameof(Download), Won1());
+
+    public static void Download(string folder)
+    {
+        using (var run = Map(folder))
+        {
+            AssetBundleDownloader.Init();
+            run.RunUntil(() => false, 60);
+            Assert.Null(Find<DownloadBox>());
+            Assert.True(MapController.current.IsOperable(true, true));
+        }
+    }
+}
