@@ -120,4 +120,58 @@ public class MiscJobsTests
             Assert.True(MapController.current.IsOperable(true, true));
         }
     }
+
+    // J82: a timed start booster won in an event (the Halloween pass award) runs its own clock
+    // (5 -> 300 s) and lands on the board at the next level's start without spending owned boosters.
+    [Fact]
+    public void TimedStartBoosterLandsOnTheBoard() => Isolated.Run(GetType(), nameof(TimedBooster), Won1());
+
+    public static void TimedBooster(string folder)
+    {
+        using (var run = Map(folder))
+        {
+            var user = GameManager.Instance.User;
+            user.GainHalloweenPassAward(new System.Collections.Generic.List<SystemAwardItem> { new SystemAwardItem(SysteItemType.StartBomb, 1, 5) });
+            var model = Assert.Single(LimitedPropMgr.LimitedPropModels);
+            Assert.Equal(FunctionType.LimitedStartPropA, model.funcType);
+            Assert.InRange(model.Countdown, 298, 300);
+            Object.FindObjectsOfType<LevelButton>().First(b => b.Level == 2).OnClick();
+            Assert.True(run.RunUntil(() => Find<LevelStart>() != null));
+            Find<LevelStart>().OnPlay();
+            Assert.True(run.RunUntil(() => LevelController.Current?.level != null && LevelController.Current.IsOperatable(), 1500));
+            var g = LevelController.Current.level.currentGrid; var r = g.activeRange;
+            Assert.Single(Enumerable.Range(r.minRow, r.rowSpan).SelectMany(y => Enumerable.Range(r.minCol, r.colSpan).Select(x => g.GetCellAt(y, x))),
+                c => c?.element != null && c.element.type == ElementType.Bomb && (c.element.subType == 1 || c.element.subType == 2));
+            Assert.Equal(1, user.GetStartProp(StartPropType.Stripe));
+        }
+    }
+
+    // J26: left idle for the hint interval, the level shows a hint: one piece leans toward the
+    // piece it can swap with (a pair the board offers); the player's swap takes the hint away.
+    [Fact]
+    public void IdleLevelHintsASwappablePair() => Isolated.Run(GetType(), nameof(Hint), Won1());
+
+    public static void Hint(string folder)
+    {
+        using (var run = Map(folder))
+        {
+            Object.FindObjectsOfType<LevelButton>().First(b => b.Level == 2).OnClick();
+            Assert.True(run.RunUntil(() => Find<LevelStart>() != null));
+            Find<LevelStart>().OnPlay();
+            Assert.True(run.RunUntil(() => LevelController.Current?.level != null && LevelController.Current.IsOperatable(), 1500));
+            run.RunUntil(() => false, 90);
+            foreach (var t in Object.FindObjectsOfType<tutoBtn>()) EventTriggerListener.Get(t.gameObject).onClick?.Invoke(t.gameObject);
+            System.Func<Element[]> hinted = () => Object.FindObjectsOfType<Element>().Where(e => e.lastAnim != null && e.lastAnim.StartsWith("hint")).ToArray();
+            Assert.True(run.RunUntil(() => hinted().Any(e => e.lastAnim != "hint"), 600));
+            var lean = hinted().First(e => e.lastAnim != "hint");
+            var lc = LevelController.Current;
+            var pairs = Engine.Instance.GetAllSwapablePairs(lc.level.currentGrid.activeRange);
+            var pair = pairs.First(p => p.activeCell.element == lean.element);
+            Assert.Equal("hint" + lean.GetDirectionalName(new Vector2(pair.passiveCell.col - pair.activeCell.col, pair.passiveCell.row - pair.activeCell.row)), lean.lastAnim);
+            int moves = lc.level.moves;
+            Swap(pair.activeCell, pair.passiveCell);
+            Assert.True(run.RunUntil(() => lc.level.moves == moves - 1, 30));
+            Assert.Empty(hinted());
+        }
+    }
 }
