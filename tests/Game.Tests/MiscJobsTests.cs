@@ -174,4 +174,38 @@ public class MiscJobsTests
             Assert.Empty(hinted());
         }
     }
+
+    // J25: in a level with the red-green charge (level 7, full at 3), red and green pieces cleared
+    // fill the meter; full, it fires at the round's end: a colour bomb lands on the board.
+    [Fact]
+    public void FullRedGreenMeterFiresAColourBomb() => Isolated.Run(GetType(), nameof(RedGreen), GameRun.NewFolder());
+
+    public static void RedGreen(string folder)
+    {
+        using (var run = new GameRun(folder).Launch())
+        {
+            ClickGuest(run);
+            Assert.True(run.RunUntil(() => LevelController.Current?.level != null, 1500));
+            var first = LevelController.Current;
+            GameManager.Instance.GotoLevelScene(7);
+            Assert.True(run.RunUntil(() => LevelController.Current != first && LevelController.Current?.level != null && LevelController.Current.IsOperatable(), 1500));
+            var lc = LevelController.Current;
+            Assert.True(lc.level.redGreenPowerEnable);
+            var g = lc.level.currentGrid; var r = g.activeRange;
+            System.Func<bool> colourBomb = () => Enumerable.Range(r.minRow, r.rowSpan).SelectMany(y => Enumerable.Range(r.minCol, r.colSpan).Select(x => g.GetCellAt(y, x)))
+                .Any(c => c?.element != null && c.element.type == ElementType.Bomb && c.element.subType == 4);
+            Assert.False(colourBomb());
+            System.Func<CellModel, bool> rg = c => c.element.color == ElementColor.Red || c.element.color == ElementColor.Green;
+            for (int n = 0; n < 8 && !colourBomb(); n++)
+            {
+                Assert.True(run.RunUntil(() => lc.IsOperatable() || colourBomb(), 900));
+                if (colourBomb()) break;
+                var pair = Engine.Instance.GetAllSwapablePairs(r).OrderByDescending(p => (rg(p.activeCell) ? 1 : 0) + (rg(p.passiveCell) ? 1 : 0)).First();
+                int moves = lc.level.moves;
+                Swap(pair.activeCell, pair.passiveCell);
+                Assert.True(run.RunUntil(() => lc.level.moves == moves - 1, 30));
+            }
+            Assert.True(run.RunUntil(colourBomb, 600));
+        }
+    }
 }
