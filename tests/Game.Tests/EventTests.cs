@@ -13,7 +13,7 @@ public class EventTests
     static T Find<T>() where T : UnityEngine.Object => UnityEngine.Object.FindObjectOfType<T>();
 
     /// <summary>The game server stand-in with the event's function on: activity id, start (seconds from now), duration.</summary>
-    static void Server(FunctionType f, int id, int startIn, int duration, bool keep = false)
+    internal static void Server(FunctionType f, int id, int startIn, int duration, bool keep = false)
     {
         if (!keep) StartServer();
         long now = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
@@ -29,7 +29,7 @@ public class EventTests
     }
 
     /// <summary>Launches, goes to the map and waits for the box MapController opens by itself.</summary>
-    static T ToMapBox<T>(GameRun run) where T : PopupPanel
+    internal static T ToMapBox<T>(GameRun run) where T : PopupPanel
     {
         run.Launch();
         run.Game.GotoMapScene();
@@ -41,7 +41,7 @@ public class EventTests
     }
 
     /// <summary>Plays the level the event started and wins it, to the event's own win box.</summary>
-    static T Win<T>(GameRun run, LevelLaunchSource source, int level) where T : PopupPanel
+    internal static T Win<T>(GameRun run, LevelLaunchSource source, int level) where T : PopupPanel
     {
         Assert.True(run.RunUntil(() => LevelController.Current != null && LevelController.Current.level != null, 1000));
         Assert.Equal((source, level), (run.Game.levelPlaySource, run.Game.currLevel));

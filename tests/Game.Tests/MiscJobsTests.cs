@@ -208,4 +208,44 @@ public class MiscJobsTests
             Assert.True(run.RunUntil(colourBomb, 600));
         }
     }
+
+    // J37: from the second Christmas level on (christmasStartBoosterOpenLevel 2), the level's first
+    // round end opens the add-booster box (ShowGeneralBox<AddStartPropBox>); closed, play goes on.
+    [Fact]
+    public void ChristmasLevelOffersStartBoosters() => Isolated.Run(GetType(), nameof(ChristmasBoosters), GameRun.NewFolder());
+
+    public static void ChristmasBoosters(string folder)
+    {
+        EventTests.Server(FunctionType.Christmas, 5, -60, 3600);
+        using (var run = new GameRun(folder))
+        {
+            EventTests.ToMapBox<ChristmasStartBox>(run).OnClickOK();
+            System.Action play = () =>
+            {
+                Assert.True(run.RunUntil(() => ChristmasController.Instance != null && ChristmasController.Instance.content.activeSelf));
+                ChristmasController.Instance.OnPlayButtonClick();
+                Assert.True(run.RunUntil(() => Find<ChristmasTaskBox>() != null));
+                run.RunUntil(() => false, 30);
+                Find<ChristmasTaskBox>().OnPlay();
+            };
+            play();
+            Assert.Null(Find<AddStartPropBox>());
+            EventTests.Win<ChristmasLevelSuccBox>(run, LevelLaunchSource.Christmas, 1).OnClaim();
+            ToMap(run);
+            Assert.True(run.RunUntil(() => Find<ChristmasAwardBox>() != null, 300));
+            run.RunUntil(() => false, 30);
+            Find<ChristmasAwardBox>().OnClaim();
+            play();
+            Assert.True(run.RunUntil(() => Find<AddStartPropBox>() != null, 1500));
+            Assert.Equal((LevelLaunchSource.Christmas, 2), (run.Game.levelPlaySource, run.Game.currLevel));
+            run.RunUntil(() => false, 30);
+            Find<AddStartPropBox>().OnClose();
+            Assert.True(run.RunUntil(() => Find<AddStartPropBox>() == null && LevelController.Current.IsOperatable(), 600));
+            var lc = LevelController.Current; int moves = lc.level.moves;
+            var pair = Engine.Instance.GetAllSwapablePairs(lc.level.currentGrid.activeRange).First();
+            Swap(pair.activeCell, pair.passiveCell);
+            Assert.True(run.RunUntil(() => lc.level.moves == moves - 1, 30));
+        }
+        Servers.GameServer.Stop();
+    }
 }
