@@ -248,4 +248,38 @@ public class MiscJobsTests
         }
         Servers.GameServer.Stop();
     }
+
+    // J37: a Halloween player past the wheel's start group (1 here; group 1 finished) gets the wheel
+    // at the level's first round end; its spin gives start boosters that land on the board, then
+    // play goes on.
+    [Fact]
+    public void HalloweenLevelOpensTheWheel() => Isolated.Run(GetType(), nameof(Wheel), GameRun.NewFolder());
+
+    public static void Wheel(string folder)
+    {
+        EventTests.Server(FunctionType.Halloween, 3, -60, 3600);
+        using (var run = new GameRun(folder))
+        {
+            EventTests.ToMapBox<HalloweenStartBox>(run).OnClickOK();
+            run.Game.User.Halloween.GroupCount = 1;
+            Assert.True(run.RunUntil(() => HalloweenController.Instance != null && HalloweenController.Instance.content.activeSelf));
+            HalloweenController.Instance.OnPlayButtonClick();
+            Assert.True(run.RunUntil(() => Find<LuckWheelBeforeLevelBox>() != null, 1500));
+            Assert.Equal(LevelLaunchSource.Halloween, run.Game.levelPlaySource);
+            run.RunUntil(() => false, 30);
+            var lc = LevelController.Current;
+            var g = lc.level.currentGrid; var r = g.activeRange;
+            System.Func<int> bombs = () => Enumerable.Range(r.minRow, r.rowSpan).SelectMany(y => Enumerable.Range(r.minCol, r.colSpan).Select(x => g.GetCellAt(y, x)))
+                .Count(c => c?.element != null && c.element.type == ElementType.Bomb);
+            int before = bombs();
+            Find<LuckWheelBeforeLevelBox>().OnPlay();
+            Assert.True(run.RunUntil(() => Find<LuckWheelBeforeLevelBox>() == null && lc.IsOperatable(), 1500));
+            Assert.True(bombs() > before);
+            int moves = lc.level.moves;
+            var pair = Engine.Instance.GetAllSwapablePairs(r).First();
+            Swap(pair.activeCell, pair.passiveCell);
+            Assert.True(run.RunUntil(() => lc.level.moves == moves - 1, 30));
+        }
+        Servers.GameServer.Stop();
+    }
 }
