@@ -70,6 +70,46 @@ namespace Example
         }
     }
 
+    /// <summary>The map's side bar layout: a tab (SideBarTab) with its panel for messages, quests and
+    /// achievements, and the quest entry that fills the quest panel.</summary>
+    public class SideBarTabs : MonoBehaviour
+    {
+        void Awake()
+        {
+            var bar = FindObjectOfType<SideBar>();
+            if (bar == null) return;
+            foreach (Type type in new[] { typeof(SideBarMessagePanel), typeof(UIQuest), typeof(SideBarAchievementPanel) })
+            {
+                // Each part's own placeholder for the part it is joined to gives way to that part.
+                var asset = (SideBarPanel)Resources.Load("SideBar/" + type.Name, type);
+                DestroyImmediate(asset.sideBarTab.gameObject, true);
+                if (asset is SideBarAchievementPanel achievements)
+                {
+                    // One achievement view for tiers of one action (the panel clones it as needed).
+                    var top = Resources.Load<AchievementTopItem>("SideBar/AchievementTopItem");
+                    top.progressText = top.progressText.Take(1).ToArray();
+                    top.progressImage = top.progressImage.Take(1).ToArray();
+                    top.icon = top.icon.Take(1).ToArray();
+                    top.transform.SetParent(achievements.itemHolder, false);
+                    achievements.topItemPerfabs.Add(top);
+                }
+                asset.gameObject.SetActive(false); // shown by its tab
+                var panel = Instantiate(asset, bar.transform, false);
+                var tab = Resources.Load<SideBarTab>("SideBar/Tab" + type.Name);
+                DestroyImmediate(tab.panelView.gameObject, true);
+                tab.panelView = panel;
+                Instantiate(tab, bar.transform, false);
+                if (panel is UIQuest quest)
+                {
+                    var entry = Resources.Load<UIQuestEntry>("Map/UIQuestEntry");
+                    DestroyImmediate(entry.quest.gameObject, true);
+                    entry.quest = quest;
+                    Instantiate(entry, bar.transform, false);
+                }
+            }
+        }
+    }
+
     public static class GameStart
     {
         public const string FirstScene = "Main";
@@ -102,7 +142,7 @@ namespace Example
             EngineHost.RegisterScene(launcher, ui.Concat(new[] { typeof(Launcher), typeof(LoadingTips) }).ToArray());
             EngineHost.RegisterScene(global::GameManager.GetScenePath(SceneType.LoadingScene), typeof(SceneCamera), typeof(LoadingScene));
             EngineHost.RegisterScene(map, ui.Concat(new[] { typeof(SideBar), typeof(SettingsBar), typeof(UIDailyBonusEntry), typeof(MagicLampMapEntry), typeof(UIAwardEmailEntry),
-                typeof(UIEmailBonusEntry), typeof(UIFreeGfitEntry), typeof(UILimitedTimeSaleEntry), typeof(FacebookLikeEntry), typeof(MapController) }).ToArray());
+                typeof(UIEmailBonusEntry), typeof(UIFreeGfitEntry), typeof(UILimitedTimeSaleEntry), typeof(FacebookLikeEntry), typeof(SideBarTabs), typeof(MapController) }).ToArray());
             EngineHost.RegisterScene(level, ui.Concat(new[] { typeof(BoardTouch), typeof(CameraShake), typeof(EffectController), typeof(AnimCurveManager),
                 typeof(LevelWeeksProp), typeof(RedGreenPowerProp), typeof(BottomBarItems), typeof(LevelController) }).ToArray());
             foreach (string scene in new[] { launcher, map, level }) EngineHost.RegisterSceneParts(scene, typeof(RankBar), typeof(CanvasGroupFade)); // its fade

@@ -68,4 +68,62 @@ public class DailyTests
             Assert.Equal(cash, run.Game.User.Cash);
         }
     }
+
+    static SideBarTab Tab<T>() where T : SideBarPanel => Object.FindObjectsOfType<SideBarTab>().Single(t => t.panelView is T);
+
+    // J54/J51: the side bar's quest tab opens the quest panel (the others stay shut), a second tap
+    // closes the bar (the bar's animation clips end by calling AnimationEnd, played here by hand); a quest's skip asks in the skip box, whose yes puts another quest in its place.
+    [Fact]
+    public void TheSideBarOpensQuestsAndAQuestIsSkipped() => Isolated.Run(GetType(), nameof(Quests), Won1());
+
+    public static void Quests(string folder)
+    {
+        using (var run = new GameRun(folder).Launch())
+        {
+            ClickGuest(run);
+            ToMap(run);
+            SideBar.instance.AnimationEnd("hide");
+            Tab<UIQuest>().OnClick();
+            Assert.Equal(SideBarStatus.Quest, SideBar.instance.status);
+            SideBar.instance.AnimationEnd("show");
+            Assert.Equal(new[] { true, false, false }, new[] { Tab<UIQuest>(), Tab<SideBarAchievementPanel>(), Tab<SideBarMessagePanel>() }.Select(t => t.panelView.gameObject.activeSelf));
+            var item = Object.FindObjectsOfType<UIQuestItem>().First(q => q.model != null && q.skip.interactable);
+            var quest = item.model.config;
+            item.skip.onClick.Invoke();
+            Assert.True(run.RunUntil(() => Find<SkipQuestBox>() != null));
+            Find<SkipQuestBox>().OnYes();
+            Assert.True(run.RunUntil(() => Find<SkipQuestBox>() == null && item.model != null && item.model.config != quest, 300));
+            Tab<UIQuest>().OnClick();
+            run.RunUntil(() => false, 60);
+            Assert.Equal(SideBarStatus.Close, SideBar.instance.status);
+        }
+    }
+
+    // J53: a player with a level passed opens the achievement tab; the first tier is claimable, its
+    // claim opens the award box, whose OK grants the award and lights a star (the next tier shows).
+    [Fact]
+    public void AnAchievementIsClaimed() => Isolated.Run(GetType(), nameof(Achievement), Won1());
+
+    public static void Achievement(string folder)
+    {
+        using (var run = new GameRun(folder).Launch())
+        {
+            ClickGuest(run);
+            ToMap(run);
+            var user = run.Game.User;
+            SideBar.instance.AnimationEnd("hide");
+            Tab<SideBarAchievementPanel>().OnClick();
+            Assert.Equal(1, Tab<SideBarAchievementPanel>().panelView.NoticeCount());
+            var item = Object.FindObjectsOfType<AchievementTopItem>().Single(t => t.gameObject.activeInHierarchy);
+            Assert.True(item.acceptButton.gameObject.activeSelf);
+            int cash = user.Cash;
+            item.OnAccept();
+            Assert.True(run.RunUntil(() => Find<AchievementAwardBox>() != null));
+            run.RunUntil(() => false, 30);
+            Find<AchievementAwardBox>().OnOk();
+            Assert.Equal(cash + 10, user.Cash);
+            Assert.Equal(1, user.GetAchievementStar("passLevel"));
+            Assert.True(run.RunUntil(() => Find<AchievementAwardBox>() == null && Tab<SideBarAchievementPanel>().panelView.NoticeCount() == 0));
+        }
+    }
 }
