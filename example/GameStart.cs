@@ -126,7 +126,8 @@ namespace Example
         /// scene (its screen is the kept LoadingTips), its UI canvas with the bars kept over scene loads, and the
         /// objects of the map and the level that the game finds by their static Current (the level's booster
         /// buttons too); the map's zone 1.
-        /// Prefabs: each screen of PopupPanelManager's own table (CreateDefaultPopupPanelAnimInfo) at its path, and the store's purchase platform.
+        /// Prefabs: each screen of PopupPanelManager's own table (CreateDefaultPopupPanelAnimInfo) at its path, any other box at
+        /// ShowGeneralBox's Popup/<class>, and the store's purchase platform.
         /// Call it before subscribing to EngineHost.Log: the table warns about every class it does not list.</summary>
         public static void Register()
         {
@@ -141,7 +142,7 @@ namespace Example
                 level = global::GameManager.GetScenePath(SceneType.LevelScene);
             EngineHost.RegisterScene(launcher, ui.Concat(new[] { typeof(Launcher), typeof(LoadingTips) }).ToArray());
             EngineHost.RegisterScene(global::GameManager.GetScenePath(SceneType.LoadingScene), typeof(SceneCamera), typeof(LoadingScene));
-            EngineHost.RegisterScene(map, ui.Concat(new[] { typeof(SideBar), typeof(SettingsBar), typeof(UIDailyBonusEntry), typeof(MagicLampMapEntry), typeof(UIAwardEmailEntry),
+            EngineHost.RegisterScene(map, ui.Concat(new[] { typeof(SideBar), typeof(SettingsBar), typeof(UserBar), typeof(UIDailyBonusEntry), typeof(MagicLampMapEntry), typeof(UIAwardEmailEntry),
                 typeof(UIEmailBonusEntry), typeof(UIFreeGfitEntry), typeof(UILimitedTimeSaleEntry), typeof(FacebookLikeEntry), typeof(SideBarTabs), typeof(MapController) }).ToArray());
             EngineHost.RegisterScene(level, ui.Concat(new[] { typeof(BoardTouch), typeof(CameraShake), typeof(EffectController), typeof(AnimCurveManager),
                 typeof(LevelWeeksProp), typeof(RedGreenPowerProp), typeof(BottomBarItems), typeof(LevelController) }).ToArray());
@@ -193,6 +194,8 @@ namespace Example
                 foreach (Type t in typeof(PopupPanel).Assembly.GetTypes().Where(x => typeof(MonoBehaviour).IsAssignableFrom(x) && !x.IsAbstract && !x.ContainsGenericParameters))
                 {
                     string url = manager.CreateDefaultPopupPanelAnimInfo(t).url;
+                    // a box the table does not list opens through ShowGeneralBox<T>, from Popup/<T>
+                    if (string.IsNullOrEmpty(url) && typeof(PopupPanel).IsAssignableFrom(t)) url = "Popup/" + t;
                     if (!string.IsNullOrEmpty(url)) EngineHost.RegisterPrefab(url, t);
                 }
             }
