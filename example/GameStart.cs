@@ -83,6 +83,22 @@ namespace Example
                 // Each part's own placeholder for the part it is joined to gives way to that part.
                 var asset = (SideBarPanel)Resources.Load("SideBar/" + type.Name, type);
                 DestroyImmediate(asset.sideBarTab.gameObject, true);
+                if (asset is UIQuest quests)
+                {
+                    // An icon per target type; the first quest card (the panel copies it) shows up to three rewards.
+                    quests.targetSprites = new Sprite[Enum.GetValues(typeof(QuestIllustrationEnum)).Length];
+                    var card = quests.quests[0];
+                    card.rewardsUI = Enumerable.Range(0, 3).Select(i =>
+                    {
+                        var reward = new GameObject("reward" + i, typeof(RectTransform)).transform;
+                        reward.SetParent(card.item.transform, false);
+                        var count = new GameObject("count", typeof(RectTransform), typeof(UnityEngine.UI.Text));
+                        var icon = new GameObject("icon", typeof(RectTransform), typeof(UnityEngine.UI.Image));
+                        count.transform.SetParent(reward, false);
+                        icon.transform.SetParent(reward, false);
+                        return new UIQuestItem.RewardRef { count = count.GetComponent<UnityEngine.UI.Text>(), icon = icon.GetComponent<UnityEngine.UI.Image>() };
+                    }).ToArray();
+                }
                 if (asset is SideBarAchievementPanel achievements)
                 {
                     // One achievement view for tiers of one action (the panel clones it as needed).

@@ -87,7 +87,7 @@ public class DailyTests
             Assert.Equal(SideBarStatus.Quest, SideBar.instance.status);
             SideBar.instance.AnimationEnd("show");
             Assert.Equal(new[] { true, false, false }, new[] { Tab<UIQuest>(), Tab<SideBarAchievementPanel>(), Tab<SideBarMessagePanel>() }.Select(t => t.panelView.gameObject.activeSelf));
-            var item = Object.FindObjectsOfType<UIQuestItem>().First(q => q.model != null && q.skip.interactable);
+            var item = ((UIQuest)Tab<UIQuest>().panelView).quests.First(q => q.model != null && GameManager.Instance.User.Quest.showingItems.Contains(q.model) && q.skip.interactable);
             var quest = item.model.config;
             item.skip.onClick.Invoke();
             Assert.True(run.RunUntil(() => Find<SkipQuestBox>() != null));
@@ -124,6 +124,52 @@ public class DailyTests
             Assert.Equal(cash + 10, user.Cash);
             Assert.Equal(1, user.GetAchievementStar("passLevel"));
             Assert.True(run.RunUntil(() => Find<AchievementAwardBox>() == null && Tab<SideBarAchievementPanel>().panelView.NoticeCount() == 0));
+        }
+    }
+
+    // J52/J51: a new player quits level 1, and the map gives quests; level 1 then won completes the star
+    // quests, so back on the map the quest-completed box shows; its claim opens the side bar's quest
+    // tab, where the quest's reward is claimed and granted.
+    [Fact]
+    public void ACompletedQuestIsShownAndClaimed()
+    {
+        string url = GameServer.Start(ServicesTests.FreePort());
+        try { Isolated.Run(GetType(), nameof(QuestClaim), url); }
+        finally { GameServer.Stop(); }
+    }
+
+    public static void QuestClaim(string url)
+    {
+        using (var run = ServicesTests.Launch(game: url)) // the map's boxes wait for the server's sync
+        {
+            ClickGuest(run);
+            Assert.True(run.RunUntil(() => LevelController.Current != null && LevelController.Current.level != null, 1000));
+            Assert.True(run.RunUntil(() => LevelController.Current.IsOperatable(), 900));
+            EngineHost.SetKey(KeyCode.Escape, true); EngineHost.Step();
+            EngineHost.SetKey(KeyCode.Escape, false); EngineHost.Step();
+            Assert.True(run.RunUntil(() => Find<QuitConfirm>() != null));
+            Find<QuitConfirm>().OnQuitClick();
+            ToMap(run);
+            var user = run.Game.User;
+            Assert.True(run.RunUntil(() => user.Quest.showingItems.Any(q => q != null && q.config.questTitle == "quest.star" && !q.completed)));
+            Object.FindObjectsOfType<LevelButton>().First(b => b.Level == 1).OnClick();
+            Assert.True(run.RunUntil(() => Find<LevelStart>() != null && LevelStart.LevelId == 1));
+            Find<LevelStart>().OnPlay();
+            Assert.True(run.RunUntil(() => LevelController.Current != null && LevelController.Current.level != null, 1000));
+            Play(run, win: true);
+            Assert.True(run.RunUntil(() => Find<LevelSucc>() != null, 3000));
+            Find<LevelSucc>().OnNext();
+            Assert.True(run.RunUntil(() => Find<QuestCompeletedBox>() != null, 1500));
+            run.RunUntil(() => false, 30);
+            SideBar.instance.AnimationEnd("hide");
+            Find<QuestCompeletedBox>().Claim();
+            Assert.Equal(SideBarStatus.Quest, SideBar.instance.status);
+            var item = ((UIQuest)Tab<UIQuest>().panelView).quests.First(q => q.model != null && user.Quest.showingItems.Contains(q.model) && q.model.completed);
+            int owned = ServicesTests.Owned(user);
+            var done = item.model;
+            item.getReward.onClick.Invoke();
+            Assert.True(run.RunUntil(() => ServicesTests.Owned(user) == owned + 1, 120)); // the star quest's booster
+            Assert.False(done.completed); // cleared by the claim
         }
     }
 }
