@@ -31,7 +31,7 @@ public class ActivityTests
                     GameServer.Current.FunctionSwitches[((int)f).ToString()] = true;
                     GameServer.Current.FunctionConfigs[((int)f).ToString()] = conf;
                 }
-                EngineHost.RegisterSceneParts(GameManager.GetScenePath(SceneType.MapScene), typeof(SideBar), typeof(FiveLevelsZoneEntry), typeof(UIInstanceZoneEntry));
+                EngineHost.RegisterSceneParts(GameManager.GetScenePath(SceneType.MapScene), typeof(SideBar), typeof(FiveLevelsZoneEntry), typeof(UIInstanceZoneEntry), typeof(UIMonopolyEntry));
                 body(run.Launch());
             }
         }
@@ -61,7 +61,7 @@ public class ActivityTests
             var ils = Find<InstanceLevelStartBox>();
             if (ils != null && ils != closedInstance && typeof(T) != typeof(InstanceLevelStartBox)) { closedInstance = ils; ils.OnClose(); }
             return Find<T>() != null;
-        }, frames), typeof(T).Name + " not shown: " + string.Join(",", Object.FindObjectsOfType<PopupPanel>().Select(p => p.name)));
+        }, frames), typeof(T).Name + " not shown: " + string.Join(",", Object.FindObjectsOfType<PopupPanel>().Select(p => p.name)) + string.Join("\n", run.Log.Where(l => l.StartsWith("Exception")).Take(1)));
         return Find<T>();
     }
 
@@ -121,7 +121,7 @@ public class ActivityTests
         run.RunUntil(() => false, 60);
         start._tipBtn.onClick.Invoke();
         PlayIn(run, LevelLaunchSource.EightLevelsZone, win: true);
-        var box = Await<EightLevelsZoneFinishBox>(run);
+        Await<EightLevelsZoneFinishBox>(run);
         Assert.Equal(cash + 10, GameManager.Instance.User.Cash);
         Assert.Equal(lives, GameManager.Instance.User.EnergyStatus.Energy); // the life spent comes back with the win
         Assert.True(manager.PassFront);
@@ -200,6 +200,61 @@ public class ActivityTests
         Await<InstancePassRewardBox>(run);
         Assert.True(run.RunUntil(() => GameManager.Instance.User.Cash == cash + 20, 600));
     }, (FunctionType.Activity, new JsonObject()));
+
+    // Monopoly: the server's function info opens it; the map shows its start box, whose OK opens the
+    // board; the first roll lands on a level square, played from the board; won, the life comes back and the
+    // board plays the square's completion and takes dice again.
+    [Fact]
+    public void MonopolyRollsToALevelAndPlaysIt() => Isolated.Run(GetType(), nameof(Monopoly), GameRun.NewFolder());
+
+    public static void Monopoly(string folder) => WithGame(folder, run =>
+    {
+        EngineHost.RegisterPrefab("Monopoly/MonopolyUI", typeof(MonopolyController));
+        FirstLevelToMap(run);
+        var model = GameManager.Instance.User.monopolyModel;
+        Await<MonopolyStartBox>(run).OnClickOK();
+        Assert.True(model.IsOpen());
+        Assert.True(run.RunUntil(() => MonopolyController.Instance != null && MonopolyController.Instance.currentDisplayState == MonopolyController.DisplayState.Still, 600),
+            MonopolyController.Instance?.currentDisplayState + " " + string.Join("\n", run.Log.Where(l => l.StartsWith("Exception")).Take(1)));
+        int dice = model.GetHP();
+        MonopolyController.Instance.OnClickDice();
+        Assert.True(run.RunUntil(() => MonopolyController.Instance.currentDisplayState == MonopolyController.DisplayState.Level, 600),
+            MonopolyController.Instance.currentDisplayState + " " + string.Join("\n", run.Log.Where(l => l.StartsWith("Exception")).Take(1)));
+        Assert.Equal((dice - 1, 3, 1), (model.GetHP(), model.Pos, model.CurrentRandomLevel));
+        int lives = GameManager.Instance.User.EnergyStatus.Energy;
+        MonopolyController.Instance.OnClickGotoLevel();
+        Assert.Equal(lives - 1, GameManager.Instance.User.EnergyStatus.Energy);
+        PlayIn(run, LevelLaunchSource.Monopoly, win: true);
+        Assert.True(run.RunUntil(() => MapController.current != null && MonopolyController.Instance != null && model.isInMonopolyUI, 1000)); // straight back to the board
+        Assert.True(run.RunUntil(() => !model.NeedPlayLevelCompleteEffect && MonopolyController.Instance.currentDisplayState == MonopolyController.DisplayState.Still, 600));
+        Assert.Equal((MonopolyDataModel.MonopolyState.Normal, 0, lives), (model.CurrentState, model.CurrentRandomLevel, GameManager.Instance.User.EnergyStatus.Energy));
+    }, (FunctionType.Monopoly, Window(1, 1, Now - 60, 3600)));
+
+    // The events' dates: a window not yet begun or already past opens nothing; one that is running
+    // opens, closes when its time runs out, and its id does not open again.
+    [Fact]
+    public void EventsOpenOnlyInTheirWindowAndCloseWhenItEnds() => Isolated.Run(GetType(), nameof(Windows), GameRun.NewFolder());
+
+    public static void Windows(string folder) => WithGame(folder, run =>
+    {
+        FirstLevelToMap(run);
+        Func<int> infos = () => GameServer.Current.Commands.Count(c => c == "getFunctionInfo");
+        Assert.True(run.RunUntil(() => GameServerHelper.HadSyncByServer && infos() >= 2, 600));
+        run.RunUntil(() => false, 60);
+        var five = QuabeRex.Singleton<FiveLevelsZoneManager>.Instance;
+        Assert.Equal((false, false, false), (five.IsOpen, EightLevelsZoneManager.Instance.IsOpen, GameManager.Instance.User.monopolyModel.IsOpen()));
+
+        Action ask = () => { int n = infos(); GameServerHelper.Instance.GetFunctionInfo(); Assert.True(run.RunUntil(() => infos() > n, 300)); run.RunUntil(() => false, 5); };
+        GameServer.Current.FunctionConfigs["28"] = Window(2, 1, Now - 60, 63);
+        ask();
+        Assert.True(five.IsOpen);
+        Assert.InRange(five.Countdown, 1, 3);
+        Assert.True(run.RunUntil(() => { System.Threading.Thread.Sleep(50); return !five.IsOpen; }, 100));
+        GameServer.Current.FunctionConfigs["28"] = Window(2, 1, Now - 60, 3600);
+        ask();
+        Assert.False(five.IsOpen);
+    }, (FunctionType.FiveLevelsZone, Window(1, 1, Now + 600, 3600)), (FunctionType.EightLevelsZone, Window(1, 1, Now - 7200, 3600)),
+       (FunctionType.Monopoly, Window(1, 1, Now - 7200, 3600)));
 }
 
 public class ActivityBoxTests

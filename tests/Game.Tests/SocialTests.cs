@@ -51,7 +51,7 @@ public class SocialTests
 
     static void Gone<T>(GameRun run) where T : PopupPanel => Assert.True(run.RunUntil(() => Find<T>() == null));
 
-    static void Open(string f, bool on = true) => GameServer.Current.FunctionSwitches[((int)Enum.Parse<FunctionType>(f)).ToString()] = on;
+    static void Open(FunctionType f) => GameServer.Current.FunctionSwitches[((int)f).ToString()] = true;
 
     static void Run(string scenario) => Isolated.Run(typeof(SocialTests), nameof(Scenario), scenario);
 
@@ -89,7 +89,7 @@ public class SocialTests
 
     public static void Like()
     {
-        using (var run = ToMap(c => c["facebookLikeEnableLevel"]["value"] = 0, s => Open("FacekBookLike")))
+        using (var run = ToMap(c => c["facebookLikeEnableLevel"]["value"] = 0, s => Open(FunctionType.FacekBookLike)))
         {
             var user = run.Game.User;
             int cash = user.Cash;
@@ -104,17 +104,25 @@ public class SocialTests
         }
     }
 
-    // J57: logged in with no friends, the lives box's "ask" opens the friends box; Send sends to no one:
-    // the request ends cancelled, the server gets no gift and the lives box comes back.
+    // J57: a guest's "ask" on the lives box asks for the login, which ends cancelled; logged in (with no
+    // friends) it opens the friends box, whose Send sends to no one: the request ends cancelled, the
+    // server gets no gift and the lives box comes back.
     [Fact]
     public void SendingLivesToNoFriendsSendsNothing() => Run(nameof(SendLives));
 
     public static void SendLives()
     {
-        using (var run = ToMap(facebook: true))
+        using (var run = ToMap())
         {
             PopupPanelManager.Current.ShowEnergyBox(new EnergyBoxInfo());
+            object loggedIn = null;
+            QuabeRex.ModelBinder.BindProp(ModelPropKey.FacebookLoginLogout.ToString(), v => loggedIn = v);
             Box<EnergyBox>(run).OnAskFriends();
+            Assert.Equal(false, loggedIn);
+            run.RunUntil(() => false, 90);
+            Assert.Null(Find<SendMessageBox>());
+            Facebook.Unity.AccessToken.TestLogIn("fb-me");
+            Find<EnergyBox>().OnAskFriends();
             var box = Box<SendMessageBox>(run);
             Assert.Empty(FacebookHelper.Instance.AllFriends);
             box.OnSend();
@@ -124,19 +132,19 @@ public class SocialTests
         }
     }
 
-    // J58: a friend's life in the server inbox reaches the message list on the map; accepting it adds a
-    // life, sends one back and takes it out of the inbox.
+    // J58: a friend's life in the server inbox reaches a logged-in player's messages on the map; it is
+    // refused while the lives are full; then accepting it adds a life, sends one back and takes it out of
+    // the inbox.
     [Fact]
     public void AFriendsGiftIsAcceptedForALife() => Run(nameof(AcceptLife));
 
     public static void AcceptLife()
     {
         int energy = UserModel.GetSystemId(SysteItemType.Energy, 0);
-        using (var run = ToMap(server: s => { Open("MessageCenter"); s.FunctionConfigs[((int)FunctionType.MessageCenter).ToString()] = new JsonObject { ["maxAccepted"] = 5 }; }, facebook: true,
+        using (var run = ToMap(server: s => { Open(FunctionType.MessageCenter); s.FunctionConfigs[((int)FunctionType.MessageCenter).ToString()] = new JsonObject { ["maxAccepted"] = 5 }; }, facebook: true,
             before: r =>
             {
                 var user = r.Game.User;
-                user.EnergyStatus.ReduceEnergy(1);
                 var gift = new JsonObject { ["cmd"] = "sendGift", ["uid"] = "friend", ["devId"] = "friend", ["type"] = energy, ["actionType"] = (int)FriendActionType.Accept,
                     ["friends"] = new JsonArray(string.IsNullOrEmpty(user.uid) ? user.devId : user.uid) };
                 using (var http = new System.Net.Http.HttpClient())
@@ -145,15 +153,18 @@ public class SocialTests
         {
             var user = run.Game.User;
             Assert.True(run.RunUntil(() => user.HaveFriendsByType(FriendActionType.Accept)));
-            int lives = user.EnergyStatus.Energy;
-            Assert.False(user.EnergyStatus.IsFull);
             var msg = user.GetFriendsByType(FriendActionType.Accept).Single();
             Assert.Equal(("friend", energy), (msg.id, msg.type));
-            Assert.True(user.AcceptGift(msg, "message"));
+            Assert.True(user.EnergyStatus.IsFull);
+            Assert.False(user.AcceptGift(msg, "message")); // refused while the lives are full
+            Assert.True(user.HaveFriendsByType(FriendActionType.Accept));
+            user.EnergyStatus.ReduceEnergy(1);
+            int lives = user.EnergyStatus.Energy;
+            user.ClickHead(msg.id, msg, "message", false); // the message row's button (the example's side bar has no message panel)
             Assert.Equal(lives + 1, user.EnergyStatus.Energy);
             Assert.False(user.HaveFriendsByType(FriendActionType.Accept));
             Assert.True(run.RunUntil(() => GameServer.Current.Commands.Contains("acceptGift")));
-            Assert.Contains("sendGift", GameServer.Current.Commands.Skip(1));
+            Assert.Equal(2, GameServer.Current.Commands.Count(c => c == "sendGift")); // the friend's and the one sent back
         }
     }
 
@@ -168,7 +179,8 @@ public class SocialTests
         {
             var user = run.Game.User;
             int cash = user.Cash;
-            PopupPanelManager.Current.ShowFriendAward(); // FriendCountBoxEnter.OnClick: the example's map has no such entry
+            Assert.True(Find<FriendCountBoxEnter>().effect.gameObject.activeSelf);
+            Find<FriendCountBoxEnter>().OnClick();
             var box = Box<FriendAwardBox>(run);
             object loggedIn = null;
             QuabeRex.ModelBinder.BindProp(ModelPropKey.FacebookLoginLogout.ToString(), v => loggedIn = v);
@@ -198,9 +210,23 @@ public class SocialTests
     }
 
     // J61: a pending share is offered on the map to a logged-in player; the share ends cancelled and
-    // grants nothing.
+    // grants nothing. A guest's pending share is dropped unoffered.
     [Fact]
-    public void ShareBoxShareEndsCancelled() => Run(nameof(Share));
+    public void ShareBoxShareEndsCancelled()
+    {
+        Run(nameof(Share));
+        Run(nameof(GuestShare));
+    }
+
+    public static void GuestShare()
+    {
+        using (var run = ToMap(before: r => r.Game.shareType = ShareType.NeverGiveUp))
+        {
+            Assert.True(run.RunUntil(() => run.Game.shareType == ShareType.None));
+            run.RunUntil(() => false, 60);
+            Assert.Null(Find<ShareBox>());
+        }
+    }
 
     public static void Share()
     {
@@ -237,19 +263,23 @@ public class SocialTests
             input.OnOK();
             Gone<AskForEmailByInputPanel>(run);
             Assert.True(run.RunUntil(() => GameServer.Current.Commands.Contains("saveEmail")));
-            GameServerHelper.Instance.GetMailResult();
-            Assert.True(run.RunUntil(() => GameServer.Current.Commands.Contains("getMailResult")));
-            run.RunUntil(() => false, 30);
             Facebook.Unity.AccessToken.TestLogIn("fb-me");
+            run.Game.GotoMapScene(); // the next map entry's e-mail entry asks the server again
+            MainLoopTests.ToMap(run);
+            Assert.True(run.RunUntil(() => GameServer.Current.Commands.Count(c => c == "getEmailInfo") == 2));
+            run.RunUntil(() => false, 60);
             int cash = user.Cash;
             UIEmailBonusEntry.current.OnIconClicked();
             Assert.Equal(cash + CommonConfig.MailRewardDamiondsCount, user.Cash);
             Box<MailBonusReward>(run).OnConfirm();
             Gone<MailBonusReward>(run);
             PopupPanelManager.Current.ShowAskForEmailFB();
-            Box<AskForEmailByFaceBookPanel>(run);
+            Box<AskForEmailByFaceBookPanel>(run).OnOK(); // the e-mail permission's login ends cancelled: the failure alert
+            Gone<AskForEmailByFaceBookPanel>(run);
+            Box<Alert>(run);
             PopupPanelManager.Current.ShowAskForEmailAuto();
-            Box<AskForEmailByAutoPanel>(run);
+            Box<AskForEmailByAutoPanel>(run).OnOK();
+            Gone<AskForEmailByAutoPanel>(run);
         }
     }
 
@@ -262,9 +292,17 @@ public class SocialTests
     {
         using (var run = ToMap(before: r => r.Game.User.WeekRaceData.lastEndRank = 1))
         {
+            var user = run.Game.User;
             Assert.True(UIAwardEmailEntry.current.button.activeSelf);
             UIAwardEmailEntry.current.OnClick();
-            Box<WeekRaceRewardBox>(run);
+            var awards = WeekRaceConfig.Instance.GetAwardBySettlementRewardItems(1);
+            var award = awards.Single(); // this pack's first rank: 50 diamonds
+            Assert.Equal(SysteItemType.Diamond, award.type);
+            int cash = user.Cash;
+            Box<WeekRaceRewardBox>(run).OnClick();
+            Assert.Equal(0, user.WeekRaceData.lastEndRank);
+            Assert.False(UIAwardEmailEntry.current.button.activeSelf);
+            Assert.Equal(cash + award.num, user.Cash);
         }
     }
 
