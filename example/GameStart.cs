@@ -217,6 +217,18 @@ namespace Example
                 }
             }
             finally { EngineHost.ConsoleLog = console; }
+            // The +5 moves box holds the lucky wheel, a slot (icon, highlight) per prize of the wheel's sheet.
+            EngineHost.RegisterPrefab("Popup/Add5", typeof(AddFiveStep), box =>
+            {
+                var wheel = Resources.Load<LuckWheelBox>("Popup/Add5/LuckWheel");
+                int prizes = Add5RouletteConfig.Current.items.Count;
+                wheel._awardIcon = wheel._awardIcon.Take(prizes).ToArray();
+                wheel._selectBk = wheel._selectBk.Take(prizes).ToArray();
+                var addFive = typeof(LuckWheelBox).GetField("_addFive", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
+                UnityEngine.Object.DestroyImmediate(((Component)addFive.GetValue(wheel)).gameObject, true);
+                addFive.SetValue(wheel, box.GetComponent<AddFiveStep>());
+                wheel.transform.SetParent(box.transform, false);
+            });
             // The daily bonus: its day cell (with its animator) in the content of a scroll view, laid three to a row.
             EngineHost.RegisterPrefab("Popup/DailybonusNew", typeof(UIDailyBonus), panel =>
             {

@@ -172,4 +172,43 @@ public class DailyTests
             Assert.False(done.completed); // cleared by the claim
         }
     }
+
+    // J70: with the wheel switched on by the game server, out of moves the +5 moves box holds the
+    // lucky wheel; its first free spin stops on the new player's prize, 5 moves, claimed: play goes on.
+    [Fact]
+    public void TheLuckyWheelSpinsForAPrize()
+    {
+        string folder = Won1(), url = GameServer.Start(ServicesTests.FreePort()), id = ((int)FunctionType.LuckWheel).ToString();
+        try
+        {
+            GameServer.Current.FunctionSwitches[id] = true;
+            GameServer.Current.FunctionConfigs[id] = new System.Text.Json.Nodes.JsonObject { ["oneLevelLimit"] = 1 };
+            Isolated.Run(GetType(), nameof(LuckyWheel), folder, url);
+        }
+        finally { GameServer.Stop(); }
+    }
+
+    public static void LuckyWheel(string folder, string url)
+    {
+        using (var run = ServicesTests.Launch(folder, url))
+        {
+            Assert.True(run.RunUntil(() => run.Game.User.FunctionStatus.IsOpen(FunctionType.LuckWheel)));
+            ClickGuest(run);
+            ToMap(run);
+            Object.FindObjectsOfType<LevelButton>().First(b => b.Level == 2).OnClick();
+            Assert.True(run.RunUntil(() => Find<LevelStart>() != null && LevelStart.LevelId == 2));
+            Find<LevelStart>().OnPlay();
+            Assert.True(run.RunUntil(() => LevelController.Current != null && LevelController.Current.level != null, 1000));
+            Play(run, win: false);
+            Assert.True(run.RunUntil(() => Find<AddFiveStep>() != null, 3000));
+            run.RunUntil(() => false, 60);
+            var wheel = Find<LuckWheelBox>();
+            wheel.OnPlay();
+            Assert.True(run.RunUntil(() => Field<LuckWheelBox.LuckWheelState>(wheel, "_currentWheelState") == LuckWheelBox.LuckWheelState.ShowReward, 900));
+            var prize = Field<Add5RouletteConfigItem>(wheel, "_currentAwardItem");
+            Assert.Equal(CommonConfig.add5RouletteNewAward, prize.ID); // a first spin's prize: 5 moves
+            wheel.OnPlay();
+            Assert.True(run.RunUntil(() => LevelController.Current.level.moves == 5 && Find<AddFiveStep>() == null, 300));
+        }
+    }
 }
