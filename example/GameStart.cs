@@ -70,6 +70,62 @@ namespace Example
         }
     }
 
+    /// <summary>The map's side bar layout: a tab (SideBarTab) with its panel for messages, quests and
+    /// achievements, and the quest entry that fills the quest panel.</summary>
+    public class SideBarTabs : MonoBehaviour
+    {
+        void Awake()
+        {
+            var bar = FindObjectOfType<SideBar>();
+            if (bar == null) return;
+            foreach (Type type in new[] { typeof(SideBarMessagePanel), typeof(UIQuest), typeof(SideBarAchievementPanel) })
+            {
+                // Each part's own placeholder for the part it is joined to gives way to that part.
+                var asset = (SideBarPanel)Resources.Load("SideBar/" + type.Name, type);
+                DestroyImmediate(asset.sideBarTab.gameObject, true);
+                if (asset is UIQuest quests)
+                {
+                    // An icon per target type; the first quest card (the panel copies it) shows up to three rewards.
+                    quests.targetSprites = new Sprite[Enum.GetValues(typeof(QuestIllustrationEnum)).Length];
+                    var card = quests.quests[0];
+                    card.rewardsUI = Enumerable.Range(0, 3).Select(i =>
+                    {
+                        var reward = new GameObject("reward" + i, typeof(RectTransform)).transform;
+                        reward.SetParent(card.item.transform, false);
+                        var count = new GameObject("count", typeof(RectTransform), typeof(UnityEngine.UI.Text));
+                        var icon = new GameObject("icon", typeof(RectTransform), typeof(UnityEngine.UI.Image));
+                        count.transform.SetParent(reward, false);
+                        icon.transform.SetParent(reward, false);
+                        return new UIQuestItem.RewardRef { count = count.GetComponent<UnityEngine.UI.Text>(), icon = icon.GetComponent<UnityEngine.UI.Image>() };
+                    }).ToArray();
+                }
+                if (asset is SideBarAchievementPanel achievements)
+                {
+                    // One achievement view for tiers of one action (the panel clones it as needed).
+                    var top = Resources.Load<AchievementTopItem>("SideBar/AchievementTopItem");
+                    top.progressText = top.progressText.Take(1).ToArray();
+                    top.progressImage = top.progressImage.Take(1).ToArray();
+                    top.icon = top.icon.Take(1).ToArray();
+                    top.transform.SetParent(achievements.itemHolder, false);
+                    achievements.topItemPerfabs.Add(top);
+                }
+                asset.gameObject.SetActive(false); // shown by its tab
+                var panel = Instantiate(asset, bar.transform, false);
+                var tab = Resources.Load<SideBarTab>("SideBar/Tab" + type.Name);
+                DestroyImmediate(tab.panelView.gameObject, true);
+                tab.panelView = panel;
+                Instantiate(tab, bar.transform, false);
+                if (panel is UIQuest quest)
+                {
+                    var entry = Resources.Load<UIQuestEntry>("Map/UIQuestEntry");
+                    DestroyImmediate(entry.quest.gameObject, true);
+                    entry.quest = quest;
+                    Instantiate(entry, bar.transform, false);
+                }
+            }
+        }
+    }
+
     public static class GameStart
     {
         public const string FirstScene = "Main";
@@ -103,7 +159,7 @@ namespace Example
             EngineHost.RegisterScene(launcher, ui.Concat(new[] { typeof(Launcher), typeof(LoadingTips) }).ToArray());
             EngineHost.RegisterScene(global::GameManager.GetScenePath(SceneType.LoadingScene), typeof(SceneCamera), typeof(LoadingScene));
             EngineHost.RegisterScene(map, ui.Concat(new[] { typeof(SideBar), typeof(SettingsBar), typeof(UserBar), typeof(UIDailyBonusEntry), typeof(MagicLampMapEntry), typeof(UIAwardEmailEntry),
-                typeof(UIEmailBonusEntry), typeof(UIFreeGfitEntry), typeof(UILimitedTimeSaleEntry), typeof(FacebookLikeEntry), typeof(FriendCountBoxEnter), typeof(MapController) }).ToArray());
+                typeof(UIEmailBonusEntry), typeof(UIFreeGfitEntry), typeof(UILimitedTimeSaleEntry), typeof(FacebookLikeEntry), typeof(FriendCountBoxEnter), typeof(SideBarTabs), typeof(MapController) }).ToArray());
             EngineHost.RegisterScene(level, ui.Concat(new[] { typeof(BoardTouch), typeof(CameraShake), typeof(EffectController), typeof(AnimCurveManager),
                 typeof(LevelWeeksProp), typeof(RedGreenPowerProp), typeof(BottomBarItems), typeof(LevelController) }).ToArray());
             foreach (string scene in new[] { launcher, map, level }) EngineHost.RegisterSceneParts(scene, typeof(RankBar), typeof(CanvasGroupFade)); // its fade
@@ -161,6 +217,18 @@ namespace Example
                 }
             }
             finally { EngineHost.ConsoleLog = console; }
+            // The +5 moves box holds the lucky wheel, a slot (icon, highlight) per prize of the wheel's sheet.
+            EngineHost.RegisterPrefab("Popup/Add5", typeof(AddFiveStep), box =>
+            {
+                var wheel = Resources.Load<LuckWheelBox>("Popup/Add5/LuckWheel");
+                int prizes = Add5RouletteConfig.Current.items.Count;
+                wheel._awardIcon = wheel._awardIcon.Take(prizes).ToArray();
+                wheel._selectBk = wheel._selectBk.Take(prizes).ToArray();
+                var addFive = typeof(LuckWheelBox).GetField("_addFive", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
+                UnityEngine.Object.DestroyImmediate(((Component)addFive.GetValue(wheel)).gameObject, true);
+                addFive.SetValue(wheel, box.GetComponent<AddFiveStep>());
+                wheel.transform.SetParent(box.transform, false);
+            });
             // The daily bonus: its day cell (with its animator) in the content of a scroll view, laid three to a row.
             EngineHost.RegisterPrefab("Popup/DailybonusNew", typeof(UIDailyBonus), panel =>
             {

@@ -68,4 +68,147 @@ public class DailyTests
             Assert.Equal(cash, run.Game.User.Cash);
         }
     }
+
+    static SideBarTab Tab<T>() where T : SideBarPanel => Object.FindObjectsOfType<SideBarTab>().Single(t => t.panelView is T);
+
+    // J54/J51: the side bar's quest tab opens the quest panel (the others stay shut), a second tap
+    // closes the bar (the bar's animation clips end by calling AnimationEnd, played here by hand); a quest's skip asks in the skip box, whose yes puts another quest in its place.
+    [Fact]
+    public void TheSideBarOpensQuestsAndAQuestIsSkipped() => Isolated.Run(GetType(), nameof(Quests), Won1());
+
+    public static void Quests(string folder)
+    {
+        using (var run = new GameRun(folder).Launch())
+        {
+            ClickGuest(run);
+            ToMap(run);
+            SideBar.instance.AnimationEnd("hide");
+            Tab<UIQuest>().OnClick();
+            Assert.Equal(SideBarStatus.Quest, SideBar.instance.status);
+            SideBar.instance.AnimationEnd("show");
+            Assert.Equal(new[] { true, false, false }, new[] { Tab<UIQuest>(), Tab<SideBarAchievementPanel>(), Tab<SideBarMessagePanel>() }.Select(t => t.panelView.gameObject.activeSelf));
+            var item = ((UIQuest)Tab<UIQuest>().panelView).quests.First(q => q.model != null && GameManager.Instance.User.Quest.showingItems.Contains(q.model) && q.skip.interactable);
+            var quest = item.model.config;
+            item.skip.onClick.Invoke();
+            Assert.True(run.RunUntil(() => Find<SkipQuestBox>() != null));
+            Find<SkipQuestBox>().OnYes();
+            Assert.True(run.RunUntil(() => Find<SkipQuestBox>() == null && item.model != null && item.model.config != quest, 300));
+            Tab<UIQuest>().OnClick();
+            run.RunUntil(() => false, 60);
+            Assert.Equal(SideBarStatus.Close, SideBar.instance.status);
+        }
+    }
+
+    // J53: a player with a level passed opens the achievement tab; the first tier is claimable, its
+    // claim opens the award box, whose OK grants the award and lights a star (the next tier shows).
+    [Fact]
+    public void AnAchievementIsClaimed() => Isolated.Run(GetType(), nameof(Achievement), Won1());
+
+    public static void Achievement(string folder)
+    {
+        using (var run = new GameRun(folder).Launch())
+        {
+            ClickGuest(run);
+            ToMap(run);
+            var user = run.Game.User;
+            SideBar.instance.AnimationEnd("hide");
+            Tab<SideBarAchievementPanel>().OnClick();
+            Assert.Equal(1, Tab<SideBarAchievementPanel>().panelView.NoticeCount());
+            var item = Object.FindObjectsOfType<AchievementTopItem>().Single(t => t.gameObject.activeInHierarchy);
+            Assert.True(item.acceptButton.gameObject.activeSelf);
+            int cash = user.Cash;
+            item.OnAccept();
+            Assert.True(run.RunUntil(() => Find<AchievementAwardBox>() != null));
+            run.RunUntil(() => false, 30);
+            Find<AchievementAwardBox>().OnOk();
+            Assert.Equal(cash + 10, user.Cash);
+            Assert.Equal(1, user.GetAchievementStar("passLevel"));
+            Assert.True(run.RunUntil(() => Find<AchievementAwardBox>() == null && Tab<SideBarAchievementPanel>().panelView.NoticeCount() == 0));
+        }
+    }
+
+    // J52/J51: a new player quits level 1, and the map gives quests; level 1 then won completes the star
+    // quests, so back on the map the quest-completed box shows; its claim opens the side bar's quest
+    // tab, where the quest's reward is claimed and granted.
+    [Fact]
+    public void ACompletedQuestIsShownAndClaimed()
+    {
+        string url = GameServer.Start(ServicesTests.FreePort());
+        try { Isolated.Run(GetType(), nameof(QuestClaim), url); }
+        finally { GameServer.Stop(); }
+    }
+
+    public static void QuestClaim(string url)
+    {
+        using (var run = ServicesTests.Launch(game: url)) // the map's boxes wait for the server's sync
+        {
+            ClickGuest(run);
+            Assert.True(run.RunUntil(() => LevelController.Current != null && LevelController.Current.level != null, 1000));
+            Assert.True(run.RunUntil(() => LevelController.Current.IsOperatable(), 900));
+            EngineHost.SetKey(KeyCode.Escape, true); EngineHost.Step();
+            EngineHost.SetKey(KeyCode.Escape, false); EngineHost.Step();
+            Assert.True(run.RunUntil(() => Find<QuitConfirm>() != null));
+            Find<QuitConfirm>().OnQuitClick();
+            ToMap(run);
+            var user = run.Game.User;
+            Assert.True(run.RunUntil(() => user.Quest.showingItems.Any(q => q != null && q.config.questTitle == "quest.star" && !q.completed)));
+            Object.FindObjectsOfType<LevelButton>().First(b => b.Level == 1).OnClick();
+            Assert.True(run.RunUntil(() => Find<LevelStart>() != null && LevelStart.LevelId == 1));
+            Find<LevelStart>().OnPlay();
+            Assert.True(run.RunUntil(() => LevelController.Current != null && LevelController.Current.level != null, 1000));
+            Play(run, win: true);
+            Assert.True(run.RunUntil(() => Find<LevelSucc>() != null, 3000));
+            Find<LevelSucc>().OnNext();
+            Assert.True(run.RunUntil(() => Find<QuestCompeletedBox>() != null, 1500));
+            run.RunUntil(() => false, 30);
+            SideBar.instance.AnimationEnd("hide");
+            Find<QuestCompeletedBox>().Claim();
+            Assert.Equal(SideBarStatus.Quest, SideBar.instance.status);
+            var item = ((UIQuest)Tab<UIQuest>().panelView).quests.First(q => q.model != null && user.Quest.showingItems.Contains(q.model) && q.model.completed);
+            int owned = ServicesTests.Owned(user);
+            var done = item.model;
+            item.getReward.onClick.Invoke();
+            Assert.True(run.RunUntil(() => ServicesTests.Owned(user) == owned + 1, 120)); // the star quest's booster
+            Assert.False(done.completed); // cleared by the claim
+        }
+    }
+
+    // J70: with the wheel switched on by the game server, out of moves the +5 moves box holds the
+    // lucky wheel; its first free spin stops on the new player's prize, 5 moves, claimed: play goes on.
+    [Fact]
+    public void TheLuckyWheelSpinsForAPrize()
+    {
+        string folder = Won1(), url = GameServer.Start(ServicesTests.FreePort()), id = ((int)FunctionType.LuckWheel).ToString();
+        try
+        {
+            GameServer.Current.FunctionSwitches[id] = true;
+            GameServer.Current.FunctionConfigs[id] = new System.Text.Json.Nodes.JsonObject { ["oneLevelLimit"] = 1 };
+            Isolated.Run(GetType(), nameof(LuckyWheel), folder, url);
+        }
+        finally { GameServer.Stop(); }
+    }
+
+    public static void LuckyWheel(string folder, string url)
+    {
+        using (var run = ServicesTests.Launch(folder, url))
+        {
+            Assert.True(run.RunUntil(() => run.Game.User.FunctionStatus.IsOpen(FunctionType.LuckWheel)));
+            ClickGuest(run);
+            ToMap(run);
+            Object.FindObjectsOfType<LevelButton>().First(b => b.Level == 2).OnClick();
+            Assert.True(run.RunUntil(() => Find<LevelStart>() != null && LevelStart.LevelId == 2));
+            Find<LevelStart>().OnPlay();
+            Assert.True(run.RunUntil(() => LevelController.Current != null && LevelController.Current.level != null, 1000));
+            Play(run, win: false);
+            Assert.True(run.RunUntil(() => Find<AddFiveStep>() != null, 3000));
+            run.RunUntil(() => false, 60);
+            var wheel = Find<LuckWheelBox>();
+            wheel.OnPlay();
+            Assert.True(run.RunUntil(() => Field<LuckWheelBox.LuckWheelState>(wheel, "_currentWheelState") == LuckWheelBox.LuckWheelState.ShowReward, 900));
+            var prize = Field<Add5RouletteConfigItem>(wheel, "_currentAwardItem");
+            Assert.Equal(CommonConfig.add5RouletteNewAward, prize.ID); // a first spin's prize: 5 moves
+            wheel.OnPlay();
+            Assert.True(run.RunUntil(() => LevelController.Current.level.moves == 5 && Find<AddFiveStep>() == null, 300));
+        }
+    }
 }
