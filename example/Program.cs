@@ -1,6 +1,7 @@
 // The start: does only the engine's part. Packs the config, sets the folders, names the scenes' root
 // classes and the screens' prefabs, loads the first scene (Main) and runs frames, printing what the
-// game logs, until the game waits for the player or for the number of frames given.
+// game logs, until the game waits for the player, asks to quit or has run the frames given; then quits
+// the app (OnApplicationQuit: the game's quit save).
 // Usage: dotnet run --project example [persistent-data-folder] [frames]
 using System;
 using System.IO;
@@ -34,7 +35,9 @@ namespace Example
                 EngineHost.Step();
                 // Waiting for the player: launched, the launcher's buttons shown, and nothing logged for a while.
                 if (frames == 0 && GameStart.Launched && GameStart.LauncherButtons().Length > 0 && frame - lastLog >= QuietFrames) break;
+                if (EngineHost.QuitRequested) break; // the game asked to quit (Application.Quit)
             }
+            EngineHost.ApplicationQuit(); // the player quits: the game saves the user
 
             Console.WriteLine((GameStart.Launched ? "launched" : "not launched") + "; frames run: " + frame);
             var user = GameStart.GameManager?.User;

@@ -569,9 +569,13 @@ namespace UnityEngine
             finally { shared = null; Resume(); }
             foreach (var g in made) Refresh(g);
             // OnLevelWasLoaded(index): after the new objects' Awake, to every active behaviour, not for the first scene.
-            if (!first)
-                foreach (var mb in behaviours.ToArray()) if (mb && mb.isActiveAndEnabled) CallMessage(mb, "OnLevelWasLoaded", sceneOrder.IndexOf(name));
+            if (!first) SendToAll("OnLevelWasLoaded", sceneOrder.IndexOf(name));
             return true;
+        }
+        /// <summary>An engine message to every active behaviour (scene loads, the application's pause, focus and quit).</summary>
+        internal static void SendToAll(string message, object arg)
+        {
+            foreach (var mb in behaviours.ToArray()) if (mb && mb.isActiveAndEnabled) CallMessage(mb, message, arg);
         }
         internal static string SceneName(int index) => index >= 0 && index < sceneOrder.Count ? sceneOrder[index] : null;
 

@@ -81,6 +81,13 @@ namespace UnityEngine
             return cond();
         }
 
+        /// <summary>The player goes to the background (true) or comes back (false): OnApplicationPause to every active behaviour.</summary>
+        public static void ApplicationPause(bool paused) => Engine.SendToAll("OnApplicationPause", paused);
+        /// <summary>The player loses (false) or gets (true) the focus: OnApplicationFocus to every active behaviour.</summary>
+        public static void ApplicationFocus(bool focused) => Engine.SendToAll("OnApplicationFocus", focused);
+        /// <summary>The player quits: OnApplicationQuit to every active behaviour.</summary>
+        public static void ApplicationQuit() => Engine.SendToAll("OnApplicationQuit", null);
+
         public static void SetMouse(Vector2 position, bool pressed) { Input.mouse = position; Input.SetMouseButton(0, pressed); }
         public static void SetMouseButton(int button, bool pressed) => Input.SetMouseButton(button, pressed);
         public static void SetKey(KeyCode key, bool pressed) => Input.SetButton((int)key, pressed);

@@ -211,7 +211,7 @@ public class LevelJobsTests
         }
     }
 
-    // J34: Escape in a level asks to quit; quitting goes to the map with the life spent and nothing passed.
+    // J34: back from the background and Escape in a level ask to quit; quitting goes to the map with the life spent and nothing passed.
     [Fact]
     public void LevelIsQuit() => Isolated.Run(GetType(), nameof(Quit), Won1());
 
@@ -222,6 +222,10 @@ public class LevelJobsTests
             var user = GameManager.Instance.User;
             ToLevel(run, 2);
             int lives = user.EnergyStatus.Energy;
+            EngineHost.ApplicationPause(true); EngineHost.ApplicationPause(false); // back from the background
+            Assert.True(run.RunUntil(() => Find<QuitConfirm>() != null));
+            Find<QuitConfirm>().OnContinueClick();
+            Assert.True(run.RunUntil(() => Find<QuitConfirm>() == null));
             EngineHost.SetKey(KeyCode.Escape, true); EngineHost.Step();
             EngineHost.SetKey(KeyCode.Escape, false); EngineHost.Step();
             Assert.True(run.RunUntil(() => Find<QuitConfirm>() != null));

@@ -1,5 +1,6 @@
 using System.IO;
 using Example;
+using UnityEngine;
 using Xunit;
 
 public class StartTests
@@ -34,6 +35,21 @@ public class StartTests
         {
             Assert.False(run.Game.NewInstallUser);
             return run.Game.User.devId;
+        }
+    }
+
+    // J91: quitting the app saves the user at once (OnApplicationQuit).
+    [Fact]
+    public void QuitSavesTheUser() => Isolated.Run(GetType(), nameof(Quit), GameRun.NewFolder());
+
+    public static void Quit(string folder)
+    {
+        using (var run = new GameRun(folder).Launch())
+        {
+            Assert.True(run.RunUntil(() => File.Exists(Path.Combine(folder, "user.db"))));
+            File.Delete(Path.Combine(folder, "user.db"));
+            EngineHost.ApplicationQuit();
+            Assert.True(File.Exists(Path.Combine(folder, "user.db")));
         }
     }
 
