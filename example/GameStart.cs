@@ -126,6 +126,29 @@ namespace Example
         }
     }
 
+    /// <summary>The map's settings bar and side bar (a part of their object) animate on their own object: a "show"
+    /// and a "hide" clip whose end event tells the bar that the clip has ended (AnimationEnd with the clip's name).</summary>
+    public class BarAnimation : MonoBehaviour
+    {
+        void Awake()
+        {
+            var settings = GetComponent<SettingsBar>();
+            if (settings != null) settings.animator = Animate(settings.animator);
+            var side = GetComponent<SideBar>();
+            if (side != null) side.animator = Animate(side.animator);
+        }
+
+        Animator Animate(Animator placeholder)
+        {
+            DestroyImmediate(placeholder.gameObject);
+            var animator = gameObject.AddComponent<Animator>();
+            foreach (string clip in new[] { "show", "hide" })
+                EngineHost.AddAnimatorState(animator, clip, new AnimationClip { length = 0.3f,
+                    events = new[] { new AnimationEvent { functionName = "AnimationEnd", stringParameter = clip, time = 0.3f } } });
+            return animator;
+        }
+    }
+
     public static class GameStart
     {
         public const string FirstScene = "Main";
@@ -165,6 +188,7 @@ namespace Example
             foreach (string scene in new[] { launcher, map, level }) EngineHost.RegisterSceneParts(scene, typeof(RankBar), typeof(CanvasGroupFade)); // its fade
             EngineHost.RegisterSceneParts(level, typeof(LevelWeeksProp), typeof(EventTriggerListener)); // its tap
             EngineHost.RegisterSceneParts(map, typeof(FriendCountBoxEnter), typeof(UIElementEffect)); // its glow
+            foreach (Type bar in new[] { typeof(SettingsBar), typeof(SideBar) }) EngineHost.RegisterSceneParts(map, bar, typeof(BarAnimation)); // its clips
 
             // The map's zone 1: under its level buttons' holder a place (Level<id>) for each level of the levels sheet,
             // and a first child named by its last level, as GameConfig and MapController read a zone.

@@ -1,6 +1,8 @@
 // Stand-in for the Unity engine's render, animation, particle, canvas and 2D collider components,
-// and the Gizmos, GUILayout and Profiler calls. They draw, play and collide nothing, and keep what is set on them.
+// and the Gizmos, GUILayout and Profiler calls. They draw and collide nothing and keep what is set on them;
+// an animator's state plays its clip on the engine's clock and sends the clip's events.
 using System.Collections.Generic;
+using System.Linq;
 
 namespace UnityEngine
 {
@@ -113,13 +115,49 @@ namespace UnityEngine
         public Vector3 rndForce { get; set; }
     }
 
-    // Keeps its parameters; a trigger stays set until the state machine (absent here) would consume it.
+    // An animation clip as the layout gives it: its length and its events.
+    public class AnimationClip : Object
+    {
+        public float length { get; set; }
+        public AnimationEvent[] events { get; set; } = new AnimationEvent[0];
+    }
+
+    // At its time in the clip, calls its function (with its string) on the components of the animator's object.
+    public class AnimationEvent
+    {
+        public string functionName { get; set; }
+        public string stringParameter { get; set; }
+        public float time { get; set; }
+    }
+
+    // Keeps its parameters. Its states (the layout's, EngineHost.AddAnimatorState) are entered when their bool
+    // parameter turns true: the state's clip plays for its length while the animator is active and enabled,
+    // sending the clip's events at their times. A trigger stays set (no state consumes it).
     public class Animator : Behaviour
     {
         readonly Dictionary<string, object> parameters = new Dictionary<string, object>();
+        internal readonly Dictionary<string, AnimationClip> states = new Dictionary<string, AnimationClip>();
 
         public bool GetBool(string name) => parameters.TryGetValue(name, out var v) && v is bool b && b;
-        public void SetBool(string name, bool value) => parameters[name] = value;
+        public void SetBool(string name, bool value)
+        {
+            bool enter = value && !GetBool(name);
+            parameters[name] = value;
+            if (enter && states.TryGetValue(name, out var clip)) Play(clip);
+        }
+        void Play(AnimationClip clip)
+        {
+            float played = 0f; int sent = 0;
+            var events = clip.events.OrderBy(e => e.time).ToArray();
+            Engine.tickers.Add(() =>
+            {
+                if (destroyed || _go == null) return true;
+                if (isActiveAndEnabled) played += Time.deltaTime;
+                for (; sent < events.Length && played >= Mathf.Min(events[sent].time, clip.length); sent++)
+                    _go.SendMessage(events[sent].functionName, events[sent].stringParameter, SendMessageOptions.RequireReceiver);
+                return played >= clip.length;
+            });
+        }
         public void SetInteger(string name, int value) => parameters[name] = value;
         public void SetTrigger(string name) => parameters[name] = true;
     }

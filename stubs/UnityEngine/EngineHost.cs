@@ -53,6 +53,9 @@ namespace UnityEngine
         /// <summary>As above, and <paramref name="fill"/> adds to the prefab what the game reads from its layout (named children...).</summary>
         public static void RegisterPrefab(string resourcePath, Type rootComponent, Action<GameObject> fill) { Engine.prefabs[resourcePath] = rootComponent; Engine.prefabFills[resourcePath] = fill; }
 
+        /// <summary>The animator's controller gets a state entered when the bool <paramref name="parameter"/> turns true, playing <paramref name="clip"/>.</summary>
+        public static void AddAnimatorState(Animator animator, string parameter, AnimationClip clip) => animator.states[parameter] = clip;
+
         /// <summary>Loads the first scene, then runs the [RuntimeInitializeOnLoadMethod] methods of the registered types' assemblies.</summary>
         public static void Start(string firstScene)
         {

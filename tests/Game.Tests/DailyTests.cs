@@ -72,7 +72,7 @@ public class DailyTests
     static SideBarTab Tab<T>() where T : SideBarPanel => Object.FindObjectsOfType<SideBarTab>().Single(t => t.panelView is T);
 
     // J54/J51: the side bar's quest tab opens the quest panel (the others stay shut), a second tap
-    // closes the bar (the bar's animation clips end by calling AnimationEnd, played here by hand); a quest's skip asks in the skip box, whose yes puts another quest in its place.
+    // closes the bar (each waits for the bar's clip to end); a quest's skip asks in the skip box, whose yes puts another quest in its place.
     [Fact]
     public void TheSideBarOpensQuestsAndAQuestIsSkipped() => Isolated.Run(GetType(), nameof(Quests), Won1());
 
@@ -82,10 +82,10 @@ public class DailyTests
         {
             ClickGuest(run);
             ToMap(run);
-            SideBar.instance.AnimationEnd("hide");
+            Assert.True(run.RunUntil(() => !SideBar.instance.IsAnimation));
             Tab<UIQuest>().OnClick();
             Assert.Equal(SideBarStatus.Quest, SideBar.instance.status);
-            SideBar.instance.AnimationEnd("show");
+            Assert.True(run.RunUntil(() => !SideBar.instance.IsAnimation));
             Assert.Equal(new[] { true, false, false }, new[] { Tab<UIQuest>(), Tab<SideBarAchievementPanel>(), Tab<SideBarMessagePanel>() }.Select(t => t.panelView.gameObject.activeSelf));
             var item = ((UIQuest)Tab<UIQuest>().panelView).quests.First(q => q.model != null && GameManager.Instance.User.Quest.showingItems.Contains(q.model) && q.skip.interactable);
             var quest = item.model.config;
@@ -111,7 +111,7 @@ public class DailyTests
             ClickGuest(run);
             ToMap(run);
             var user = run.Game.User;
-            SideBar.instance.AnimationEnd("hide");
+            Assert.True(run.RunUntil(() => !SideBar.instance.IsAnimation));
             Tab<SideBarAchievementPanel>().OnClick();
             Assert.Equal(1, Tab<SideBarAchievementPanel>().panelView.NoticeCount());
             var item = Object.FindObjectsOfType<AchievementTopItem>().Single(t => t.gameObject.activeInHierarchy);
@@ -161,7 +161,7 @@ public class DailyTests
             Find<LevelSucc>().OnNext();
             Assert.True(run.RunUntil(() => Find<QuestCompeletedBox>() != null, 1500));
             run.RunUntil(() => false, 30);
-            SideBar.instance.AnimationEnd("hide");
+            Assert.True(run.RunUntil(() => !SideBar.instance.IsAnimation));
             Find<QuestCompeletedBox>().Claim();
             Assert.Equal(SideBarStatus.Quest, SideBar.instance.status);
             var item = ((UIQuest)Tab<UIQuest>().panelView).quests.First(q => q.model != null && user.Quest.showingItems.Contains(q.model) && q.model.completed);

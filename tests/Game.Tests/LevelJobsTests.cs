@@ -39,6 +39,12 @@ public class LevelJobsTests
         Find<PropBuyBox>().items[0].OnBuy();
     }
 
+    static void Escape()
+    {
+        EngineHost.SetKey(KeyCode.Escape, true); EngineHost.Step();
+        EngineHost.SetKey(KeyCode.Escape, false); EngineHost.Step();
+    }
+
     static void OpenStartBox(GameRun run, int id)
     {
         ClickGuest(run);
@@ -226,8 +232,7 @@ public class LevelJobsTests
             Assert.True(run.RunUntil(() => Find<QuitConfirm>() != null));
             Find<QuitConfirm>().OnContinueClick();
             Assert.True(run.RunUntil(() => Find<QuitConfirm>() == null));
-            EngineHost.SetKey(KeyCode.Escape, true); EngineHost.Step();
-            EngineHost.SetKey(KeyCode.Escape, false); EngineHost.Step();
+            Escape();
             Assert.True(run.RunUntil(() => Find<QuitConfirm>() != null));
             Find<QuitConfirm>().OnQuitClick();
             ToMap(run);
@@ -239,7 +244,7 @@ public class LevelJobsTests
     // J86: the map's settings bar turns sound and music off: saved in the user, the music stops and
     // no effect plays.
     [Fact]
-    public void SoundAndMusicAreTurnedOff() => Isolated.Run(GetType(), nameof(Settings), Won1());
+    public void TheSettingsBarTurnsSoundOffAndCloses() => Isolated.Run(GetType(), nameof(Settings), Won1());
 
     public static void Settings(string folder)
     {
@@ -250,7 +255,7 @@ public class LevelJobsTests
             var sound = SoundManager.Instance;
             var bar = SettingsBar.Current;
             bar.OnBtSettingClick();
-            bar.AnimationEnd("show"); // the bar's opening clip's event
+            Assert.True(run.RunUntil(() => !bar.IsAnimation)); // the bar's opening clip has ended
             Assert.Contains(sound.GetComponents<AudioSource>(), s => s.isPlaying && s.loop);
             bar.OnSound();
             bar.OnMusic();
@@ -263,6 +268,16 @@ public class LevelJobsTests
             Assert.DoesNotContain(sound.GetComponents<AudioSource>(), s => s.isPlaying);
             Assert.Contains("\"soundEnabled\":false", Saved(folder));
             Assert.Contains("\"musicEnabled\":false", Saved(folder));
+            // J7: Escape and a tap outside close the open bar (the map stays); its exit goes to the launcher.
+            foreach (System.Action close in new System.Action[] { Escape, bar.OnTouchOverlay, bar.OnBtExitClick })
+            {
+                Assert.True(run.RunUntil(() => !bar.IsAnimation));
+                bar.OnBtSettingClick();
+                Assert.True(run.RunUntil(() => !bar.IsAnimation && bar.bg.activeSelf));
+                close();
+                Assert.False(bar.bg.activeSelf);
+            }
+            Assert.True(run.RunUntil(() => Find<Launcher>() != null));
         }
     }
 
