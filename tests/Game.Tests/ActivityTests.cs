@@ -139,7 +139,6 @@ public class ActivityTests
     public static void WeekRace(string folder) => WithGame(folder, run =>
     {
         GameServer.Current.WeekRace = new JsonObject { ["weekRaceId"] = 1, ["cycleIndex"] = 1, ["startTime"] = Now - 60, ["duration"] = 3600, ["levelIds"] = new JsonArray(1) };
-        EngineHost.RegisterPrefab("Prefabs/WeekRace/WeekRaceUI", typeof(WeekRaceUIManager));
         FirstLevelToMap(run);
         var helper = InstanceWeekRaceActivityHelper.Instance;
         Await<WeekRaceStartBox>(run).OnConfirm();

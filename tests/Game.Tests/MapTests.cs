@@ -27,12 +27,10 @@ public class MapTests
     }
 
     /// <summary>A second start of a player's folder (the game server at <paramref name="url"/>), Guest to the map.</summary>
-    static GameRun ToTheMap(string folder, string url, Action setUp = null)
+    static GameRun ToTheMap(string folder, string url)
     {
         ServerSettings.GameServerUrl = url;
-        var run = new GameRun(folder);
-        setUp?.Invoke();
-        run.Launch();
+        var run = new GameRun(folder).Launch();
         Assert.True(run.RunUntil(() => GameServerHelper.HadSyncByServer));
         ClickGuest(run);
         ToMap(run);
@@ -225,8 +223,7 @@ public class MapTests
 
     public static void RetryJoin(string folder, string url)
     {
-        using (var run = ToTheMap(folder, url, () => EngineHost.RegisterPrefab("Prefabs/WeekRace/WeekRaceUI", typeof(WeekRaceUIManager),
-            ui => new GameObject("Rank", typeof(RectTransform), typeof(WeekRaceRank)).transform.SetParent(ui.transform, false))))
+        using (var run = ToTheMap(folder, url))
         {
             Assert.True(run.RunUntil(() => Shown<WeekRaceStartBox>(), 1200));
             Find<WeekRaceStartBox>().OnConfirm();
