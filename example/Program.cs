@@ -1,6 +1,6 @@
 // The start: does only the engine's part. Packs the config, sets the folders, names the scenes' root
-// classes and the screens' prefabs, loads the first scene (Main) and runs frames, printing what the
-// game logs, until the game waits for the player or for the number of frames given.
+// classes and the screens' prefabs, starts the server stand-ins, loads the first scene (Main) and runs
+// frames, printing what the game logs, until the game waits for the player or for the number of frames given.
 // Usage: dotnet run --project example [persistent-data-folder] [frames]
 using System;
 using System.IO;
@@ -23,6 +23,8 @@ namespace Example
             Console.WriteLine("streaming assets: " + EngineHost.StreamingAssetsPath + " (config packed from " + ConfigPack.DataFolder() + ")");
             Console.WriteLine("persistent data:  " + EngineHost.PersistentDataPath);
             GameStart.Register();
+            LocalServers.Start(Path.Combine(AppContext.BaseDirectory, "versions"));
+            Console.WriteLine("game server:      " + ServerSettings.GameServerUrl + " (and the other stand-ins, on 127.0.0.1)");
 
             EngineHost.ConsoleLog = false;
             int lastLog = 0, frame = 0, limit = frames > 0 ? frames : MaxFrames;

@@ -19,6 +19,7 @@ public class UserModel
     private EnergyStatus energyStatus;
     private int _cashVariation = 0;
     private int _cashServerVariation = 0;
+    private int _playTimesServerDiff, _buyTimesServerDiff; // the week race diffs a sync sent
     private int _gold = 0;
     private double _lastLogoutTime = 0;
     private double _todayOnlineTime = 0;
@@ -715,8 +716,9 @@ public class UserModel
         jsonInfo.Set("achievements", jsonAchievements);
         jsonInfo.Set("quest", _quest.SerializeToJson(justSyncData));
         jsonInfo.Set("functionStatus", _functionStatus.SerializeToJson(justSyncData));
-        jsonInfo.Set("playTimes", _weekRaceData.PlayTimesBase);
-        jsonInfo.Set("buyTimes", _weekRaceData.BuyTimesBase);
+        // Full saves hold the bases (the diffs go in weekRaceData); sync payloads the totals, as cash.
+        jsonInfo.Set("playTimes", justSyncData ? _weekRaceData.PlayTimes : _weekRaceData.PlayTimesBase);
+        jsonInfo.Set("buyTimes", justSyncData ? _weekRaceData.BuyTimes : _weekRaceData.BuyTimesBase);
         jsonInfo.Set("isAutoShownFirstPayBox", IsAutoShownFirstPayBox);
         jsonInfo.Set("hasPaid", HasPaid);
         jsonInfo.Set("hasFirstPayExpired", HasFirstPayExpired);
@@ -1197,13 +1199,15 @@ public class UserModel
     #endregion
 
 	/// <summary>
-	/// Records the unsynced local deltas: the cash variation and every prop variation.
+	/// Records the unsynced local deltas: the cash variation, every prop variation and the week race diffs.
 	/// ClearLocalVariationValues later moves exactly this recorded part into the base. Each call
 	/// replaces the previous snapshot. ClearLocalVariationValues applies the snapshot and then
 	/// empties it.
 	/// </summary>
 	public void CacheServerVariation() {
 		_cashServerVariation = CashVariation;
+		_playTimesServerDiff = _weekRaceData.PlayTimesDiff;
+		_buyTimesServerDiff = _weekRaceData.BuyTimesDiff;
         DebugEx.Log("同步用户数据", "同步前 Cash 基本量 = " + CashBase, ColorEx.Blue5151255);
         DebugEx.Log("同步用户数据", "同步前 Cash 变化量 = " + CashVariation, ColorEx.Blue5151255);
 
@@ -1258,14 +1262,15 @@ public class UserModel
 			iterRecord.Current.Value.ClearLocalVariationValues ();
 		}
 
-        // These counters are folded from their current diffs, not from a snapshot. Increments made
+        // The ad watch count is folded from its current diff, not from a snapshot. Increments made
         // after CacheServerVariation therefore also move into the base here.
         energyStatus.AdWatchedTimeBase = energyStatus.AdWatchedTimes;
         energyStatus.AdWatchedTimesDiff = 0;
-        _weekRaceData.PlayTimesBase = _weekRaceData.PlayTimes;
-        _weekRaceData.PlayTimesDiff = 0;
-        _weekRaceData.BuyTimesBase = _weekRaceData.BuyTimes;
-        _weekRaceData.BuyTimesDiff = 0;
+        // The week race counts move the diffs sent into the base, as props do; later changes stay diffs.
+        _weekRaceData.PlayTimesBase += _playTimesServerDiff;
+        _weekRaceData.PlayTimesDiff -= _playTimesServerDiff;
+        _weekRaceData.BuyTimesBase += _buyTimesServerDiff;
+        _weekRaceData.BuyTimesDiff -= _buyTimesServerDiff;
     }
 
     #region levelStatus

@@ -1,7 +1,8 @@
 // Stand-in for the game's own server (the one GameServerHelper talks to): keeps what a `save` sent,
 // per user, and answers each command plainly. POST /api takes {cmd, devId, uid, ...}; GET
 // /time/real, /time/user, /time/user/set?offset=N and /time/user/reset answer seconds as text.
-// A week race or level activity set by the test is answered; scores sent to the race are kept.
+// A week race, level activity, buy-diamond activity or ad config set by a run is answered; scores
+// sent to the race are kept, ranked by each user's best, and its end reward is settled once per user.
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
@@ -24,15 +25,18 @@ namespace Servers
         public readonly Dictionary<string, JsonObject> Users = new Dictionary<string, JsonObject>();
         /// <summary>Feature switches sent by getFunctionInfo: function id -> open, and its config.</summary>
         public readonly JsonObject FunctionSwitches = new JsonObject(), FunctionConfigs = new JsonObject();
-        /// <summary>Deep-link rewards by link id ("itemId_num;..."); each user gets each once.</summary>
+        /// <summary>Deep-link rewards by link id, as the game reads them: "item_<id>_<num>", "cash_<n>",
+        /// "energy_<n>", "infiniteEnergy_<n>", joined by ';'; each user gets each once.</summary>
         public readonly Dictionary<int, string> DeepLinks = new Dictionary<int, string>();
         /// <summary>Every command received, in order.</summary>
         public readonly List<string> Commands = new List<string>();
         public Func<DateTime> Now = () => DateTime.UtcNow;
-        /// <summary>The running week race (weekRaceId, cycleIndex, startTime, duration, levelIds) and the
-        /// running level activity (id, startTime, duration, minRandTime, maxRandTime); null: none.</summary>
-        public JsonObject WeekRace, LevelActivity;
-        /// <summary>Each user's week-race scores sent, by uid (or devId).</summary>
+        /// <summary>The running week race (weekRaceId, cycleIndex, startTime, duration, levelIds), the
+        /// running level activity (id, startTime, duration, minRandTime, maxRandTime), the buy-diamond
+        /// activity (infiniteEnergyTime in minutes, endTime) and the ad config getAdConfig answers
+        /// (interstitialAd: enable, winType, ...); null: none.</summary>
+        public JsonObject WeekRace, LevelActivity, BuyDiamondActivity, AdConfig;
+        /// <summary>Each user's week-race scores sent in the race it joined last, by uid (or devId).</summary>
         public readonly Dictionary<string, List<int>> RaceScores = new Dictionary<string, List<int>>();
         readonly Dictionary<string, JsonObject> _state = new Dictionary<string, JsonObject>();
 
@@ -43,6 +47,11 @@ namespace Servers
         }
 
         long Seconds => (long)(Now() - DateTime.UnixEpoch).TotalSeconds;
+        static string RaceKey(JsonNode id, JsonNode cycle) => ((int?)id ?? 0) + "_" + ((int?)cycle ?? 0);
+        string Running => WeekRace == null ? null : RaceKey(WeekRace["weekRaceId"], WeekRace["cycleIndex"]);
+        int Best(string user) => RaceScores.TryGetValue(user, out var l) ? l.DefaultIfEmpty(0).Max() : 0;
+        /// <summary>The users that joined the race last (its one group).</summary>
+        IEnumerable<string> Group(string race) => _state.Where(p => (string)p.Value["race"] == race).Select(p => p.Key);
 
         protected override string Answer(string path, NameValueCollection query, string body, string sign)
         {
@@ -61,6 +70,9 @@ namespace Servers
             Commands.Add(cmd);
             var s = State(key);
             Users.TryGetValue(key, out var user);
+            string race = (string)s["race"];
+            void Copy(JsonObject from) { foreach (var p in from) res[p.Key] = p.Value?.DeepClone(); }
+            void Last() { var ids = race.Split('_'); res["lastWeekRaceId"] = int.Parse(ids[0]); res["lastCycleIndex"] = int.Parse(ids[1]); }
             switch (cmd)
             {
                 case "user": res["user"] = user?.DeepClone(); break;
@@ -117,33 +129,54 @@ namespace Servers
                 case "getEmailInfo": case "getMailResult": res["hasGotEmail"] = s["email"] != null; res["hasGotBonus"] = false; break;
                 case "syncFbEmail": case "clearEmail": s.Remove("email"); break;
                 case "addNotifyToken": s["token"] = (string)msg["token"]; break;
-                case "getAdConfig": break;
+                case "getAdConfig": if (AdConfig != null) res["config"] = AdConfig.DeepClone(); break;
+                case "getBuyDiamondActivityInfo" when BuyDiamondActivity != null: Copy(BuyDiamondActivity); break;
                 case "getLevelActivityInfo" when LevelActivity != null:
-                    foreach (var p in LevelActivity) res[p.Key] = p.Value?.DeepClone();
+                    Copy(LevelActivity);
                     res["curTime"] = Seconds; break;
                 case "getWeekRaceActivityInfo" when WeekRace != null:
                 {
-                    foreach (var p in WeekRace) res[p.Key] = p.Value?.DeepClone();
-                    var scores = RaceScores.TryGetValue(key, out var l) ? l : new List<int>();
-                    res["hasJoined"] = (bool?)s["raceJoined"] ?? false;
+                    Copy(WeekRace);
+                    bool joined = race == Running;
+                    var scores = joined ? RaceScores[key] : new List<int>();
+                    res["hasJoined"] = joined;
                     res["highestScore"] = scores.DefaultIfEmpty(0).Max(); res["totalScore"] = scores.Sum();
-                    res["rewardIdsClaimed"] = s["raceClaimed"]?.DeepClone() ?? new JsonArray();
+                    res["rewardIdsClaimed"] = joined ? s["raceClaimed"]?.DeepClone() : new JsonArray();
                     res["serverTime"] = Seconds; break;
                 }
-                case "joinWeekRace" when WeekRace != null: s["raceJoined"] = true; break;
-                case "updateWeekRaceScore" when WeekRace != null && (bool?)s["raceJoined"] == true:
-                    if (!RaceScores.ContainsKey(key)) RaceScores[key] = new List<int>();
+                case "joinWeekRace" when WeekRace != null:
+                    if (race != Running) { s["race"] = Running; s["raceClaimed"] = new JsonArray(); RaceScores[key] = new List<int>(); }
+                    break;
+                case "updateWeekRaceScore" when WeekRace != null && race == Running:
                     RaceScores[key].Add((int?)msg["score"] ?? 0); break;
-                case "claimWeekRaceTotalScoreReward" when WeekRace != null:
+                case "claimWeekRaceTotalScoreReward" when WeekRace != null && race == Running:
                 {
-                    var claimed = (s["raceClaimed"] ??= new JsonArray()).AsArray();
+                    var claimed = s["raceClaimed"].AsArray();
                     int id = (int?)msg["rewardId"] ?? 0;
                     if (claimed.Any(n => (int)n == id)) res["ret"] = 1; else claimed.Add(id);
                     break;
                 }
+                case "getWeekRaceGroupRankList" when WeekRace != null:
+                    res["list"] = new JsonArray(Group(RaceKey(msg["id"], msg["cycleIndex"])).OrderByDescending(Best)
+                        .Select(u => (JsonNode)new JsonObject { ["uid"] = u, ["highestScore"] = Best(u) }).ToArray());
+                    break;
+                // The race joined last, once it is over: status 0 with the user's best and the others' of
+                // its group until the user confirms it, then 1 (nothing left to settle).
+                case "claimWeekRaceEndReward":
+                {
+                    bool open = race != null && race != Running && (string)s["raceConfirmed"] != race;
+                    res["status"] = open ? 0 : 1;
+                    if (!open) break;
+                    res["selfScore"] = Best(key);
+                    res["scoreList"] = new JsonArray(Group(race).Where(u => u != key).Select(u => (JsonNode)Best(u)).ToArray());
+                    Last(); break;
+                }
+                case "getLastJoinedWeekRace" when race != null: Last(); break;
+                case "confirmLastWeekRaceEndReward" when race != null && RaceKey(msg["id"], msg["cycleIndex"]) == race:
+                    s["raceConfirmed"] = race; break;
                 case "getLevelActivityInfo": case "getBuyDiamondActivityInfo": case "getWeekRaceActivityInfo":
                 case "joinWeekRace": case "updateWeekRaceScore": case "claimWeekRaceTotalScoreReward":
-                case "claimWeekRaceEndReward": case "getWeekRaceGroupRankList": case "getLastJoinedWeekRace":
+                case "getWeekRaceGroupRankList": case "getLastJoinedWeekRace":
                 case "confirmLastWeekRaceEndReward": case "requestTastyCircusActivityInfo":
                     res["ret"] = NoActivity; break;
                 default: res["ret"] = BadCommand; break;

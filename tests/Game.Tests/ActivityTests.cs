@@ -167,6 +167,56 @@ public class ActivityTests
         Await<WeekRaceRewardBox>(run).OnClick();
         Assert.True(run.RunUntil(() => user.Cash != cash, 300));
         Assert.Equal(cash + 10, user.Cash);
+
+        // the chances left survive the map's syncs with the server
+        Func<int> saves = () => GameServer.Current.Commands.Count(c => c == "save");
+        for (int i = 0; i < 2; i++)
+        {
+            int n = saves();
+            GameServerHelper.Instance.SyncCurrUserData();
+            Assert.True(run.RunUntil(() => saves() > n, 300));
+            EngineHost.RunFrames(2); // the answer folds the change sent into the base
+        }
+        Assert.Equal(chances - 1, user.WeekRaceData.PlayTimes);
+    }, (FunctionType.WeekRace, new JsonObject()));
+
+    // Weekly race's rank and end reward: the race screen ranks its group's users by their best score
+    // sent to the server; once the race is over, the next race check settles the end reward by the
+    // user's rank (2nd: the config's ranks 1-3, 50 diamonds), offered by the map's award mail and paid once.
+    [Fact]
+    public void WeekRaceRanksItsGroupAndPaysTheEndRewardOnce() => Isolated.Run(GetType(), nameof(WeekRaceEnd), GameRun.NewFolder());
+
+    public static void WeekRaceEnd(string folder) => WithGame(folder, run =>
+    {
+        var server = GameServer.Current;
+        server.WeekRace = new JsonObject { ["weekRaceId"] = 1, ["cycleIndex"] = 1, ["startTime"] = Now - 60, ["duration"] = 3600, ["levelIds"] = new JsonArray(1) };
+        EngineHost.RegisterPrefab("Prefabs/WeekRace/WeekRaceUI", typeof(WeekRaceUIManager),
+            ui => Object.Instantiate(Resources.Load<WeekRaceRank>("Prefabs/WeekRace/WeekRaceRank"), ui.transform, false));
+        FirstLevelToMap(run);
+        var user = GameManager.Instance.User;
+        using (var http = new System.Net.Http.HttpClient())
+            foreach (var (uid, score) in new[] { ("u1", 300), (user.uid, 200), ("u2", 100) }) // the group's plays
+                foreach (var cmd in new[] { "joinWeekRace", "updateWeekRaceScore" })
+                    http.PostAsync(ServerSettings.GameServerUrl + "api", new System.Net.Http.StringContent(new JsonObject { ["cmd"] = cmd, ["uid"] = uid,
+                        ["id"] = 1, ["cycleIndex"] = 1, ["score"] = score }.ToJsonString())).Result.EnsureSuccessStatusCode();
+        Await<WeekRaceStartBox>(run).OnConfirm();
+        Assert.True(run.RunUntil(() => WeekRaceRank.instance != null && WeekRaceRank.instance.rankList.Count == 3, 300), WeekRaceRank.instance + string.Join(",", GameServer.Current.Commands.TakeLast(8)) + string.Join("\n", run.Log.Where(l => l.StartsWith("Exc") || l.Contains("WeekRace")).Take(5)));
+        Assert.Equal(new[] { ("u1", 300, 1), (user.uid, 200, 2), ("u2", 100, 3) }, WeekRaceRank.instance.rankList.Select(r => (r.id, r.highestScore, r.rank)));
+
+        server.WeekRace = null; // the race is over
+        InstanceWeekRaceActivityHelper.Instance.GetWeekRaceActivityInfo();
+        Assert.True(run.RunUntil(() => user.WeekRaceData.lastEndRank == 2 && server.Commands.Contains("confirmLastWeekRaceEndReward"), 300));
+        run.Game.GotoMapScene();
+        MainLoopTests.ToMap(run);
+        int cash = user.Cash;
+        UIAwardEmailEntry.current.OnClick();
+        Await<WeekRaceRewardBox>(run).OnClick();
+        Assert.True(run.RunUntil(() => user.Cash == cash + 50, 300));
+        Assert.Equal(0, user.WeekRaceData.lastEndRank);
+        int? status = null;
+        GameServerHelper.Instance.ClaimWeekRaceEndReward((ret, req, res) => status = res.GetInt("status", -1));
+        Assert.True(run.RunUntil(() => status != null, 300));
+        Assert.Equal(1, status); // settled: nothing more to claim
     }, (FunctionType.WeekRace, new JsonObject()));
 
     // Instance zone: the server's level activity shows its box on the map; confirmed, the map switches
