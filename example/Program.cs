@@ -1,7 +1,7 @@
 // The start: does only the engine's part. Packs the config, sets the folders, names the scenes' root
-// classes and the screens' prefabs, loads the first scene (Main) and runs frames, printing what the
-// game logs, until the game waits for the player, asks to quit or has run the frames given; then quits
-// the app (OnApplicationQuit: the game's quit save).
+// classes and the screens' prefabs, starts the server stand-ins, loads the first scene (Main) and runs
+// frames, printing what the game logs, until the game waits for the player, asks to quit or has run the
+// frames given; then quits the app (OnApplicationQuit: the game's quit save).
 // Usage: dotnet run --project example [persistent-data-folder] [frames]
 using System;
 using System.IO;
@@ -24,6 +24,8 @@ namespace Example
             Console.WriteLine("streaming assets: " + EngineHost.StreamingAssetsPath + " (config packed from " + ConfigPack.DataFolder() + ")");
             Console.WriteLine("persistent data:  " + EngineHost.PersistentDataPath);
             GameStart.Register();
+            LocalServers.Start(Path.Combine(AppContext.BaseDirectory, "versions"));
+            Console.WriteLine("game server:      " + ServerSettings.GameServerUrl + " (and the other stand-ins, on 127.0.0.1)");
 
             EngineHost.ConsoleLog = false;
             int lastLog = 0, frame = 0, limit = frames > 0 ? frames : MaxFrames;
