@@ -24,9 +24,11 @@ public class ChristmasEnergyBuyBox : PopupPanel
         EnergyModel bells = QuabeRex.Singleton<ChristmasManager>.Instance.ChristmasEnergyModel;
         int price = ChristmasConfig.christmasDiamondPriceOfFullBells;
         if (bells == null) return;
-        if (user.Cash < price)
+        // Full bells: nothing to sell.
+        string tip = bells.IsFull ? "fullHeart.full.num" : user.Cash < price ? "christmas.buyBells.noDiamond" : null;
+        if (tip != null)
         {
-            _tipText.text = LangConfig.Current.GetLangByKey("christmas.buyBells.noDiamond");
+            _tipText.text = LangConfig.Current.GetLangByKey(tip);
             _tipText.gameObject.SetActive(true);
             return;
         }

@@ -28,11 +28,9 @@ public class EightLevelsZoneConfig : IConfig
             enumerator.MoveNext();
             jsonObject = enumerator.Current.Value.dict;
 
-            // One item object is created before the loop, so every key added below refers to this
-            // same instance and holds the values of the last entry read.
-            var configItem = new EightLevelsZoneItem();
             foreach (KeyValuePair<string, MTJSONObject> kvp in jsonObject)
             {
+                var configItem = new EightLevelsZoneItem();
                 MTJSONObject value = kvp.Value;
                 // A missing id reads as 0, and a repeated id makes Dictionary.Add throw.
                 int key = value.GetInt(KeyEightLevelsZoneEnum.id.ToString(), 0);

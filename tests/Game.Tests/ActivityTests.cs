@@ -117,6 +117,7 @@ public class ActivityTests
         var manager = EightLevelsZoneManager.Instance;
         Assert.True(manager.IsOpen);
         Assert.Equal((1, 0), (manager.CurrentLevel, manager.LevelIndex));
+        Assert.Equal(new[] { 1, 2, 3, 1 }, QuabeRex.ConfigUtils.GetConfig<EightLevelsZoneConfig>().Get(1)._levelIds1); // each id reads its own row
         int cash = GameManager.Instance.User.Cash, lives = GameManager.Instance.User.EnergyStatus.Energy;
         run.RunUntil(() => false, 60);
         start._tipBtn.onClick.Invoke();

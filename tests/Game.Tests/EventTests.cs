@@ -131,6 +131,14 @@ public class EventTests
             var data = user.GetDataModel<ChristmasDataModel>();
             Assert.Equal(5, data.LastOpenedActivityId);
             Assert.True(run.RunUntil(() => ChristmasController.Instance != null && ChristmasController.Instance.content.activeSelf));
+            int cash0 = user.Cash; // the bells are full: the buy box sells none
+            ChristmasController.Instance.OnBuyButtonClick();
+            Assert.True(run.RunUntil(() => Find<ChristmasEnergyBuyBox>() != null));
+            run.RunUntil(() => false, 30);
+            Find<ChristmasEnergyBuyBox>().OnBuy();
+            Assert.Equal(cash0, user.Cash);
+            Find<ChristmasEnergyBuyBox>().OnClose();
+            Assert.True(run.RunUntil(() => Find<ChristmasEnergyBuyBox>() == null));
             ChristmasController.Instance.OnPlayButtonClick();
             Assert.True(run.RunUntil(() => Find<ChristmasTaskBox>() != null));
             run.RunUntil(() => false, 30);
