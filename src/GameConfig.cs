@@ -398,6 +398,8 @@ public class GameConfig : Singleton<GameConfig>
 		{ "tutoinswitchscenconf",		null },
 		{ "DailyBonus",					null },
 	};
+	// The sheets a config package must hold (GetConfig empties _confJSONs as it reads them).
+	private static readonly string[] _confNames = new List<string>(_confJSONs.Keys).ToArray();
 
 #region 使用MTJSON的方式访问配置
 	public MTJSONObject GetConfig(string name, bool cache = false)
@@ -691,7 +693,7 @@ public class GameConfig : Singleton<GameConfig>
 
 	public static bool ValidateConfigPackage(byte[] bytes)
 	{
-		HashSet<string> confSet = new HashSet<string>(_confJSONs.Keys);
+		HashSet<string> confSet = new HashSet<string>(_confNames);
 
 		MemoryStream ms = new MemoryStream(bytes);
 

@@ -1,7 +1,8 @@
 using QuabeRex;
 
 /// <summary>
-/// Notices the first map visit after an app update and offers the new-version reward then.
+/// Notices the first map visit after an app update and offers the new-version reward then, when the
+/// config switches it on (newVersionmail) and the player has reached newVersionmailEnableLevel.
 /// </summary>
 public static class UpdateAppUtils
 {
@@ -13,7 +14,8 @@ public static class UpdateAppUtils
         if (old == version)
             return;
         user.UpdateReward.OldVersionNumAndroid = version;
-        if (user.IsUpdateApp && CommonConfig.newVersionMailAwards != null && CommonConfig.newVersionMailAwards.Count > 0)
+        if (user.IsUpdateApp && CommonConfig.newVersionMail != 0 && user.CurrMaxLevel >= CommonConfig.newVersionMailEnableLevel
+            && CommonConfig.newVersionMailAwards != null && CommonConfig.newVersionMailAwards.Count > 0)
             PopupPanelManager.Current.ShowGeneralBox<UpdateRewardBox>();
     }
 }

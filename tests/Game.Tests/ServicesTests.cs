@@ -239,4 +239,43 @@ public class ServicesTests
             Assert.False(GameServerHelper.HadSyncByServer);
         }
     }
+
+    // (8) J8: a config package is checked against every sheet the game needs, after the launch too
+    // (which has read them): one without `levels` is refused, the full one accepted.
+    [Fact]
+    public void AConfigPackageWithoutASheetIsRefused() => Isolated.Run(GetType(), nameof(ConfigPackage));
+
+    public static void ConfigPackage()
+    {
+        using (var run = Launch())
+        {
+            var sheets = ConfigPack.Sheets(ConfigPack.DataFolder());
+            Assert.True(GameConfig.ValidateConfigPackage(ConfigPack.Pack(sheets)));
+            sheets.Remove("levels");
+            Assert.False(GameConfig.ValidateConfigPackage(ConfigPack.Pack(sheets)));
+        }
+    }
+
+    // (9) J10: a level-1 player whose save an older app version wrote visits the map: CommonConf has
+    // the new-version mail off (and asks level 30), so no reward box is offered.
+    [Fact]
+    public void NoNewVersionRewardWhenTheConfigHasItOff()
+    {
+        string folder = GameRun.NewFolder();
+        Isolated.Run(typeof(MainLoopTests), nameof(MainLoopTests.FirstLevelWon), folder);
+        Isolated.Run(GetType(), nameof(NewVersionReward), folder);
+    }
+
+    public static void NewVersionReward(string folder)
+    {
+        using (var run = new GameRun(folder).Launch())
+        {
+            run.Game.User.UpdateReward.OldVersionNumAndroid = "5.3";
+            MainLoopTests.ClickGuest(run);
+            MainLoopTests.ToMap(run);
+            run.RunUntil(() => false, 60);
+            Assert.Equal(PlayerSettingsConfig.BundleVersion_Android, run.Game.User.UpdateReward.OldVersionNumAndroid);
+            Assert.Null(Object.FindObjectOfType<UpdateRewardBox>());
+        }
+    }
 }
