@@ -88,8 +88,21 @@ public class UIQuest : SideBarPanel
             RefreshLayout();
         }
     }
+    // The quest entry's notice is lit while a showing quest is completed, or, withNew, new; the tab's
+    // badge follows.
     void RefreshNotice(bool withNew)
     {
+        QuestModel quest = GameManager.Instance.User.Quest;
+        bool lit = NoticeCount() > 0;
+        for (int i = 0; withNew && i < quest.showingItems.Length; i++)
+        {
+            lit |= quest.showingItems[i] != null && quest.showingItems[i].isNew;
+        }
+        notice.SetActive(lit);
+        if (sideBarTab != null)
+        {
+            sideBarTab.UpdateMessageNumber();
+        }
     }
 
     void TryFillModelData()

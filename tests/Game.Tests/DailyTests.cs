@@ -211,4 +211,27 @@ public class DailyTests
             Assert.True(run.RunUntil(() => LevelController.Current.level.moves == 5 && Find<AddFiveStep>() == null, 300));
         }
     }
+
+    // J51/J54: the map's quest entry: once the quest panel has shown the new quests, none done, it is
+    // dark; with the quests done, the next map lights it.
+    [Fact]
+    public void TheQuestEntryLightsWithQuestsDone() => Isolated.Run(GetType(), nameof(QuestNotice), Won1());
+
+    public static void QuestNotice(string folder)
+    {
+        using (var run = new GameRun(folder).Launch())
+        {
+            ClickGuest(run);
+            ToMap(run);
+            SideBar.instance.AnimationEnd("hide");
+            Tab<UIQuest>().OnClick();
+            Assert.False(Find<UIQuestEntry>().notice.activeSelf);
+            foreach (var q in run.Game.User.Quest.showingItems.Where(q => q != null)) q.completed = true;
+            var map = MapController.current;
+            run.Game.GotoMapScene();
+            Assert.True(run.RunUntil(() => MapController.current != null && MapController.current != map, 1000));
+            ToMap(run);
+            Assert.True(Find<UIQuestEntry>().notice.activeSelf);
+        }
+    }
 }
