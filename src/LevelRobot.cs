@@ -89,6 +89,10 @@ public class LevelRobot : MonoBehaviour
             return;
         _inLevel = false;
         _plays++;
+        // A win keeps the moves left when the level was complete (the level log's), not those the
+        // win bonus has spent since.
+        if (win)
+            leftSteps = LevelController.Current.levelLog.moveStepLeft;
         MTJSONObject entry = _data.Get(_level.ToString());
         if (entry == null)
         {

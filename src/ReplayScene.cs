@@ -1035,7 +1035,7 @@ public class ReplayScene : MonoBehaviour {
 
 			// This walks back to the nearest earlier round that was a grid state. _roundDataList
 			// index i holds round i + 1.
-			while(priorGridIdx > 1 && _roundDataList[priorGridIdx].roundType != RoundType.State) {
+			while(priorGridIdx > 0 && _roundDataList[priorGridIdx].roundType != RoundType.State) {
 				priorGridIdx --;
 			}
 
@@ -1050,9 +1050,8 @@ public class ReplayScene : MonoBehaviour {
 			_roundTime = _roundDataList[_curRoundId - 1].roundTime;
 			
 			// The counters are reset so that consuming continues right after the rebuilt state.
-			// _curStateId is taken from the list index and is not read from subId.
-			_curRoundId = priorGridIdx;
-			_curStateId = priorGridIdx + 1;
+			_curRoundId = priorGridIdx + 1;
+			_curStateId = _roundDataList[priorGridIdx].subId + 1;
 			_curOperationId = _roundDataList[_curRoundId].subId;
 			
 			ClearAnimationTempData();

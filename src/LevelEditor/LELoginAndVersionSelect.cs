@@ -72,9 +72,10 @@ namespace LevelEditor
 
         public void ShowVersionSelect()
         {
-            LevelEditorController.current.PullAllVersions((int[] versions) =>
+            // The server's list is kept as the local versions' metadata, which GetVersions reads.
+            LevelEditorController.current.PullAllVersions((bool succ) =>
             {
-                _versions = versions ?? LevelEditorController.current.GetVersions();
+                _versions = LevelEditorController.current.GetVersions();
                 var options = new List<string>(_versions.Length);
                 for (int i = 0; i < _versions.Length; i++) options.Add(_versions[i].ToString());
                 dropdownVersion.ClearOptions();

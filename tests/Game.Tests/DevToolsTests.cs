@@ -128,6 +128,24 @@ public class DevToolsTests
         }
     }
 
+    // J100: with the level server down, the Versions button offers the versions the sign-in listed
+    // (their metadata kept locally), with the server's failure shown.
+    [Fact]
+    public void EditorVersionsOfflineOffersTheLocalVersions() => Isolated.Run(GetType(), nameof(VersionsOffline));
+
+    public static void VersionsOffline()
+    {
+        using (var run = new GameRun().Launch())
+        {
+            var c = EditorScene.Open(run);
+            LevelServer.Stop();
+            c.ShowVersionsPanel(); EngineHost.RunFrames(5);
+            Assert.StartsWith("Request version list Failed!", EditorScene.Alert);
+            Assert.True(LELoginAndVersionSelect.current.versionSelectView.activeSelf);
+            Assert.Equal(new[] { "7" }, LELoginAndVersionSelect.current.dropdownVersion.options.Select(o => o.text));
+        }
+    }
+
     // Opens the cheat box as the cheat button would (its Popup/CheatButton prefab: a Button with a child Text).
     static CheatPanel OpenCheat(GameRun run)
     {
@@ -170,7 +188,7 @@ public class DevToolsTests
     }
 
     // Issue 11, robot: StartTest plays levels 1 to 2 by itself through LevelController and Engine,
-    // OnLevelEnd records each, and UploadTestData sends the record to the upload server.
+    // OnLevelEnd records each (J107: a win with the moves left), and UploadTestData sends the record to the upload server.
     [Fact]
     public void RobotPlaysLevelsAndUploadsItsRecord() => Isolated.Run(GetType(), nameof(Robot));
 
@@ -187,6 +205,7 @@ public class DevToolsTests
             Assert.True(run.RunUntil(() => sent == true, 300));
             var levels = System.Text.Json.Nodes.JsonNode.Parse(RobotUploadServer.Current.Uploads["t1"])["levels"];
             Assert.Equal(new[] { 1, 1 }, new[] { (int)levels["1"]["plays"], (int)levels["2"]["plays"] });
+            Assert.True((int)levels["1"]["leftSteps"] > 0); // a win records the moves left when the level was complete
         }
     }
 
@@ -239,6 +258,15 @@ public class DevToolsTests
             Assert.Equal(Enumerable.Range(0, n + 1).Reverse().Select(k => "剩余操作次数: " + k + " / " + n), left);
             Assert.Equal("过关!", Shown("stateText"));
             Assert.DoesNotContain(run.Log, l => l.StartsWith("Exception"));
+            // J108: replayed again, four steps in (two operations), a step back redraws the state
+            // before the second operation, and the replay goes on in step to the level's end.
+            rs.StartGameReplay(1, 0); rs.Pause();
+            for (int i = 0; i < 4; i++) { rs.NextStep(); EngineHost.RunFrames(1); }
+            rs.PriorStep(); EngineHost.RunFrames(1);
+            Assert.Equal("剩余操作次数: " + (n - 1) + " / " + n, Shown("operationText"));
+            for (int i = 0; i < 10 * n && Shown("stateText") != "过关!"; i++) { rs.NextStep(); EngineHost.RunFrames(1); }
+            Assert.Equal("过关!", Shown("stateText"));
+            Assert.DoesNotContain(run.Log, l => l.Contains("StartGameReplay error"));
         }
     }
 }
