@@ -200,7 +200,7 @@ public class ActivityTests
                     http.PostAsync(ServerSettings.GameServerUrl + "api", new System.Net.Http.StringContent(new JsonObject { ["cmd"] = cmd, ["uid"] = uid,
                         ["id"] = 1, ["cycleIndex"] = 1, ["score"] = score }.ToJsonString())).Result.EnsureSuccessStatusCode();
         Await<WeekRaceStartBox>(run).OnConfirm();
-        Assert.True(run.RunUntil(() => WeekRaceRank.instance != null && WeekRaceRank.instance.rankList.Count == 3, 300), WeekRaceRank.instance + string.Join(",", GameServer.Current.Commands.TakeLast(8)) + string.Join("\n", run.Log.Where(l => l.StartsWith("Exc") || l.Contains("WeekRace")).Take(5)));
+        Assert.True(run.RunUntil(() => WeekRaceRank.instance != null && WeekRaceRank.instance.rankList.Count == 3, 300));
         Assert.Equal(new[] { ("u1", 300, 1), (user.uid, 200, 2), ("u2", 100, 3) }, WeekRaceRank.instance.rankList.Select(r => (r.id, r.highestScore, r.rank)));
 
         server.WeekRace = null; // the race is over

@@ -1,4 +1,5 @@
 using System.Linq;
+using System.Text.Json.Nodes;
 using Example;
 using UnityEngine;
 using Xunit;
@@ -104,6 +105,33 @@ public class MiscJobsTests
             Assert.False(QuabeRex.Singleton<AdManager>.Instance.InterstitialAdIsShowing);
             Assert.True(MapController.current.IsOperable(true, true));
         }
+    }
+
+    // J65/J66: the ad config service makes the level-pass slot an interstitial and the game server's
+    // ad config opens its entry: with an interstitial ready, the level-pass trigger plays it (with the
+    // defaults alone the slot would wait for a rewarded video).
+    [Fact]
+    public void InterstitialPlaysWithTheServedAdConfig() => Isolated.Run(GetType(), nameof(ServedInterstitial), Won1());
+
+    public static void ServedInterstitial(string folder)
+    {
+        ServerSettings.ConfigUrl = Servers.AdConfigServer.Start(ServicesTests.FreePort());
+        ServerSettings.GameServerUrl = Servers.GameServer.Start(ServicesTests.FreePort());
+        Servers.AdConfigServer.Current.Data = new JsonObject { ["pass"] = new JsonObject { ["open"] = 1, ["type"] = "interstitial", ["maxTimes"] = 5 } };
+        Servers.GameServer.Current.AdConfig = new JsonObject { ["interstitialAd"] = new JsonObject { ["gamePassEntry"] = true } };
+        try
+        {
+            using (var run = Map(folder))
+            {
+                Assert.True(run.RunUntil(() => AdManager.Instance.HasGetConfig && CommonConfig.isInterstitialAdOpen_game_pass));
+                var shown = 0;
+                AdSDK.AvidlyInterstitialDidShowCallback += (p, m) => shown++;
+                AdSDK.TestMakeInterstitialReady(AdSlot.game_pass.ToString());
+                QuabeRex.EventManager.ExecuteEvent(TTEvent.OnAdShow.ToString(), AdEntry.interstitialAd_LevelPass_ShowInMap);
+                Assert.True(run.RunUntil(() => shown == 1, 60));
+            }
+        }
+        finally { Servers.AdConfigServer.Stop(); Servers.GameServer.Stop(); }
     }
 
     // J98: the launch's asset download finds nothing missing here: the map is built, no download box.

@@ -227,6 +227,46 @@ public class ServicesTests
         finally { CheatAuthServer.Stop(); }
     }
 
+    // (8) Config hot update: the version service serves a newer config version (one common value
+    // changed); the map's load asks for it with the game's sign, downloads and stores it, and the
+    // next start uses it.
+    [Fact]
+    public void ANewerConfigVersionIsDownloadedAndUsedOnTheNextStart()
+    {
+        string folder = GameRun.NewFolder(), versions = folder + "-versions";
+        Isolated.Run(typeof(MainLoopTests), nameof(MainLoopTests.FirstLevelWon), folder); // Guest goes to the map
+        int version = GameConfig.CONF_VERSIONS[0] + 1;
+        var sheets = ConfigPack.Sheets(ConfigPack.DataFolder());
+        var common = JsonNode.Parse(sheets["CommonConf"]);
+        common["CommonConf"]["interstitialAdEnableLevel"]["value"] = 41;
+        sheets["CommonConf"] = common.ToJsonString();
+        Directory.CreateDirectory(versions);
+        File.WriteAllBytes(Path.Combine(versions, version + ".dat"), ConfigPack.Pack(sheets));
+        string url = VersionServer.Start(FreePort(), versions, GameConfig.APP_VERSION_KEY);
+        try
+        {
+            Assert.Equal(40, Isolated.Run(GetType(), nameof(ConfigVersion), url, folder, true));
+            Assert.True(File.Exists(Path.Combine(folder, "Config", version + ".dat")));
+            Assert.Equal(41, Isolated.Run(GetType(), nameof(ConfigVersion), url, folder, false));
+        }
+        finally { VersionServer.Stop(); }
+    }
+
+    /// <summary>Launches (to the map when asked, until the version check is answered); returns the
+    /// config value changed.</summary>
+    public static int ConfigVersion(string url, string folder, bool toMap)
+    {
+        using (var run = Launch(folder, setUp: () => ServerSettings.VersionUrl = url))
+        {
+            if (toMap)
+            {
+                MainLoopTests.ClickGuest(run);
+                Assert.True(run.RunUntil(() => Directory.Exists(Path.Combine(folder, "Config")) && Directory.GetFiles(Path.Combine(folder, "Config"), "*.dat").Length > 0, 1500));
+            }
+            return CommonConfig.interstitialAdEnableLevel;
+        }
+    }
+
     // (7) With no game server listening, the launch completes offline: the user is kept locally.
     [Fact]
     public void TheLaunchCompletesOfflineWithoutTheServer() => Isolated.Run(GetType(), nameof(Offline));

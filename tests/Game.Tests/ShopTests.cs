@@ -252,6 +252,41 @@ public class ShopTests
         finally { Stop(); }
     }
 
+    // J81: the game server's buy-diamond activity (2 h of unlimited lives), with the first-pay offer
+    // switched off, shows the shop's row; the pack it flags (diamond2), paid, adds its diamonds and the lives.
+    [Fact]
+    public void BuyDiamondActivityAddsUnlimitedLives() => Isolated.Run(GetType(), nameof(BuyDiamondActivity), Won1());
+
+    public static void BuyDiamondActivity(string folder)
+    {
+        try
+        {
+            var switches = new JsonObject { [((int)FunctionType.UnLimitEnergy).ToString()] = null };
+            using (var run = ToMapOf(folder, switches, null, g =>
+            {
+                g.FunctionSwitches[((int)FunctionType.FirstPay).ToString()] = false;
+                g.BuyDiamondActivity = new JsonObject { ["infiniteEnergyTime"] = 120, ["endTime"] = System.DateTimeOffset.UtcNow.ToUnixTimeSeconds() + 3600 };
+            }))
+            {
+                var user = GameManager.Instance.User;
+                Object.FindObjectOfType<UserBar>().onBtAddMoneyClick();
+                Shows<DiamondShopBox>(run);
+                var shop = Find<DiamondShopBox>();
+                Assert.True(shop.unLimitPayItem.activeSelf);
+                int cash = user.Cash;
+                Paid(IAPConfig.Current.GetIAPItemByKey("diamond2").iapKey);
+                shop.items[1].OnBuy();
+                Continue(run, SolreTraResult.Succ);
+                Assert.Equal(cash + IAPConfig.Current.GetIAPItemByKey("diamond2").awardItems[0].num, user.Cash); // its discounted count
+                Assert.True(user.EnergyStatus.NeedShowUnLimitTimeTips()); // queued on the map: it starts as the map's top bar shows again
+                run.Game.GotoMapScene();
+                ToMap(run);
+                Assert.InRange(user.EnergyStatus.UnLimitEnergyRemainTime, 120 * 60 - 60, 120 * 60);
+            }
+        }
+        finally { Stop(); }
+    }
+
     // J45: with the lamp switched on and its level reached, the map opens the magic lamp through the
     // popup manager; a wish spends its diamonds for more and moves to the next tier.
     [Fact]
