@@ -50,7 +50,7 @@ namespace Servers
         static string RaceKey(JsonNode id, JsonNode cycle) => ((int?)id ?? 0) + "_" + ((int?)cycle ?? 0);
         string Running => WeekRace == null ? null : RaceKey(WeekRace["weekRaceId"], WeekRace["cycleIndex"]);
         int Best(string user) => RaceScores.TryGetValue(user, out var l) ? l.DefaultIfEmpty(0).Max() : 0;
-        /// <summary>The users that joined the race last (its one group).</summary>
+        /// <summary>The users whose last joined race is this one (the race's one group).</summary>
         IEnumerable<string> Group(string race) => _state.Where(p => (string)p.Value["race"] == race).Select(p => p.Key);
 
         protected override string Answer(string path, NameValueCollection query, string body, string sign)
