@@ -225,7 +225,7 @@ namespace Example
             EngineHost.RegisterPrefab("Christmas/ChristmasPanel", typeof(ChristmasController));
             // The week race screen: its rank list (WeekRaceRank) in its content.
             EngineHost.RegisterPrefab("Prefabs/WeekRace/WeekRaceUI", typeof(WeekRaceUIManager), ui =>
-                new GameObject("Rank", typeof(RectTransform), typeof(WeekRaceRank)).transform.SetParent(ui.GetComponent<WeekRaceUIManager>().content.transform, false));
+                UnityEngine.Object.Instantiate(Resources.Load<WeekRaceRank>("Prefabs/WeekRace/WeekRaceRank"), ui.GetComponent<WeekRaceUIManager>().content.transform, false));
             EngineHost.RegisterScene(global::GameManager.GetScenePath(SceneType.LevelEditorScene), typeof(SceneCamera), typeof(SceneUI), typeof(LevelEditor.LevelEditorController));
 
             // The table is a plain lookup on the type, asked on a bare manager (no scene object); it warns
