@@ -2897,6 +2897,8 @@ public class UserModel
         DateTime today_begin = TimeUtil.GetDayStart(cTime);
         if (today_begin.CompareTo(TimeUtil.FromUTCTimestamp(LastLoginTime).ToLocalTime()) > 0) {
             TodayOnlineTime = 0;
+            // A resume into a new day starts the day for the daily counters.
+            if (!launch) EventManager.ExecuteEvent(TTEvent.OnNewDayStart.ToString());
         }
         LastLoginTime = TimeUtil.GetUTCTimestamp();
         energyStatus.RecoverLife(true);
@@ -2954,6 +2956,7 @@ public class UserModel
             //day begin
             TodayOnlineTime = 0;
             LastLoginTime = curTimeStamp;
+            EventManager.ExecuteEvent(TTEvent.OnNewDayStart.ToString());
         }
     }
     #endregion

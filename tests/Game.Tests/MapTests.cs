@@ -304,4 +304,25 @@ public class MapTests
         using (var run = new GameRun(folder).Launch())
             return run.Game.User.TodayOnlineTime;
     }
+
+    // J93: a resume the same day keeps the day's counters; a resume into a new day (the last login
+    // yesterday) starts the day: OnNewDayStart resets them (energy accepts, ad plays).
+    [Fact]
+    public void AResumeIntoANewDayStartsIt() => Isolated.Run(GetType(), nameof(NewDayResume));
+
+    public static void NewDayResume()
+    {
+        using (var run = new GameRun().Launch())
+        {
+            EngineHost.RunFrames(2); // AdManager starts listening in its Start
+            var user = run.Game.User;
+            user.EnergyStatus.AcceptCount = 3; user.InterstitialPlayTimes = 2;
+            EngineHost.ApplicationPause(true); EngineHost.ApplicationPause(false);
+            Assert.Equal((3, 2), (user.EnergyStatus.AcceptCount, user.InterstitialPlayTimes));
+            EngineHost.ApplicationPause(true);
+            typeof(UserModel).GetProperty("LastLoginTime").SetValue(user, QuabeRex.Utils.TimeUtil.GetUTCTimestamp(DateTime.Now.Date.AddHours(-1)));
+            EngineHost.ApplicationPause(false);
+            Assert.Equal((0, 0), (user.EnergyStatus.AcceptCount, user.InterstitialPlayTimes));
+        }
+    }
 }
