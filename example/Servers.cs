@@ -9,8 +9,8 @@ namespace Example
 {
     public static class LocalServers
     {
-        /// <summary>Starts the game, purchase-check, cheat-authorisation, robot-upload, level, ad-config and
-        /// config-version stand-ins; the version service serves <paramref name="versions"/>, which starts
+        /// <summary>Starts the game, purchase-check, cheat-authorisation, robot-upload, level, ad-config,
+        /// tracking and config-version stand-ins; the version service serves <paramref name="versions"/>, which starts
         /// with the packed config as the game's own config version.</summary>
         public static void Start(string versions)
         {
@@ -20,6 +20,7 @@ namespace Example
             ServerSettings.RobotUrl = RobotUploadServer.Start(FreePort());
             ServerSettings.LevelServerUrl = LevelServer.Start(FreePort());
             ServerSettings.ConfigUrl = AdConfigServer.Start(FreePort());
+            ServerSettings.TrackUrl = TrackServer.Start(FreePort());
             string current = Path.Combine(versions, GameConfig.CONF_VERSIONS[0] + ".dat");
             if (!File.Exists(current))
             {

@@ -54,7 +54,7 @@ public class TrackItem
 
 /// <summary>
 /// Collects tracking events and posts them in batches to baseUrl, signed like the game's other
-/// requests; a failed post is dropped.
+/// requests, and what is pending when the app pauses or quits; a failed batch waits for the next post.
 /// </summary>
 public class MTTracker : MonoBehaviour
 {
@@ -66,6 +66,7 @@ public class MTTracker : MonoBehaviour
     private int _confVersion;
     private DeviceID _trackId;
     private List<TrackItem> _pending = new List<TrackItem>();
+    private List<TrackItem> _failed = new List<TrackItem>();
 
     /// <summary>The id this install is tracked by; it stays the same across launches.</summary>
     public DeviceID TrackId
@@ -145,19 +146,41 @@ public class MTTracker : MonoBehaviour
             Debug.Log("[Track] " + name + " " + level + " " + string.Join(",", values ?? new string[0]));
         _pending.Add(BuildTrackItem(name, level, false, values));
         if (_pending.Count >= BatchSize)
-        {
-            List<TrackItem> batch = _pending;
-            _pending = new List<TrackItem>();
-            StartCoroutine(Post(MTJSON.Serialize(BuildTrackMessage(batch))));
-        }
+            Flush();
     }
 
-    private IEnumerator Post(string body)
+    /// <summary>Posts the events of failed posts and the pending ones as one batch.</summary>
+    void Flush()
     {
+        if (_pending.Count == 0 && _failed.Count == 0)
+            return;
+        List<TrackItem> batch = _failed;
+        batch.AddRange(_pending);
+        _failed = new List<TrackItem>();
+        _pending = new List<TrackItem>();
+        StartCoroutine(Post(batch));
+    }
+
+    void OnApplicationPause(bool pause)
+    {
+        if (pause)
+            Flush();
+    }
+
+    void OnApplicationQuit()
+    {
+        Flush();
+    }
+
+    private IEnumerator Post(List<TrackItem> batch)
+    {
+        string body = MTJSON.Serialize(BuildTrackMessage(batch));
         Dictionary<string, string> headers = new Dictionary<string, string>();
         headers["sign"] = MTSecurity.Md5Sum(body + signKey);
         headers["Content-Type"] = "application/json";
         WWW www = new WWW(baseUrl, Encoding.UTF8.GetBytes(body), headers);
         yield return www;
+        if (!string.IsNullOrEmpty(www.error))
+            _failed.InsertRange(0, batch);
     }
 }

@@ -278,4 +278,28 @@ public class ServicesTests
             Assert.Null(Object.FindObjectOfType<UpdateRewardBox>());
         }
     }
+
+    // (10) J95/J96: the tracker posts what it holds when the app pauses or quits; a post that fails (no
+    // tracking server yet) keeps its events for the next one.
+    [Fact]
+    public void TrackingIsSentOnPauseAndQuitAndKeptWhenAPostFails() => Isolated.Run(GetType(), nameof(Tracking));
+
+    public static void Tracking()
+    {
+        string url = "http://127.0.0.1:" + FreePort() + "/";
+        try
+        {
+            using (var run = Launch(setUp: () => ServerSettings.TrackUrl = url))
+            {
+                Tracker.Instance.Track("first", 1);
+                EngineHost.ApplicationPause(true); EngineHost.RunFrames(2);
+                EngineHost.ApplicationPause(false);
+                TrackServer.Start(new System.Uri(url).Port);
+                Tracker.Instance.Track("second", 1);
+                EngineHost.ApplicationQuit(); EngineHost.RunFrames(2);
+                Assert.Equal(new[] { "first", "second" }, TrackServer.Current.Events.Where(e => e == "first" || e == "second"));
+            }
+        }
+        finally { TrackServer.Stop(); }
+    }
 }
