@@ -223,7 +223,7 @@ public class DailyTests
         {
             ClickGuest(run);
             ToMap(run);
-            SideBar.instance.AnimationEnd("hide");
+            Assert.True(run.RunUntil(() => !SideBar.instance.IsAnimation));
             Tab<UIQuest>().OnClick();
             Assert.False(Find<UIQuestEntry>().notice.activeSelf);
             foreach (var q in run.Game.User.Quest.showingItems.Where(q => q != null)) q.completed = true;
