@@ -159,7 +159,7 @@ namespace Example
             EngineHost.RegisterScene(launcher, ui.Concat(new[] { typeof(Launcher), typeof(LoadingTips) }).ToArray());
             EngineHost.RegisterScene(global::GameManager.GetScenePath(SceneType.LoadingScene), typeof(SceneCamera), typeof(LoadingScene));
             EngineHost.RegisterScene(map, ui.Concat(new[] { typeof(SideBar), typeof(SettingsBar), typeof(UserBar), typeof(UIDailyBonusEntry), typeof(MagicLampMapEntry), typeof(UIAwardEmailEntry),
-                typeof(UIEmailBonusEntry), typeof(UIFreeGfitEntry), typeof(UILimitedTimeSaleEntry), typeof(FacebookLikeEntry), typeof(FriendCountBoxEnter), typeof(SideBarTabs), typeof(MapController) }).ToArray());
+                typeof(UIEmailBonusEntry), typeof(UIFreeGfitEntry), typeof(UILimitedTimeSaleEntry), typeof(FacebookLikeEntry), typeof(FriendCountBoxEnter), typeof(SideBarTabs) }).Concat(MapLayout.Roots).Append(typeof(MapController)).ToArray());
             EngineHost.RegisterScene(level, ui.Concat(new[] { typeof(BoardTouch), typeof(CameraShake), typeof(EffectController), typeof(AnimCurveManager),
                 typeof(LevelWeeksProp), typeof(RedGreenPowerProp), typeof(BottomBarItems), typeof(LevelController) }).ToArray());
             foreach (string scene in new[] { launcher, map, level }) EngineHost.RegisterSceneParts(scene, typeof(RankBar), typeof(CanvasGroupFade)); // its fade
@@ -167,7 +167,7 @@ namespace Example
             EngineHost.RegisterSceneParts(map, typeof(FriendCountBoxEnter), typeof(UIElementEffect)); // its glow
 
             // The map's zone 1: under its level buttons' holder a place (Level<id>) for each level of the levels sheet,
-            // and a first child named by its last level, as GameConfig and MapController read a zone.
+            // a background spanning them, and a first child named by its last level, as GameConfig and MapController read a zone.
             EngineHost.RegisterPrefab("Map/Zone1", typeof(MapZone), zone =>
             {
                 int[] ids = LevelIds();
@@ -178,6 +178,7 @@ namespace Example
                     place.SetParent(holder, false);
                     place.localPosition = new Vector3(0f, 200f * i, 0f);
                 }
+                MapLayout.Background(zone.GetComponent<MapZone>().bgsHolder, -100f, 200f * ids.Length - 100f);
                 new GameObject(ids.Max().ToString()).transform.SetParent(zone.transform, false);
                 zone.transform.GetChild(zone.transform.childCount - 1).SetAsFirstSibling();
             });
@@ -246,6 +247,7 @@ namespace Example
             });
             // The store: SolreTraManager instantiates its purchase platform from this prefab.
             EngineHost.RegisterPrefab("SolreTraManager/MTIPurchasePlatformItem", typeof(QuabeRex.Purchase.MTIPurchasePlatformSoomlaStore));
+            MapLayout.Register();
         }
 
         static int[] LevelIds()

@@ -31,7 +31,7 @@ public class ActivityTests
                     GameServer.Current.FunctionSwitches[((int)f).ToString()] = true;
                     GameServer.Current.FunctionConfigs[((int)f).ToString()] = conf;
                 }
-                EngineHost.RegisterSceneParts(GameManager.GetScenePath(SceneType.MapScene), typeof(SideBar), typeof(FiveLevelsZoneEntry), typeof(UIInstanceZoneEntry), typeof(UIMonopolyEntry));
+                EngineHost.RegisterSceneParts(GameManager.GetScenePath(SceneType.MapScene), typeof(SideBar), typeof(FiveLevelsZoneEntry), typeof(UIInstanceZoneEntry));
                 body(run.Launch());
             }
         }
@@ -209,7 +209,6 @@ public class ActivityTests
 
     public static void Monopoly(string folder) => WithGame(folder, run =>
     {
-        EngineHost.RegisterPrefab("Monopoly/MonopolyUI", typeof(MonopolyController));
         FirstLevelToMap(run);
         var model = GameManager.Instance.User.monopolyModel;
         Await<MonopolyStartBox>(run).OnClickOK();

@@ -78,7 +78,7 @@ public class MapTests
     static bool Shown<T>() where T : Object => Find<T>() != null;
 
     // J11, J14: a won level 1 leads to the map, which unlocks level 2 (its marker moves there) and then opens
-    // level 2's start box by itself; scrolled away, MoveToCurrentLevel brings level 2 back into view.
+    // level 2's start box by itself; scrolled away, MoveToCurrentLevel brings level 2 to the middle of the view.
     [Fact]
     public void AfterAWinTheMapUnlocksAndOffersTheNextLevel() => Isolated.Run(GetType(), nameof(AfterAWin));
 
@@ -97,10 +97,9 @@ public class MapTests
             Assert.Equal(2, LevelStart.LevelId);
             Assert.True(Vector3.Distance(map.currZone.GetPosition(2), map.CurrentAnim.transform.position) < 1);
             Transform content = map.scrollRect.transform.Find("Content");
-            Vector3 atLevel2 = content.position;
             content.position += new Vector3(0, 500, 0);
             map.MoveToCurrentLevel();
-            Assert.Equal(atLevel2, content.position);
+            Assert.True(Vector3.Distance(map.currZone.GetPosition(2), map.scrollRect.transform.position) < 1, map.currZone.GetPosition(2).ToString());
         }
     }
 

@@ -66,25 +66,62 @@ public class MiscJobsTests
         }
     }
 
-    // J49/J68: the side video buttons with no ad ready grant nothing (no life, no diamonds) and show no ad.
+    // J49/J68: the map side bar's video buttons: with no ad ready they grant nothing and show no ad;
+    // with ads made ready by the test before the map, the free-life button gives a life and the diamond
+    // button the map slot's diamonds, each once its video is watched.
     [Fact]
-    public void SideVideoButtonsWithoutAdGrantNothing() => Isolated.Run(GetType(), nameof(SideVideo), Won1());
+    public void SideVideoButtonsPayOnlyForAWatchedVideo() => Isolated.Run(GetType(), nameof(SideVideo), Won1());
 
     public static void SideVideo(string folder)
     {
-        using (var run = Map(folder))
+        using (var run = new GameRun(folder).Launch())
         {
+            ClickGuest(run);
+            ToMap(run);
             var user = GameManager.Instance.User;
             user.EnergyStatus.Energy -= 1;
             int lives = user.EnergyStatus.Energy, cash = user.Cash;
             var opened = 0;
             AdSDK.AvidlyRewardDidOpenCallback += (p, m) => opened++;
-            new GameObject("life").AddComponent<SideFreeLiftEntry>().OnClick();
-            new GameObject("diamond").AddComponent<SideDiamondADEntry>().OnClick();
+            SideBar.instance.energyADEntry.OnClick();
+            SideBar.instance.diamondADEntry.OnClick();
             run.RunUntil(() => false, 60);
-            Assert.Equal(lives, user.EnergyStatus.Energy);
-            Assert.Equal(cash, user.Cash);
-            Assert.Equal(0, opened);
+            Assert.Equal((lives, cash, 0), (user.EnergyStatus.Energy, user.Cash, opened));
+
+            AdSDK.TestMakeRewardReady();
+            AdSDK.TestMakeRewardReady();
+            run.Game.GotoMapScene();
+            ToMap(run);
+            Assert.True(SideBar.instance.energyADEntry.gameObject.activeSelf && SideBar.instance.diamondADEntry.gameObject.activeSelf);
+            SideBar.instance.energyADEntry.OnClick();
+            Assert.True(run.RunUntil(() => user.EnergyStatus.Energy == lives + 1, 300));
+            SideBar.instance.diamondADEntry.OnClick();
+            int diamonds = QuabeRex.Singleton<AdManager>.Instance.GetAdConfig(AdSlot.map).Diamonds;
+            Assert.True(run.RunUntil(() => user.Cash == cash + diamonds, 300), user.Cash + " " + diamonds);
+            Assert.Equal(2, opened);
+        }
+    }
+
+    // J17: the Halloween spider on the map comes down once an ad is made ready by the test;
+    // a tap on it draws the map-diamond slot's odds (the seeded draw gives a diamond) and flies one
+    // diamond to the player.
+    [Fact]
+    public void SpiderTapGivesADiamond() => Isolated.Run(GetType(), nameof(Spider), Won1());
+
+    public static void Spider(string folder)
+    {
+        using (var run = Map(folder))
+        {
+            var user = GameManager.Instance.User;
+            int cash = user.Cash;
+            AdSDK.TestMakeRewardReady(); // the slot's default config asks for a ready video
+            var view = Find<HalloweenSpiderView>();
+            Spine.Unity.SkeletonAnimation spider = null;
+            Assert.True(run.RunUntil(() => (spider = view.GetComponentInChildren<Spine.Unity.SkeletonAnimation>()) != null && spider.AnimationState.GetCurrent(0)?.Animation.Name.StartsWith("zuanshiwazi") == true, 400)); // after its 10 s wait
+            var button = view.transform.Find("BtnConfirm").gameObject;
+            EventTriggerListener.Get(button).onClick(button);
+            Assert.True(run.RunUntil(() => user.Cash == cash + 1, 300), string.Join("\n", run.Log.Where(l => l.StartsWith("Exception")).Take(1)));
+            Assert.Equal(1, user.Halloween.SpiderDiamondCount);
         }
     }
 

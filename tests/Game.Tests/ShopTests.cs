@@ -48,7 +48,6 @@ public class ShopTests
             server?.Invoke(GameServer.Current);
         }
         var run = new GameRun(folder);
-        EngineHost.RegisterPrefab("OnlineSale/skin_skin1/OnlineSaleBox", typeof(OnlineSaleBox)); // the sheet's skin
         if (conf != null)
         {
             var sheets = ConfigPack.Sheets(ConfigPack.DataFolder());
