@@ -203,7 +203,7 @@ public class ActivityTests
 
     // Monopoly: the server's function info opens it; the map shows its start box, whose OK opens the
     // board; the first roll lands on a level square, played from the board; won, the life comes back and the
-    // board plays the square's completion and takes dice again.
+    // board plays the square's completion and takes dice again; the next roll goes on to a material square.
     [Fact]
     public void MonopolyRollsToALevelAndPlaysIt() => Isolated.Run(GetType(), nameof(Monopoly), GameRun.NewFolder());
 
@@ -227,6 +227,11 @@ public class ActivityTests
         Assert.True(run.RunUntil(() => MapController.current != null && MonopolyController.Instance != null && model.isInMonopolyUI, 1000)); // straight back to the board
         Assert.True(run.RunUntil(() => !model.NeedPlayLevelCompleteEffect && MonopolyController.Instance.currentDisplayState == MonopolyController.DisplayState.Still, 600));
         Assert.Equal((MonopolyDataModel.MonopolyState.Normal, 0, lives), (model.CurrentState, model.CurrentRandomLevel, GameManager.Instance.User.EnergyStatus.Energy));
+        int logged = run.Log.Count;
+        MonopolyController.Instance.OnClickDice(); // on past the board's sixth square to a material square
+        Assert.True(run.RunUntil(() => model.Pos == 6 && MonopolyController.Instance.currentDisplayState == MonopolyController.DisplayState.Still, 600),
+            MonopolyController.Instance.currentDisplayState + " " + model.Pos + string.Join("\n", run.Log.Skip(logged).Where(l => l.StartsWith("Exception")).Take(1)));
+        Assert.DoesNotContain(run.Log.Skip(logged), l => l.StartsWith("Exception"));
     }, (FunctionType.Monopoly, Window(1, 1, Now - 60, 3600)));
 
     // The events' dates: a window not yet begun or already past opens nothing; one that is running

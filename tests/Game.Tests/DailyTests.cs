@@ -66,6 +66,7 @@ public class DailyTests
             Find<FreeGiftBox>().WatchAds();
             Assert.True(run.RunUntil(() => Find<FreeGiftBox>() == null));
             Assert.Equal(cash, run.Game.User.Cash);
+            Assert.DoesNotContain(run.Log, l => l.StartsWith("Exception")); // the box's fly curves
         }
     }
 

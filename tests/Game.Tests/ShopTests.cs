@@ -197,7 +197,8 @@ public class ShopTests
     }
 
     // J43: the game server's online sale (level reached, inside its window) shows its box on the
-    // map as the first show of the day; its buy, unpaid, grants nothing and leaves the sale unbought.
+    // map as the first show of the day; its buy, unpaid, grants nothing and leaves the sale unbought;
+    // closed, the map's entry opens it again.
     [Fact]
     public void OnlineSaleIsOffered() => Isolated.Run(GetType(), nameof(OnlineSale), Won1());
 
@@ -217,6 +218,10 @@ public class ShopTests
                 Continue(run, SolreTraResult.Cancel);
                 Assert.Equal(cash, user.Cash);
                 Assert.False(OnlineSaleManager.Instance.dataModel.HasBuy);
+                Find<OnlineSaleBox>().OnClose();
+                Assert.True(run.RunUntil(() => Find<OnlineSaleBox>() == null));
+                Find<OnlineSaleEntry>().OnClick(); // the map's entry opens it again
+                Shows<OnlineSaleBox>(run);
             }
         }
         finally { Stop(); }

@@ -168,7 +168,7 @@ public class SocialTests
         }
     }
 
-    // J59: the friend-count box offers no tier to a player without friends; Invite asks for the login,
+    // J59: the friend-count box lists its tiers but offers none to a player without friends; Invite asks for the login,
     // which ends cancelled: nothing is granted.
     [Fact]
     public void FriendCountBoxInviteNeedsALogin() => Run(nameof(FriendCount));
@@ -182,6 +182,7 @@ public class SocialTests
             Assert.True(Find<FriendCountBoxEnter>().effect.gameObject.activeSelf);
             Find<FriendCountBoxEnter>().OnClick();
             var box = Box<FriendAwardBox>(run);
+            Assert.Equal(FriendCountAwardConfig.Current.items.Count, box.items.Count(i => i.gameObject.activeSelf)); // a row per tier
             object loggedIn = null;
             QuabeRex.ModelBinder.BindProp(ModelPropKey.FacebookLoginLogout.ToString(), v => loggedIn = v);
             box.OnInvite();
