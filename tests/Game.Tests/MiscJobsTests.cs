@@ -247,7 +247,8 @@ public class MiscJobsTests
     }
 
     // J37: from the second Christmas level on (christmasStartBoosterOpenLevel 2), the level's first
-    // round end opens the add-booster box (ShowGeneralBox<AddStartPropBox>); closed, play goes on.
+    // round end opens the add-booster box (ShowGeneralBox<AddStartPropBox>), which offers the boosters
+    // the player owns (a square bomb here); OK spends it and places it on the board, and play goes on.
     [Fact]
     public void ChristmasLevelOffersStartBoosters() => Isolated.Run(GetType(), nameof(ChristmasBoosters), GameRun.NewFolder());
 
@@ -272,13 +273,21 @@ public class MiscJobsTests
             Assert.True(run.RunUntil(() => Find<ChristmasAwardBox>() != null, 300));
             run.RunUntil(() => false, 30);
             Find<ChristmasAwardBox>().OnClaim();
+            var user = run.Game.User;
+            user.AddStartProp(StartPropType.Square, 1, false, null);
+            int owned = user.GetStartProp(StartPropType.Square);
             play();
             Assert.True(run.RunUntil(() => Find<AddStartPropBox>() != null, 1500));
             Assert.Equal((LevelLaunchSource.Christmas, 2), (run.Game.levelPlaySource, run.Game.currLevel));
             run.RunUntil(() => false, 30);
-            Find<AddStartPropBox>().OnClose();
-            Assert.True(run.RunUntil(() => Find<AddStartPropBox>() == null && LevelController.Current.IsOperatable(), 600));
-            var lc = LevelController.Current; int moves = lc.level.moves;
+            var lc = LevelController.Current; var g = lc.level.currentGrid; var r = g.activeRange;
+            System.Func<int> squares = () => Enumerable.Range(r.minRow, r.rowSpan).SelectMany(y => Enumerable.Range(r.minCol, r.colSpan).Select(x => g.GetCellAt(y, x)))
+                .Count(c => c?.element != null && c.element.type == ElementType.Bomb && c.element.subType == 3);
+            int before = squares();
+            Find<AddStartPropBox>().OnOK();
+            Assert.True(run.RunUntil(() => Find<AddStartPropBox>() == null && lc.IsOperatable(), 600));
+            Assert.Equal((owned - 1, before + 1), (user.GetStartProp(StartPropType.Square), squares()));
+            int moves = lc.level.moves;
             var pair = Engine.Instance.GetAllSwapablePairs(lc.level.currentGrid.activeRange).First();
             Swap(pair.activeCell, pair.passiveCell);
             Assert.True(run.RunUntil(() => lc.level.moves == moves - 1, 30));
