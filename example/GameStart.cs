@@ -143,7 +143,7 @@ namespace Example
         /// objects of the map and the level that the game finds by their static Current (the level's booster
         /// buttons too); the map's zone 1.
         /// Prefabs: each screen of PopupPanelManager's own table (CreateDefaultPopupPanelAnimInfo) at its path, any other box at
-        /// ShowGeneralBox's Popup/<class>, and the store's purchase platform.
+        /// ShowGeneralBox's Popup/<class>, and the store's purchase platform; the map's layout (MapLayout).
         /// Call it before subscribing to EngineHost.Log: the table warns about every class it does not list.</summary>
         public static void Register()
         {

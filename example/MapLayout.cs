@@ -1,6 +1,7 @@
-// The map's part of the start's layout: the map scene's entries and parts that the game reads
-// (Monopoly's entry, the online sale's entry, the fly curves, the side bar's video buttons, the
-// previous-zone arrow, the canvas scaler), and the prefabs that the map and its boxes load by path.
+// The map's part of the start's layout: the map scene's entries and parts that the game reads (the
+// entries of Monopoly, the five-levels and instance zones and the online sale, the fly curves, the
+// side bar's video buttons, the previous-zone arrow, the canvas scaler), and the prefabs that the map
+// and its boxes load by path.
 using System;
 using System.Linq;
 using System.Reflection;
@@ -39,7 +40,8 @@ namespace Example
     public static class MapLayout
     {
         /// <summary>The map scene's roots for these parts (they wake before MapController).</summary>
-        public static readonly Type[] Roots = { typeof(UIMonopolyEntry), typeof(OnlineSaleEntry), typeof(AnimCurveManager), typeof(MapParts) };
+        public static readonly Type[] Roots = { typeof(UIMonopolyEntry), typeof(FiveLevelsZoneEntry), typeof(UIInstanceZoneEntry), typeof(OnlineSaleEntry),
+            typeof(AnimCurveManager), typeof(MapParts) };
 
         const BindingFlags Own = BindingFlags.Instance | BindingFlags.NonPublic;
 

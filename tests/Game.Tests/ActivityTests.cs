@@ -16,7 +16,7 @@ public class ActivityTests
         new JsonObject { ["id"] = id, ["configId"] = configId, ["startTime"] = start, ["duration"] = duration };
 
     /// <summary>Starts the game with the game-server stand-in answering the given function switches and
-    /// configs, the map holding the events' entries; runs <paramref name="body"/>, then stops the server.</summary>
+    /// configs; runs <paramref name="body"/>, then stops the server.</summary>
     static void WithGame(string folder, Action<GameRun> body, params (FunctionType f, JsonObject conf)[] functions)
     {
         var free = new TcpListener(IPAddress.Loopback, 0);
@@ -31,7 +31,6 @@ public class ActivityTests
                     GameServer.Current.FunctionSwitches[((int)f).ToString()] = true;
                     GameServer.Current.FunctionConfigs[((int)f).ToString()] = conf;
                 }
-                EngineHost.RegisterSceneParts(GameManager.GetScenePath(SceneType.MapScene), typeof(SideBar), typeof(FiveLevelsZoneEntry), typeof(UIInstanceZoneEntry));
                 body(run.Launch());
             }
         }
