@@ -166,7 +166,7 @@ namespace Example
         /// objects of the map and the level that the game finds by their static Current (the level's booster
         /// buttons too); the map's zone 1.
         /// Prefabs: each screen of PopupPanelManager's own table (CreateDefaultPopupPanelAnimInfo) at its path, any other box at
-        /// ShowGeneralBox's Popup/<class>, and the store's purchase platform.
+        /// ShowGeneralBox's Popup/<class>, and the store's purchase platform; the map's layout (MapLayout).
         /// Call it before subscribing to EngineHost.Log: the table warns about every class it does not list.</summary>
         public static void Register()
         {
@@ -182,7 +182,7 @@ namespace Example
             EngineHost.RegisterScene(launcher, ui.Concat(new[] { typeof(Launcher), typeof(LoadingTips) }).ToArray());
             EngineHost.RegisterScene(global::GameManager.GetScenePath(SceneType.LoadingScene), typeof(SceneCamera), typeof(LoadingScene));
             EngineHost.RegisterScene(map, ui.Concat(new[] { typeof(SideBar), typeof(SettingsBar), typeof(UserBar), typeof(UIDailyBonusEntry), typeof(MagicLampMapEntry), typeof(UIAwardEmailEntry),
-                typeof(UIEmailBonusEntry), typeof(UIFreeGfitEntry), typeof(UILimitedTimeSaleEntry), typeof(FacebookLikeEntry), typeof(FriendCountBoxEnter), typeof(SideBarTabs), typeof(MapController) }).ToArray());
+                typeof(UIEmailBonusEntry), typeof(UIFreeGfitEntry), typeof(UILimitedTimeSaleEntry), typeof(FacebookLikeEntry), typeof(FriendCountBoxEnter), typeof(SideBarTabs) }).Concat(MapLayout.Roots).Append(typeof(MapController)).ToArray());
             EngineHost.RegisterScene(level, ui.Concat(new[] { typeof(BoardTouch), typeof(CameraShake), typeof(EffectController), typeof(AnimCurveManager),
                 typeof(LevelWeeksProp), typeof(RedGreenPowerProp), typeof(BottomBarItems), typeof(LevelController) }).ToArray());
             foreach (string scene in new[] { launcher, map, level }) EngineHost.RegisterSceneParts(scene, typeof(RankBar), typeof(CanvasGroupFade)); // its fade
@@ -191,7 +191,7 @@ namespace Example
             foreach (Type bar in new[] { typeof(SettingsBar), typeof(SideBar) }) EngineHost.RegisterSceneParts(map, bar, typeof(BarAnimation)); // its clips
 
             // The map's zone 1: under its level buttons' holder a place (Level<id>) for each level of the levels sheet,
-            // and a first child named by its last level, as GameConfig and MapController read a zone.
+            // a background spanning them, and a first child named by its last level, as GameConfig and MapController read a zone.
             EngineHost.RegisterPrefab("Map/Zone1", typeof(MapZone), zone =>
             {
                 int[] ids = LevelIds();
@@ -202,6 +202,7 @@ namespace Example
                     place.SetParent(holder, false);
                     place.localPosition = new Vector3(0f, 200f * i, 0f);
                 }
+                MapLayout.Background(zone.GetComponent<MapZone>().bgsHolder, -100f, 200f * ids.Length - 100f);
                 new GameObject(ids.Max().ToString()).transform.SetParent(zone.transform, false);
                 zone.transform.GetChild(zone.transform.childCount - 1).SetAsFirstSibling();
             });
@@ -273,6 +274,7 @@ namespace Example
             });
             // The store: SolreTraManager instantiates its purchase platform from this prefab.
             EngineHost.RegisterPrefab("SolreTraManager/MTIPurchasePlatformItem", typeof(QuabeRex.Purchase.MTIPurchasePlatformSoomlaStore));
+            MapLayout.Register();
         }
 
         static int[] LevelIds()

@@ -67,25 +67,62 @@ public class MiscJobsTests
         }
     }
 
-    // J49/J68: the side video buttons with no ad ready grant nothing (no life, no diamonds) and show no ad.
+    // J49/J68: the map side bar's video buttons: with no ad ready they grant nothing and show no ad;
+    // with ads made ready by the test before the map, the free-life button gives a life and the diamond
+    // button the map slot's diamonds, each once its video is watched.
     [Fact]
-    public void SideVideoButtonsWithoutAdGrantNothing() => Isolated.Run(GetType(), nameof(SideVideo), Won1());
+    public void SideVideoButtonsPayOnlyForAWatchedVideo() => Isolated.Run(GetType(), nameof(SideVideo), Won1());
 
     public static void SideVideo(string folder)
     {
-        using (var run = Map(folder))
+        using (var run = new GameRun(folder).Launch())
         {
+            ClickGuest(run);
+            ToMap(run);
             var user = GameManager.Instance.User;
             user.EnergyStatus.Energy -= 1;
             int lives = user.EnergyStatus.Energy, cash = user.Cash;
             var opened = 0;
             AdSDK.AvidlyRewardDidOpenCallback += (p, m) => opened++;
-            new GameObject("life").AddComponent<SideFreeLiftEntry>().OnClick();
-            new GameObject("diamond").AddComponent<SideDiamondADEntry>().OnClick();
+            SideBar.instance.energyADEntry.OnClick();
+            SideBar.instance.diamondADEntry.OnClick();
             run.RunUntil(() => false, 60);
-            Assert.Equal(lives, user.EnergyStatus.Energy);
-            Assert.Equal(cash, user.Cash);
-            Assert.Equal(0, opened);
+            Assert.Equal((lives, cash, 0), (user.EnergyStatus.Energy, user.Cash, opened));
+
+            AdSDK.TestMakeRewardReady();
+            AdSDK.TestMakeRewardReady();
+            run.Game.GotoMapScene();
+            ToMap(run);
+            Assert.True(SideBar.instance.energyADEntry.gameObject.activeSelf && SideBar.instance.diamondADEntry.gameObject.activeSelf);
+            SideBar.instance.energyADEntry.OnClick();
+            Assert.True(run.RunUntil(() => user.EnergyStatus.Energy == lives + 1, 300));
+            SideBar.instance.diamondADEntry.OnClick();
+            int diamonds = QuabeRex.Singleton<AdManager>.Instance.GetAdConfig(AdSlot.map).Diamonds;
+            Assert.True(run.RunUntil(() => user.Cash == cash + diamonds, 300), user.Cash + " " + diamonds);
+            Assert.Equal(2, opened);
+        }
+    }
+
+    // J17: the Halloween spider on the map comes down once an ad is made ready by the test;
+    // a tap on it draws the map-diamond slot's odds (the seeded draw gives a diamond) and flies one
+    // diamond to the player.
+    [Fact]
+    public void SpiderTapGivesADiamond() => Isolated.Run(GetType(), nameof(Spider), Won1());
+
+    public static void Spider(string folder)
+    {
+        using (var run = Map(folder))
+        {
+            var user = GameManager.Instance.User;
+            int cash = user.Cash;
+            AdSDK.TestMakeRewardReady(); // the slot's default config asks for a ready video
+            var view = Find<HalloweenSpiderView>();
+            Spine.Unity.SkeletonAnimation spider = null;
+            Assert.True(run.RunUntil(() => (spider = view.GetComponentInChildren<Spine.Unity.SkeletonAnimation>()) != null && spider.AnimationState.GetCurrent(0)?.Animation.Name.StartsWith("zuanshiwazi") == true, 400)); // after its 10 s wait
+            var button = view.transform.Find("BtnConfirm").gameObject;
+            EventTriggerListener.Get(button).onClick(button);
+            Assert.True(run.RunUntil(() => user.Cash == cash + 1, 300), string.Join("\n", run.Log.Where(l => l.StartsWith("Exception")).Take(1)));
+            Assert.Equal(1, user.Halloween.SpiderDiamondCount);
         }
     }
 
@@ -238,7 +275,8 @@ public class MiscJobsTests
     }
 
     // J37: from the second Christmas level on (christmasStartBoosterOpenLevel 2), the level's first
-    // round end opens the add-booster box (ShowGeneralBox<AddStartPropBox>); closed, play goes on.
+    // round end opens the add-booster box (ShowGeneralBox<AddStartPropBox>), which offers the boosters
+    // the player owns (a square bomb here); OK spends it and places it on the board, and play goes on.
     [Fact]
     public void ChristmasLevelOffersStartBoosters() => Isolated.Run(GetType(), nameof(ChristmasBoosters), GameRun.NewFolder());
 
@@ -263,13 +301,21 @@ public class MiscJobsTests
             Assert.True(run.RunUntil(() => Find<ChristmasAwardBox>() != null, 300));
             run.RunUntil(() => false, 30);
             Find<ChristmasAwardBox>().OnClaim();
+            var user = run.Game.User;
+            user.AddStartProp(StartPropType.Square, 1, false, null);
+            int owned = user.GetStartProp(StartPropType.Square);
             play();
             Assert.True(run.RunUntil(() => Find<AddStartPropBox>() != null, 1500));
             Assert.Equal((LevelLaunchSource.Christmas, 2), (run.Game.levelPlaySource, run.Game.currLevel));
             run.RunUntil(() => false, 30);
-            Find<AddStartPropBox>().OnClose();
-            Assert.True(run.RunUntil(() => Find<AddStartPropBox>() == null && LevelController.Current.IsOperatable(), 600));
-            var lc = LevelController.Current; int moves = lc.level.moves;
+            var lc = LevelController.Current; var g = lc.level.currentGrid; var r = g.activeRange;
+            System.Func<int> squares = () => Enumerable.Range(r.minRow, r.rowSpan).SelectMany(y => Enumerable.Range(r.minCol, r.colSpan).Select(x => g.GetCellAt(y, x)))
+                .Count(c => c?.element != null && c.element.type == ElementType.Bomb && c.element.subType == 3);
+            int before = squares();
+            Find<AddStartPropBox>().OnOK();
+            Assert.True(run.RunUntil(() => Find<AddStartPropBox>() == null && lc.IsOperatable(), 600));
+            Assert.Equal((owned - 1, before + 1), (user.GetStartProp(StartPropType.Square), squares()));
+            int moves = lc.level.moves;
             var pair = Engine.Instance.GetAllSwapablePairs(lc.level.currentGrid.activeRange).First();
             Swap(pair.activeCell, pair.passiveCell);
             Assert.True(run.RunUntil(() => lc.level.moves == moves - 1, 30));
