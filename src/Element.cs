@@ -122,18 +122,20 @@ public class Element : ItemView
     IEnumerator Shake(ElementShakeInfo[] shakeInfos)
     {
         _isElementShaking = true;
-        Vector3 origin = transform.localPosition;
+        Vector3 origin = transform.localPosition, shift = Vector3.zero;
         foreach (var info in shakeInfos)
         {
             Vector3 offset = new Vector3(info.direction.x, info.direction.y, 0) * Mathf.Abs(info.magnitude);
             float half = info.time * 0.5f, t = 0;
             while (t < info.time)
             {
-                // A piece that starts to fall leaves the shake: its move places the view from now on.
-                if (element != null && element.isMoving) { _isElementShaking = false; yield break; }
+                // A piece that starts to fall leaves the shake, its view rid of the shake's shift (a
+                // view off its line stalls a diagonal fall): its move places the view from now on.
+                if (element != null && element.isMoving) { transform.localPosition -= shift; _isElementShaking = false; yield break; }
                 t += Time.deltaTime;
                 float k = t < half ? t / half : Mathf.Max(0, (info.time - t) / half);
-                transform.localPosition = origin + offset * k;
+                shift = offset * k;
+                transform.localPosition = origin + shift;
                 yield return null;
             }
         }

@@ -138,6 +138,22 @@ public class LevelJobsTests
         }
     }
 
+    // J22/J23: level 2 played to its end from the map, each move the swap toward the targets
+    // (MainLoopTests.Play): the board settles after every move (a piece whose side-shake was cut
+    // short by its fall kept the shift, stalled its diagonal fall and froze the board at 6 moves left).
+    [Fact]
+    public void LevelIsPlayedToItsEnd() => Isolated.Run(GetType(), nameof(ToTheEnd), Won1());
+
+    public static void ToTheEnd(string folder)
+    {
+        using (var run = new GameRun(folder).Launch())
+        {
+            ToLevel(run, 2);
+            Play(run, win: true);
+            Assert.True(run.RunUntil(() => Find<LevelSucc>() != null || Find<AddFiveStep>() != null, 3000));
+        }
+    }
+
     // J32: the fail box's replay spends a life and loads the level afresh.
     [Fact]
     public void FailedLevelIsReplayed() => Isolated.Run(GetType(), nameof(Replay), Won1());
