@@ -1,5 +1,6 @@
 using System.Collections;
 using UnityEngine;
+using QuabeRex.Actions;
 using QuabeRex.Utils;
 
 /// <summary>
@@ -76,6 +77,21 @@ public class Element : ItemView
     {
         _lastAnim = null;
         if (anim != null) anim.AnimationName = null;
+    }
+
+    /// <summary>
+    /// A cleared piece's view leaves the grid once the engine's step that cleared it is over: the
+    /// engine still reads it there after the piece's elimination command has started (the
+    /// red-green meter's fly, the diamond box's effect, a candy's replacement).
+    /// </summary>
+    protected override void DestroySelf()
+    {
+        ElementModel cleared = element;
+        gameObject.RunActions(new MTCallFunc(() =>
+        {
+            Grid grid = LevelController.Current != null ? LevelController.Current.currGridView : null;
+            if (grid != null && grid.GetElement(cleared) == this) base.DestroySelf();
+        }));
     }
 
     public void OnTriggerCDChange()

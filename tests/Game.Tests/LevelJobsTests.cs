@@ -114,6 +114,26 @@ public class LevelJobsTests
         }
     }
 
+    // J25: in level 7 (the red-green charge, full at 3) the Cross booster clears 10 red and green
+    // pieces; each counts (its view still on the board when the engine counts it), so the meter
+    // fills and fires a colour bomb at the round's end.
+    [Fact]
+    public void PiecesClearedByABoosterChargeTheRedGreenMeter() => Isolated.Run(GetType(), nameof(RedGreenCross), Won1());
+
+    public static void RedGreenCross(string folder)
+    {
+        using (var run = new GameRun(folder).Launch())
+        {
+            ClickGuest(run);
+            ToMap(run);
+            GameManager.Instance.GotoLevelScene(7);
+            Ready(run);
+            LevelBottomBar.Current.GetItem(PropsType.Cross).GetComponent<LevelBottomBarItem>().OnCliked();
+            Tap(Lc.level.currentGrid.GetActiveCenterCell());
+            Assert.True(run.RunUntil(() => Board().Any(b => b.Item1 != null && b.Item1.type == ElementType.Bomb && b.Item1.subType == 4), 900));
+        }
+    }
+
     // J30: out of moves, +5 moves for 90 diamonds gives 5 moves and play goes on; the second time
     // costs 150, more than is left, and the diamond shop opens.
     [Fact]
