@@ -271,8 +271,47 @@ namespace Example
                 foreach (var (name, value) in new[] { ("_countPerLine", (object)3), ("_horDis", 200f), ("_verDis", 200f) })
                     typeof(UIDailyBonus).GetField(name, f).SetValue(bonus, value);
             });
+            // The cheat panel's buttons (a Button with its label), and its robot view (SimView, shown by the auto-run
+            // button): the single and multi-level modes' inputs, the robot's records list (an item template) and
+            // a record's view.
+            EngineHost.RegisterPrefab("Popup/CheatButton", typeof(UnityEngine.UI.Button), button => Ui(button.transform, "Text", typeof(UnityEngine.UI.Text)));
+            EngineHost.RegisterPrefab("Popup/CheatPanel", typeof(CheatPanel), panel =>
+            {
+                Transform sim = Ui(panel.transform, "SimView");
+                sim.gameObject.SetActive(false);
+                Type[] input = { typeof(UnityEngine.UI.Image), typeof(UnityEngine.UI.InputField) }, text = { typeof(UnityEngine.UI.Text) };
+                Ui(sim, "Content/ToggleSingle", typeof(UnityEngine.UI.Toggle));
+                Ui(sim, "Content/ToggleMulti", typeof(UnityEngine.UI.Toggle));
+                foreach (string field in new[] { "ToggleSingle/InputTestTimes", "ToggleMulti/InputTestId", "ToggleMulti/InputEndLevel", "ToggleMulti/InputMinLeftSteps" })
+                    Ui(sim, "Content/" + field, input);
+                Ui(sim, "Content/ToggleSingle/TextLastResult", text);
+                Ui(sim, "Content/TestDataScroller", typeof(UnityEngine.UI.ScrollRect));
+                Ui(sim, "Content/TestDataScroller/Viewport/Content/Item/ButtonName", typeof(UnityEngine.UI.Button)).parent.gameObject.SetActive(false);
+                Ui(sim, "Content/TestDataScroller/Viewport/Content/Item/ButtonName/Text", text);
+                foreach (string name in new[] { "TextTestDataName", "TextUploadInfo" }) Ui(sim, "Content/TestDataView/Content/" + name, text);
+                foreach (string name in new[] { "ButtonDelete", "ButtonUpload", "ButtonCancel" }) Ui(sim, "Content/TestDataView/Content/" + name, typeof(UnityEngine.UI.Button));
+            });
             // The store: SolreTraManager instantiates its purchase platform from this prefab.
             EngineHost.RegisterPrefab("SolreTraManager/MTIPurchasePlatformItem", typeof(QuabeRex.Purchase.MTIPurchasePlatformSoomlaStore));
+        }
+
+        /// <summary>The UI object at <paramref name="path"/> under <paramref name="root"/> (made, with the objects on its way,
+        /// if missing), carrying <paramref name="parts"/>.</summary>
+        internal static Transform Ui(Transform root, string path, params Type[] parts)
+        {
+            Transform t = root;
+            foreach (string name in path.Split('/'))
+            {
+                Transform child = t.Find(name);
+                if (child == null)
+                {
+                    child = new GameObject(name, typeof(RectTransform)).transform;
+                    child.SetParent(t, false);
+                }
+                t = child;
+            }
+            foreach (Type part in parts) if (t.GetComponent(part) == null) t.gameObject.AddComponent(part);
+            return t;
         }
 
         static int[] LevelIds()

@@ -128,7 +128,7 @@ public class DevToolsTests
         }
     }
 
-    // Opens the cheat box as the cheat button would (its Popup/CheatButton prefab: a Button with a child Text).
+    // Opens the cheat box as the cheat button would.
     static CheatPanel OpenCheat(GameRun run)
     {
         PopupPanelManager.Current.ShowCheatBox();
@@ -142,7 +142,7 @@ public class DevToolsTests
     }
 
     // Issue 11, cheat panel (its authorisation stays closed; the test opens the panel): the launcher's
-    // Set Group ID writes the group, the map's +1000 Cash pays and Go to Level starts that level, the
+    // Set Group ID writes the group, the map's +1000 Cash pays, its auto-run starts the robot and Go to Level starts that level, the
     // level's Moves To 1 leaves one move.
     [Fact]
     public void CheatCommandsOfTheLauncherMapAndLevel() => Isolated.Run(GetType(), nameof(Cheat));
@@ -152,8 +152,6 @@ public class DevToolsTests
         using (var run = new GameRun().Launch())
         {
             Assert.False(run.Game.IsCheat);
-            EngineHost.RegisterPrefab("Popup/CheatButton", typeof(Button));
-            new GameObject("Text", typeof(RectTransform), typeof(Text)).transform.SetParent(Resources.Load<GameObject>("Popup/CheatButton").transform, false);
             Command(OpenCheat(run), "Set Group ID", "0");
             Assert.Equal(0, run.Game.ReadLocalGroupId());
             run.Game.GotoMapScene();
@@ -164,6 +162,16 @@ public class DevToolsTests
             Command(p, " Go to Level", "2");
             Assert.True(run.RunUntil(() => LevelController.Current != null, 600));
             Assert.Equal(2, run.Game.currLevel);
+            // J107: auto-run shows the robot view, whose start sets the robot playing the level; stopped, the view lists its record.
+            Command(p = OpenCheat(run), "自动跑关");
+            Assert.True(p.transform.Find("SimView").gameObject.activeSelf);
+            var level = LevelController.Current;
+            p.OnSimBtnStartClick();
+            Assert.True(LevelRobot.IsTesting);
+            Assert.True(run.RunUntil(() => LevelController.Current != null && LevelController.Current != level && LevelController.Current.level != null, 600));
+            Command(p = OpenCheat(run), "停止自动跑关");
+            Assert.False(LevelRobot.IsTesting);
+            Assert.StartsWith("L2-", p.transform.Find("SimView/Content/TestDataScroller/Viewport/Content/Item0").GetComponentInChildren<Text>().text);
             Command(OpenCheat(run), "Moves To 1");
             Assert.Equal(1, LevelController.Current.level.moves);
         }
