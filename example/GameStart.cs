@@ -164,7 +164,7 @@ namespace Example
         /// (the launcher's also the loading screen); each has its main camera and, but the first and the loading
         /// scene (its screen is the kept LoadingTips), its UI canvas with the bars kept over scene loads, and the
         /// objects of the map and the level that the game finds by their static Current (the level's booster
-        /// buttons too); the map's zone 1.
+        /// buttons too); the map's zone 1; the level editor's scene and prefabs (EditorLayout).
         /// Prefabs: each screen of PopupPanelManager's own table (CreateDefaultPopupPanelAnimInfo) at its path, any other box at
         /// ShowGeneralBox's Popup/<class>, and the store's purchase platform.
         /// Call it before subscribing to EngineHost.Log: the table warns about every class it does not list.</summary>
@@ -226,7 +226,7 @@ namespace Example
             // The week race screen: its rank list (WeekRaceRank) in its content.
             EngineHost.RegisterPrefab("Prefabs/WeekRace/WeekRaceUI", typeof(WeekRaceUIManager), ui =>
                 new GameObject("Rank", typeof(RectTransform), typeof(WeekRaceRank)).transform.SetParent(ui.GetComponent<WeekRaceUIManager>().content.transform, false));
-            EngineHost.RegisterScene(global::GameManager.GetScenePath(SceneType.LevelEditorScene), typeof(SceneCamera), typeof(SceneUI), typeof(LevelEditor.LevelEditorController));
+            EditorLayout.Register();
 
             // The table is a plain lookup on the type, asked on a bare manager (no scene object); it warns
             // about screens it doesn't list, so the console is off meanwhile.
@@ -302,7 +302,8 @@ namespace Example
             Transform t = root;
             foreach (string name in path.Split('/'))
             {
-                Transform child = t.Find(name);
+                Transform child = null; // (Find would make a blank child of a placeholder)
+                for (int i = 0; i < t.childCount && child == null; i++) if (t.GetChild(i).name == name) child = t.GetChild(i);
                 if (child == null)
                 {
                     child = new GameObject(name, typeof(RectTransform)).transform;

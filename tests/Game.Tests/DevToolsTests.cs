@@ -80,6 +80,38 @@ public class DevToolsTests
         }
     }
 
+    // J101/J103, editor: the levels panel lists the saved level and selects it; the config panel adds an
+    // element weight row (a bomb: its subtype titled so) and a gift drop with a row, saved into the level.
+    [Fact]
+    public void EditorListsLevelsAndConfiguresALevel() => Isolated.Run(GetType(), nameof(Panels));
+
+    public static void Panels()
+    {
+        using (var run = new GameRun().Launch())
+        {
+            var c = EditorScene.Open(run);
+            c.Save(); EngineHost.RunFrames(2);
+            c.mainUI.OnButtonLevelsClick(); EngineHost.RunFrames(3);
+            var levels = LELevelsPanel.current; var row = levels.levelListContent.GetChild(0);
+            Assert.Equal(("Lv. 1", true), (row.name, row.gameObject.activeSelf));
+            levels.OnLevelItemClick(row.gameObject);
+            Assert.Equal("1", levels.inputLevelId.text);
+            c.mainUI.OnButtonConfigClick(); EngineHost.RunFrames(2);
+            var config = LELevelConfigPanel.current;
+            config.OnElementWeightsButtonAddClick();
+            var drops = Object.FindObjectOfType<LEGiftPackDrops>();
+            drops.OnButtonAddDropClick(); drops.OnButtonAddDropItemClick();
+            foreach (var weight in new[] { config.elementWeightsView.Find("Items").GetChild(0), drops.dropItems.GetChild(0) }.Select(t => t.GetComponent<LEElementWeight>()))
+            {
+                weight.OnDropdownTypeValueChanged(weight.dropdownType.options.FindIndex(o => o.text == "Bomb"));
+                Assert.Equal("Bomb Type", weight.dropdownSubtype.transform.parent.GetComponent<Text>().text);
+            }
+            config.OnButtonOKClick();
+            var lm = LevelEditorController.levelModel;
+            Assert.Equal((1, 1), (lm.GetElementWeightCount(), lm.GetGiftPackDrops()[1].itemCount));
+        }
+    }
+
     // Issue 11, editor: a saved level is pushed to the level server (by its designer), deleted here,
     // pulled back and opens with the same cells.
     [Fact]

@@ -1,0 +1,126 @@
+// The level editor scene's content, which the real scene holds and no file builds (blank prefabs
+// with the pieces the editor reads): assets, cell views, property views, the panels before the
+// controller; the operation manager and the grid photo after it.
+using System;
+using System.Linq;
+using LevelEditor;
+using UnityEngine;
+using UnityEngine.UI;
+using static Example.GameStart;
+
+namespace Example
+{
+    public static class EditorLayout
+    {
+        /// <summary>The editor scene (camera, UI canvas, the content before the controller, the controller, the content
+        /// after it) and its prefabs.</summary>
+        public static void Register()
+        {
+            EngineHost.RegisterScene(global::GameManager.GetScenePath(SceneType.LevelEditorScene),
+                typeof(SceneCamera), typeof(SceneUI), typeof(Before), typeof(LevelEditorController), typeof(After));
+            EngineHost.RegisterPrefab("LE/FullCell", typeof(LECellView), cell =>
+            {
+                foreach (var t in new[] { typeof(LEDisable), typeof(LEElement), typeof(LEDirection), typeof(LEGenerator), typeof(LEShaft) }) Child(cell.transform, t);
+            });
+            EngineHost.RegisterPrefab("LE/Ops", typeof(OperationManager), g =>
+            {
+                var ops = g.GetComponent<OperationManager>();
+                foreach (var b in new[] { ops.buttonUndo, ops.buttonRedo, ops.buttonLayers, ops.buttonDraw, ops.buttonCopy, ops.buttonDelete, ops.buttonSetGrid }) b.gameObject.AddComponent<Image>();
+                typeof(OperationManager).GetField("_currCellView", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+                    .SetValue(ops, Ui(ops.transform, "CurrCell", typeof(LECellView)).GetComponent<LECellView>());
+            });
+            foreach (var (path, type) in new[] { ("LE/Assets", typeof(LEAssets)), ("LE/CellViewManager", typeof(LECellViewManager)), ("LE/Views", typeof(PropertyViewManager)),
+                ("LE/Alert", typeof(LEAlertPanel)), ("LE/Wait", typeof(LEWaitingPanel)), ("LE/SeedOrLevel", typeof(LESeedOrLevelPanel)), ("LE/Seeds", typeof(LESeedsPanel)),
+                ("LE/Push", typeof(LEPushPanel)), ("LE/Login", typeof(LELoginAndVersionSelect)), ("LE/Photo", typeof(LETakePhotoForGrid)) })
+                EngineHost.RegisterPrefab(path, type);
+            // The levels list: its row template (background, level and author texts).
+            EngineHost.RegisterPrefab("LE/Levels", typeof(LELevelsPanel), g =>
+            {
+                Transform row = Ui(g.GetComponent<LELevelsPanel>().levelListContent, "LevelItem", typeof(Image), typeof(Button));
+                foreach (string text in new[] { "TextLevel", "TextAuthor" }) Ui(row, text, typeof(Text));
+                row.gameObject.SetActive(false);
+            });
+            // The config panel: the row templates of its lists (element weights, random collections and colour
+            // weights; the gift drops' and the generators' ids and rows) and its scrolled lists' viewports.
+            EngineHost.RegisterPrefab("LE/Config", typeof(LELevelConfigPanel), g =>
+            {
+                var config = g.GetComponent<LELevelConfigPanel>();
+                Row(Ui(config.elementWeightsView, "Items"), typeof(LEElementWeight));
+                Template(Ui(config.randomCollectionsView, "Items/item"), ("TextName", typeof(Text)), ("InputAmount", typeof(InputField)), ("TextMaxAmount", typeof(Text)));
+                Template(Ui(config.randomColorWeightsView, "Items/item"), ("TextName", typeof(Text)), ("InputWeight", typeof(InputField)));
+                var drops = config.giftPackDropsView.GetComponent<LEGiftPackDrops>();
+                Template(Ui(drops.idItems, "item", typeof(Image)), ("Text", typeof(Text)));
+                Ui(Row(drops.dropItems, typeof(LEElementWeight)), "ButtonAdd", typeof(Button));
+                var gens = config.generatorsView.GetComponent<LEGenerators>();
+                Template(Ui(gens.idItems, "item", typeof(Image)), ("Text", typeof(Text)));
+                foreach (var (list, row) in new[] { (gens.defaultItems, typeof(LEGenDefaultElem)), (gens.presetQueueItems, typeof(LEGenPresetQueueElem)),
+                    (gens.roundItems, typeof(LEGenRoundElem)), (gens.elimItems, typeof(LEGenElimElem)), (gens.keepItems, typeof(LEGenKeepElem)) })
+                    Row(list, row);
+                foreach (var scroll in new[] { drops.idsScrollRect, drops.dropsScroller, gens.idsScrollRect, gens.defaultItemsScrollRect, gens.presetQueueItemsScrollRect,
+                    gens.roundItemsScrollRect, gens.elimItemsScrollRect, gens.keepItemsScrollRect })
+                    scroll.viewport = (RectTransform)Ui(scroll.transform, "Viewport");
+            });
+        }
+
+        /// <summary>An inactive row template with the named parts.</summary>
+        static void Template(Transform row, params (string name, Type part)[] parts)
+        {
+            foreach (var (name, part) in parts) Ui(row, name, part);
+            row.gameObject.SetActive(false);
+        }
+
+        /// <summary>An inactive list row carrying <paramref name="rowType"/>: each of its controls (dropdowns, inputs, toggles)
+        /// on a child of its name, the subtype's dropdown under its title text.</summary>
+        static Transform Row(Transform list, Type rowType)
+        {
+            Transform row = Ui(list, "item");
+            var component = row.gameObject.AddComponent(rowType);
+            foreach (var field in rowType.GetFields().Where(f => typeof(Selectable).IsAssignableFrom(f.FieldType)))
+            {
+                Transform parent = field.Name == "dropdownSubtype" ? Ui(row, "TextSubtype", typeof(Text)) : row;
+                field.SetValue(component, Ui(parent, field.Name, typeof(Image), field.FieldType).GetComponent(field.FieldType));
+            }
+            row.gameObject.SetActive(false);
+            return row;
+        }
+
+        static T Make<T>(string path) where T : Component => UnityEngine.Object.Instantiate(Resources.Load<T>(path));
+        static void Child(Transform parent, Type t) => Ui(parent, t.Name, t);
+
+        public class Before : MonoBehaviour
+        {
+            void Awake()
+            {
+                var ctrl = FindObjectOfType<LevelEditorController>();
+                ctrl.ui.AddComponent<CanvasScaler>().referenceResolution = new Vector2(750, 1334);
+                ctrl.boardBg.AddComponent<SpriteRenderer>().sprite = Sprite.Create(new Texture2D(100, 100), new Rect(0, 0, 100, 100), new Vector2(0.5f, 0.5f), 100);
+                foreach (var t in new[] { typeof(LEElement), typeof(LEDisable), typeof(LEGenerator) })
+                {
+                    var item = Ui(ctrl.mainUI.commonDrawItems, "Item" + t.Name, typeof(Image), typeof(Button));
+                    Child(item, t);
+                    item.gameObject.AddComponent<LECellView>();
+                }
+                Make<LEAssets>("LE/Assets");
+                Make<LECellViewManager>("LE/CellViewManager").fullPropertyCellViewPrefab = Resources.Load<LECellView>("LE/FullCell");
+                Make<PropertyViewManager>("LE/Views");
+                Make<LEAlertPanel>("LE/Alert");
+                Make<LEWaitingPanel>("LE/Wait");
+                Make<LESeedOrLevelPanel>("LE/SeedOrLevel");
+                Make<LESeedsPanel>("LE/Seeds");
+                Make<LEPushPanel>("LE/Push");
+                Make<LELoginAndVersionSelect>("LE/Login");
+                Make<LELevelsPanel>("LE/Levels");
+                Make<LELevelConfigPanel>("LE/Config");
+            }
+        }
+
+        public class After : MonoBehaviour
+        {
+            void Awake()
+            {
+                Make<OperationManager>("LE/Ops");
+                Make<LETakePhotoForGrid>("LE/Photo").grid = FindObjectOfType<LevelEditorController>().grid;
+            }
+        }
+    }
+}
