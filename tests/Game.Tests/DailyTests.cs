@@ -72,7 +72,7 @@ public class DailyTests
     static SideBarTab Tab<T>() where T : SideBarPanel => Object.FindObjectsOfType<SideBarTab>().Single(t => t.panelView is T);
 
     // J54/J51: the side bar's quest tab opens the quest panel (the others stay shut), a second tap
-    // closes the bar (each waits for the bar's clip to end); a quest's skip asks in the skip box, whose yes puts another quest in its place.
+    // closes the bar, and so does Escape (each waits for the bar's clip to end); a quest's skip asks in the skip box, whose yes puts another quest in its place.
     [Fact]
     public void TheSideBarOpensQuestsAndAQuestIsSkipped() => Isolated.Run(GetType(), nameof(Quests), Won1());
 
@@ -95,6 +95,11 @@ public class DailyTests
             Assert.True(run.RunUntil(() => Find<SkipQuestBox>() == null && item.model != null && item.model.config != quest, 300));
             Tab<UIQuest>().OnClick();
             run.RunUntil(() => false, 60);
+            Assert.Equal(SideBarStatus.Close, SideBar.instance.status);
+            Tab<UIQuest>().OnClick(); // opened again, Escape closes it
+            Assert.True(run.RunUntil(() => !SideBar.instance.IsAnimation));
+            EngineHost.SetKey(KeyCode.Escape, true); EngineHost.Step();
+            EngineHost.SetKey(KeyCode.Escape, false); EngineHost.Step();
             Assert.Equal(SideBarStatus.Close, SideBar.instance.status);
         }
     }
