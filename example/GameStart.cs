@@ -164,7 +164,7 @@ namespace Example
         /// (the launcher's also the loading screen); each has its main camera and, but the first and the loading
         /// scene (its screen is the kept LoadingTips), its UI canvas with the bars kept over scene loads, and the
         /// objects of the map and the level that the game finds by their static Current (the level's booster
-        /// buttons too); the map's zone 1.
+        /// buttons too); the map's zone 1; the level editor's scene and prefabs (EditorLayout).
         /// Prefabs: each screen of PopupPanelManager's own table (CreateDefaultPopupPanelAnimInfo) at its path, any other box at
         /// ShowGeneralBox's Popup/<class>, and the store's purchase platform; the map's layout (MapLayout).
         /// Call it before subscribing to EngineHost.Log: the table warns about every class it does not list.</summary>
@@ -227,7 +227,7 @@ namespace Example
             // The week race screen: its rank list (WeekRaceRank) in its content.
             EngineHost.RegisterPrefab("Prefabs/WeekRace/WeekRaceUI", typeof(WeekRaceUIManager), ui =>
                 UnityEngine.Object.Instantiate(Resources.Load<WeekRaceRank>("Prefabs/WeekRace/WeekRaceRank"), ui.GetComponent<WeekRaceUIManager>().content.transform, false));
-            EngineHost.RegisterScene(global::GameManager.GetScenePath(SceneType.LevelEditorScene), typeof(SceneCamera), typeof(SceneUI), typeof(LevelEditor.LevelEditorController));
+            EditorLayout.Register();
 
             // The table is a plain lookup on the type, asked on a bare manager (no scene object); it warns
             // about screens it doesn't list, so the console is off meanwhile.
@@ -272,9 +272,49 @@ namespace Example
                 foreach (var (name, value) in new[] { ("_countPerLine", (object)3), ("_horDis", 200f), ("_verDis", 200f) })
                     typeof(UIDailyBonus).GetField(name, f).SetValue(bonus, value);
             });
+            // The cheat panel's buttons (a Button with its label), and its robot view (SimView, shown by the auto-run
+            // button): the single and multi-level modes' inputs, the robot's records list (an item template) and
+            // a record's view.
+            EngineHost.RegisterPrefab("Popup/CheatButton", typeof(UnityEngine.UI.Button), button => Ui(button.transform, "Text", typeof(UnityEngine.UI.Text)));
+            EngineHost.RegisterPrefab("Popup/CheatPanel", typeof(CheatPanel), panel =>
+            {
+                Transform sim = Ui(panel.transform, "SimView");
+                sim.gameObject.SetActive(false);
+                Type[] input = { typeof(UnityEngine.UI.Image), typeof(UnityEngine.UI.InputField) }, text = { typeof(UnityEngine.UI.Text) };
+                Ui(sim, "Content/ToggleSingle", typeof(UnityEngine.UI.Toggle));
+                Ui(sim, "Content/ToggleMulti", typeof(UnityEngine.UI.Toggle));
+                foreach (string field in new[] { "ToggleSingle/InputTestTimes", "ToggleMulti/InputTestId", "ToggleMulti/InputEndLevel", "ToggleMulti/InputMinLeftSteps" })
+                    Ui(sim, "Content/" + field, input);
+                Ui(sim, "Content/ToggleSingle/TextLastResult", text);
+                Ui(sim, "Content/TestDataScroller", typeof(UnityEngine.UI.ScrollRect));
+                Ui(sim, "Content/TestDataScroller/Viewport/Content/Item/ButtonName", typeof(UnityEngine.UI.Button)).parent.gameObject.SetActive(false);
+                Ui(sim, "Content/TestDataScroller/Viewport/Content/Item/ButtonName/Text", text);
+                foreach (string name in new[] { "TextTestDataName", "TextUploadInfo" }) Ui(sim, "Content/TestDataView/Content/" + name, text);
+                foreach (string name in new[] { "ButtonDelete", "ButtonUpload", "ButtonCancel" }) Ui(sim, "Content/TestDataView/Content/" + name, typeof(UnityEngine.UI.Button));
+            });
             // The store: SolreTraManager instantiates its purchase platform from this prefab.
             EngineHost.RegisterPrefab("SolreTraManager/MTIPurchasePlatformItem", typeof(QuabeRex.Purchase.MTIPurchasePlatformSoomlaStore));
             MapLayout.Register();
+        }
+
+        /// <summary>The UI object at <paramref name="path"/> under <paramref name="root"/> (made, with the objects on its way,
+        /// if missing), carrying <paramref name="parts"/>.</summary>
+        internal static Transform Ui(Transform root, string path, params Type[] parts)
+        {
+            Transform t = root;
+            foreach (string name in path.Split('/'))
+            {
+                Transform child = null; // (Find would make a blank child of a placeholder)
+                for (int i = 0; i < t.childCount && child == null; i++) if (t.GetChild(i).name == name) child = t.GetChild(i);
+                if (child == null)
+                {
+                    child = new GameObject(name, typeof(RectTransform)).transform;
+                    child.SetParent(t, false);
+                }
+                t = child;
+            }
+            foreach (Type part in parts) if (t.GetComponent(part) == null) t.gameObject.AddComponent(part);
+            return t;
         }
 
         static int[] LevelIds()

@@ -80,6 +80,38 @@ public class DevToolsTests
         }
     }
 
+    // J101/J103, editor: the levels panel lists the saved level and selects it; the config panel adds an
+    // element weight row (a bomb: its subtype titled so) and a gift drop with a row, saved into the level.
+    [Fact]
+    public void EditorListsLevelsAndConfiguresALevel() => Isolated.Run(GetType(), nameof(Panels));
+
+    public static void Panels()
+    {
+        using (var run = new GameRun().Launch())
+        {
+            var c = EditorScene.Open(run);
+            c.Save(); EngineHost.RunFrames(2);
+            c.mainUI.OnButtonLevelsClick(); EngineHost.RunFrames(3);
+            var levels = LELevelsPanel.current; var row = levels.levelListContent.GetChild(0);
+            Assert.Equal(("Lv. 1", true), (row.name, row.gameObject.activeSelf));
+            levels.OnLevelItemClick(row.gameObject);
+            Assert.Equal("1", levels.inputLevelId.text);
+            c.mainUI.OnButtonConfigClick(); EngineHost.RunFrames(2);
+            var config = LELevelConfigPanel.current;
+            config.OnElementWeightsButtonAddClick();
+            var drops = Object.FindObjectOfType<LEGiftPackDrops>();
+            drops.OnButtonAddDropClick(); drops.OnButtonAddDropItemClick();
+            foreach (var weight in new[] { config.elementWeightsView.Find("Items").GetChild(0), drops.dropItems.GetChild(0) }.Select(t => t.GetComponent<LEElementWeight>()))
+            {
+                weight.OnDropdownTypeValueChanged(weight.dropdownType.options.FindIndex(o => o.text == "Bomb"));
+                Assert.Equal("Bomb Type", weight.dropdownSubtype.transform.parent.GetComponent<Text>().text);
+            }
+            config.OnButtonOKClick();
+            var lm = LevelEditorController.levelModel;
+            Assert.Equal((1, 1), (lm.GetElementWeightCount(), lm.GetGiftPackDrops()[1].itemCount));
+        }
+    }
+
     // Issue 11, editor: a saved level is pushed to the level server (by its designer), deleted here,
     // pulled back and opens with the same cells.
     [Fact]
@@ -146,7 +178,7 @@ public class DevToolsTests
         }
     }
 
-    // Opens the cheat box as the cheat button would (its Popup/CheatButton prefab: a Button with a child Text).
+    // Opens the cheat box as the cheat button would.
     static CheatPanel OpenCheat(GameRun run)
     {
         PopupPanelManager.Current.ShowCheatBox();
@@ -160,7 +192,7 @@ public class DevToolsTests
     }
 
     // Issue 11, cheat panel (its authorisation stays closed; the test opens the panel): the launcher's
-    // Set Group ID writes the group, the map's +1000 Cash pays and Go to Level starts that level, the
+    // Set Group ID writes the group, the map's +1000 Cash pays, its auto-run starts the robot and Go to Level starts that level, the
     // level's Moves To 1 leaves one move.
     [Fact]
     public void CheatCommandsOfTheLauncherMapAndLevel() => Isolated.Run(GetType(), nameof(Cheat));
@@ -170,8 +202,6 @@ public class DevToolsTests
         using (var run = new GameRun().Launch())
         {
             Assert.False(run.Game.IsCheat);
-            EngineHost.RegisterPrefab("Popup/CheatButton", typeof(Button));
-            new GameObject("Text", typeof(RectTransform), typeof(Text)).transform.SetParent(Resources.Load<GameObject>("Popup/CheatButton").transform, false);
             Command(OpenCheat(run), "Set Group ID", "0");
             Assert.Equal(0, run.Game.ReadLocalGroupId());
             run.Game.GotoMapScene();
@@ -182,6 +212,16 @@ public class DevToolsTests
             Command(p, " Go to Level", "2");
             Assert.True(run.RunUntil(() => LevelController.Current != null, 600));
             Assert.Equal(2, run.Game.currLevel);
+            // J107: auto-run shows the robot view, whose start sets the robot playing the level; stopped, the view lists its record.
+            Command(p = OpenCheat(run), "自动跑关");
+            Assert.True(p.transform.Find("SimView").gameObject.activeSelf);
+            var level = LevelController.Current;
+            p.OnSimBtnStartClick();
+            Assert.True(LevelRobot.IsTesting);
+            Assert.True(run.RunUntil(() => LevelController.Current != null && LevelController.Current != level && LevelController.Current.level != null, 600));
+            Command(p = OpenCheat(run), "停止自动跑关");
+            Assert.False(LevelRobot.IsTesting);
+            Assert.StartsWith("L2-", p.transform.Find("SimView/Content/TestDataScroller/Viewport/Content/Item0").GetComponentInChildren<Text>().text);
             Command(OpenCheat(run), "Moves To 1");
             Assert.Equal(1, LevelController.Current.level.moves);
         }
