@@ -23,6 +23,7 @@ namespace Example
             Console.WriteLine("streaming assets: " + EngineHost.StreamingAssetsPath + " (config packed from " + ConfigPack.DataFolder() + ")");
             Console.WriteLine("persistent data:  " + EngineHost.PersistentDataPath);
             GameStart.Register();
+            GameStart.ServeAssets();
 
             EngineHost.ConsoleLog = false;
             int lastLog = 0, frame = 0, limit = frames > 0 ? frames : MaxFrames;

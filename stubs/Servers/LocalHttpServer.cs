@@ -1,5 +1,6 @@
 // Stand-in for the game's remote servers: a plain HTTP service on 127.0.0.1 that the example or a
-// test starts; each server below answers its own requests through Answer.
+// test starts; each server below answers its own requests through Answer (or AnswerBytes); a
+// FileNotFoundException answers 404, any other exception 500.
 using System;
 using System.IO;
 using System.Net;
@@ -39,11 +40,11 @@ namespace Servers
                 HttpListenerContext c;
                 try { c = l.GetContext(); } catch (Exception) { return; }
                 string body = new StreamReader(c.Request.InputStream, Encoding.UTF8).ReadToEnd();
-                string answer;
+                byte[] bytes;
                 int status = 200;
-                try { lock (this) answer = Answer(c.Request.Url.AbsolutePath.Trim('/'), c.Request.QueryString, body, c.Request.Headers["sign"]); }
-                catch (Exception e) { status = 500; answer = e.Message; }
-                byte[] bytes = Encoding.UTF8.GetBytes(answer ?? "");
+                try { lock (this) bytes = AnswerBytes(c.Request.Url.AbsolutePath.Trim('/'), c.Request.QueryString, body, c.Request.Headers["sign"]); }
+                catch (FileNotFoundException e) { status = 404; bytes = Encoding.UTF8.GetBytes(e.Message); }
+                catch (Exception e) { status = 500; bytes = Encoding.UTF8.GetBytes(e.Message); }
                 c.Response.StatusCode = status;
                 c.Response.ContentLength64 = bytes.Length;
                 c.Response.OutputStream.Write(bytes, 0, bytes.Length);
@@ -53,6 +54,10 @@ namespace Servers
 
         /// <summary>Answers one request: path without slashes, query, body text and sign header.</summary>
         protected abstract string Answer(string path, System.Collections.Specialized.NameValueCollection query, string body, string sign);
+
+        /// <summary>The answer's bytes: Answer's text in UTF-8 unless a server sends bytes of its own.</summary>
+        protected virtual byte[] AnswerBytes(string path, System.Collections.Specialized.NameValueCollection query, string body, string sign) =>
+            Encoding.UTF8.GetBytes(Answer(path, query, body, sign) ?? "");
 
         /// <summary>The md5 a request is signed with: hex of md5(body + key).</summary>
         public static string Md5(string text)

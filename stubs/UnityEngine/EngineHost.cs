@@ -19,6 +19,8 @@ namespace UnityEngine
         public static RuntimePlatform Platform { get; set; } = RuntimePlatform.LinuxPlayer;
         public static SystemLanguage Language { get; set; } = SystemLanguage.English;
         public static NetworkReachability Reachability { get; set; } = NetworkReachability.ReachableViaLocalAreaNetwork;
+        /// <summary>0: an http answer comes in within a frame, whatever its size; else its body comes in at this many bytes a frame (a slow line).</summary>
+        public static int NetworkBytesPerFrame { get; set; }
         public static string BundleIdentifier { get; set; } = "";
         public static string Version { get; set; } = "";
         public static string StreamingAssetsPath { get; private set; } = DefaultFolder("StreamingAssets");
@@ -93,7 +95,7 @@ namespace UnityEngine
             Engine.Reset(); Time.Reset(); Input.Reset(); Screen.Reset(); PlayerPrefs.Reset(); Debug.Reset(); Application.Reset(); Random.Reset();
             Log = null; ConsoleLog = true; FrameTime = 1f / 30f;
             Platform = RuntimePlatform.LinuxPlayer; Language = SystemLanguage.English; Reachability = NetworkReachability.ReachableViaLocalAreaNetwork;
-            BundleIdentifier = ""; Version = ""; OpenedUrls.Clear(); QuitRequested = false;
+            NetworkBytesPerFrame = 0; BundleIdentifier = ""; Version = ""; OpenedUrls.Clear(); QuitRequested = false;
         }
     }
 }

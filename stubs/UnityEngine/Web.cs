@@ -1,5 +1,6 @@
 // Stand-in for the Unity engine's web access (WWW, WWWForm, UnityWebRequest): file:// URLs and http(s) on
-// 127.0.0.1/localhost only; anything else fails with an error string. Requests complete over frames.
+// 127.0.0.1/localhost only; anything else fails with an error string. Requests complete over frames (more of
+// them for an http answer's body on a slow line: EngineHost.NetworkBytesPerFrame).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -15,6 +16,7 @@ namespace UnityEngine
         static readonly HttpClient http = new HttpClient(new HttpClientHandler { UseProxy = false }) { Timeout = TimeSpan.FromSeconds(30) };
         readonly Task task;
         readonly int startFrame = Time.frameCount;
+        bool overHttp;
         public byte[] data = new byte[0];
         public string error;
         public long status;
@@ -29,7 +31,7 @@ namespace UnityEngine
             Task[] all; lock (pending) { all = pending.ToArray(); pending.Clear(); }
             foreach (var t in all) t.Wait(TimeSpan.FromSeconds(35));
         }
-        public bool Done => task.IsCompleted && Time.frameCount > startFrame;
+        public bool Done => task.IsCompleted && Time.frameCount > startFrame + (overHttp && EngineHost.NetworkBytesPerFrame > 0 ? data.Length / EngineHost.NetworkBytesPerFrame : 0);
         public float Progress => Done ? 1f : 0f;
         public static string Decode(byte[] b)
         {
@@ -54,6 +56,7 @@ namespace UnityEngine
                 {
                     error = "Cannot resolve destination host"; return;
                 }
+                overHttp = true;
                 var req = new HttpRequestMessage(new HttpMethod(method ?? (body != null ? "POST" : "GET")), uri);
                 string ctype = null;
                 if (reqHeaders != null)

@@ -85,6 +85,33 @@ public class EventTests
         GameServer.Stop();
     }
 
+    // An event waits for its bundle: on a slow line the circus is open from the function info, but the map
+    // shows its start box only once tastycircus.ab is stored.
+    [Fact]
+    public void CircusBoxWaitsForItsBundle() => Isolated.Run(GetType(), nameof(CircusBundle), GameRun.NewFolder());
+
+    public static void CircusBundle(string folder)
+    {
+        Server(FunctionType.TastyCircus, 1, -60, 3600);
+        using (var run = new GameRun(folder))
+        {
+            EngineHost.NetworkBytesPerFrame = 100;
+            run.Launch();
+            run.Game.GotoMapScene();
+            MainLoopTests.ToMap(run);
+            bool waited = false;
+            Assert.True(run.RunUntil(() =>
+            {
+                bool missing = QuabeRex.AssetBundleManager.Instance.HasMissingAssets(true, "tastycircus.ab");
+                Assert.False(missing && Find<TastyCircusStartBox>() != null);
+                waited |= missing && QuabeRex.Singleton<TastyCircusManager>.Instance.IsOpen;
+                return Find<TastyCircusStartBox>() != null;
+            }));
+            Assert.True(waited);
+        }
+        GameServer.Stop();
+    }
+
     // Halloween: opened by the function info (5 tickets); its start box leads to the Halloween screen,
     // play spends a ticket; won, HalloweenLevelSuccBox pays the coins and its claim flies back to the
     // map, where the level lights up.

@@ -16,6 +16,7 @@ public sealed class GameRun : IDisposable
         EngineHost.Reset();
         GameStart.SetFolders(Path.Combine(Persistent, "..", Path.GetFileName(Persistent) + "-streaming"), Persistent);
         GameStart.Register();
+        GameStart.ServeAssets();
         EngineHost.ConsoleLog = false;
         EngineHost.Log += (type, text) => Log.Add(type + ": " + text);
     }
@@ -35,5 +36,5 @@ public sealed class GameRun : IDisposable
 
     public bool RunUntil(Func<bool> cond, int frames = 600) => EngineHost.RunUntil(cond, frames);
 
-    public void Dispose() => EngineHost.Reset();
+    public void Dispose() { EngineHost.Reset(); Servers.AssetServer.Stop(); }
 }

@@ -307,4 +307,42 @@ public class MapTests
         using (var run = new GameRun(folder).Launch())
             return run.Game.User.TodayOnlineTime;
     }
+
+    // J98/J13: a new install has no bundle stored: on a slow line they download from the launch while the
+    // player is on the map, whose downloading entry, and the download box it opens, show the percent
+    // (the average with the map zones' stream, none here: 50 at the end); the next start downloads nothing.
+    [Fact]
+    public void MissingBundlesDownloadWithThePercentShown()
+    {
+        string folder = GameRun.NewFolder();
+        Isolated.Run(GetType(), nameof(Downloads), folder, true);
+        Isolated.Run(GetType(), nameof(Downloads), folder, false);
+    }
+
+    public static void Downloads(string folder, bool first)
+    {
+        var run = new GameRun(folder);
+        EngineHost.NetworkBytesPerFrame = 100;
+        using (run.Launch())
+        {
+            string[] all = QuabeRex.AssetBundleConfig.Current.items.Select(i => i.name).ToArray();
+            Assert.Equal(first, QuabeRex.AssetBundleManager.Instance.HasMissingAssets(true, all));
+            if (!first)
+            {
+                run.RunUntil(() => false, 60);
+                Assert.Equal(new[] { "1012/production/Android/AssetBundleConfig.json" }, AssetServer.Current.Asked); // the index only
+                return;
+            }
+            run.Game.GotoMapScene();
+            Assert.True(run.RunUntil(() => Object.FindObjectOfType<UIDownloadingEntry>() != null));
+            var entry = Object.FindObjectOfType<UIDownloadingEntry>();
+            Assert.True(run.RunUntil(() => entry.progressText.text != "0%"));
+            Assert.InRange(int.Parse(entry.progressText.text.TrimEnd('%')), 1, 49);
+            entry.OnClick();
+            Assert.True(run.RunUntil(() => Object.FindObjectOfType<DownloadBox>() != null));
+            Assert.True(QuabeRex.AssetBundleManager.Instance.HasMissingAssets(true, all));
+            Assert.True(run.RunUntil(() => !QuabeRex.AssetBundleManager.Instance.HasMissingAssets(true, all)));
+            Assert.Equal(("50%", "50%"), (entry.progressText.text, Object.FindObjectOfType<DownloadBox>().progressText.text));
+        }
+    }
 }

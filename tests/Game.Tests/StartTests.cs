@@ -13,6 +13,7 @@ public class StartTests
         using (var run = new GameRun(folder).Launch())
         {
             Assert.True(run.Game.NewInstallUser);
+            Assert.Contains(QuabeRex.AssetBundleConfig.Current.items, i => i.name == "weekrace.ab" && i.dependencies.Contains("common.ab")); // the served index
             Assert.True(run.RunUntil(() => GameStart.LauncherButtons().Length > 0 && File.Exists(Path.Combine(folder, "user.db"))));
             Assert.Contains(GameStart.LauncherButtons(), b => b.button == "guest" && b.text == "Play as Guest");
             return run.Game.User.devId;
@@ -34,6 +35,24 @@ public class StartTests
         {
             Assert.False(run.Game.NewInstallUser);
             return run.Game.User.devId;
+        }
+    }
+
+    // J1: with no assets server the bundle index can't be had: Init answers a failure code, and Main's error
+    // branch leaves the downloaders as they were and never loads the launcher.
+    [Fact]
+    public void NoAssetsServerStopsTheBoot() => Isolated.Run(GetType(), nameof(NoAssetsServer));
+
+    public static void NoAssetsServer()
+    {
+        using (var run = new GameRun())
+        {
+            Servers.AssetServer.Stop();
+            UnityEngine.EngineHost.Start(GameStart.FirstScene);
+            run.RunUntil(() => false, 60);
+            Assert.Contains(run.Log, l => l.StartsWith("Error: [AssetBundle] no bundle index at " + ServerSettings.AssetsUrl));
+            Assert.Equal(3, QuabeRex.AssetBundleManager.Instance.maxAssetDownloaders);
+            Assert.Null(UnityEngine.Object.FindObjectOfType<Launcher>());
         }
     }
 

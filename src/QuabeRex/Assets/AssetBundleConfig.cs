@@ -2,7 +2,7 @@ using System.Collections.Generic;
 
 namespace QuabeRex
 {
-    /// <summary>The bundle index: the bundles the game may download (none here).</summary>
+    /// <summary>The bundle index the assets server gives (AssetBundleManager.Init reads it): the bundles the game may download.</summary>
     public class AssetBundleConfig
     {
         private static AssetBundleConfig _current;
@@ -19,6 +19,10 @@ namespace QuabeRex
     public class AssetBundleItem
     {
         public string name;
+        /// <summary>The bundle file's length in bytes: a stored file of another length is out of date.</summary>
+        public long size;
+        /// <summary>The bundles this one needs.</summary>
+        public List<string> dependencies = new List<string>();
     }
 
     public static class AssetManager
