@@ -182,7 +182,7 @@ namespace Example
             EngineHost.RegisterScene(launcher, ui.Concat(new[] { typeof(Launcher), typeof(LoadingTips) }).ToArray());
             EngineHost.RegisterScene(global::GameManager.GetScenePath(SceneType.LoadingScene), typeof(SceneCamera), typeof(LoadingScene));
             EngineHost.RegisterScene(map, ui.Concat(new[] { typeof(SideBar), typeof(SettingsBar), typeof(UserBar), typeof(UIDailyBonusEntry), typeof(MagicLampMapEntry), typeof(UIAwardEmailEntry),
-                typeof(UIEmailBonusEntry), typeof(UIFreeGfitEntry), typeof(UILimitedTimeSaleEntry), typeof(FacebookLikeEntry), typeof(FriendCountBoxEnter), typeof(SideBarTabs) }).Concat(MapLayout.Roots).Append(typeof(MapController)).ToArray());
+                typeof(UIEmailBonusEntry), typeof(UIFreeGfitEntry), typeof(UILimitedTimeSaleEntry), typeof(FacebookLikeEntry), typeof(FriendCountBoxEnter), typeof(UIDownloadingEntry), typeof(SideBarTabs) }).Concat(MapLayout.Roots).Append(typeof(MapController)).ToArray());
             EngineHost.RegisterScene(level, ui.Concat(new[] { typeof(BoardTouch), typeof(CameraShake), typeof(EffectController), typeof(AnimCurveManager),
                 typeof(LevelWeeksProp), typeof(RedGreenPowerProp), typeof(BottomBarItems), typeof(LevelController) }).ToArray());
             foreach (string scene in new[] { launcher, map, level }) EngineHost.RegisterSceneParts(scene, typeof(RankBar), typeof(CanvasGroupFade)); // its fade
@@ -315,6 +315,13 @@ namespace Example
             }
             foreach (Type part in parts) if (t.GetComponent(part) == null) t.gameObject.AddComponent(part);
             return t;
+        }
+
+        /// <summary>Starts the assets server stand-in on a free port, serving the sample bundle index and bundles
+        /// (src/StreamingAssets/AssetBundles), and points ServerSettings.AssetsUrl at it.</summary>
+        public static void ServeAssets()
+        {
+            ServerSettings.AssetsUrl = Servers.AssetServer.Start(LocalServers.FreePort(), System.IO.Path.Combine(ConfigPack.DataFolder(), "AssetBundles"));
         }
 
         static int[] LevelIds()

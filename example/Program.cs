@@ -26,6 +26,7 @@ namespace Example
             GameStart.Register();
             LocalServers.Start(Path.Combine(AppContext.BaseDirectory, "versions"));
             Console.WriteLine("game server:      " + ServerSettings.GameServerUrl + " (and the other stand-ins, on 127.0.0.1)");
+            GameStart.ServeAssets();
 
             EngineHost.ConsoleLog = false;
             int lastLog = 0, frame = 0, limit = frames > 0 ? frames : MaxFrames;

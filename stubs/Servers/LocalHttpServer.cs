@@ -1,5 +1,6 @@
 // Stand-in for the game's remote servers: a plain HTTP service on 127.0.0.1 that the example or a
-// test starts; each server below answers its own requests through Answer.
+// test starts; each server below answers its own requests through Answer (or AnswerBytes); a
+// FileNotFoundException answers 404, any other exception 500.
 using System;
 using System.IO;
 using System.Net;
