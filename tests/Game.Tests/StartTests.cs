@@ -4,7 +4,8 @@ using Xunit;
 
 public class StartTests
 {
-    // J1-J3: Main -> launcher -> config pack -> new user saved -> LaunchComplete with the launcher's buttons.
+    // J1-J3: Main -> launcher -> config pack -> new user saved -> LaunchComplete with the launcher's buttons;
+    // the shipped sheets agree with the code that reads them: no config error is logged.
     [Fact]
     public void FirstStartMakesAndSavesAUserAndShowsTheLauncher() => Isolated.Run(GetType(), nameof(FirstStart), GameRun.NewFolder());
 
@@ -15,6 +16,7 @@ public class StartTests
             Assert.True(run.Game.NewInstallUser);
             Assert.True(run.RunUntil(() => GameStart.LauncherButtons().Length > 0 && File.Exists(Path.Combine(folder, "user.db"))));
             Assert.Contains(GameStart.LauncherButtons(), b => b.button == "guest" && b.text == "Play as Guest");
+            Assert.DoesNotContain(run.Log, l => l.StartsWith("Error"));
             return run.Game.User.devId;
         }
     }
