@@ -85,6 +85,31 @@ public class EventTests
         GameServer.Stop();
     }
 
+    // J74: the circus group ends at its last level: with the first won, the second won, back on the
+    // map the pass award box pays the group's reward, 10 diamonds.
+    [Fact]
+    public void CircusGroupEndsAtItsLastLevelAndPaysItsAward() => Isolated.Run(GetType(), nameof(CircusPass), GameRun.NewFolder());
+
+    public static void CircusPass(string folder)
+    {
+        Server(FunctionType.TastyCircus, 1, -60, 3600);
+        using (var run = new GameRun(folder))
+        {
+            ToMapBox<TastyCircusStartBox>(run).OnClickOK();
+            var user = run.Game.User;
+            user.TastyCircus.CurrentLevelIndex = 1;
+            Assert.True(run.RunUntil(() => TastyCircusController.Instance != null && TastyCircusController.Instance.content.activeSelf));
+            int cash = user.Cash;
+            TastyCircusController.Instance.OnPlayButtonClick();
+            Win<CircusLevelSuccBox>(run, LevelLaunchSource.Circus, TastyCircusLevelGroupConfig.levelGroup[0].levels[1]).OnClaim();
+            MainLoopTests.ToMap(run);
+            Assert.True(run.RunUntil(() => Find<TastyCircusPassAwardBox>() != null, 900));
+            Assert.Equal((1, 0), (user.TastyCircus.GroupCount, user.TastyCircus.CurrentLevelIndex));
+            Assert.Equal(cash + 10, user.Cash);
+        }
+        GameServer.Stop();
+    }
+
     // Halloween: opened by the function info (5 tickets); its start box leads to the Halloween screen,
     // play spends a ticket; won, HalloweenLevelSuccBox pays the coins and its claim flies back to the
     // map, where the level lights up.
@@ -111,6 +136,35 @@ public class EventTests
             Assert.True(run.RunUntil(() => HalloweenController.Instance != null && HalloweenController.Instance.content.activeSelf));
             Assert.True(run.RunUntil(() => user.Halloween.CurrentLevelIndex == 1, 300));
             Assert.DoesNotContain(run.Log, l => l.StartsWith("Exception"));
+        }
+        GameServer.Stop();
+    }
+
+    // J72/J82: the sample group holds a level for each of the track's five places and ends at the
+    // fifth: with four places won, its level won, back on the map the pass award box pays the
+    // group's reward: 10 diamonds and a timed start booster (5 for 5 minutes).
+    [Fact]
+    public void HalloweenGroupEndsAtTheFifthPlaceAndPaysItsAward() => Isolated.Run(GetType(), nameof(PassAward), GameRun.NewFolder());
+
+    public static void PassAward(string folder)
+    {
+        Server(FunctionType.Halloween, 3, -60, 3600);
+        using (var run = new GameRun(folder))
+        {
+            ToMapBox<HalloweenStartBox>(run).OnClickOK();
+            var user = run.Game.User;
+            user.Halloween.CurrentLevelIndex = 4;
+            Assert.True(run.RunUntil(() => HalloweenController.Instance != null && HalloweenController.Instance.content.activeSelf));
+            int cash = user.Cash;
+            HalloweenController.Instance.OnPlayButtonClick();
+            Win<HalloweenLevelSuccBox>(run, LevelLaunchSource.Halloween, HalloweenLevelGroupConfig.levelGroup[0].levels[4]).OnClaim();
+            MainLoopTests.ToMap(run);
+            Assert.True(run.RunUntil(() => Find<HalloweenPassAwardBox>() != null, 900));
+            Assert.Equal((1, 0), (user.Halloween.GroupCount, user.Halloween.CurrentLevelIndex));
+            Assert.Equal(cash + 10, user.Cash);
+            var timed = Assert.Single(LimitedPropMgr.LimitedPropModels);
+            Assert.Equal(FunctionType.LimitedStartPropA, timed.funcType);
+            Assert.InRange(timed.Countdown, 298, 300);
         }
         GameServer.Stop();
     }

@@ -121,8 +121,9 @@ public class MiscJobsTests
         }
     }
 
-    // J82: a timed start booster won in an event (the Halloween pass award) runs its own clock
-    // (5 -> 300 s) and lands on the board at the next level's start without spending owned boosters.
+    // J82: a timed start booster won in an event (the sample Halloween group's pass award, see
+    // EventTests) runs its own clock (5 -> 300 s) and lands on the board at the next level's start
+    // without spending owned boosters.
     [Fact]
     public void TimedStartBoosterLandsOnTheBoard() => Isolated.Run(GetType(), nameof(TimedBooster), Won1());
 
@@ -131,7 +132,7 @@ public class MiscJobsTests
         using (var run = Map(folder))
         {
             var user = GameManager.Instance.User;
-            user.GainHalloweenPassAward(new System.Collections.Generic.List<SystemAwardItem> { new SystemAwardItem(SysteItemType.StartBomb, 1, 5) });
+            user.GainHalloweenPassAward(HalloweenLevelGroupConfig.levelGroup[0].rewards);
             var model = Assert.Single(LimitedPropMgr.LimitedPropModels);
             Assert.Equal(FunctionType.LimitedStartPropA, model.funcType);
             Assert.InRange(model.Countdown, 298, 300);
