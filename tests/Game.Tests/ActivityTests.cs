@@ -138,7 +138,7 @@ public class ActivityTests
 
     public static void WeekRace(string folder) => WithGame(folder, run =>
     {
-        GameServer.Current.WeekRace = new JsonObject { ["weekRaceId"] = 1, ["cycleIndex"] = 1, ["startTime"] = Now - 60, ["duration"] = 3600, ["levelIds"] = new JsonArray(1) };
+        GameServer.Current.WeekRace = new JsonObject { ["weekRaceId"] = 1, ["cycleIndex"] = 1, ["startTime"] = Now - 60, ["duration"] = 3600, ["levelIds"] = new JsonArray(8) };
         EngineHost.RegisterPrefab("Prefabs/WeekRace/WeekRaceUI", typeof(WeekRaceUIManager));
         FirstLevelToMap(run);
         var helper = InstanceWeekRaceActivityHelper.Instance;
@@ -152,13 +152,11 @@ public class ActivityTests
         Await<LevelSucc>(run);
         Assert.True(run.RunUntil(() => GameServer.Current.RaceScores.Count == 1, 300));
 
-        // the first stage's reward, once the race's total (with earlier plays' scores) reaches its goal:
-        // claimed at the server from the reward box the stage opens, paid once
+        // the race level's score is its lemons collected (all three), the first stage's goal: its reward
+        // is claimed at the server from the reward box the stage opens, paid once
         var user = GameManager.Instance.User;
-        var sent = GameServer.Current.RaceScores.Values.Single();
-        Assert.Equal(new[] { -1 }, sent); // the remaining race targets: none on this level
         int goal = WeekRaceConfig.Instance.stageRewardItems[0].goal;
-        sent.Add(goal + 1);
+        Assert.Equal(new[] { goal }, GameServer.Current.RaceScores.Values.Single());
         helper.GetWeekRaceActivityInfo();
         Assert.True(run.RunUntil(() => helper.weekRaceStatus.TotalScore == goal, 300));
         var stage = WeekRaceConfig.Instance.GetStageRewardItems(helper.weekRaceStatus.TotalScore).Single();

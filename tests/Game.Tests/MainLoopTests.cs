@@ -29,15 +29,16 @@ public class MainLoopTests
 
     /// <summary>Plays the level until moves run out or it is won: each move is a swap the board offers
     /// (Engine.GetAllSwapablePairs), toward the targets' colour when winning, away from it (and from
-    /// the obstacles) when losing. A tutorial step is tapped away as the player would.</summary>
+    /// the obstacles) when losing. A tutorial step is tapped away as the player would. It ends when the
+    /// level is won by its targets or otherwise (a race level's lemons all collected).</summary>
     internal static void Play(GameRun run, bool win)
     {
         for (int n = 0; n < 60; n++)
         {
-            Assert.True(run.RunUntil(() => LevelController.Current.level.moves == 0 || LevelController.Current.level.isComplete
+            Assert.True(run.RunUntil(() => LevelController.Current.level.moves == 0 || LevelController.Current.level.isComplete || LevelController.Current.isWinAnimPlaying
                 || LevelController.Current.IsShowTutor || LevelController.Current.IsOperatable(), 900));
             var lc = LevelController.Current;
-            if (lc.level.moves == 0 || lc.level.isComplete) return;
+            if (lc.level.moves == 0 || lc.level.isComplete || lc.isWinAnimPlaying) return;
             if (lc.IsShowTutor)
             {
                 run.RunUntil(() => false, 30);
