@@ -161,7 +161,9 @@ public class LevelJobsTests
         }
     }
 
-    // J18/J21: a start booster picked on the start box is spent and lands on the board as a striped piece.
+    // J18/J21/J40: a start booster picked on the start box is spent and lands on the board as a striped
+    // piece; back at the start box with none left, it opens the buy box: diamonds buy 3 (the sheet's
+    // cheapest start-booster row, 60).
     [Fact]
     public void StartBoosterIsPlacedOnTheBoard() => Isolated.Run(GetType(), nameof(StartBooster), Won1());
 
@@ -181,6 +183,17 @@ public class LevelJobsTests
             var g = Lc.level.currentGrid; var r = g.activeRange;
             Assert.Single(Enumerable.Range(r.minRow, r.rowSpan).SelectMany(y => Enumerable.Range(r.minCol, r.colSpan).Select(x => g.GetCellAt(y, x)))
                 .Where(c => c?.element != null && c.element.type == ElementType.Bomb && (c.element.subType == 1 || c.element.subType == 2)));
+            EngineHost.SetKey(KeyCode.Escape, true); EngineHost.Step();
+            EngineHost.SetKey(KeyCode.Escape, false); EngineHost.Step();
+            Assert.True(run.RunUntil(() => Find<QuitConfirm>() != null));
+            Find<QuitConfirm>().OnQuitClick();
+            ToMap(run);
+            Object.FindObjectsOfType<LevelButton>().First(b => b.Level == 2).OnClick();
+            Assert.True(run.RunUntil(() => Find<LevelStart>() != null));
+            run.RunUntil(() => false, 30);
+            Find<LevelStart>().props[0].GetComponent<Prop>().OnClick();
+            Buy(run);
+            Assert.Equal((3, 40), (user.GetStartProp(StartPropType.Stripe), user.Cash));
         }
     }
 
