@@ -1,9 +1,7 @@
-using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text.Json.Nodes;
-using Example;
 using QuabeRex.Purchase;
 using Servers;
 using UnityEngine;
@@ -30,11 +28,9 @@ public class ShopTests
         return port;
     }
 
-    static GameRun ToMapOf(string folder) => ToMapOf(folder, null, null);
-
     /// <summary>With a purchase-check server and, when switches are given, a game server sending them
-    /// (function id -> its config) and synced; conf edits the common sheet (key -> value) of this start.</summary>
-    static GameRun ToMapOf(string folder, JsonObject switches, JsonObject conf, System.Action<GameServer> server = null)
+    /// (function id -> its config) and synced.</summary>
+    static GameRun ToMapOf(string folder, JsonObject switches = null, System.Action<GameServer> server = null)
     {
         ServerSettings.PurchaseCheckUrl = PurchaseCheckServer.Start(FreePort());
         if (switches != null)
@@ -49,14 +45,6 @@ public class ShopTests
         }
         var run = new GameRun(folder);
         EngineHost.RegisterPrefab("OnlineSale/skin_skin1/OnlineSaleBox", typeof(OnlineSaleBox)); // the sheet's skin
-        if (conf != null)
-        {
-            var sheets = ConfigPack.Sheets(ConfigPack.DataFolder());
-            var common = JsonNode.Parse(sheets["CommonConf"]);
-            foreach (var c in conf) common["CommonConf"][c.Key]["value"] = c.Value.DeepClone();
-            sheets["CommonConf"] = common.ToJsonString();
-            File.WriteAllBytes(Path.Combine(EngineHost.StreamingAssetsPath, "config0.dat"), ConfigPack.Pack(sheets));
-        }
         run.Launch();
         if (switches != null) Assert.True(run.RunUntil(() => GameServerHelper.HadSyncByServer));
         ClickGuest(run);
@@ -85,13 +73,15 @@ public class ShopTests
         Shows<PurchasePromptBox>(run);
         var box = Find<PurchasePromptBox>();
         Assert.Equal(LangConfig.Current.GetLangByKey("purchase.title." + result), box.title.text);
+        Assert.DoesNotContain("purchase.", box.title.text); // langConf holds the title
         box.OnContinue();
         Assert.True(run.RunUntil(() => Find<PurchasePromptBox>() == null, 600));
     }
 
-    // J87/J38/J39: the top bar's "+" opens the diamond shop; an item's buy ends unpaid at the store and
-    // the prompt shows it cancelled with nothing granted; paid (the test's own marks at the store and the
-    // check server) the prompt grants the pack's diamonds. The "+" of lives opens the lives box.
+    // J87/J38/J39: the top bar's "+" opens the diamond shop, priced in the IAP sheet's units; an item's
+    // buy ends unpaid at the store and the prompt shows it cancelled with nothing granted; paid (the
+    // test's own marks at the store and the check server) the prompt grants the pack's diamonds, as
+    // many as the shop shows (diamond2: 550 in both sheets). The "+" of lives opens the lives box.
     [Fact]
     public void DiamondsAreBoughtFromTheTopBar() => Isolated.Run(GetType(), nameof(DiamondShop), Won1());
 
@@ -116,6 +106,12 @@ public class ShopTests
                 Continue(run, SolreTraResult.Succ);
                 Assert.Equal(cash + 100, user.Cash);
                 Assert.Equal(new[] { key }, PurchaseCheckServer.Current.Checked);
+                var second = Find<DiamondShopBox>().items[1];
+                Assert.Equal(("$2.00", "$10.00", "550"), (item.price.text, second.price.text, second.disNum.text));
+                Paid(IAPConfig.Current.GetIAPItemByKey("diamond2").iapKey);
+                second.OnBuy();
+                Continue(run, SolreTraResult.Succ);
+                Assert.Equal(cash + 100 + 550, user.Cash);
                 Find<DiamondShopBox>().OnClose();
                 Assert.True(run.RunUntil(() => Find<DiamondShopBox>() == null));
                 bar.onBtAddHpClick(null);
@@ -173,7 +169,7 @@ public class ShopTests
         try
         {
             var switches = new JsonObject { [((int)FunctionType.Holiaday).ToString()] = null };
-            using (var run = ToMapOf(folder, switches, null, g => g.Now = () => new System.DateTime(2017, 1, 1, 0, 30, 0, System.DateTimeKind.Utc)))
+            using (var run = ToMapOf(folder, switches, g => g.Now = () => new System.DateTime(2017, 1, 1, 0, 30, 0, System.DateTimeKind.Utc)))
             {
                 var user = GameManager.Instance.User;
                 Assert.True(run.RunUntil(() => LimitedTimeSaleHelper.Instance.CurrentLtsItem != null));
@@ -208,7 +204,7 @@ public class ShopTests
         {
             var switches = new JsonObject { [((int)FunctionType.OnlineSale).ToString()] = new JsonObject {
                 ["id"] = 1, ["startTime"] = "2000/01/01/00/00/00", ["endTime"] = "2100/01/01/00/00/00", ["itemId"] = 1 } };
-            using (var run = ToMapOf(folder, switches, new JsonObject { ["onLineSaleEnableLevel"] = 1 }))
+            using (var run = ToMapOf(folder, switches))
             {
                 var user = GameManager.Instance.User;
                 int cash = user.Cash;
@@ -232,7 +228,7 @@ public class ShopTests
     {
         try
         {
-            using (var run = ToMapOf(folder, new JsonObject(), null))
+            using (var run = ToMapOf(folder, new JsonObject()))
             {
                 var user = GameManager.Instance.User;
                 int cash = user.Cash, stripes = user.GetStartProp(StartPropType.Stripe);
@@ -262,7 +258,7 @@ public class ShopTests
         try
         {
             var switches = new JsonObject { [((int)FunctionType.MagicLamp).ToString()] = null };
-            using (var run = ToMapOf(folder, switches, new JsonObject { ["wonderfulLampEnableLevel"] = 1 }))
+            using (var run = ToMapOf(folder, switches))
             {
                 var user = GameManager.Instance.User;
                 Shows<MagicLampBox>(run);
