@@ -72,7 +72,8 @@ public class DailyTests
     static SideBarTab Tab<T>() where T : SideBarPanel => Object.FindObjectsOfType<SideBarTab>().Single(t => t.panelView is T);
 
     // J54/J51: the side bar's quest tab opens the quest panel (the others stay shut), a second tap
-    // closes the bar (the bar's animation clips end by calling AnimationEnd, played here by hand); a quest's skip asks in the skip box, whose yes puts another quest in its place.
+    // closes the bar (the bar's animation clips end by calling AnimationEnd, played here by hand); its three
+    // slots hold three quests of the sheet; a quest's skip asks in the skip box, whose yes puts another quest in its place.
     [Fact]
     public void TheSideBarOpensQuestsAndAQuestIsSkipped() => Isolated.Run(GetType(), nameof(Quests), Won1());
 
@@ -87,12 +88,15 @@ public class DailyTests
             Assert.Equal(SideBarStatus.Quest, SideBar.instance.status);
             SideBar.instance.AnimationEnd("show");
             Assert.Equal(new[] { true, false, false }, new[] { Tab<UIQuest>(), Tab<SideBarAchievementPanel>(), Tab<SideBarMessagePanel>() }.Select(t => t.panelView.gameObject.activeSelf));
-            var item = ((UIQuest)Tab<UIQuest>().panelView).quests.First(q => q.model != null && GameManager.Instance.User.Quest.showingItems.Contains(q.model) && q.skip.interactable);
+            var showing = GameManager.Instance.User.Quest.showingItems;
+            Assert.Equal(3, showing.Where(q => q != null).Select(q => q.config).Distinct().Count());
+            var item = ((UIQuest)Tab<UIQuest>().panelView).quests.First(q => q.model != null && showing.Contains(q.model) && q.skip.interactable);
             var quest = item.model.config;
             item.skip.onClick.Invoke();
             Assert.True(run.RunUntil(() => Find<SkipQuestBox>() != null));
             Find<SkipQuestBox>().OnYes();
             Assert.True(run.RunUntil(() => Find<SkipQuestBox>() == null && item.model != null && item.model.config != quest, 300));
+            Assert.Equal(3, showing.Select(q => q.config).Distinct().Count());
             Tab<UIQuest>().OnClick();
             run.RunUntil(() => false, 60);
             Assert.Equal(SideBarStatus.Close, SideBar.instance.status);
