@@ -52,9 +52,20 @@ public class EventTests
         return Find<T>();
     }
 
+    /// <summary>The event's lottery box, opened by itself once the coins reach its price (one win's coins
+    /// here); its draw pays the first new prize of the sheet: 10 diamonds.</summary>
+    static void Lottery<T>(GameRun run, Action<T> draw) where T : PopupPanel
+    {
+        Assert.True(run.RunUntil(() => Find<T>() != null, 900));
+        run.RunUntil(() => false, 30);
+        int cash = run.Game.User.Cash;
+        draw(Find<T>());
+        Assert.Equal(cash + 10, run.Game.User.Cash);
+    }
+
     // Circus: the server's function info opens it (5 tickets); its start box leads to the circus screen,
     // whose play button spends a ticket on the group's first level; won, CircusLevelSuccBox pays the
-    // level's coins and the map lights the level.
+    // level's coins and the map lights the level; the coins open the lottery box.
     [Fact]
     public void CircusLevelIsPlayedFromItsScreen() => Isolated.Run(GetType(), nameof(Circus), GameRun.NewFolder());
 
@@ -80,6 +91,7 @@ public class EventTests
             Assert.True(run.RunUntil(() => TastyCircusController.Instance != null && TastyCircusController.Instance.content.activeSelf));
             Assert.Equal(1, user.TastyCircus.CurrentLevelIndex);
             Assert.Equal(gold, user.TastyCircus.Coin);
+            Lottery<CircusLotteryBox>(run, b => b.OnClickBtn()); // the sheet's first new prize, c1
             Assert.DoesNotContain(run.Log, l => l.StartsWith("Exception"));
         }
         GameServer.Stop();
@@ -142,7 +154,8 @@ public class EventTests
 
     // J72/J82: the sample group holds a level for each of the track's five places and ends at the
     // fifth: with four places won, its level won, back on the map the pass award box pays the
-    // group's reward: 10 diamonds and a timed start booster (5 for 5 minutes).
+    // group's reward: 10 diamonds and a timed start booster (5 for 5 minutes); closed, the lottery
+    // box follows.
     [Fact]
     public void HalloweenGroupEndsAtTheFifthPlaceAndPaysItsAward() => Isolated.Run(GetType(), nameof(PassAward), GameRun.NewFolder());
 
@@ -165,6 +178,9 @@ public class EventTests
             var timed = Assert.Single(LimitedPropMgr.LimitedPropModels);
             Assert.Equal(FunctionType.LimitedStartPropA, timed.funcType);
             Assert.InRange(timed.Countdown, 298, 300);
+            run.RunUntil(() => false, 30);
+            Find<HalloweenPassAwardBox>().OnClickBtn(); // closed, the Halloween boxes held back show
+            Lottery<HalloweenLotteryBox>(run, b => b.OnClickBtn()); // the sheet's first new prize, h1
         }
         GameServer.Stop();
     }
