@@ -192,8 +192,8 @@ public class DevToolsTests
     }
 
     // Issue 11, cheat panel (its authorisation stays closed; the test opens the panel): the launcher's
-    // Set Group ID writes the group, the map's +1000 Cash pays, its auto-run starts the robot and Go to Level starts that level, the
-    // level's Moves To 1 leaves one move.
+    // Set Group ID writes the group, the map's +1000 Cash pays, its Go to Level starts that level, where auto-run has the
+    // robot play it, and Moves To 1 leaves one move.
     [Fact]
     public void CheatCommandsOfTheLauncherMapAndLevel() => Isolated.Run(GetType(), nameof(Cheat));
 
@@ -212,15 +212,16 @@ public class DevToolsTests
             Command(p, " Go to Level", "2");
             Assert.True(run.RunUntil(() => LevelController.Current != null, 600));
             Assert.Equal(2, run.Game.currLevel);
-            // J107: auto-run shows the robot view, whose start sets the robot playing the level; stopped, the view lists its record.
+            // J107: auto-run shows the robot view, whose start (one play) has the robot play the level to its end;
+            // the view then shows the play won and lists its record.
             Command(p = OpenCheat(run), "自动跑关");
             Assert.True(p.transform.Find("SimView").gameObject.activeSelf);
-            var level = LevelController.Current;
+            p.transform.Find("SimView/Content/ToggleSingle/InputTestTimes").GetComponent<InputField>().text = "1";
             p.OnSimBtnStartClick();
             Assert.True(LevelRobot.IsTesting);
-            Assert.True(run.RunUntil(() => LevelController.Current != null && LevelController.Current != level && LevelController.Current.level != null, 600));
-            Command(p = OpenCheat(run), "停止自动跑关");
-            Assert.False(LevelRobot.IsTesting);
+            Assert.True(run.RunUntil(() => !LevelRobot.IsTesting, 30000)); // it stops at the level's end
+            Command(p = OpenCheat(run), "自动跑关");
+            Assert.EndsWith("(1/1)", p.transform.Find("SimView/Content/ToggleSingle/TextLastResult").GetComponent<Text>().text);
             Assert.StartsWith("L2-", p.transform.Find("SimView/Content/TestDataScroller/Viewport/Content/Item0").GetComponentInChildren<Text>().text);
             Command(OpenCheat(run), "Moves To 1");
             Assert.Equal(1, LevelController.Current.level.moves);
