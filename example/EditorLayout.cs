@@ -1,6 +1,6 @@
 // The level editor scene's content, which the real scene holds and no file builds (blank prefabs
 // with the pieces the editor reads): assets, cell views, property views, the panels before the
-// controller; the operation manager and the grid photo after it.
+// controller; the operation manager and the grid photo after it. The replay scene's texts and target slots.
 using System;
 using System.Linq;
 using LevelEditor;
@@ -13,9 +13,10 @@ namespace Example
     public static class EditorLayout
     {
         /// <summary>The editor scene (camera, UI canvas, the content before the controller, the controller, the content
-        /// after it) and its prefabs.</summary>
+        /// after it) and its prefabs; the replay scene (camera, its content, ReplayScene).</summary>
         public static void Register()
         {
+            EngineHost.RegisterScene("ReplayScene", typeof(SceneCamera), typeof(ReplayContent), typeof(ReplayScene));
             EngineHost.RegisterScene(global::GameManager.GetScenePath(SceneType.LevelEditorScene),
                 typeof(SceneCamera), typeof(SceneUI), typeof(Before), typeof(LevelEditorController), typeof(After));
             EngineHost.RegisterPrefab("LE/FullCell", typeof(LECellView), cell =>
@@ -111,6 +112,20 @@ namespace Example
                 Make<LELoginAndVersionSelect>("LE/Login");
                 Make<LELevelsPanel>("LE/Levels");
                 Make<LELevelConfigPanel>("LE/Config");
+            }
+        }
+
+        /// <summary>The replay scene's state, operation and speed texts, and its four target slots (an icon, a count on its backing).</summary>
+        public class ReplayContent : MonoBehaviour
+        {
+            void Awake()
+            {
+                foreach (string name in new[] { "stateText", "operationText", "speedRate" }) Ui(transform, name, typeof(Text));
+                for (int i = 1; i <= 4; i++)
+                {
+                    Ui(transform, "targetRoot/target" + i + "/Image", typeof(Image));
+                    Ui(transform, "targetRoot/target" + i + "/textbg/Text", typeof(Text));
+                }
             }
         }
 

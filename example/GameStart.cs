@@ -126,7 +126,7 @@ namespace Example
         }
     }
 
-    /// <summary>The map's settings bar and side bar (a part of their object) animate on their own object: a "show"
+    /// <summary>The settings bar (the map's and the level's) and the map's side bar (a part of their object) animate on their own object: a "show"
     /// and a "hide" clip whose end event tells the bar that the clip has ended (AnimationEnd with the clip's name).</summary>
     public class BarAnimation : MonoBehaviour
     {
@@ -164,7 +164,7 @@ namespace Example
         /// (the launcher's also the loading screen); each has its main camera and, but the first and the loading
         /// scene (its screen is the kept LoadingTips), its UI canvas with the bars kept over scene loads, and the
         /// objects of the map and the level that the game finds by their static Current (the level's booster
-        /// buttons too); the map's zone 1; the level editor's scene and prefabs (EditorLayout).
+        /// buttons too); the map's zone 1; the level editor's scene and prefabs and the replay scene (EditorLayout).
         /// Prefabs: each screen of PopupPanelManager's own table (CreateDefaultPopupPanelAnimInfo) at its path, any other box at
         /// ShowGeneralBox's Popup/<class>, and the store's purchase platform; the map's layout (MapLayout).
         /// Call it before subscribing to EngineHost.Log: the table warns about every class it does not list.</summary>
@@ -184,25 +184,19 @@ namespace Example
             EngineHost.RegisterScene(map, ui.Concat(new[] { typeof(SideBar), typeof(SettingsBar), typeof(UserBar), typeof(UIDailyBonusEntry), typeof(MagicLampMapEntry), typeof(UIAwardEmailEntry),
                 typeof(UIEmailBonusEntry), typeof(UIFreeGfitEntry), typeof(UILimitedTimeSaleEntry), typeof(FacebookLikeEntry), typeof(FriendCountBoxEnter), typeof(UIDownloadingEntry), typeof(SideBarTabs) }).Concat(MapLayout.Roots).Append(typeof(MapController)).ToArray());
             EngineHost.RegisterScene(level, ui.Concat(new[] { typeof(BoardTouch), typeof(CameraShake), typeof(EffectController), typeof(AnimCurveManager),
-                typeof(LevelWeeksProp), typeof(RedGreenPowerProp), typeof(BottomBarItems), typeof(LevelController) }).ToArray());
+                typeof(LevelWeeksProp), typeof(RedGreenPowerProp), typeof(BottomBarItems), typeof(SettingsBar), typeof(LevelController) }).ToArray());
             foreach (string scene in new[] { launcher, map, level }) EngineHost.RegisterSceneParts(scene, typeof(RankBar), typeof(CanvasGroupFade)); // its fade
             EngineHost.RegisterSceneParts(level, typeof(LevelWeeksProp), typeof(EventTriggerListener)); // its tap
             EngineHost.RegisterSceneParts(map, typeof(FriendCountBoxEnter), typeof(UIElementEffect)); // its glow
             foreach (Type bar in new[] { typeof(SettingsBar), typeof(SideBar) }) EngineHost.RegisterSceneParts(map, bar, typeof(BarAnimation)); // its clips
+            EngineHost.RegisterSceneParts(level, typeof(SettingsBar), typeof(BarAnimation));
 
             // The map's zone 1: under its level buttons' holder a place (Level<id>) for each level of the levels sheet,
             // a background spanning them, and a first child named by its last level, as GameConfig and MapController read a zone.
             EngineHost.RegisterPrefab("Map/Zone1", typeof(MapZone), zone =>
             {
                 int[] ids = LevelIds();
-                Transform holder = zone.GetComponent<MapZone>().levelButtonsHolder;
-                for (int i = 0; i < ids.Length; i++)
-                {
-                    var place = new GameObject("Level" + ids[i]).transform;
-                    place.SetParent(holder, false);
-                    place.localPosition = new Vector3(0f, 200f * i, 0f);
-                }
-                MapLayout.Background(zone.GetComponent<MapZone>().bgsHolder, -100f, 200f * ids.Length - 100f);
+                MapLayout.LevelPlaces(zone.GetComponent<MapZone>(), ids);
                 new GameObject(ids.Max().ToString()).transform.SetParent(zone.transform, false);
                 zone.transform.GetChild(zone.transform.childCount - 1).SetAsFirstSibling();
             });

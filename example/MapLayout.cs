@@ -45,13 +45,20 @@ namespace Example
 
         const BindingFlags Own = BindingFlags.Instance | BindingFlags.NonPublic;
 
-        /// <summary>A background under <paramref name="holder"/> spanning <paramref name="bottom"/> to <paramref name="top"/>.</summary>
-        public static void Background(Transform holder, float bottom, float top)
+        /// <summary>Under the zone's level buttons' holder a place (Level<id>) for each of <paramref name="ids"/>, 200 apart,
+        /// and under its backgrounds' holder a background spanning them.</summary>
+        public static void LevelPlaces(MapZone zone, int[] ids)
         {
+            for (int i = 0; i < ids.Length; i++)
+            {
+                var place = new GameObject("Level" + ids[i]).transform;
+                place.SetParent(zone.levelButtonsHolder, false);
+                place.localPosition = new Vector3(0f, 200f * i, 0f);
+            }
             var bg = (RectTransform)new GameObject("bg", typeof(RectTransform)).transform;
-            bg.SetParent(holder, false);
-            bg.sizeDelta = new Vector2(1080f, top - bottom);
-            bg.localPosition = new Vector3(0f, (top + bottom) / 2, 0f);
+            bg.SetParent(zone.bgsHolder, false);
+            bg.sizeDelta = new Vector2(1080f, 200f * ids.Length);
+            bg.localPosition = new Vector3(0f, 100f * ids.Length - 100f, 0f);
         }
 
         /// <summary>Registers the prefabs (after the popup table, whose bare copies these replace).</summary>
@@ -71,6 +78,18 @@ namespace Example
             using (var sheet = System.Text.Json.JsonDocument.Parse(ConfigPack.Sheets(ConfigPack.DataFolder())["OnLineSale"]))
                 foreach (var row in sheet.RootElement.GetProperty("OnLineSale").EnumerateObject())
                     EngineHost.RegisterPrefab("OnlineSale/skin_" + row.Value.GetProperty("saleSkin").GetString() + "/OnlineSaleBox", typeof(OnlineSaleBox));
+            // The level activities' zones (Map/Zone<zoneName><zoneId>, a row of the Activity sheet each): a place per level of
+            // the activity, and the winner's head.
+            using (var sheet = System.Text.Json.JsonDocument.Parse(ConfigPack.Sheets(ConfigPack.DataFolder())["Activity"]))
+                foreach (var row in sheet.RootElement.GetProperty("Activity").EnumerateObject())
+                {
+                    int levels = row.Value.GetProperty("levelId").GetArrayLength();
+                    EngineHost.RegisterPrefab("Map/Zone" + row.Value.GetProperty("zoneName").GetString() + row.Value.GetProperty("zoneId").GetInt32(), typeof(InstanceMapZone), zone =>
+                    {
+                        LevelPlaces(zone.GetComponent<InstanceMapZone>(), Enumerable.Range(1, levels).ToArray());
+                        GameStart.Ui(zone.transform, "winnerHead/head", typeof(Image));
+                    });
+                }
             // The Halloween spider: its view with the confirm button, and its skeleton.
             EngineHost.RegisterPrefab("Map/Spider/HalloweenSpiderView", typeof(HalloweenSpiderView),
                 view => new GameObject("BtnConfirm", typeof(RectTransform)).transform.SetParent(view.transform, false));

@@ -225,12 +225,6 @@ public class ActivityTests
     public static void InstanceZone(string folder) => WithGame(folder, run =>
     {
         GameServer.Current.LevelActivity = new JsonObject { ["id"] = 1, ["startTime"] = Now - 60, ["duration"] = 3600, ["minRandTime"] = 60, ["maxRandTime"] = 120 };
-        EngineHost.RegisterPrefab("Map/Zoneactivity.zone11", typeof(InstanceMapZone), zone =>
-        {
-            for (int i = 0; i < 3; i++) new GameObject("Level" + (i + 1)).transform.SetParent(zone.GetComponent<InstanceMapZone>().levelButtonsHolder, false);
-            var winner = new GameObject("winnerHead").transform; winner.SetParent(zone.transform, false);
-            new GameObject("head", typeof(UnityEngine.UI.Image)).transform.SetParent(winner, false);
-        }); // its level places and the winner's head
         FirstLevelToMap(run);
         var helper = QuabeRex.Singleton<InstanceZoneActivityHelper>.Instance;
         Await<LevelActivityStartPanel>(run).OnConfirm();

@@ -250,22 +250,6 @@ public class DevToolsTests
         }
     }
 
-    // The replay scene's texts and target slots, which its scene holds.
-    public class ReplayContent : MonoBehaviour
-    {
-        static Transform Ui(string name, Transform parent, params System.Type[] t)
-        {
-            var g = new GameObject(name, typeof(RectTransform)); g.transform.SetParent(parent, false);
-            foreach (var c in t) g.AddComponent(c);
-            return g.transform;
-        }
-        void Awake()
-        {
-            foreach (var n in new[] { "stateText", "operationText", "speedRate" }) Ui(n, transform, typeof(Text));
-            var root = Ui("targetRoot", transform);
-            for (int i = 1; i <= 4; i++) { var t = Ui("target" + i, root); Ui("Image", t, typeof(Image)); Ui("Text", Ui("textbg", t), typeof(Text)); }
-        }
-    }
     static string Shown(string name) => GameObject.Find(name).GetComponent<Text>().text;
 
     // Issue 11, replay: GamePlayTracker records a played level (grid states between its exchanges) and
@@ -284,7 +268,6 @@ public class DevToolsTests
             Assert.All(t.ReplayDataOperation, o => Assert.Equal((int)global::OperationType.Exchange, o.OperType));
             Assert.Equal(Enumerable.Range(0, n + 1).Select(i => 2 * i + 1), t.ReplayDataGridState.Select(g => g.roundId));
             run.Log.Clear();
-            EngineHost.RegisterScene("ReplayScene", typeof(Example.SceneCamera), typeof(ReplayContent), typeof(ReplayScene));
             UnityEngine.SceneManagement.SceneManager.LoadScene("ReplayScene");
             Assert.True(run.RunUntil(() => ReplayScene.Instance != null, 10));
             var rs = ReplayScene.Instance;

@@ -253,7 +253,7 @@ public class LevelJobsTests
         }
     }
 
-    // J34: back from the background and Escape in a level ask to quit; quitting goes to the map with the life spent and nothing passed.
+    // J34: back from the background, the settings bar's exit and Escape in a level ask to quit; quitting goes to the map with the life spent and nothing passed.
     [Fact]
     public void LevelIsQuit() => Isolated.Run(GetType(), nameof(Quit), Won1());
 
@@ -266,6 +266,13 @@ public class LevelJobsTests
             int lives = user.EnergyStatus.Energy;
             EngineHost.ApplicationPause(true); EngineHost.ApplicationPause(false); // back from the background
             Assert.True(run.RunUntil(() => Find<QuitConfirm>() != null));
+            Find<QuitConfirm>().OnContinueClick();
+            Assert.True(run.RunUntil(() => Find<QuitConfirm>() == null));
+            var bar = SettingsBar.Current; // the level's gear opens its settings bar, whose exit closes it and asks to quit
+            bar.OnBtSettingClick();
+            Assert.True(run.RunUntil(() => !bar.IsAnimation && bar.bg.activeSelf));
+            bar.OnBtExitClick();
+            Assert.True(run.RunUntil(() => !bar.IsAnimation && !bar.bg.activeSelf && Find<QuitConfirm>() != null));
             Find<QuitConfirm>().OnContinueClick();
             Assert.True(run.RunUntil(() => Find<QuitConfirm>() == null));
             Escape();
