@@ -149,6 +149,17 @@ namespace Example
         }
     }
 
+    /// <summary>The kept rank bar's row template (a RankItem in its list), which the bar copies for each ranked friend.</summary>
+    public class RankBarRow : MonoBehaviour
+    {
+        void Awake()
+        {
+            RankBar bar = RankBar.Current;
+            if (bar != null && bar._items.Count == 0)
+                bar._items.Add(Instantiate(Resources.Load<RankItem>("RankBar/RankItem"), bar.itemHolder, false).gameObject);
+        }
+    }
+
     public static class GameStart
     {
         public const string FirstScene = "Main";
@@ -176,7 +187,7 @@ namespace Example
             // itself over scene loads and drops the copy of a later load of this scene.
             // The UI parts of every game scene that UIManager keeps over scene loads; the map's and the level's
             // own objects that the game reaches through their static Current.
-            Type[] ui = { typeof(SceneCamera), typeof(SceneUI), typeof(UIBoxOverlay), typeof(RankBar), typeof(UserInfo), typeof(PromptInfo) };
+            Type[] ui = { typeof(SceneCamera), typeof(SceneUI), typeof(UIBoxOverlay), typeof(RankBar), typeof(RankBarRow), typeof(UserInfo), typeof(PromptInfo) };
             string launcher = global::GameManager.GetScenePath(SceneType.LauncherScene), map = global::GameManager.GetScenePath(SceneType.MapScene),
                 level = global::GameManager.GetScenePath(SceneType.LevelScene);
             EngineHost.RegisterScene(launcher, ui.Concat(new[] { typeof(Launcher), typeof(LoadingTips) }).ToArray());

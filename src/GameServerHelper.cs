@@ -248,7 +248,7 @@ public class GameServerHelper : MonoBehaviour
         if (level > 0)
             user.AddUpdateScoresLevel(level);
         GameManager.Instance.MarkUserDataIsDirty();
-        ModelBinder.OnPropChanged(key.ToString());
+        ModelBinder.OnPropChanged(key.ToString(), level);
     }
 
     public void GetUserMailInfo(GameServerRequestItem.ItemRequestResult callBack)

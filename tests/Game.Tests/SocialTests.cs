@@ -193,7 +193,8 @@ public class SocialTests
     }
 
     // J60: a logged-in player's start box shows the rank bar, which asks the server for the friends'
-    // scores of that level: only the player is ranked.
+    // scores of that level: only the player is ranked, on the bar's first row; the answer has the bar
+    // redraw its list (it passed no level, and the bar's check of it threw).
     [Fact]
     public void StartBoxAsksForFriendsScores() => Run(nameof(FriendsScores));
 
@@ -201,12 +202,14 @@ public class SocialTests
     {
         using (var run = ToMap(facebook: true))
         {
-            RankBar.Current._items.Add(new GameObject("row")); // the prefab's row template
             UnityEngine.Object.FindObjectsOfType<LevelButton>().First(b => b.Level == 1).OnClick();
             Box<LevelStart>(run);
             Assert.True(run.RunUntil(() => run.Game.User.HasUpdateScoresByLevel(1)));
             Assert.Contains("levelScores", GameServer.Current.Commands);
             Assert.Single(run.Game.User.GetRankItemsByLevel(1));
+            var row = RankBar.Current._items[0].GetComponent<RankItem>(); // the start's row template, the player on it
+            Assert.True(run.RunUntil(() => row.gameObject.activeSelf && row.indexText.text == "1"));
+            Assert.DoesNotContain(run.Log, l => l.StartsWith("Exception")); // the answer marks the bar's level for a redraw
         }
     }
 
