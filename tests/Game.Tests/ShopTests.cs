@@ -262,7 +262,7 @@ public class ShopTests
         try
         {
             var switches = new JsonObject { [((int)FunctionType.UnLimitEnergy).ToString()] = null };
-            using (var run = ToMapOf(folder, switches, null, g =>
+            using (var run = ToMapOf(folder, switches, g =>
             {
                 g.FunctionSwitches[((int)FunctionType.FirstPay).ToString()] = false;
                 g.BuyDiamondActivity = new JsonObject { ["infiniteEnergyTime"] = 120, ["endTime"] = System.DateTimeOffset.UtcNow.ToUnixTimeSeconds() + 3600 };
