@@ -101,18 +101,20 @@ public class Element : ItemView
 
     /// <summary>
     /// Sends num copies of the collected piece to the top-bar slot of target index (none for a
-    /// negative index); with randomPos they scatter first.
+    /// negative index); with randomPos they scatter first. The week race's lemons (its
+    /// WeeksCollection target) fly to the weeks clock instead, and charge it.
     /// </summary>
     public bool ShowCollectAnim(int index, int num, bool randomPos)
     {
         if (!ShowCollectAnim(index) || LevelController.Current == null) return false;
         TargetModel target = LevelController.Current.level.targets[index];
+        bool isWeekProp = target.type == ItemType.Element && target.subType == (int)ElementType.WeeksCollection;
         for (int i = 0; i < num; i++)
         {
             GameObject flying = AssetUtility.CreateFlyingTarget(target, element != null ? element.type : ElementType.None);
             if (flying == null) continue;
             flying.transform.position = transform.position;
-            EffectController.Current.ItemFlyToTargetByAnimCurve(flying, index, randomPos);
+            EffectController.Current.ItemFlyToTargetByAnimCurve(flying, index, randomPos, isWeekProp);
         }
         return true;
     }

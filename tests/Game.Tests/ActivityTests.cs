@@ -149,6 +149,8 @@ public class ActivityTests
         PlayIn(run, LevelLaunchSource.Weeks, win: true);
         Assert.Equal(chances - 1, GameManager.Instance.User.WeekRaceData.PlayTimes);
         Await<LevelSucc>(run);
+        var clock = LevelWeeksProp.Current; // J25: each lemon collected flew to the weeks clock and charged it
+        Assert.True(run.RunUntil(() => Mathf.Approximately(clock.energy.anchoredPosition.y, clock.top * 3f / CommonConfig.lemonBoosterEnableCount), 60));
         Assert.True(run.RunUntil(() => GameServer.Current.RaceScores.Count == 1, 300));
 
         // the race level's score is its lemons collected (all three), the first stage's goal: its reward

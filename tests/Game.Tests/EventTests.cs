@@ -212,6 +212,28 @@ public class EventTests
         GameServer.Stop();
     }
 
+    // J36: the track's fourth place is level 9, with four diamond boxes; broken in its play (each
+    // one's effect asks for its view), the level won pays a diamond a box.
+    [Fact]
+    public void HalloweenDiamondBoxesPayOnTheWin() => Isolated.Run(GetType(), nameof(DiamondBoxes), GameRun.NewFolder());
+
+    public static void DiamondBoxes(string folder)
+    {
+        Server(FunctionType.Halloween, 3, -60, 3600);
+        using (var run = new GameRun(folder))
+        {
+            ToMapBox<HalloweenStartBox>(run).OnClickOK();
+            var user = run.Game.User;
+            user.Halloween.CurrentLevelIndex = 3;
+            Assert.True(run.RunUntil(() => HalloweenController.Instance != null && HalloweenController.Instance.content.activeSelf));
+            int cash = user.Cash;
+            HalloweenController.Instance.OnPlayButtonClick();
+            Win<HalloweenLevelSuccBox>(run, LevelLaunchSource.Halloween, 9);
+            Assert.Equal((4, cash + 4), (user.levelAwardDiamonds, user.Cash));
+        }
+        GameServer.Stop();
+    }
+
     // Christmas: opened by the function info (5 bells); its start box leads to the Christmas screen,
     // play opens the task box whose Play spends a bell; won, ChristmasLevelSuccBox goes back to the map,
     // where the level counts as passed and ChristmasAwardBox pays its reward.
