@@ -58,7 +58,7 @@ public class LevelBottomBar : MonoBehaviour
         propBg.SetActive(false);
         // When the level has a weekly element target or red-green power, the props move left to x
         // = -250 to leave room for that widget; otherwise the plain background is shown.
-        if (LevelController.Current.level.GetTargetIndexByItem(ItemType.Element, (int)ElementType.EveryWeek, ElementColor.None) >= 0)
+        if (LevelController.Current.level.GetTargetIndexByItem(ItemType.Element, (int)ElementType.WeeksCollection, ElementColor.None) >= 0)
         {
             weeksProp.SetActive(true);
             var pos = Props.anchoredPosition;

@@ -526,9 +526,9 @@ public class LevelTopBar : MonoBehaviour
                     }
                     else
                     {
-                        if (td.type == ItemType.Element && td.subType == (int)ElementType.CocoOre)
+                        if (td.type == ItemType.Element && td.subType == (int)ElementType.WeeksCollection)
                         {
-                            // CocoOre counts up by the absolute change, whatever its sign, and the
+                            // Lemons (WeeksCollection) count up by the absolute change, whatever its sign, and the
                             // new count is broadcast for weekly targets.
                             rq.num = Mathf.Max(0, rq.num + Mathf.Abs(info.changeValue));
                             ModelBinder.OnPropChanged(ModelPropKey.LevelWeeksTargets.ToString(), rq.num);

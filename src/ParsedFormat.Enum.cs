@@ -372,8 +372,6 @@ public enum ElementType
     StickBall = 1015,
     Mantis = 1016,
     SuperDroplet = 1017,
-    CocoOre = 1018,
-    EveryWeek = 1019,
     Empty = 1020,
     Road = 1021,
     RandomRabbit = 1022,

@@ -193,7 +193,8 @@ public class TargetModel {
                 subType == (int)ElementType.JellyCat || 
                 subType == (int)ElementType.JellyDog|| 
                 subType == (int)ElementType.JellySheep|| 
-                subType == (int)ElementType.JellyCat3
+                subType == (int)ElementType.JellyCat3 ||
+                subType == (int)ElementType.WeeksCollection // its flight to the weeks clock counts it
                 ))
         {
             //已经被加上了

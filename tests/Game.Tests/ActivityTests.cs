@@ -152,6 +152,10 @@ public class ActivityTests
         var clock = LevelWeeksProp.Current; // J25: each lemon collected flew to the weeks clock and charged it
         Assert.True(run.RunUntil(() => Mathf.Approximately(clock.energy.anchoredPosition.y, clock.top * 3f / CommonConfig.lemonBoosterEnableCount), 60));
         Assert.True(run.RunUntil(() => GameServer.Current.RaceScores.Count == 1, 300));
+        // the bottom bar makes room for the weeks clock; the top bar counts the lemons up, into the level log
+        Assert.True(LevelController.Current.bottomBar.weeksProp.activeSelf);
+        Assert.Equal(3, LevelTopBar.Current.GetRequireObj(0).GetComponent<Require>().num);
+        Assert.Equal(3, LevelController.Current.levelLog.collectCount);
 
         // the race level's score is its lemons collected (all three), the first stage's goal: its reward
         // is claimed at the server from the reward box the stage opens, paid once
