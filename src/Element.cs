@@ -102,19 +102,23 @@ public class Element : ItemView
     /// <summary>
     /// Sends num copies of the collected piece to the top-bar slot of target index (none for a
     /// negative index); with randomPos they scatter first. The week race's lemons (its
-    /// WeeksCollection target) fly to the weeks clock instead, and charge it.
+    /// WeeksCollection target) fly to the weeks clock instead, and charge it. The kinds whose count
+    /// TargetModel.AddNumElim leaves to the flight are counted when it lands; an ordinary piece's
+    /// target was counted there at once, so its copies fly as collections that count nothing.
     /// </summary>
     public bool ShowCollectAnim(int index, int num, bool randomPos)
     {
         if (!ShowCollectAnim(index) || LevelController.Current == null) return false;
         TargetModel target = LevelController.Current.level.targets[index];
         bool isWeekProp = target.type == ItemType.Element && target.subType == (int)ElementType.WeeksCollection;
+        bool flightCounts = isWeekProp || target.subType == (int)ElementType.Candy || target.subType == (int)ElementType.PopcornBucket;
         for (int i = 0; i < num; i++)
         {
             GameObject flying = AssetUtility.CreateFlyingTarget(target, element != null ? element.type : ElementType.None);
             if (flying == null) continue;
             flying.transform.position = transform.position;
-            EffectController.Current.ItemFlyToTargetByAnimCurve(flying, index, randomPos, isWeekProp);
+            if (flightCounts) EffectController.Current.ItemFlyToTargetByAnimCurve(flying, index, randomPos, isWeekProp);
+            else EffectController.Current.CollectionFlyToTargetByAnimCurve(flying, index, false);
         }
         return true;
     }

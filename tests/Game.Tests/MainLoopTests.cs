@@ -39,6 +39,8 @@ public class MainLoopTests
                 || LevelController.Current.IsShowTutor || LevelController.Current.IsOperatable(), 900));
             var lc = LevelController.Current;
             if (lc.level.moves == 0 || lc.level.isComplete || lc.isWinAnimPlaying) return;
+            var targets = lc.level.targets; // the top bar shows an open element target's real count (a piece counts once)
+            Assert.All(targets.Where(t => t.type == ItemType.Element && !t.isDynamic && !t.isComplete), t => Assert.Equal(t.GetRemainNum(), LevelTopBar.Current.GetRequireObj(targets.IndexOf(t)).GetComponent<Require>().num));
             if (lc.IsShowTutor)
             {
                 run.RunUntil(() => false, 30);
