@@ -1,7 +1,6 @@
+using Example;
 using System;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Text.Json.Nodes;
 using Servers;
 using UnityEngine;
@@ -19,8 +18,7 @@ public class ActivityTests
     /// configs; runs <paramref name="body"/>, then stops the server.</summary>
     static void WithGame(string folder, Action<GameRun> body, params (FunctionType f, JsonObject conf)[] functions)
     {
-        var free = new TcpListener(IPAddress.Loopback, 0);
-        free.Start(); int port = ((IPEndPoint)free.LocalEndpoint).Port; free.Stop();
+        int port = LocalServers.FreePort();
         try
         {
             using (var run = new GameRun(folder))

@@ -22,7 +22,7 @@ public class DailyTests
     [Fact]
     public void TheDailyBonusVideoWithNoAdGrantsTheAwardAndCloses()
     {
-        string url = GameServer.Start(ServicesTests.FreePort()), folder = GameRun.NewFolder();
+        string url = GameServer.Start(LocalServers.FreePort()), folder = GameRun.NewFolder();
         try
         {
             ServicesTests.HeldUser(url, folder);
@@ -143,7 +143,7 @@ public class DailyTests
     [Fact]
     public void ACompletedQuestIsShownAndClaimed()
     {
-        string url = GameServer.Start(ServicesTests.FreePort());
+        string url = GameServer.Start(LocalServers.FreePort());
         try { Isolated.Run(GetType(), nameof(QuestClaim), url); }
         finally { GameServer.Stop(); }
     }
@@ -188,7 +188,7 @@ public class DailyTests
     [Fact]
     public void TheLuckyWheelSpinsForAPrize()
     {
-        string folder = Won1(), url = GameServer.Start(ServicesTests.FreePort()), id = ((int)FunctionType.LuckWheel).ToString();
+        string folder = Won1(), url = GameServer.Start(LocalServers.FreePort()), id = ((int)FunctionType.LuckWheel).ToString();
         try
         {
             GameServer.Current.FunctionSwitches[id] = true;

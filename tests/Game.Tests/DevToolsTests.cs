@@ -1,3 +1,4 @@
+using Example;
 using System.Collections.Generic;
 using System.Linq;
 using LevelEditor;
@@ -235,7 +236,7 @@ public class DevToolsTests
 
     public static void Robot()
     {
-        ServerSettings.RobotUrl = RobotUploadServer.Start(EditorScene.FreePort());
+        ServerSettings.RobotUrl = RobotUploadServer.Start(LocalServers.FreePort());
         using (var run = new GameRun().Launch())
         {
             var r = LevelRobot.Instance; r.IsSingleLevelMode = false; r.TestId = "t1"; r.EndLevel = 2;

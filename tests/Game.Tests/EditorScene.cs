@@ -1,8 +1,7 @@
 // The level editor's sign-in: the level server stand-in with a designer, the editor scene (the start's
 // EditorLayout) entered from the launched game, login and version.
 using System;
-using System.Net;
-using System.Net.Sockets;
+using Example;
 using LevelEditor;
 using Servers;
 using UnityEngine;
@@ -13,7 +12,7 @@ public static class EditorScene
     /// from the launched game, signs in and opens version 7 (declining to pull all levels).</summary>
     public static LevelEditorController Open(GameRun run)
     {
-        ServerSettings.LevelServerUrl = LevelServer.Start(FreePort());
+        ServerSettings.LevelServerUrl = LevelServer.Start(LocalServers.FreePort());
         LevelServer.Current.AddUser("alice", "pw");
         LevelServer.Current.AddVersion(7);
         run.Game.GotoLevelEditorScene();
@@ -27,12 +26,6 @@ public static class EditorScene
         return LevelEditorController.current;
     }
 
-    public static int FreePort()
-    {
-        var free = new TcpListener(IPAddress.Loopback, 0);
-        free.Start(); int port = ((IPEndPoint)free.LocalEndpoint).Port; free.Stop();
-        return port;
-    }
 
     public static string Alert => LEAlertPanel.current != null && LEAlertPanel.current.panel.activeSelf ? LEAlertPanel.current.textMessage.text : null;
 }

@@ -1,7 +1,5 @@
 using System;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Text.Json.Nodes;
 using Example;
 using Servers;
@@ -23,8 +21,7 @@ public class EventTests
 
     static void StartServer()
     {
-        var free = new TcpListener(IPAddress.Loopback, 0);
-        free.Start(); int port = ((IPEndPoint)free.LocalEndpoint).Port; free.Stop();
+        int port = LocalServers.FreePort();
         ServerSettings.GameServerUrl = GameServer.Start(port);
     }
 

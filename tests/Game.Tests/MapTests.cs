@@ -17,14 +17,6 @@ using static MainLoopTests;
 // Issue 10: the map's jobs (zones, auto boxes, skins, deep links, notices, alerts, language, group id).
 public class MapTests
 {
-    static int FreePort()
-    {
-        var l = new TcpListener(IPAddress.Loopback, 0);
-        l.Start();
-        int port = ((IPEndPoint)l.LocalEndpoint).Port;
-        l.Stop();
-        return port;
-    }
 
     /// <summary>A second start of a player's folder (the game server at <paramref name="url"/>), Guest to the map.</summary>
     static GameRun ToTheMap(string folder, string url)
@@ -41,7 +33,7 @@ public class MapTests
     /// whom the game server holds with level 1 passed (the local save lost, so the next start takes it).</summary>
     void OnTheMap(string scenario, System.Action<GameServer> setUp = null)
     {
-        string url = GameServer.Start(FreePort()), folder = GameRun.NewFolder();
+        string url = GameServer.Start(LocalServers.FreePort()), folder = GameRun.NewFolder();
         try
         {
             setUp?.Invoke(GameServer.Current);

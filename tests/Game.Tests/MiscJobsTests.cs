@@ -152,8 +152,8 @@ public class MiscJobsTests
 
     public static void ServedInterstitial(string folder)
     {
-        ServerSettings.ConfigUrl = Servers.AdConfigServer.Start(ServicesTests.FreePort());
-        ServerSettings.GameServerUrl = Servers.GameServer.Start(ServicesTests.FreePort());
+        ServerSettings.ConfigUrl = Servers.AdConfigServer.Start(LocalServers.FreePort());
+        ServerSettings.GameServerUrl = Servers.GameServer.Start(LocalServers.FreePort());
         Servers.AdConfigServer.Current.Data = new JsonObject { ["pass"] = new JsonObject { ["open"] = 1, ["type"] = "interstitial", ["maxTimes"] = 5 } };
         Servers.GameServer.Current.AdConfig = new JsonObject { ["interstitialAd"] = new JsonObject { ["gamePassEntry"] = true } };
         try

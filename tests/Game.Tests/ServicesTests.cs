@@ -13,14 +13,6 @@ using Xunit;
 // Issue 8: the game's own service helpers against the server and SDK stand-ins, from the start.
 public class ServicesTests
 {
-    internal static int FreePort()
-    {
-        var l = new TcpListener(IPAddress.Loopback, 0);
-        l.Start();
-        int port = ((IPEndPoint)l.LocalEndpoint).Port;
-        l.Stop();
-        return port;
-    }
 
     // A port held bound but not listening: connections to it are refused, and no other process can serve it.
     static readonly List<Socket> Held = new List<Socket>();
@@ -67,7 +59,7 @@ public class ServicesTests
     [Fact]
     public void TheLaunchSyncsTheUserWithTheGameServer()
     {
-        string url = GameServer.Start(FreePort()), folder = GameRun.NewFolder();
+        string url = GameServer.Start(LocalServers.FreePort()), folder = GameRun.NewFolder();
         try
         {
             string devId = HeldUser(url, folder);
@@ -93,7 +85,7 @@ public class ServicesTests
     [Fact]
     public void TheDailyBonusIsOfferedAndClaimed()
     {
-        string url = GameServer.Start(FreePort()), folder = GameRun.NewFolder();
+        string url = GameServer.Start(LocalServers.FreePort()), folder = GameRun.NewFolder();
         try
         {
             HeldUser(url, folder);
@@ -142,7 +134,7 @@ public class ServicesTests
 
     public static void DiamondPurchase()
     {
-        string url = PurchaseCheckServer.Start(FreePort());
+        string url = PurchaseCheckServer.Start(LocalServers.FreePort());
         try
         {
             using (var run = Launch(purchase: url))
@@ -208,7 +200,7 @@ public class ServicesTests
 
     public static void CheatGates()
     {
-        string url = CheatAuthServer.Start(FreePort()), folder = GameRun.NewFolder();
+        string url = CheatAuthServer.Start(LocalServers.FreePort()), folder = GameRun.NewFolder();
         try
         {
             Directory.CreateDirectory(folder);
@@ -242,7 +234,7 @@ public class ServicesTests
         sheets["CommonConf"] = common.ToJsonString();
         Directory.CreateDirectory(versions);
         File.WriteAllBytes(Path.Combine(versions, version + ".dat"), ConfigPack.Pack(sheets));
-        string url = VersionServer.Start(FreePort(), versions, GameConfig.APP_VERSION_KEY);
+        string url = VersionServer.Start(LocalServers.FreePort(), versions, GameConfig.APP_VERSION_KEY);
         try
         {
             Assert.Equal(40, Isolated.Run(GetType(), nameof(ConfigVersion), url, folder, true));
@@ -326,7 +318,7 @@ public class ServicesTests
 
     public static void Tracking()
     {
-        string url = "http://127.0.0.1:" + FreePort() + "/";
+        string url = "http://127.0.0.1:" + LocalServers.FreePort() + "/";
         try
         {
             using (var run = Launch(setUp: () => ServerSettings.TrackUrl = url))

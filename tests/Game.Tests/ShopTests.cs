@@ -1,6 +1,5 @@
+using Example;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Text.Json.Nodes;
 using QuabeRex.Purchase;
 using Servers;
@@ -19,23 +18,15 @@ public class ShopTests
         return folder;
     }
 
-    static int FreePort()
-    {
-        var l = new TcpListener(IPAddress.Loopback, 0);
-        l.Start();
-        int port = ((IPEndPoint)l.LocalEndpoint).Port;
-        l.Stop();
-        return port;
-    }
 
     /// <summary>With a purchase-check server and, when switches are given, a game server sending them
     /// (function id -> its config) and synced.</summary>
     static GameRun ToMapOf(string folder, JsonObject switches = null, System.Action<GameServer> server = null)
     {
-        ServerSettings.PurchaseCheckUrl = PurchaseCheckServer.Start(FreePort());
+        ServerSettings.PurchaseCheckUrl = PurchaseCheckServer.Start(LocalServers.FreePort());
         if (switches != null)
         {
-            ServerSettings.GameServerUrl = GameServer.Start(FreePort());
+            ServerSettings.GameServerUrl = GameServer.Start(LocalServers.FreePort());
             foreach (var f in switches)
             {
                 GameServer.Current.FunctionSwitches[f.Key] = true;

@@ -1,8 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Text.Json.Nodes;
 using Example;
 using Servers;
@@ -19,8 +17,7 @@ public class SocialTests
     /// config, launches until the user is synced, optionally logs in to Facebook, and goes to the map.</summary>
     static GameRun ToMap(Action<JsonNode> conf = null, Action<GameServer> server = null, bool facebook = false, Action<GameRun> before = null)
     {
-        var free = new TcpListener(IPAddress.Loopback, 0);
-        free.Start(); int port = ((IPEndPoint)free.LocalEndpoint).Port; free.Stop();
+        int port = LocalServers.FreePort();
         ServerSettings.GameServerUrl = GameServer.Start(port);
         server?.Invoke(GameServer.Current);
         var run = new GameRun();
