@@ -145,8 +145,8 @@ public class MiscJobsTests
     }
 
     // J65/J66: the ad config service makes the level-pass slot an interstitial and the game server's
-    // ad config opens its entry: with an interstitial ready, the level-pass trigger plays it (with the
-    // defaults alone the slot would wait for a rewarded video).
+    // ad config opens its entry: with an interstitial ready, a level won from the map plays it from the
+    // win box (with the defaults alone the slot would wait for a rewarded video).
     [Fact]
     public void InterstitialPlaysWithTheServedAdConfig() => Isolated.Run(GetType(), nameof(ServedInterstitial), Won1());
 
@@ -164,14 +164,21 @@ public class MiscJobsTests
                 var shown = 0;
                 AdSDK.AvidlyInterstitialDidShowCallback += (p, m) => shown++;
                 AdSDK.TestMakeInterstitialReady(AdSlot.game_pass.ToString());
-                QuabeRex.EventManager.ExecuteEvent(TTEvent.OnAdShow.ToString(), AdEntry.interstitialAd_LevelPass_ShowInMap);
-                Assert.True(run.RunUntil(() => shown == 1, 60));
+                MapController.current.StartLevel(1);
+                Assert.True(run.RunUntil(() => Find<LevelStart>() != null));
+                run.RunUntil(() => false, 30);
+                Find<LevelStart>().OnPlay();
+                Assert.True(run.RunUntil(() => LevelController.Current != null && LevelController.Current.level != null, 1000));
+                Assert.Equal(0, shown);
+                Play(run, win: true);
+                Assert.True(run.RunUntil(() => Find<LevelSucc>() != null, 3000));
+                Assert.True(run.RunUntil(() => shown == 1, 300));
             }
         }
         finally { Servers.AdConfigServer.Stop(); Servers.GameServer.Stop(); }
     }
 
-    // J98: the launch's asset download finds nothing missing here: the map is built, no download box.
+    // J98: the launch's asset download finds nothing missing (the first start stored the bundles): the map is built, no download box.
     [Fact]
     public void NothingMissingMeansNoDownloadBox() => Isolated.Run(GetType(), nameof(Download), Won1());
 
