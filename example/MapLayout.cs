@@ -92,7 +92,7 @@ namespace Example
                 }
             // The Halloween spider: its view with the confirm button, and its skeleton.
             EngineHost.RegisterPrefab("Map/Spider/HalloweenSpiderView", typeof(HalloweenSpiderView),
-                view => new GameObject("BtnConfirm", typeof(RectTransform)).transform.SetParent(view.transform, false));
+                view => GameStart.Ui(view.transform, "BtnConfirm"));
             EngineHost.RegisterPrefab("Map/Spider/SpineSpider", typeof(Spine.Unity.SkeletonAnimation));
             // The friend-count box: the row the box copies for each tier.
             EngineHost.RegisterPrefab("Popup/FriendAwardBox", typeof(FriendAwardBox), panel =>
@@ -107,15 +107,9 @@ namespace Example
             {
                 var box = panel.GetComponent<AddStartPropBox>();
                 int boosters = ((StartPropType[])typeof(AddStartPropBox).GetField("_types", Own).GetValue(box)).Length;
-                var toggles = Enumerable.Range(0, boosters).Select(i => new GameObject("Toggle" + i, typeof(RectTransform), typeof(Toggle))).ToArray();
-                foreach (GameObject toggle in toggles) toggle.transform.SetParent(panel.transform, false);
+                var toggles = Enumerable.Range(0, boosters).Select(i => GameStart.Ui(panel.transform, "Toggle" + i, typeof(Toggle))).ToArray();
                 typeof(AddStartPropBox).GetField("_toggles", Own).SetValue(box, toggles.Select(t => t.GetComponent<Toggle>()).ToArray());
-                typeof(AddStartPropBox).GetField("_nums", Own).SetValue(box, toggles.Select(t =>
-                {
-                    var num = new GameObject("Num", typeof(RectTransform), typeof(Text));
-                    num.transform.SetParent(t.transform, false);
-                    return num.GetComponent<Text>();
-                }).ToArray());
+                typeof(AddStartPropBox).GetField("_nums", Own).SetValue(box, toggles.Select(t => GameStart.Ui(t, "Num", typeof(Text)).GetComponent<Text>()).ToArray());
             });
         }
     }
