@@ -1229,12 +1229,11 @@ public class UserModel
 	/// from the variation into the base, so anything gained or used after the snapshot stays in the
 	/// variation. Example: base 3, variation 2, snapshot 2, and one used during the request leaves
 	/// variation 1. Afterwards base is 5 and variation is -1, so the total is still 4. Cash works
-	/// differently: the base takes the whole current total and the snapshot is then subtracted from
-	/// the variation. With no change since the snapshot, base 100 and variation 20 become base 120
-	/// and variation 0.
+	/// the same way: base 100, variation 20 and snapshot 20, with 7 gained during the request,
+	/// become base 120 and variation 7.
 	/// </summary>
 	public void ClearLocalVariationValues() {
-        CashBase = Cash;
+        CashBase += _cashServerVariation;
 		CashVariation -= _cashServerVariation;
 		_cashServerVariation = 0;
         DebugEx.Log("同步用户数据", "同步后 Cash 基本量 = " + Cash, ColorEx.Blue5151255);

@@ -69,12 +69,14 @@ public class MiscJobsTests
 
     // J49/J68: the map side bar's video buttons: with no ad ready they grant nothing and show no ad;
     // with ads made ready by the test before the map, the free-life button gives a life and the diamond
-    // button the map slot's diamonds, each once its video is watched.
+    // button the map slot's diamonds, each once its video is watched, and a sync away meanwhile
+    // does not count the diamonds again.
     [Fact]
     public void SideVideoButtonsPayOnlyForAWatchedVideo() => Isolated.Run(GetType(), nameof(SideVideo), Won1());
 
     public static void SideVideo(string folder)
     {
+        ServerSettings.GameServerUrl = Servers.GameServer.Start(LocalServers.FreePort());
         using (var run = new GameRun(folder).Launch())
         {
             ClickGuest(run);
@@ -91,16 +93,23 @@ public class MiscJobsTests
 
             AdSDK.TestMakeRewardReady();
             AdSDK.TestMakeRewardReady();
+            EngineHost.NetworkBytesPerFrame = 100; // a slow line: the map entry's sync is still away when the diamonds come
+            Servers.GameServer.Current.Commands.Clear();
+            GameServerHelper.HadSyncByServer = false;
             run.Game.GotoMapScene();
             ToMap(run);
             Assert.True(SideBar.instance.energyADEntry.gameObject.activeSelf && SideBar.instance.diamondADEntry.gameObject.activeSelf);
             SideBar.instance.energyADEntry.OnClick();
             Assert.True(run.RunUntil(() => user.EnergyStatus.Energy == lives + 1, 300));
+            Assert.True(run.RunUntil(() => Servers.GameServer.Current.Commands.Contains("save")) && !GameServerHelper.HadSyncByServer);
             SideBar.instance.diamondADEntry.OnClick();
             int diamonds = QuabeRex.Singleton<AdManager>.Instance.GetAdConfig(AdSlot.map).Diamonds;
             Assert.True(run.RunUntil(() => user.Cash == cash + diamonds, 300), user.Cash + " " + diamonds);
             Assert.Equal(2, opened);
+            Assert.True(run.RunUntil(() => GameServerHelper.HadSyncByServer, 300)); // the sync folds only what it sent
+            Assert.Equal(cash + diamonds, user.Cash);
         }
+        Servers.GameServer.Stop();
     }
 
     // J17: the Halloween spider on the map comes down once an ad is made ready by the test;
