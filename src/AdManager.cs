@@ -222,8 +222,8 @@ public class AdManager : QuabeRex.Singleton<AdManager>
 
     private void InitAvidlyAdConfig()
     {
-        // Gives every slot a default AdConfig before the remote config arrives, so CanPlay finds
-        // an entry and applies the defaults instead of refusing with NoMTConfig.
+        // Gives every slot a default AdConfig of the slot's own ad type before the remote config
+        // arrives, so CanPlay finds an entry and applies the defaults instead of refusing with NoMTConfig.
         adConfigDic.Clear();
 
         string[] slotArr = Enum.GetNames(typeof(AdSlot));
@@ -238,6 +238,7 @@ public class AdManager : QuabeRex.Singleton<AdManager>
             if (adSlotObj != null)
             {
                 AdSlot adSlot = (AdSlot)adSlotObj;
+                adConfig.AdType = GetAdType(adSlot);
                 adConfigDic.Add(adSlot, adConfig);
             }
         }

@@ -124,7 +124,7 @@ public class MiscJobsTests
         {
             var user = GameManager.Instance.User;
             int cash = user.Cash;
-            AdSDK.TestMakeRewardReady(); // the slot's default config asks for a ready video
+            AdSDK.TestMakeInterstitialReady(AdSlot.mapDiamond.ToString()); // the slot's default is an interstitial
             var view = Find<HalloweenSpiderView>();
             Spine.Unity.SkeletonAnimation spider = null;
             Assert.True(run.RunUntil(() => (spider = view.GetComponentInChildren<Spine.Unity.SkeletonAnimation>()) != null && spider.AnimationState.GetCurrent(0)?.Animation.Name.StartsWith("zuanshiwazi") == true, 400)); // after its 10 s wait
@@ -155,7 +155,7 @@ public class MiscJobsTests
 
     // J65/J66: the ad config service makes the level-pass slot an interstitial and the game server's
     // ad config opens its entry: with an interstitial ready, a level won from the map plays it from the
-    // win box (with the defaults alone the slot would wait for a rewarded video).
+    // win box.
     [Fact]
     public void InterstitialPlaysWithTheServedAdConfig() => Isolated.Run(GetType(), nameof(ServedInterstitial), Won1());
 
@@ -185,6 +185,31 @@ public class MiscJobsTests
             }
         }
         finally { Servers.AdConfigServer.Stop(); Servers.GameServer.Stop(); }
+    }
+
+    // J66: with no per-slot config served, each slot's default has the slot's own ad type: pausing a
+    // level (its entry opened by the game server) plays the level-stop interstitial, the only ad ready.
+    [Fact]
+    public void LevelPausePlaysItsInterstitialWithTheDefaults() => Isolated.Run(GetType(), nameof(PauseInterstitial), Won1());
+
+    public static void PauseInterstitial(string folder)
+    {
+        ServerSettings.GameServerUrl = Servers.GameServer.Start(LocalServers.FreePort());
+        Servers.GameServer.Current.AdConfig = new JsonObject { ["interstitialAd"] = new JsonObject { ["levelPauseEntry"] = true } };
+        using (var run = Map(folder))
+        {
+            Assert.True(run.RunUntil(() => CommonConfig.isInterstitialAdOpen_levelStop));
+            var shown = 0;
+            AdSDK.AvidlyInterstitialDidShowCallback += (p, m) => shown++;
+            AdSDK.TestMakeInterstitialReady(AdSlot.levelStop.ToString());
+            MapController.current.StartLevel(1);
+            Assert.True(run.RunUntil(() => Find<LevelStart>() != null));
+            Find<LevelStart>().OnPlay();
+            Assert.True(run.RunUntil(() => LevelController.Current != null && LevelController.Current.level != null && LevelController.Current.IsOperatable(), 1000));
+            SettingsBar.Current.OnBtSettingClick();
+            Assert.True(run.RunUntil(() => shown == 1, 300));
+        }
+        Servers.GameServer.Stop();
     }
 
     // J98: the launch's asset download finds nothing missing (the first start stored the bundles): the map is built, no download box.
