@@ -476,6 +476,7 @@ public class GamePlayTracker:MonoBehaviour
             {
                 return;
             }
+            _result = result;
             MTJSONObject dict = GetJSONData(result);
             long endTime = QuabeRex.Utils.TimeUtil.GetTimeStamp(false) - _startTimeStamp;
             endTime = endTime/1000;

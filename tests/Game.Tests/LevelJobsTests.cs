@@ -266,7 +266,7 @@ public class LevelJobsTests
         }
     }
 
-    // J34: back from the background, the settings bar's exit and Escape in a level ask to quit; quitting goes to the map with the life spent and nothing passed.
+    // J34: back from the background, the settings bar's exit and Escape in a level ask to quit; quitting goes to the map with the life spent and nothing passed; J108: its replay ends quit.
     [Fact]
     public void LevelIsQuit() => Isolated.Run(GetType(), nameof(Quit), Won1());
 
@@ -294,6 +294,11 @@ public class LevelJobsTests
             ToMap(run);
             Assert.Equal(lives, user.EnergyStatus.Energy);
             Assert.Equal(1, user.CurrMaxLevel);
+            UnityEngine.SceneManagement.SceneManager.LoadScene("ReplayScene"); // J108: the quit game's replay ends quit
+            Assert.True(run.RunUntil(() => ReplayScene.Instance != null, 10));
+            ReplayScene.Instance.StartGameReplay(2, 0);
+            var state = GameObject.Find("stateText").GetComponent<UnityEngine.UI.Text>();
+            Assert.True(run.RunUntil(() => state.text == "放弃游戏!", 300), state.text);
         }
     }
 
