@@ -232,6 +232,19 @@ namespace Example
             // The week race screen: its rank list (WeekRaceRank) in its content.
             EngineHost.RegisterPrefab("Prefabs/WeekRace/WeekRaceUI", typeof(WeekRaceUIManager), ui =>
                 UnityEngine.Object.Instantiate(Resources.Load<WeekRaceRank>("Prefabs/WeekRace/WeekRaceRank"), ui.GetComponent<WeekRaceUIManager>().content.transform, false));
+            // The rank list's row template (itemHolder): a row (WeekRaceRankItem) with the texts and images it fills.
+            EngineHost.RegisterPrefab("Prefabs/WeekRace/WeekRaceRank", typeof(WeekRaceRank), list =>
+            {
+                Transform template = list.GetComponent<WeekRaceRank>().itemHolder.transform;
+                var row = template.gameObject.AddComponent<WeekRaceRankItem>();
+                T Part<T>(string name) where T : Component => Ui(template, name, typeof(T)).GetComponent<T>();
+                row.rankNumberText = Part<UnityEngine.UI.Text>("RankNumber");
+                row.rankCrownImage = Part<UnityEngine.UI.Image>("Crown");
+                row.rankAvatarImage = Part<UnityEngine.UI.Image>("Avatar");
+                row.userNameText = Part<UnityEngine.UI.Text>("Name");
+                row.giftBoxImage = Part<UnityEngine.UI.Image>("GiftBox");
+                row.highestScoreText = Part<UnityEngine.UI.Text>("Score");
+            });
             EditorLayout.Register();
 
             // The table is a plain lookup on the type, asked on a bare manager (no scene object); it warns

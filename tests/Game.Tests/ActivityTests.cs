@@ -201,6 +201,8 @@ public class ActivityTests
         Await<WeekRaceStartBox>(run).OnConfirm();
         Assert.True(run.RunUntil(() => WeekRaceRank.instance != null && WeekRaceRank.instance.rankList.Count == 3, 300));
         Assert.Equal(new[] { ("u1", 300, 1), (user.uid, 200, 2), ("u2", 100, 3) }, WeekRaceRank.instance.rankList.Select(r => (r.id, r.highestScore, r.rank)));
+        Assert.Equal("300", WeekRaceRank.instance.GetComponentInChildren<WeekRaceRankItem>().highestScoreText.text); // the first row shows its score
+        Assert.DoesNotContain(run.Log, l => l.StartsWith("Exception"));
 
         server.WeekRace = null; // the race is over
         InstanceWeekRaceActivityHelper.Instance.GetWeekRaceActivityInfo();
