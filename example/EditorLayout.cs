@@ -1,6 +1,6 @@
 // The level editor scene's content, which the real scene holds and no file builds (blank prefabs
-// with the pieces the editor reads): assets, cell views, property views, the panels before the
-// controller; the operation manager and the grid photo after it. The replay scene's texts and target slots.
+// with the pieces the editor reads): the draw palettes, assets, cell views, property views, the panels
+// (the config panel with its targets list) before the controller; the operation manager and the grid photo after it. The replay scene's texts and target slots.
 using System;
 using System.Linq;
 using LevelEditor;
@@ -88,6 +88,9 @@ namespace Example
         static T Make<T>(string path) where T : Component => UnityEngine.Object.Instantiate(Resources.Load<T>(path));
         static void Child(Transform parent, Type t) => Ui(parent, t.Name, t);
 
+        /// <summary>The colours of the game's pieces (those a level's generators drop by default).</summary>
+        static readonly ElementColor[] Played = { ElementColor.Red, ElementColor.Blue, ElementColor.Green, ElementColor.Yellow, ElementColor.Purple, ElementColor.Brown };
+
         public class Before : MonoBehaviour
         {
             void Awake()
@@ -95,12 +98,12 @@ namespace Example
                 var ctrl = FindObjectOfType<LevelEditorController>();
                 ctrl.ui.AddComponent<CanvasScaler>().referenceResolution = new Vector2(750, 1334);
                 ctrl.boardBg.AddComponent<SpriteRenderer>().sprite = Sprite.Create(new Texture2D(100, 100), new Rect(0, 0, 100, 100), new Vector2(0.5f, 0.5f), 100);
-                foreach (var t in new[] { typeof(LEElement), typeof(LEDisable), typeof(LEGenerator) })
-                {
-                    var item = Ui(ctrl.mainUI.commonDrawItems, "Item" + t.Name, typeof(Image), typeof(Button));
-                    Child(item, t);
-                    item.gameObject.AddComponent<LECellView>();
-                }
+                // The palettes: the common one (a red piece, a closed cell, a generator) and the full one (a piece of each
+                // colour the game plays, then a closed cell and a generator).
+                ((LEElement)DrawItem(ctrl.mainUI.commonDrawItems, "ItemLEElement", typeof(LEElement))).SetData(ElementType.Jelly, 0, ElementColor.Red);
+                foreach (var color in Played) ((LEElement)DrawItem(ctrl.mainUI.allDrawItems, "Item" + color, typeof(LEElement))).SetData(ElementType.Jelly, 0, color);
+                foreach (var list in new[] { ctrl.mainUI.commonDrawItems, ctrl.mainUI.allDrawItems })
+                    foreach (var t in new[] { typeof(LEDisable), typeof(LEGenerator) }) DrawItem(list, "Item" + t.Name, t);
                 Make<LEAssets>("LE/Assets");
                 Make<LECellViewManager>("LE/CellViewManager").fullPropertyCellViewPrefab = Resources.Load<LECellView>("LE/FullCell");
                 Make<PropertyViewManager>("LE/Views");
@@ -111,7 +114,35 @@ namespace Example
                 Make<LEPushPanel>("LE/Push");
                 Make<LELoginAndVersionSelect>("LE/Login");
                 Make<LELevelsPanel>("LE/Levels");
-                Make<LELevelConfigPanel>("LE/Config");
+                Targets(Make<LELevelConfigPanel>("LE/Config"));
+            }
+
+            /// <summary>A palette item (its image and button, the cell view) carrying a property of type <paramref name="t"/>.</summary>
+            static Component DrawItem(Transform list, string name, Type t)
+            {
+                var item = Ui(list, name, typeof(Image), typeof(Button));
+                var property = Ui(item, t.Name, t).GetComponent(t);
+                item.gameObject.AddComponent<LECellView>();
+                return property;
+            }
+
+            /// <summary>The config panel's list of targets (allTargetsView), an entry each with its icon and a button that
+            /// picks it: a piece of each colour, each obstacle, each cell addition, the toys, the jam and the week race's lemon.</summary>
+            static void Targets(LELevelConfigPanel config)
+            {
+                var kinds = Played.Select(c => (ItemType.Element, (int)ElementType.Jelly, c))
+                    .Concat(Enum.GetValues(typeof(ObstacleType)).Cast<int>().Skip(1).Select(s => (ItemType.Obstacle, s, ElementColor.None)))
+                    .Concat(Enum.GetValues(typeof(AdditionType)).Cast<int>().Skip(1).Select(s => (ItemType.Addition, s, ElementColor.None)))
+                    .Concat(new[] { (ItemType.Collection, 0, ElementColor.None), (ItemType.Jam, 0, ElementColor.None),
+                        (ItemType.Element, (int)ElementType.WeeksCollection, ElementColor.None) });
+                foreach (var (type, subtype, color) in kinds)
+                {
+                    Transform entry = Ui(config.allTargetsView.transform, "Items/" + type + subtype + color, typeof(Image), typeof(Button));
+                    var target = entry.gameObject.AddComponent<LELevelTarget>();
+                    (target.type, target.subtype, target.color) = (type, subtype, color);
+                    target.icon = Ui(entry, "Icon", typeof(Image)).GetComponent<Image>();
+                    entry.GetComponent<Button>().onClick.AddListener(() => config.OnAllTargetItemClick(target));
+                }
             }
         }
 

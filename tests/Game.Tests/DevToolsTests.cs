@@ -13,9 +13,9 @@ using EditOp = LevelEditor.OperationType;
 public class DevToolsTests
 {
     static string Cell(LevelEditorController c, int r, int col) { var v = c.grid.GetCell(r, col); return v == null ? null : MTJSON.Serialize(v.Serialize(null, false)); }
-    const string Element = "{\"element\":{\"type\":0}}", Empty = "{}";
+    const string Red = "{\"element\":{\"type\":1,\"color\":1}}", Blue = "{\"element\":{\"type\":1,\"color\":2}}", Empty = "{}";
 
-    // Picks the operation (null: the one going on) and palette item i (0 element, 1 disabled, 2 generator; -1 none) and brushes it over the given cells of row r.
+    // Picks the operation (null: the one going on) and common palette item i (0 a red piece, 1 disabled, 2 generator; -1 none) and brushes it over the given cells of row r.
     static void Brush(GameRun run, LevelEditorController c, Button mode, int item, int r, params int[] cols)
     {
         var ops = OperationManager.Current;
@@ -26,7 +26,15 @@ public class DevToolsTests
         ops.OnBrushEnd(r, cols[cols.Length - 1]); EngineHost.RunFrames(2);
     }
 
-    // Issue 11, editor: draw, copy and delete change the cells; undo and redo walk them back and forth.
+    // Taps item i of the full palette (0-5 the pieces, red to brown), which the common palette puts first and selects.
+    static void Pick(LevelEditorController c, int item)
+    {
+        c.mainUI.OnButtonAllDrawItemsClick();
+        c.mainUI.allDrawItems.GetChild(item).GetComponent<Button>().onClick.Invoke(); EngineHost.RunFrames(1);
+    }
+
+    // Issue 11, editor: draw (a red piece; a blue one from the full palette), copy and delete change the cells;
+    // undo and redo walk them back and forth.
     [Fact]
     public void EditorPaintsAndUndoesAndRedoes() => Isolated.Run(GetType(), nameof(Paint));
 
@@ -37,25 +45,30 @@ public class DevToolsTests
             var c = EditorScene.Open(run); var ops = OperationManager.Current;
             Assert.Equal(1, LevelEditorController.levelModel.id);
             Brush(run, c, ops.buttonDraw, 0, 0, 0, 1, 2);
-            Assert.Equal(new[] { Element, Element, Element }, new[] { Cell(c, 0, 0), Cell(c, 0, 1), Cell(c, 0, 2) });
+            Pick(c, 1); Brush(run, c, null, -1, 0, 3);
+            Assert.Equal(new[] { Red, Red, Red, Blue }, new[] { Cell(c, 0, 0), Cell(c, 0, 1), Cell(c, 0, 2), Cell(c, 0, 3) });
             Brush(run, c, ops.buttonCopy, -1, 0, 0);
             Brush(run, c, null, -1, 1, 1);
-            Assert.Equal(Element, Cell(c, 1, 1));
+            Assert.Equal(Red, Cell(c, 1, 1));
             Brush(run, c, ops.buttonDelete, -1, 0, 0);
             Assert.Equal(Empty, Cell(c, 0, 0));
             ops.DoOperation(EditOp.Undo); EngineHost.RunFrames(1);
-            Assert.Equal(Element, Cell(c, 0, 0));
+            Assert.Equal(Red, Cell(c, 0, 0));
             ops.DoOperation(EditOp.Undo); EngineHost.RunFrames(1);
             Assert.Equal(Empty, Cell(c, 1, 1));
             ops.DoOperation(EditOp.Redo); ops.DoOperation(EditOp.Redo); EngineHost.RunFrames(1);
-            Assert.Equal(new[] { Element, Empty }, new[] { Cell(c, 1, 1), Cell(c, 0, 0) });
+            Assert.Equal(new[] { Red, Empty }, new[] { Cell(c, 1, 1), Cell(c, 0, 0) });
         }
     }
 
     // Issue 11, editor: moves, targets and stars set and cells painted are saved to the level's file
-    // and come back when the level is reopened; the saved level passes validation.
+    // and come back when the level is reopened; the saved level passes validation. J103: the target is
+    // chosen in the config panel (its slot tapped, the blue piece picked from the targets list, an amount).
     [Fact]
     public void EditorSavesAndReopensALevel() => Isolated.Run(GetType(), nameof(SaveReopen));
+
+    static LELevelConfigPanel Config(LevelEditorController c) { c.mainUI.OnButtonConfigClick(); EngineHost.RunFrames(2); return LELevelConfigPanel.current; }
+    static LELevelTarget Slot(LELevelConfigPanel config) => config.targetsView.Find("Items/Target1").GetComponent<LELevelTarget>();
 
     public static void SaveReopen()
     {
@@ -64,19 +77,20 @@ public class DevToolsTests
             var c = EditorScene.Open(run); var ops = OperationManager.Current; var lm = LevelEditorController.levelModel;
             Brush(run, c, ops.buttonDraw, 0, 0, 0, 1);
             Brush(run, c, ops.buttonDraw, 1, 3, 3);
+            var config = Config(c); var slot = Slot(config);
+            config.OnTargetItemClick(slot); EngineHost.RunFrames(1);
+            config.allTargetsView.transform.Find("Items").GetChild(1).GetComponent<Button>().onClick.Invoke();
+            slot.OnInputAmountEndEdit("30"); config.OnButtonOKClick();
             lm.SetMoves(25); lm.SetAutoStarScores(false);
             for (int s = 1; s <= 3; s++) lm.SetStarScore(s, s * 1000);
-            var target = new GameObject("t").AddComponent<LELevelTarget>();
-            target.type = ItemType.Element; target.color = ElementColor.Red; target.amount = 30;
-            lm.SetTargets(new[] { target });
             c.Save(); EngineHost.RunFrames(2);
             Assert.Equal("Save level(1) successfully!", EditorScene.Alert);
             Assert.True(LevelEditorController.db.HasLevelData(7, 1));
             c.CloseCurrentLevel(); c.OpenLevel(1); EngineHost.RunFrames(3);
-            Assert.Equal(new[] { Element, Element, "{\"enable\":false}", Empty }, new[] { Cell(c, 0, 0), Cell(c, 0, 1), Cell(c, 3, 3), Cell(c, 4, 4) });
+            Assert.Equal(new[] { Red, Red, "{\"enable\":false}", Empty }, new[] { Cell(c, 0, 0), Cell(c, 0, 1), Cell(c, 3, 3), Cell(c, 4, 4) });
             Assert.Equal(new[] { 25, 1000, 2000, 3000 }, new[] { lm.GetMoves(), lm.GetStarScore(1), lm.GetStarScore(2), lm.GetStarScore(3) });
-            var back = new GameObject("b").AddComponent<LELevelTarget>(); lm.GetTarget(1, back);
-            Assert.Equal((ItemType.Element, ElementColor.Red, 30), (back.type, back.color, back.amount));
+            var back = Slot(Config(c));
+            Assert.Equal((ItemType.Element, (int)ElementType.Jelly, ElementColor.Blue, 30), (back.type, back.subtype, back.color, back.amount));
             Assert.Equal("", LELevelModel.CanTest(lm.data, 0) ?? "");
         }
     }
@@ -97,8 +111,7 @@ public class DevToolsTests
             Assert.Equal(("Lv. 1", true), (row.name, row.gameObject.activeSelf));
             levels.OnLevelItemClick(row.gameObject);
             Assert.Equal("1", levels.inputLevelId.text);
-            c.mainUI.OnButtonConfigClick(); EngineHost.RunFrames(2);
-            var config = LELevelConfigPanel.current;
+            var config = Config(c);
             config.OnElementWeightsButtonAddClick();
             var drops = Object.FindObjectOfType<LEGiftPackDrops>();
             drops.OnButtonAddDropClick(); drops.OnButtonAddDropItemClick();
@@ -133,13 +146,14 @@ public class DevToolsTests
             c.StartCoroutine(c.PullLevel(1));
             Assert.True(run.RunUntil(() => EditorScene.Alert == "Pull level(1) successfully!", 100), EditorScene.Alert);
             c.OpenLevel(1); EngineHost.RunFrames(3);
-            Assert.Equal(new[] { Element, Element, Empty }, new[] { Cell(c, 2, 4), Cell(c, 2, 5), Cell(c, 2, 6) });
+            Assert.Equal(new[] { Red, Red, Empty }, new[] { Cell(c, 2, 4), Cell(c, 2, 5), Cell(c, 2, 6) });
         }
     }
 
     // Issue 11, editor: a generator without a defined id fails validation, so the test button (which
     // saves first) refuses the test with the reason; once undone, the level is tested in the game:
-    // GameManager.TestLevelSeed loads the level scene with the editor's level and its moves.
+    // GameManager.TestLevelSeed loads the level scene with the editor's level and its moves. J104: the
+    // pieces painted (red, red, blue, red) stand on the board and the player's swap matches the reds.
     [Fact]
     public void EditorRefusesAnInvalidLevelAndTestsAValidOne() => Isolated.Run(GetType(), nameof(TestInGame));
 
@@ -153,11 +167,20 @@ public class DevToolsTests
             Assert.Equal("Can not test this level, because:\n1. Undefined generator ID(0) at cell(5, 5).\n", EditorScene.Alert);
             Assert.Equal(SceneType.LevelEditorScene, run.Game.CurrSceneType);
             OperationManager.Current.DoOperation(EditOp.Undo); LevelEditorController.levelModel.SetMoves(17);
+            Brush(run, c, null, 0, 0, 0, 1, 2, 3);
+            Pick(c, 1); Brush(run, c, null, -1, 0, 2);
             c.Test();
             Assert.True(run.RunUntil(() => LevelController.Current != null, 300));
             Assert.Equal(SceneType.LevelScene, run.Game.CurrSceneType);
-            Assert.Same(LevelEditorController.testLevelConf, LevelController.Current.conf);
-            Assert.Equal((1, 17), (LevelController.Current.conf.id, LevelController.Current.level.moves));
+            var lc = LevelController.Current; var grid = lc.level.currentGrid;
+            Assert.Same(LevelEditorController.testLevelConf, lc.conf);
+            Assert.Equal((1, 17), (lc.conf.id, lc.level.moves));
+            Assert.True(run.RunUntil(() => lc.IsOperatable(), 900));
+            Assert.Equal(new[] { ElementColor.Red, ElementColor.Red, ElementColor.Blue, ElementColor.Red }, Enumerable.Range(0, 4).Select(col => grid.GetCellAt(0, col).element.color));
+            MainLoopTests.Swap(grid.GetCellAt(0, 2), grid.GetCellAt(0, 3));
+            Assert.True(run.RunUntil(() => lc.level.moves == 16 && Engine.Instance.isStable, 300));
+            Assert.Equal(new ElementModel[3], Enumerable.Range(0, 3).Select(col => grid.GetCellAt(0, col).element));
+            Assert.Equal(ElementColor.Blue, grid.GetCellAt(0, 3).element.color);
         }
     }
 
