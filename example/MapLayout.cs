@@ -11,8 +11,10 @@ using UnityEngine.UI;
 namespace Example
 {
     /// <summary>The map's parts as the scene holds them: the side bar's video buttons are the diamond and
-    /// free-life entries they stand for, the previous-zone arrow goes back, and the canvas that the
-    /// scroll view (and the Halloween spider laid beside it) lies on scales to the game's 1080x1920.</summary>
+    /// free-life entries they stand for, the previous-zone arrow goes back, the canvas that the
+    /// scroll view (and the Halloween spider laid beside it) lies on scales to the game's 1080x1920, and
+    /// the level buttons' and texts' holders, the animations', the friends' heads' and the own head lie on
+    /// the scroll view's content (the zone is put there too), so they scroll with the zone.</summary>
     public class MapParts : MonoBehaviour
     {
         void Awake()
@@ -27,6 +29,9 @@ namespace Example
             if (map == null) return;
             map.preZoneButton.preButton = true;
             map.scrollRect.transform.parent.gameObject.AddComponent<CanvasScaler>().referenceResolution = new Vector2(1080f, 1920f);
+            Transform content = map.scrollRect.transform.Find("Content");
+            foreach (Transform part in new[] { map.levelButtonHolder, map.levelTextHolder, map.animHolder, map.mapHeadItemHolder, map.selfHead.transform })
+                part.SetParent(content, false);
         }
 
         static SideADEntryBase Entry<T>(SideADEntryBase placeholder) where T : SideADEntryBase

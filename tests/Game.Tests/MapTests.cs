@@ -69,6 +69,7 @@ public class MapTests
 
     // J11, J14: a won level 1 leads to the map, which unlocks level 2 (its marker moves there) and then opens
     // level 2's start box by itself; scrolled away, MoveToCurrentLevel brings level 2 to the middle of the view.
+    // Level 2 won, the map glides up to level 3 and opens its box: the head and level 3's button glide with it.
     [Fact]
     public void AfterAWinTheMapUnlocksAndOffersTheNextLevel() => Isolated.Run(GetType(), nameof(AfterAWin));
 
@@ -90,6 +91,21 @@ public class MapTests
             content.position += new Vector3(0, 500, 0);
             map.MoveToCurrentLevel();
             Assert.True(Vector3.Distance(map.currZone.GetPosition(2), map.scrollRect.transform.position) < 1, map.currZone.GetPosition(2).ToString());
+
+            Find<LevelStart>().OnPlay();
+            Assert.True(run.RunUntil(() => LevelController.Current != null && LevelController.Current.level != null, 1000));
+            Play(run, win: true);
+            Assert.True(run.RunUntil(() => Shown<LevelSucc>(), 3000));
+            Find<LevelSucc>().OnNext();
+            ToMap(run);
+            map = MapController.current;
+            content = map.scrollRect.transform.Find("Content");
+            float y = content.position.y;
+            Assert.True(run.RunUntil(() => Shown<LevelStart>() && LevelStart.LevelId == 3, 600));
+            Assert.True(content.position.y < y - 1, content.position.y + " from " + y);
+            Vector3 level3 = map.currZone.GetPosition(3);
+            Assert.True(Vector3.Distance(level3 + Vector3.down * 0.5f, map.selfHead.transform.position) < 1, map.selfHead.transform.position + " for " + level3);
+            Assert.True(Vector3.Distance(level3, Object.FindObjectsOfType<LevelButton>().First(b => b.Level == 3).transform.position) < 1);
         }
     }
 
