@@ -175,7 +175,7 @@ namespace Example
         /// (the launcher's also the loading screen); each has its main camera and, but the first and the loading
         /// scene (its screen is the kept LoadingTips), its UI canvas with the bars kept over scene loads, and the
         /// objects of the map and the level that the game finds by their static Current (the level's booster
-        /// buttons too); the map's zone 1; the level editor's scene and prefabs and the replay scene (EditorLayout).
+        /// buttons too); the map's zones 1 and 2; the level editor's scene and prefabs and the replay scene (EditorLayout).
         /// Prefabs: each screen of PopupPanelManager's own table (CreateDefaultPopupPanelAnimInfo) at its path, any other box at
         /// ShowGeneralBox's Popup/<class>, and the store's purchase platform; the map's layout (MapLayout).
         /// Call it before subscribing to EngineHost.Log: the table warns about every class it does not list.</summary>
@@ -202,15 +202,20 @@ namespace Example
             foreach (Type bar in new[] { typeof(SettingsBar), typeof(SideBar) }) EngineHost.RegisterSceneParts(map, bar, typeof(BarAnimation)); // its clips
             EngineHost.RegisterSceneParts(level, typeof(SettingsBar), typeof(BarAnimation));
 
-            // The map's zone 1: under its level buttons' holder a place (Level<id>) for each level of the levels sheet,
-            // a background spanning them, and a first child named by its last level, as GameConfig and MapController read a zone.
-            EngineHost.RegisterPrefab("Map/Zone1", typeof(MapZone), zone =>
+            // The map's zones 1 and 2, the first and the second half of the levels sheet's levels: under a zone's level buttons'
+            // holder a place (Level<id>) for each of its levels, a background spanning them, and a first child named by its
+            // last level, as GameConfig and MapController read a zone.
+            int[] levels = LevelIds();
+            for (int z = 0; z < 2; z++)
             {
-                int[] ids = LevelIds();
-                MapLayout.LevelPlaces(zone.GetComponent<MapZone>(), ids);
-                new GameObject(ids.Max().ToString()).transform.SetParent(zone.transform, false);
-                zone.transform.GetChild(zone.transform.childCount - 1).SetAsFirstSibling();
-            });
+                int[] ids = z == 0 ? levels.Take((levels.Length + 1) / 2).ToArray() : levels.Skip((levels.Length + 1) / 2).ToArray();
+                EngineHost.RegisterPrefab("Map/Zone" + (z + 1), typeof(MapZone), zone =>
+                {
+                    MapLayout.LevelPlaces(zone.GetComponent<MapZone>(), ids);
+                    new GameObject(ids.Max().ToString()).transform.SetParent(zone.transform, false);
+                    zone.transform.GetChild(zone.transform.childCount - 1).SetAsFirstSibling();
+                });
+            }
             // The timed events' screens that MapController lays over the map.
             EngineHost.RegisterPrefab("TastyCircus/TastyCircusPanel", typeof(TastyCircusController));
             // The Halloween track: five level places, each with its number text and progress points, fading as one.

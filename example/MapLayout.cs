@@ -1,7 +1,7 @@
 // The map's part of the start's layout: the map scene's entries and parts that the game reads (the
 // entries of Monopoly, the five-levels and instance zones and the online sale, the fly curves, the
-// side bar's video buttons, the previous-zone arrow, the canvas scaler), and the prefabs that the map
-// and its boxes load by path.
+// side bar's video buttons, the previous-zone arrow, the canvas scaler, the level buttons' and heads'
+// holders on the scroll view's content), and the prefabs that the map and its boxes load by path.
 using System;
 using System.Linq;
 using System.Reflection;

@@ -588,7 +588,7 @@ namespace UnityEngine
             if (type == typeof(Object) || type == typeof(GameObject)) return Prefab(path);
             if (typeof(Component).IsAssignableFrom(type))
             {
-                var g = Prefab(path); var c = g.GetComponent(type);
+                var g = Prefab(path); var c = g?.GetComponent(type);
                 if (c == null && !prefabs.ContainsKey(path) && !type.IsAbstract)
                 {
                     suspend++;
@@ -612,11 +612,19 @@ namespace UnityEngine
         static GameObject Prefab(string path)
         {
             if (assets.TryGetValue(path, out var a) && a) return (GameObject)a;
-            prefabs.TryGetValue(path, out var t);
+            if (!prefabs.TryGetValue(path, out var t) && InSeries(path)) return null;
             var g = Build(t, Path.GetFileName(path), true);
             assets[path] = g;
             if (prefabFills.TryGetValue(path, out var fill)) fill(g);
             return g;
         }
+        // A numbered prefab (Map/Zone3) of a series the host registers members of (Map/Zone1, Map/Zone2) is not
+        // missing art but a member the host does not lay out: it doesn't exist, as the engine answers (null).
+        static bool InSeries(string path)
+        {
+            string stem = path.TrimEnd(digits);
+            return stem.Length < path.Length && prefabs.Keys.Any(k => k.Length > stem.Length && k.TrimEnd(digits) == stem);
+        }
+        static readonly char[] digits = "0123456789".ToCharArray();
     }
 }

@@ -109,23 +109,34 @@ public class MapTests
         }
     }
 
-    // J13: the sample levels fill zone 1 only (no data for a zone 2): both arrows are closed, and a tap on
-    // either keeps zone 1 and asks no download.
-    [Fact]
-    public void TheZoneArrowsAreRefusedWithOneZone() => OnTheMap(nameof(ZoneArrows));
+    // J13: the sample's levels lie over two zones. With the sample's open levels (MaxOpenLevel 3) in zone 1 both
+    // arrows are closed, and a tap keeps zone 1; with levels open past zone 1 (and past the last zone laid out)
+    // the next arrow shows and opens zone 2, whose previous arrow goes back (in place of it). No download is asked.
+    [Theory]
+    [InlineData(3, 1)]
+    [InlineData(30, 2)]
+    public void TheZoneArrowsGoAsFarAsTheOpenLevels(int open, int zones) => Isolated.Run(GetType(), nameof(ZoneArrows), open, zones);
 
-    public static void ZoneArrows(string folder, string url)
+    public static void ZoneArrows(int open, int zones)
     {
-        using (var run = ToTheMap(folder, url))
+        try
         {
-            var map = MapController.current;
-            Assert.Equal(1, QuabeRex.Singleton<GameConfig>.Instance.maxZone);
-            map.nextZoneButton.OnClick();
-            map.preZoneButton.OnClick();
-            EngineHost.RunFrames(10);
-            Assert.Equal(1, map.currZone.zoneIndex);
-            Assert.False(Shown<DownloadBox>());
+            using (var run = SocialTests.ToMap(c => c["MaxOpenLevel"]["value"] = open))
+            {
+                var map = MapController.current;
+                Assert.Equal(zones, QuabeRex.Singleton<GameConfig>.Instance.maxZone);
+                Assert.Equal(zones > 1, map.nextZoneButton.gameObject.activeSelf && map.nextZoneButton.openItem.activeSelf);
+                map.nextZoneButton.OnClick();
+                EngineHost.RunFrames(10);
+                Assert.Equal(zones, map.currZone.zoneIndex);
+                map.preZoneButton.OnClick();
+                EngineHost.RunFrames(10);
+                Assert.Equal(1, map.currZone.zoneIndex);
+                Assert.Single(Object.FindObjectsOfType<MapZone>());
+                Assert.False(Shown<DownloadBox>());
+            }
         }
+        finally { GameServer.Stop(); }
     }
 
     // J16, J14: a second balloon skin gained, the map's auto chain opens the skin guide once; a long press

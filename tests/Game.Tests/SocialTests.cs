@@ -15,7 +15,7 @@ public class SocialTests
 
     /// <summary>Starts the game server stand-in (set up by <paramref name="server"/>), changes the common
     /// config, launches until the user is synced, optionally logs in to Facebook, and goes to the map.</summary>
-    static GameRun ToMap(Action<JsonNode> conf = null, Action<GameServer> server = null, bool facebook = false, Action<GameRun> before = null)
+    internal static GameRun ToMap(Action<JsonNode> conf = null, Action<GameServer> server = null, bool facebook = false, Action<GameRun> before = null)
     {
         int port = LocalServers.FreePort();
         ServerSettings.GameServerUrl = GameServer.Start(port);

@@ -12,6 +12,7 @@ namespace QuabeRex
     {
         private readonly ScrollRectWrapper _scrollRect;
         private readonly RectTransform _content;
+        private GameObject _page;
 
         public Rect elasticRect;
 
@@ -26,9 +27,15 @@ namespace QuabeRex
             get { return _content; }
         }
 
-        /// <summary>Puts the page into the content, sized to it (and at its origin when resetPosition).</summary>
+        /// <summary>Puts the page into the content in place of the page put there before (which is destroyed), sized to
+        /// it (and at its origin when resetPosition).</summary>
         public void SetContent(GameObject page, bool resetPosition)
         {
+            if (_page != null && _page != page)
+            {
+                Object.Destroy(_page);
+            }
+            _page = page;
             page.transform.SetParent(_content, false);
             if (resetPosition)
             {
