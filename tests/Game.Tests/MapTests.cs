@@ -69,6 +69,7 @@ public class MapTests
 
     // J11, J14: a won level 1 leads to the map, which unlocks level 2 (its marker moves there) and then opens
     // level 2's start box by itself; scrolled away, MoveToCurrentLevel brings level 2 to the middle of the view.
+    // Level 2 won, the map glides up to level 3 and opens its box: the head and level 3's button glide with it.
     [Fact]
     public void AfterAWinTheMapUnlocksAndOffersTheNextLevel() => Isolated.Run(GetType(), nameof(AfterAWin));
 
@@ -90,26 +91,52 @@ public class MapTests
             content.position += new Vector3(0, 500, 0);
             map.MoveToCurrentLevel();
             Assert.True(Vector3.Distance(map.currZone.GetPosition(2), map.scrollRect.transform.position) < 1, map.currZone.GetPosition(2).ToString());
+
+            Find<LevelStart>().OnPlay();
+            Assert.True(run.RunUntil(() => LevelController.Current != null && LevelController.Current.level != null, 1000));
+            Play(run, win: true);
+            Assert.True(run.RunUntil(() => Shown<LevelSucc>(), 3000));
+            Find<LevelSucc>().OnNext();
+            ToMap(run);
+            map = MapController.current;
+            content = map.scrollRect.transform.Find("Content");
+            float y = content.position.y;
+            Assert.True(run.RunUntil(() => Shown<LevelStart>() && LevelStart.LevelId == 3, 600));
+            Assert.True(content.position.y < y - 1, content.position.y + " from " + y);
+            Vector3 level3 = map.currZone.GetPosition(3);
+            Assert.True(Vector3.Distance(level3 + Vector3.down * 0.5f, map.selfHead.transform.position) < 1, map.selfHead.transform.position + " for " + level3);
+            Assert.True(Vector3.Distance(level3, Object.FindObjectsOfType<LevelButton>().First(b => b.Level == 3).transform.position) < 1);
         }
     }
 
-    // J13: the sample levels fill zone 1 only (no data for a zone 2): both arrows are closed, and a tap on
-    // either keeps zone 1 and asks no download.
-    [Fact]
-    public void TheZoneArrowsAreRefusedWithOneZone() => OnTheMap(nameof(ZoneArrows));
+    // J13: the sample's levels lie over two zones. With the sample's open levels (MaxOpenLevel 3) in zone 1 both
+    // arrows are closed, and a tap keeps zone 1; with levels open past zone 1 (and past the last zone laid out)
+    // the next arrow shows and opens zone 2, whose previous arrow goes back (in place of it). No download is asked.
+    [Theory]
+    [InlineData(3, 1)]
+    [InlineData(30, 2)]
+    public void TheZoneArrowsGoAsFarAsTheOpenLevels(int open, int zones) => Isolated.Run(GetType(), nameof(ZoneArrows), open, zones);
 
-    public static void ZoneArrows(string folder, string url)
+    public static void ZoneArrows(int open, int zones)
     {
-        using (var run = ToTheMap(folder, url))
+        try
         {
-            var map = MapController.current;
-            Assert.Equal(1, QuabeRex.Singleton<GameConfig>.Instance.maxZone);
-            map.nextZoneButton.OnClick();
-            map.preZoneButton.OnClick();
-            EngineHost.RunFrames(10);
-            Assert.Equal(1, map.currZone.zoneIndex);
-            Assert.False(Shown<DownloadBox>());
+            using (var run = SocialTests.ToMap(c => c["MaxOpenLevel"]["value"] = open))
+            {
+                var map = MapController.current;
+                Assert.Equal(zones, QuabeRex.Singleton<GameConfig>.Instance.maxZone);
+                Assert.Equal(zones > 1, map.nextZoneButton.gameObject.activeSelf && map.nextZoneButton.openItem.activeSelf);
+                map.nextZoneButton.OnClick();
+                EngineHost.RunFrames(10);
+                Assert.Equal(zones, map.currZone.zoneIndex);
+                map.preZoneButton.OnClick();
+                EngineHost.RunFrames(10);
+                Assert.Equal(1, map.currZone.zoneIndex);
+                Assert.Single(Object.FindObjectsOfType<MapZone>());
+                Assert.False(Shown<DownloadBox>());
+            }
         }
+        finally { GameServer.Stop(); }
     }
 
     // J16, J14: a second balloon skin gained, the map's auto chain opens the skin guide once; a long press
