@@ -362,7 +362,7 @@ public class AdManager : QuabeRex.Singleton<AdManager>
                         // The type string must name an AdType member. Enum.Parse throws on
                         // anything else, leaving the dictionary partly filled after the Clear
                         // above.
-                        adConfig.AdType = (AdType)Enum.Parse(typeof(AdType), slotJson.GetString("type", adConfig.AddType.ToString()));
+                        adConfig.AdType = (AdType)Enum.Parse(typeof(AdType), slotJson.GetString("type", adConfig.AdType.ToString()));
                         adConfig.Ttl = slotJson.GetLong("ttl", adConfig.Ttl);
                         adConfig.Desc = slotJson.GetString("desc", adConfig.Desc);
                         adConfig.MinLevel = slotJson.GetInt("minLevel", adConfig.MinLevel);
