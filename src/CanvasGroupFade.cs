@@ -115,11 +115,11 @@ public class CanvasGroupFade : MonoBehaviour
 
         _actionCallBack = actionCallBack;
 
-        // With fade animation off, alpha jumps straight to the Awake value and the callback runs
+        // With fade animation off, alpha jumps straight to the target value and the callback runs
         // at once.
         if (!GameManager.isFadeAnim)
         {
-            canvasGroup.alpha = _alpValue;
+            canvasGroup.alpha = targetAlpValue;
             StopActionAnim();
             return;
         }
