@@ -250,13 +250,17 @@ public class CircusLotteryBox : PopupPanel
     {
         if (_displayState == LotteryDisplayState.CanExchange)
         {
+            // GetAwardItem runs before the price is taken. It can return null when nothing is
+            // drawable, and then no coins are spent and the popup stays as it is.
+            CircusLotteryConfigItem awardItem = GetAwardItem();
+            if (awardItem == null)
+            {
+                return;
+            }
+
             StopPopupBubble();
-            // The price is taken before GetAwardItem runs. GetAwardItem can return null when
-            // nothing is drawable, and the coins are still spent in that case.
             GameManager.Instance.User.TastyCircus.ChangeCoin(-TastyCircusConfig.tastyCircusLotteryPay, true, TastyCircusCoinGainType.TastyCircusLevelSucc);
             Tracker.Instance.TrackTentDraw((_isAutoPopUp ? 0 : 1), 1);
-
-            CircusLotteryConfigItem awardItem = GetAwardItem();
 
             // The button is hidden during the reveal so a second click cannot start another draw.
             // PopupAward shows it again once the prize has scaled in.
@@ -555,7 +559,7 @@ public class CircusLotteryBox : PopupPanel
             }
         }
 
-        // An empty pool returns null to the caller, which then dereferences it.
+        // An empty pool returns null to the caller, which then skips the draw.
         if (canGainAwardList.Count == 0)
         {
             Debug.LogError("CanGainAwardList is null!!!");
