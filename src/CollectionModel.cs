@@ -57,8 +57,8 @@ public class CollectionModel
     }
 
     /// <summary>
-    /// Wraps a single cell as a 1x1 Rabbit toy; the one-entry cells list is only valid because Init
-    /// reads cells[cell.row] with row index 0 here when cell.row is 0.
+    /// Wraps a single cell as a 1x1 Rabbit toy; the cells list is padded with nulls so Init
+    /// finds the cell at cells[cell.row][cell.col].
     /// </summary>
     public static CollectionModel Create( CellModel cell )
     {
@@ -67,6 +67,14 @@ public class CollectionModel
         CollectionConfig config = new CollectionConfig( CollectionType.Rabbit, Vector2.zero, cell.row, cell.col, 1, 1 );
         List<List<CellModel>> cells = new List<List<CellModel>>();
         List<CellModel> row = new List<CellModel>();
+        for (int i = 0; i < cell.row; i++)
+        {
+            cells.Add( null );
+        }
+        for (int j = 0; j < cell.col; j++)
+        {
+            row.Add( null );
+        }
         row.Add( cell );
         cells.Add( row );
         
