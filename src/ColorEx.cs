@@ -12,7 +12,7 @@ public static class ColorEx {
     /// </summary>
     public static Color Blue5151255 {
         get {
-            return new Color(51, 51, 255) / 255f;
+            return new Color(51 / 255f, 51 / 255f, 255 / 255f);
         }
     }
 }
