@@ -65,8 +65,8 @@ public class CountdownEnergyModel : EnergyModel
                     TrackCoundDownRecover(curEnergy - old);
                 }
             }
-            // This returns the elapsed part of the interval, not the time left.
-            nextVal = subVal;
+            // This returns the time left in the current interval.
+            nextVal = cd - subVal;
         }
         else
             nextVal = cd - cdVal;
