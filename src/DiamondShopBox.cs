@@ -431,7 +431,10 @@ public class DiamondShopBox : PopupPanel, SolreTraManagerPurchaseListener
 				bool flag3 = num6 >= this.items.Length || num6 >= num5;
 				if (flag3)
 				{
-					this.items[num6].gameObject.SetActive(false);
+					if (num6 < this.items.Length)
+					{
+						this.items[num6].gameObject.SetActive(false);
+					}
 				}
 				else
 				{
