@@ -60,11 +60,11 @@ public class ElimAllCmd : BaseCommand {
 
         while (_elimRange < curr) {
             ElimCurrRange();
-            if (_elimRange >= _maxRange) {
+            if (_elimRange > _maxRange) {
                 break;
             }
         }
-        if (_elimRange < _maxRange) {
+        if (_elimRange <= _maxRange) {
             return;
         }
         // The 1.2 s end time is measured from StartEliminate, which reset the timer.
