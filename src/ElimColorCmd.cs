@@ -113,8 +113,8 @@ public class ElimColorCmd : BaseCommand
 	}
 	
 	/// <summary>
-	/// Swapping with another piece targets that piece's colour. _isCombineDone is still set true in
-	/// Start, so Combine never runs on this path.
+	/// Swapping with another piece targets that piece's colour. Start leaves _isCombineDone false on
+	/// this path, so Combine runs first.
 	/// </summary>
 	public ElimColorCmd(ElementModel colorElem, ElementModel otherElem) : this(colorElem.row, colorElem.col, otherElem.color)
 	{
@@ -155,10 +155,14 @@ public class ElimColorCmd : BaseCommand
 		int n = 1 + 2 * _targetElems.Count;
 		_effects = new List<GameObject>(n);
 		_timeCount = 0f;
-		_isCombineDone = true;
+		_isCombineDone = _otherElem == null;
 		_targetIndex = 0;
 		// With no targets there are no trails, so the command goes straight on to the delay.
-		_isTrailDone = _targetElems.Count == 0;
+		_isTrailDone = false;
+		if (_targetElems.Count == 0)
+		{
+			OnTrailDone();
+		}
 		_isDelayDone = false;
 		_isElimOneByOne = false;
 		// Only a colour prop waits for the fade-in phase. Every other bomb skips it.
