@@ -100,13 +100,13 @@ public class ElimColorColorCmd : BaseCommand
 		while (_elimRange < wantedRange)
 		{
 			ElimCurrRange();
-			if (_elimRange >= _maxRange)
+			if (_elimRange > _maxRange)
 			{
 				// elim done
 				break;
 			}
 		}
-		if (_elimRange < _maxRange)
+		if (_elimRange <= _maxRange)
 		{
 			// not elim done
 			return;
