@@ -217,10 +217,10 @@ public class ElimFireWorkCmd : ElimElementCmd
         }
             
         // Each random bird gets five draws to find an unassigned cell; if all five repeat, that
-        // bird is never launched and _targetNum is never decremented for it, so Done waits
-        // indefinitely.
+        // bird is not launched and _targetNum is lowered for it so Done can still fire.
         for (int i = 0; i < _targetNumRandom; i++)
         {
+            bool launched = false;
             for (int j = 0; j < 5; j++)
             {
                 int index = UnityEngine.Random.Range(0, targets.Length);
@@ -230,8 +230,13 @@ public class ElimFireWorkCmd : ElimElementCmd
                 {
                     missilesAssignedMap.Add(targetCell);
                     OnMissileDeparted(targetCell);
+                    launched = true;
                     break;
                 }
+            }
+            if (!launched)
+            {
+                _targetNum--;
             }
         }
 
@@ -301,9 +306,9 @@ public class ElimFireWorkCmd : ElimElementCmd
         
             string pathName = "AngryBirds_path_m";
             string gameObjectName = "AngryBirds_GameObject_m";
-            if (angle > 180)
+            if (angle < 180)
             {
-                // Above 180 degrees the path is measured from 90: within 10 degrees gives the
+                // Below 180 degrees (target above) the path is measured from 90: within 10 degrees gives the
                 // straight path, under 80 the diagonal one, and anything else falls back to the
                 // horizontal m path.
                 angle = Mathf.Abs(angle - 90);
