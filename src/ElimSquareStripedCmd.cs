@@ -22,6 +22,9 @@ public class ElimSquareStripedCmd : BaseCommand
     private CellModel _plus1JamSourceCell;
     private CellModel _plus2JamSourceCell;
     private CellModel _plus3JamSourceCell;
+    private CellModel _vLane1JamSourceCell;
+    private CellModel _vLane2JamSourceCell;
+    private CellModel _vLane3JamSourceCell;
     private float _timeCount;
     private bool _startHElim;
     private bool _startVElim;
@@ -129,6 +132,9 @@ public class ElimSquareStripedCmd : BaseCommand
             {
                 _startVElim = true;
                 _timeCount = 0;
+                _minus1JamSourceCell = _plus1JamSourceCell = _vLane1JamSourceCell;
+                _minus2JamSourceCell = _plus2JamSourceCell = _vLane2JamSourceCell;
+                _minus3JamSourceCell = _plus3JamSourceCell = _vLane3JamSourceCell;
                 _elimStep = 0;
                 _minus1Done = _minus2Done = _minus3Done = false;
                 _plus1Done = _plus2Done = _plus3Done = false;
@@ -252,6 +258,9 @@ public class ElimSquareStripedCmd : BaseCommand
             _minus1JamSourceCell = _minus2JamSourceCell = _minus3JamSourceCell = _plus1JamSourceCell =
                 _plus2JamSourceCell = _plus3JamSourceCell = _jamSourceCell;
         }
+        _vLane1JamSourceCell = _minus1JamSourceCell;
+        _vLane2JamSourceCell = _minus2JamSourceCell;
+        _vLane3JamSourceCell = _minus3JamSourceCell;
         var vBombModel = ElementModel.CreateBomb(BombType.Vertical, _element1.color);
         vBombModel.SetPosition(_element1.row, _element1.col);
         Element vBomb = AssetUtility.CreateElement(vBombModel);
