@@ -232,6 +232,7 @@ public class EmailManager : MonoBehaviour {
         int mailRewardDiamondNumber = CommonConfig.MailRewardDamiondsCount;
 
         GameManager.Instance.User.AddCash(mailRewardDiamondNumber, true, GotCashSourceType.EmailBonus);
+        _userEmailModel.HasReceivedMailBonus = true;
 
         SwitchUIEmailButton(false);
 
