@@ -2934,7 +2934,7 @@ public class Engine : MonoBehaviour
 
 				SoundManager.Instance.PopcornBucketEruption();
 
-				hasTriggered = TriggerReward(elementView as RewardObstacle);
+				hasTriggered = TriggerReward(elementView as RewardObstacle) || hasTriggered;
 			}
 		}
 		return hasTriggered;
