@@ -53,7 +53,7 @@ public class FlyMobActionCmd : BaseCommand {
             // Above 180 degrees the target lies below. Within 10 degrees of straight down the d
             // path is used, then rd. Within 10 degrees of horizontal the default m path stays. The
             // mirrored test is used for targets above.
-            if (roundAngle > 180) {
+            if (roundAngle < 180) {
                 roundAngle = Mathf.Abs(roundAngle - 90);
                 if (roundAngle < 10) {
                     pathName = "FlyMob_path_u";
