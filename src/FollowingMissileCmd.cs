@@ -71,6 +71,8 @@ public class FollowingMissileCmd : BaseCommand
 				this._elementView,
 				Time.frameCount
 			});
+			this.Done();
+			return;
 		}
 		base.Update(deltaTime);
 		float num = this._velocity + this._acceleration * deltaTime;
