@@ -168,6 +168,8 @@ public class FriendAwardBox : PopupPanel
         // both buttons stay hidden.
         for (int i = 0; i < items.Count; i++)
         {
+            if (!items[i].gameObject.activeSelf)
+                continue;
             items[i].UpdateStatus();
             if (items[i].Status == FriendAwardBoxItemStatus.Finish)
                 continue;
