@@ -162,9 +162,9 @@ public class GenerateConditionDefault : IGenerateCondition
             ElementPrototype proto = enumerator.Current.Key;
             if (TargetMatch(proto, model))
             {
-                // Add throws if the same prototype is reduced twice, for example when two
-                // satisfied targets match it.
-                _activeReductionRate.Add(proto, enumerator.Current.Value);
+                // The same prototype may be reduced twice, for example when two satisfied targets
+                // match it; the rate is then simply set again.
+                _activeReductionRate[proto] = enumerator.Current.Value;
             }
         }
     }
@@ -201,7 +201,11 @@ public class GenerateConditionDefault : IGenerateCondition
             sum += weights[i];
         }
 
-        // A weight sum of 0 returns rand 0 and then index -1, because no weight exceeds 0.
+        // A weight sum of 0 picks uniformly among the candidates, because no weight exceeds 0.
+        if (sum == 0)
+        {
+            return Random.Range(0, weights.Count);
+        }
         int rand = Random.Range(0, sum);
         for (int i = 0; i < weights.Count; i++)
         {
