@@ -146,8 +146,8 @@ public class GridCameraPointConfig
 						int endY = (int) (startY + backLines * dirV2.y);
 						// The start is moved to the leading edge, so a tail block spans from the
 						// front edge to backLines past the rear edge. This branch measures rows
-						// with colOffset.
-						startY = (int) (pos.y + dirV2.y * (colOffset - 0.5f));
+						// with rowOffset.
+						startY = (int) (pos.y + dirV2.y * (rowOffset - 0.5f));
 						cellRangeBelongToThisPoint = new GridRange(startY < endY ? startY : endY, (int) (pos.x - colOffset + 0.5f),
 							Mathf.Abs(startY - endY) + 1, col);
 					}
@@ -155,9 +155,9 @@ public class GridCameraPointConfig
 					{
 						int startX = (int) (pos.x + reverDirV2.x * (colOffset - 0.5f));
 						int endX = (int) (startX + backLines * dirV2.x);
-						// This branch measures columns with rowOffset, the reverse of the non-tail
+						// This branch measures columns with colOffset, like the non-tail
 						// branches.
-						startX = (int) (pos.x + dirV2.x * (rowOffset - 0.5f));
+						startX = (int) (pos.x + dirV2.x * (colOffset - 0.5f));
 						cellRangeBelongToThisPoint = new GridRange((int) (pos.y - rowOffset + 0.5f), startX < endX ? startX : endX,
 							row, Mathf.Abs(startX - endX) + 1); //range实际是左闭右开
 					}
