@@ -138,7 +138,8 @@ public class GridCamera : MonoBehaviour {
         CameraMoveController first = this.moveCtls.First.Value;
         // Only a segment not yet started is started, so adding segments while one is playing does
         // not restart it.
-        if(first != null && first.state == CameraMoveController.State.NotStarted) {
+        if(first != null && (first.state == CameraMoveController.State.NotStarted
+            || (first.immediatelyOver && first.IsOver()))) {
             first.Start();
             var endPos = first.GetEndPos();
             // The stored position is the segment's end, so it describes where the camera will be,
