@@ -208,7 +208,7 @@ public class HalloweenHatLevelLotteryBox : PopupPanel
         	// 跳过已选择的
 	       	if (i != (selectIndex - 1)) {
         		// 当前为奖励帽子
-        		if (index <= awardIndex) {
+        		if (index < awardIndex) {
         			_itemAnims[i].AnimationState.SetAnimation(0, "maozi2", false);
 	        		_items[i].UpdateData(GetReplaceTicket(_configItem.awards[index]));
                     _items[i].gameObject.SetActive(true);
