@@ -22,8 +22,12 @@ public class HalloweenLevelSuccBox : PopupPanel {
     public override bool CanEscape()
     {
         // Escape runs the claim animation, which ends by going to the map scene.
-        OnClaim();
-        return base.CanEscape();
+        bool canEscape = base.CanEscape();
+        if (canEscape && this.claimBtn.gameObject.activeSelf)
+        {
+            OnClaim();
+        }
+        return canEscape;
     }
 
     protected override void OnShowEffectStart()
