@@ -274,20 +274,24 @@ public class HalloweenLotteryBox : PopupPanel
     /// </summary>
     public void OnClickBtn()
     {
-        // Order matters here. Coins are taken and the draw is rolled first. Then the state is set
+        // Order matters here. The draw is rolled and coins are taken first. Then the state is set
         // to PlayEffect and the button is hidden, so a second click cannot start another draw
         // while the reveal runs. The prize is granted right after the reveal coroutine starts, so
         // it does not depend on the animation finishing.
         if (_displayState == LotteryDisplayState.CanExchange)
         {//YES ,  展示抽奖结果
+            // GetAwardItem also updates the user's draw counters and the list of big prizes
+            // already won, so it must run exactly once per paid draw.
+            HalloweenLotteryConfigItem awardItem = GetAwardItem();
+            if (awardItem == null)
+            {
+                return;
+            }
             StopPopupBubble();//关闭展示
             
             GameManager.Instance.User.Halloween.ChangeCoin(-HalloweenConfig.halloweenLotteryPay, true, HalloweenCoinGainType.Cheat);
             Tracker.Instance.TrackHallowmasTentDraw(_isAutoPopUp ? 0 : 1, 1, string.Empty);
             
-            // GetAwardItem also updates the user's draw counters and the list of big prizes
-            // already won, so it must run exactly once per paid draw.
-            HalloweenLotteryConfigItem awardItem = GetAwardItem();
             _displayState = LotteryDisplayState.PlayEffect;
             UpdateView();
             _btnObj.SetActive(false);
