@@ -466,7 +466,7 @@ public class InstanceWeekRaceActivityHelper : QuabeRex.Singleton<InstanceWeekRac
         int totalScore = weekRaceStatus.HighestScore;
         for (int i = 0; i < WeekRaceConfig.Instance.stageRewardItems.Count; i++)
         {
-            if (totalScore < WeekRaceConfig.Instance.stageRewardItems[i].goal)
+            if (totalScore >= WeekRaceConfig.Instance.stageRewardItems[i].goal)
             {
                 stageKeyItems.Add(i);
             }
