@@ -91,7 +91,7 @@ namespace LevelEditor
                 {
                     // A clone is a new Sprite on the same texture and rect, so it can be changed
                     // without touching the shared asset.
-                    sprite = Sprite.Create(sprite.texture, sprite.textureRect, sprite.pivot);
+                    sprite = Sprite.Create(sprite.texture, sprite.textureRect, new Vector2(sprite.pivot.x / sprite.textureRect.width, sprite.pivot.y / sprite.textureRect.height));
                 }
             }
             else
