@@ -102,9 +102,9 @@ namespace LevelEditor
             {
                 if (spriteRender != null)
                 {
-                    // Destroy takes effect at the end of the frame, and a GameObject cannot hold
-                    // an Image and a SpriteRenderer at once.
-                    GameObject.Destroy(spriteRender);
+                    // Removed at once rather than at the end of the frame, as a GameObject cannot
+                    // hold an Image and a SpriteRenderer at once.
+                    GameObject.DestroyImmediate(spriteRender);
                 }
                 if (uiImage == null)
                 {
