@@ -150,6 +150,7 @@ namespace LevelEditor {
 			if (_dropIds.Count > 0) {
 				showIndex = _currIndex < _models.Count ? _currIndex : _currIndex - 1;
 			}
+			_currIndex = -1;
 			UpdateIds(showIndex);
 			ShowDrop(showIndex);
 		}
