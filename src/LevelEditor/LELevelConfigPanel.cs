@@ -172,9 +172,10 @@ namespace LevelEditor
 
         public void OnToggleAutoScoresValueChanged(bool isOn)
         {
-            // Ignores a toggle state that already matches the model. This avoids overwriting
-            // inputs when InitScores sets isOn during Show.
-            if (_levelModel.IsAutoStarScores() == isOn)
+            // Ignores a toggle state that the score inputs already reflect, so a repeated change
+            // does not copy the auto values over them again.
+            InputField firstScore = scoresView.Find("Items/Star1/InputScore").GetComponent<InputField>();
+            if (firstScore.enabled == !isOn)
             {
                 return;
             }
@@ -754,10 +755,9 @@ namespace LevelEditor
                 }
                 else
                 {
-                    // Every comma-separated part must be an integer. Convert.ToInt32 throws on
-                    // text such as "1,,2" or "a", unlike the tolerant ParseInputTextToInt used
-                    // elsewhere.
-                    _levelModel.SetMultiDropInitCount(Array.ConvertAll(inputInitCount.text.Split(','), Convert.ToInt32));
+                    // Empty comma-separated parts are skipped, and a part that is not an integer
+                    // saves as 0, as with ParseInputTextToInt elsewhere.
+                    _levelModel.SetMultiDropInitCount(Array.ConvertAll(inputInitCount.text.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries), s => ParseInputTextToInt(s, 0)));
                 }
                 _levelModel.SetMultiDropMinInterval(ParseInputTextToInt(inputMinInterval.text, 0));
                 _levelModel.SetMultiDropMaxInterval(ParseInputTextToInt(inputMaxInterval.text, 0));
