@@ -1553,6 +1553,12 @@ namespace LevelEditor{
                     var levelConf = _db.ReadLevelData(_model.version, toLevel);
                     LELevelModel.SetLevelId(levelConf, toLevel);
                     _db.WriteLevelData(_model.version, toLevel, levelConf);
+                    var metaData = _db.ReadLevelMetaData(_model.version, toLevel);
+                    if(metaData != null)
+                    {
+                        metaData.Set("currMD5", _db.GetLevelDataMD5(_model.version, toLevel));
+                        _db.WriteLevelMetaData(_model.version, toLevel, metaData);
+                    }
                 }
 
                 // If the copy replaced the open level, it is reloaded from disk.
