@@ -117,7 +117,7 @@ public class LoadingScene : MonoBehaviour
             }
 
             #region // preload
-            if (!GameConfig.Current.GetOptMemory())
+            if (!GameConfig.Current.GetOptMemory() && levelConf.seeds != null)
             {
                 GridConfig gridConf = levelConf.seeds[seed].grids[0];
                 AssetUtility.RefreshPreloadList(gridConf, false);
