@@ -487,10 +487,11 @@ public class LuckWheelBeforeLevelBox : PopupPanel
 		{
 			num += (float)_itemAngles[i];
 		}
-		float num2 = 5f;
-		// Aim at the slice centre, shifted back 7 degrees, then jitter by up to 5 either way. For
-		// index 2 the slice starts at 20+40=60, so the result is 60+20-7=73, giving 68 to 78.
-		float num3 = num + (float)_itemAngles[index] * 0.5f - 7f;
+		float num2 = 5f * (float)_itemAngles[index] / 40f;
+		// Aim at the slice centre, shifted back 7 degrees per 40 degrees of slice width, then jitter
+		// by up to 5 per 40 degrees either way. For index 2 the slice starts at 20+40=60, so the
+		// result is 60+20-7=73, giving 68 to 78.
+		float num3 = num + (float)_itemAngles[index] * 0.5f - 7f * (float)_itemAngles[index] / 40f;
 		return num3 + MTRandom.GetRandomFloat(0f - num2, num2);
 	}
 }
