@@ -502,7 +502,7 @@ public class MapZone : MonoBehaviour
         var anim = mapController.PlayAnim(animGO, "animation", false);
         // The marker appears and the animation object is destroyed only once the unlock animation
         // finishes.
-        anim.state.End += entry =>
+        anim.state.Complete += entry =>
         {
             ShowCurrentAnim(lv);
             Destroy(animGO);
