@@ -428,7 +428,17 @@ public class MonopolyController : MonoBehaviour {
 				UpdateDisplay();
 				_view.MoveFairy(0, moveToPos, () =>
 				{
-					OnMoveEnd();
+					if (needFlyToPrison)
+					{
+						_view.MoveToPrison(() =>
+						{
+							OnMoveEnd();
+						});
+					}
+					else
+					{
+						OnMoveEnd();
+					}
 				});
 			});
 		}
