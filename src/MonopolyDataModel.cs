@@ -948,7 +948,7 @@ public class MonopolyDataModel
             DebugEx.Log("MPL", "当前已收集蛋糕数 ： " + _cakeNum + ", 当前的蛋糕奖励ID：" + index, Color.green);
             _cakeNum++;
             string rewardInfo = string.Empty;
-            for (int i = 0; i < _currentCakeAwards.Count; i ++)
+            for (int i = 0; _currentCakeAwards != null && i < _currentCakeAwards.Count; i ++)
             {
                 if (i != 0)
                 {
@@ -986,14 +986,14 @@ public class MonopolyDataModel
             DebugEx.Log("MPL", "currentPos is not Gift!! currentPos : " + _currentPos, default(Color));
             return;
         }
-        // GetRandomAward may return null for an unknown reward index, but the loop below reads
-        // Count without a check.
+        // GetRandomAward may return null for an unknown reward index, in which case nothing is
+        // granted or tracked.
         _currentChessAwards = GetRandomAward(chessItem.result);
         if (_currentChessAwards != null)
         {
             Singleton<GameManager>.Instance.User.GainMonopolyGiftAward(_currentChessAwards);
         }
-        for (int i = 0; i < _currentChessAwards.Count; i++)
+        for (int i = 0; _currentChessAwards != null && i < _currentChessAwards.Count; i++)
         {
             Tracker.Instance.TrackMonopolyGiftBox(ActivityID, UserModel.GetSystemId(_currentChessAwards[i].type, _currentChessAwards[i].subType), _currentChessAwards[i].num);
         }
