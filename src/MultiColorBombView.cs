@@ -14,11 +14,11 @@ public class MultiColorBombView : Element
     public MultiColorBombModel model { get { return _model as MultiColorBombModel; } }
 
     /// <summary>
-    /// Every refresh resets the skeleton and restarts the still animation, whatever isFirst is.
+    /// Every refresh restarts the still animation; only the first one resets the skeleton.
     /// </summary>
     public override void UpdateView(bool isFirst = false)
     {
-        ShowMultiColorBombStillAnim(true);
+        ShowMultiColorBombStillAnim(isFirst);
     }
 
     /// <summary>
