@@ -154,7 +154,7 @@ public class OnlineSaleManager : QuabeRex.Singleton<OnlineSaleManager>
             // Six slash-separated fields: year, month, day, hour, minute, second. If either time
             // fails to parse, nothing opens.
             var dateTimeFormat = "yyyy/MM/dd/HH/mm/ss";
-            var cultureInfo = CultureInfo.CurrentCulture;
+            var cultureInfo = CultureInfo.InvariantCulture;
             var dateTimeStyles = DateTimeStyles.AdjustToUniversal;
             if (DateTime.TryParseExact(info.startTime, dateTimeFormat, cultureInfo, dateTimeStyles, out startTime) &&
                 DateTime.TryParseExact(info.endTime, dateTimeFormat, cultureInfo, dateTimeStyles, out endTime))
