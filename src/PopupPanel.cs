@@ -150,6 +150,7 @@ public class PopupPanel : MonoBehaviour, IEscape {
     public void ShowPopupPanel(PopupPanelAnimInfo info) {
         if (info == null) {
             Debug.LogWarning("[PopupPanel] ShowPopupPanel info = null");
+            return;
         }
         gameObject.SetActive(true);
         SetAnimInfo(info);
