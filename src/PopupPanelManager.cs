@@ -105,7 +105,7 @@ public class PopupPanelManager : MonoBehaviour, UICacheInfo, IEscape {
     /// <summary>
     /// Drops the in-flight marker and every queued request, then hides the panel. It does not touch
     /// openedBoxes, so URLs dropped here stay blocked until the next level UI event. A load already
-    /// started still calls OnBoxLoadDone afterwards.
+    /// started is ignored when it finishes.
     /// </summary>
     public void Reset() {
         _currLoadInfo = null;
@@ -196,7 +196,13 @@ public class PopupPanelManager : MonoBehaviour, UICacheInfo, IEscape {
     }
 
     void AsyncLoadBox() {
-        AssetBundleManager.Instance.LoadAssetAsync<GameObject>(_currLoadInfo.url, OnBoxLoadDone);
+        PopupPanelAnimInfo info = _currLoadInfo;
+        AssetBundleManager.Instance.LoadAssetAsync<GameObject>(info.url, asset => {
+            // A load started before Reset no longer owns the head of the queue.
+            if (_currLoadInfo == info) {
+                OnBoxLoadDone(asset);
+            }
+        });
     }
 
     /// <summary>
