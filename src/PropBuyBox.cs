@@ -145,9 +145,9 @@ public class PropBuyBox : PopupPanel
         var payConfigs = payConf.GetPropPayItem((int)prop, this._info.type, true);
         if (payConfigs.Count > 0)
         {
-            // Discounts are measured against the second entry, so this needs at least two configs
-            // or it throws.
-            var baseConfig = payConfigs[1];    // 取第二个作为比较衡量标准
+            // Discounts are measured against the second entry, or the only entry when there is
+            // just one.
+            var baseConfig = payConfigs[Mathf.Min(1, payConfigs.Count - 1)];    // 取第二个作为比较衡量标准
 
             // 设置每个购买项内容
             for (int i = 0; i < this.items.Length; i++)
@@ -194,7 +194,7 @@ public class PropBuyBox : PopupPanel
         var payConfigs = payConf.GetPropPayItem(this._info.id, this._info.type, true);
         if (payConfigs.Count > 0)
         {
-            var baseConfig = payConfigs[1];    // 取第二个作为比较衡量标准
+            var baseConfig = payConfigs[Mathf.Min(1, payConfigs.Count - 1)];    // 取第二个作为比较衡量标准
 
             // 设置每个购买项内容
             for (int i = 0; i < this.items.Length; i++)
@@ -259,6 +259,13 @@ public class PropBuyBox : PopupPanel
     /// </summary>
     private void OnRewardVideoAdReward(string placeId, string msg)
     {
+        // Only an ad started from this box grants its prop.
+        if (this._adItem == null)
+        {
+            return;
+        }
+        this._adItem = null;
+
         AdDataElementModel videoData = QuabeRex.Singleton<GameManager>.Instance.User.AdData.GetAdElementData(AdSlot.addEquipment);
         // Counts the play and records the time in seconds for the ad slot's limits.
         videoData.AdPlayTimes++;
