@@ -47,7 +47,7 @@ namespace QuabeRex.Utils {
             if (end >= arr.Length) { end = arr.Length-1; }
 
             for (int i = begin; i <= end; i++) {
-                int j = UnityEngine.Random.Range(begin, end);
+                int j = UnityEngine.Random.Range(i, end + 1);
                 T tmp = arr[i];
                 arr[i] = arr[j];
                 arr[j] = tmp;
@@ -63,7 +63,7 @@ namespace QuabeRex.Utils {
             if (end >= list.Count) { end = list.Count-1; }
 
             for (int i = begin; i <= end; i++) {
-                int j = UnityEngine.Random.Range(begin, end);
+                int j = UnityEngine.Random.Range(i, end + 1);
                 T tmp = list[i];
                 list[i] = list[j];
                 list[j] = tmp;
