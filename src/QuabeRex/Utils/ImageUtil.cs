@@ -351,6 +351,10 @@ namespace QuabeRex.Utils {
             }
 
             // 裁剪图片
+            min_x_transparent_x = Mathf.Max(min_x_transparent_x, 0);
+            max_x_transparent_x = Mathf.Max(max_x_transparent_x, 0);
+            min_y_transparent_y = Mathf.Max(min_y_transparent_y, 0);
+            max_y_transparent_y = Mathf.Max(max_y_transparent_y, 0);
             int dstW = srcW - min_x_transparent_x - max_x_transparent_x;
             int dstH = srcH - min_y_transparent_y - max_y_transparent_y;
             // Copies the kept block, starting at its bottom-left corner.
