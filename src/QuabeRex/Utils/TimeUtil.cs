@@ -96,7 +96,7 @@ namespace QuabeRex.Utils
     }
 
     /// <summary>
-    /// 获取当前时间是以1970-01-01为起始点的秒数或者毫秒数
+    /// 获取传入的时间是以1970-01-01为起始点的秒数或者毫秒数
     /// </summary>
     /// <returns>The timestamp UTC.</returns>
     /// <param name="dateTime">DateTime.</param>
@@ -106,11 +106,11 @@ namespace QuabeRex.Utils
       long stamp = 0;
       if (timeUnit == TimeUnit.Milliseconds)
       {
-        stamp = (long)(DateTime.UtcNow - baseTime).TotalMilliseconds;
+        stamp = (long)(dateTime - baseTime).TotalMilliseconds;
       }
       else
       {
-        stamp = (long)(DateTime.UtcNow - baseTime).TotalSeconds;
+        stamp = (long)(dateTime - baseTime).TotalSeconds;
       }
       return stamp;
     }
