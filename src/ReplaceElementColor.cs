@@ -140,6 +140,7 @@ public class ReplaceElementColor : MonoBehaviour {
 				if (seed.ContainsKey ("levelGenerator")) {
 					if (seed["levelGenerator"].dict.ContainsKey("colorWeight")) {
 						List<MTJSONObject> levelGeneratorColorWeights = seed ["levelGenerator"].dict ["colorWeight"].list;
+						List<MTJSONObject> oriLevelWeights = new List<MTJSONObject> (levelGeneratorColorWeights);
 						for (int j = 0; j < levelGeneratorColorWeights.Count; ++j) {
 							// Weight arrays are indexed from colour 1, so colour c sits at index
 							// c-1.
@@ -147,12 +148,14 @@ public class ReplaceElementColor : MonoBehaviour {
 							int replaceIndex = getReplaceColor (colorIndex);
 							if (replaceIndex > -1) 
 							{
-								int backJ = levelGeneratorColorWeights[j].i;
+								int backJ = oriLevelWeights[j].i;
 								// Swaps weights rather than overwriting, so the total weight is
-								// kept. With pairs 1->3 and 3->1 the swap runs twice and the array
-								// ends unchanged; the replacement colour must also be within the
-								// array length.
-								levelGeneratorColorWeights [j] = new MTJSONObject (levelGeneratorColorWeights[replaceIndex - 1].i);
+								// kept. Values are read from the original array, so pairs such as
+								// 1->3 and 3->1 move each weight once, and a colour no pair maps to
+								// takes the weight of its chain's last colour; the replacement colour
+								// must also be within the array length.
+								if (!isReplaceTarget (colorIndex))
+									levelGeneratorColorWeights [j] = new MTJSONObject (oriLevelWeights[getChainEnd (colorIndex) - 1].i);
 								levelGeneratorColorWeights [replaceIndex - 1] = new MTJSONObject (backJ);
 							}
 						}
@@ -168,12 +171,14 @@ public class ReplaceElementColor : MonoBehaviour {
 						for (int k = 0; k < elements.Count; ++k) {
 							if (elements [k].dict.ContainsKey ("colorWeight")) {
 								List<MTJSONObject> elementColorWeight = elements [k].dict ["colorWeight"].list;
+								List<MTJSONObject> oriElementWeight = new List<MTJSONObject> (elementColorWeight);
 								for (int l = 0; l < elementColorWeight.Count; ++l) {
 									int colorIndex = l + 1;
 									int replaceColorIndex = getReplaceColor (colorIndex);
 									if (replaceColorIndex > -1) {
-										int backL = elementColorWeight[l].i;
-										elementColorWeight [l] = new MTJSONObject (elementColorWeight[replaceColorIndex - 1].i);
+										int backL = oriElementWeight[l].i;
+										if (!isReplaceTarget (colorIndex))
+											elementColorWeight [l] = new MTJSONObject (oriElementWeight[getChainEnd (colorIndex) - 1].i);
 										elementColorWeight [replaceColorIndex - 1] = new MTJSONObject (backL);
 									}
 								}
@@ -220,6 +225,26 @@ public class ReplaceElementColor : MonoBehaviour {
 		}
 		// -1 means no mapping for this colour.
 		return -1;
+	}
+
+	private bool isReplaceTarget(int color)
+	{
+		for (int i = 0; i < replaceInfos.Count; ++i) {
+			if (color == (int)replaceInfos[i].newColor) {
+				return true;
+			}
+		}
+		return false;
+	}
+
+	private int getChainEnd(int color)
+	{
+		int next = getReplaceColor (color);
+		for (int n = 0; next > -1 && n < replaceInfos.Count; ++n) {
+			color = next;
+			next = getReplaceColor (color);
+		}
+		return color;
 	}
 }
 
