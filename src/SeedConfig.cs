@@ -139,6 +139,13 @@ public class SeedConfig
 		if (levelGenerator != null) {
 			json.Add("levelGenerator", levelGenerator.GetJsonData());
 		}
+		if (giftPackDropsDic != null) {
+			MTJSONObject joGiftPackDrops = MTJSONObject.CreateDict();
+			foreach (KeyValuePair<int, WeightedItemsConfig> pair in giftPackDropsDic) {
+				joGiftPackDrops.Add(pair.Key.ToString(), pair.Value.GetJsonData());
+			}
+			json.Add("giftPackDrops", joGiftPackDrops);
+		}
         if (collR != null)
         {
             // Only the collR entry of its output is stored, under the same key, in the seed json
