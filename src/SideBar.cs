@@ -117,7 +117,7 @@ public class SideBar : MonoBehaviour
         }
         else
         {
-            if (_status !=  SideBarStatus.Close && status == SideBarStatus.Close)
+            if (_status !=  SideBarStatus.Close && _status != SideBarStatus.Init && status == SideBarStatus.Close)
                 animType = -1;
         }
         _status = status;
