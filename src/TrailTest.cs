@@ -67,9 +67,9 @@ public class TrailTest : MonoBehaviour {
 		// Reuses the variable as the world distance to the lerped point, which is the control
 		// point radius.
 		distPercent = Vector3.Distance (startPos, midPos);
-		// Mathf.Sin and Cos take radians, while angle here is in degrees.
-		float controllerX = Mathf.Sin (angle) * distPercent;
-		float controllerY = Mathf.Cos (angle) * distPercent;
+		// Mathf.Sin and Cos take radians, so the angle in degrees is converted first.
+		float controllerX = Mathf.Cos (angle * Mathf.Deg2Rad) * distPercent;
+		float controllerY = Mathf.Sin (angle * Mathf.Deg2Rad) * distPercent;
 		var controllerPos = new Vector3 (controllerX + startPos.x, controllerY + startPos.y, 0);
 
 		controllerPoint.localPosition = controllerPos;
