@@ -289,9 +289,8 @@ public class TutorManager : Singleton<TutorManager>
 				tutoLvList.Add (_dict3);
 			}
 
-			// Orders rows by ascending actLv; the comparer never returns 0, so rows with equal
-			// levels come out in no fixed order.
-			tutoLvList.Sort((x, y) => x ["actLv"].i > y ["actLv"].i ? 1 : -1);
+			// Orders rows by ascending actLv; rows with equal levels come out in no fixed order.
+			tutoLvList.Sort((x, y) => x ["actLv"].i.CompareTo(y ["actLv"].i));
 		} else {
 		}
 	}
