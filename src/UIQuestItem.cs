@@ -162,7 +162,7 @@ public class UIQuestItem : MonoBehaviour
 			else if (Mathf.Abs(targetsParentTargetHeight - targetParent.sizeDelta.y) > 1f) {
 				var itemRetTran = item.GetComponent<RectTransform>();
 				targetParent.gameObject.RunAction(
-					new MTEaseInOut(new MTUISizeChangeTo(0.7f, new Vector2(trans.sizeDelta.x, targetsParentTargetHeight)))
+					new MTEaseInOut(new MTUISizeChangeTo(0.7f, new Vector2(targetParent.sizeDelta.x, targetsParentTargetHeight)))
 				);
 				item.RunAction(
 					new MTEaseInOut(new MTUISizeChangeTo(0.7f, new Vector2(itemRetTran.sizeDelta.x, targetsParentTargetHeight + MIN_HEIGHT)))
