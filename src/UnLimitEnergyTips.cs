@@ -25,6 +25,7 @@ public class UnLimitEnergyTips : MonoBehaviour {
 	void OnEnable () {
 		tipsText.text = LangConfig.Current.GetLangByKey("unlimitedlives.des");
 		unLimitEnergyTips.SetActive(false);
+		tipstTimer = 0;
 	
 	}
 
