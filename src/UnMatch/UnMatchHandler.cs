@@ -164,7 +164,7 @@ namespace UnMatch
                     {
                         // hasBorder uses the same index order as adj: 0 Up, 1 Right, 2 Down, 3
                         // Left.
-                        sgraph.nodes[baseRow, baseCol].hasBorder[k] = grid.GetBorder(baseRow, baseCol, directions[k]) != null;
+                        sgraph.nodes[baseRow, baseCol].hasBorder[k] = grid.GetBorder(i, j, directions[k]) != null;
                     }
 
                     // Links only to neighbours already built below and to the left, so this
@@ -204,7 +204,7 @@ namespace UnMatch
                     int baseRow = i + minRow;
                     int baseCol = j + minCol;
 
-                    grid.cells[baseRow][baseCol].element.color = graph.nodes[i, j].color;
+                    grid.GetCellAt(baseRow, baseCol).element.color = graph.nodes[i, j].color;
                 }
             }
         }
