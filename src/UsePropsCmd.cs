@@ -119,6 +119,9 @@ public class UsePropsCmd : BaseCommand
 			par.SetActive(false);
 			offsetK = -5f;
 			SoundManager.Instance.UsePropWeeks();
+		}else{
+			Object.Destroy(par1);
+			return;
 		}
 		
 		view.transform.SetParent(par1.transform);
