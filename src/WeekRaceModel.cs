@@ -879,10 +879,10 @@ public class WeekRaceData
     {
         //玩家购买周赛游戏
         BuyTimesDiff += num;
-        // The diff is held at zero or above, so buying never gives a total below the base. With
-        // base 1, diff 0 and num -2, BuyTimes stays 1. ResetBuyTime instead makes the diff
+        // The diff is held at minus the base or above, so the total never drops below zero. With
+        // base 1, diff 0 and num -2, BuyTimes becomes 0. ResetBuyTime also makes the diff
         // negative to bring the total to zero.
-        BuyTimesDiff = Math.Max(BuyTimesDiff, 0);
+        BuyTimesDiff = Math.Max(BuyTimesDiff, -BuyTimesBase);
 
         if (_curUser)
         {
