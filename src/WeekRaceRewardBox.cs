@@ -273,6 +273,10 @@ public class WeekRaceRewardBox : PopupPanel {
 				Tracker.Instance.FacebookShare ("1", FacebookShareSourceType.WeekRaceShare.ToString());
 				GetWeekRaceReward(true);
 			}
+		} else if (info.rewardBoxType == WeekRaceRewardBoxType.Display) {
+			if(this != null){
+				PopupPanelManager.Current.HideWeekRaceRewardBox(this, closeType);
+			}
 		} else {
 			GetWeekRaceReward();
 		}
