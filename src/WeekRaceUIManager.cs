@@ -53,15 +53,15 @@ public class WeekRaceUIManager : MonoBehaviour {
     }
 
     public void OnPlayWeekRaceClick() {   //-- Auto play button clicked
-        // Shows the end box once when the countdown has run out while online. The
-        // isShowWeekRaceOver flag stops it repeating on later taps.
+        // Shows the end box once when the countdown has run out while online and the event is
+        // still marked active. The isShowWeekRaceOver flag stops it repeating on later taps.
         if(Application.internetReachability!=NetworkReachability.NotReachable && Singleton<GameManager>.Instance.User.WeekRaceStatus.RemainTime<=0
-           && !InstanceWeekRaceActivityHelper.isShowWeekRaceOver) {
+           && !InstanceWeekRaceActivityHelper.isShowWeekRaceOver && Singleton<InstanceWeekRaceActivityHelper>.Instance.IsActive) {
             PopupPanelManager.Current.ShowWeekRaceEndBox();
             InstanceWeekRaceActivityHelper.isShowWeekRaceOver = true;
+            return;
         }
-        // This runs even if the end box was just shown, so an event still marked active can start
-        // a level on the same tap.
+        // This is skipped on the tap that just showed the end box, so no level starts on that tap.
         if(Singleton<InstanceWeekRaceActivityHelper>.Instance.IsActive) {
             if(Application.internetReachability!=NetworkReachability.NotReachable) {
                 if(Singleton<GameManager>.Instance.User.WeekRaceData.PlayTimes>0) {
