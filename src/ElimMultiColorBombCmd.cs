@@ -84,11 +84,11 @@ public class ElimMultiColorBombCmd:BaseCommand {
 		int _range = (int)(_timeCount * 12f) + 1;
 		while (_elimRange < _range) {
 			ElimCurrRange();
-			if (_elimRange >= _maxRange) {
+			if (_elimRange > _maxRange) {
 				break;
 			}
 		}
-		if (_elimRange < _maxRange) {
+		if (_elimRange <= _maxRange) {
 			return;
 		}
 
