@@ -214,7 +214,7 @@ namespace LevelEditor
             {
                 if (spriteRender != null)
                 {
-                    GameObject.Destroy(spriteRender);
+                    GameObject.DestroyImmediate(spriteRender);
                 }
                 if (uiImage == null)
                 {
