@@ -15,7 +15,7 @@ public class ChristmasLevelSuccBox : PopupPanel
 
     public override bool CanEscape()
     {
-        OnClaim();
+        if (base.CanEscape()) OnClaim();
         return base.CanEscape();
     }
 
