@@ -281,6 +281,13 @@ public class SocialTests
             PopupPanelManager.Current.ShowAskForEmailAuto();
             Box<AskForEmailByAutoPanel>(run).OnOK();
             Gone<AskForEmailByAutoPanel>(run);
+            // the bonus is paid once: the entry the failed permission shows again only asks for the e-mail again
+            Box<Alert>(run).OnEnsureClick();
+            Gone<Alert>(run);
+            int paid = user.Cash;
+            UIEmailBonusEntry.current.OnIconClicked();
+            Assert.Equal(paid, user.Cash);
+            Box<AskForEmailByFaceBookPanel>(run);
         }
     }
 
