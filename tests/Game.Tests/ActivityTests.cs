@@ -143,6 +143,11 @@ public class ActivityTests
         Assert.True(helper.IsActive);
         int chances = GameManager.Instance.User.WeekRaceData.PlayTimes;
         Assert.True(run.RunUntil(() => WeekRaceUIManager.isInWeekRaceUI, 300));
+        // a stage not yet reached only shows its rewards: OK closes the box and claims nothing
+        PopupPanelManager.Current.ShowWeekRaceRewardBox(new WeekRaceRewardInfo(WeekRaceRewardBoxType.Display, WeekRaceConfig.Instance.stageRewardItems[0].rewards, TrackSourceType.WeekRaceStageReward, 0, false, null));
+        Await<WeekRaceRewardBox>(run).OnClick();
+        Assert.True(run.RunUntil(() => Find<WeekRaceRewardBox>() == null, 300));
+        Assert.DoesNotContain("claimWeekRaceTotalScoreReward", GameServer.Current.Commands);
         WeekRaceUIManager.instance.OnPlayWeekRaceClick();
         PlayIn(run, LevelLaunchSource.Weeks, win: true);
         Assert.Equal(chances - 1, GameManager.Instance.User.WeekRaceData.PlayTimes);
