@@ -89,6 +89,20 @@ public class EventTests
             Assert.Equal(1, user.TastyCircus.CurrentLevelIndex);
             Assert.Equal(gold, user.TastyCircus.Coin);
             Lottery<CircusLotteryBox>(run, b => b.OnClickBtn()); // the sheet's first new prize, c1
+            // Nothing left to win (big prizes won, the other prize a skin owned): the draw keeps the coins.
+            Find<CircusLotteryBox>().OnClose();
+            CircusLotteryConfig.Instance.items.Single(i => i.type != 1).awards[0] = new SystemAwardItem(SysteItemType.Balloon, 2, 1);
+            user.Balloon.AddBalloon(2);
+            foreach (var item in CircusLotteryConfig.Instance.items.Where(i => i.type == 1)) user.TastyCircus.AddLotteryHasGotAwardListItem(item.id);
+            user.TastyCircus.AddLotteryHasExchangeTimes(TastyCircusConfig.tastyCircusLotteryNewAward.Count);
+            user.TastyCircus.ChangeCoin(TastyCircusConfig.tastyCircusLotteryPay, true, TastyCircusCoinGainType.TastyCircusLevelSucc);
+            int coins = user.TastyCircus.Coin;
+            Assert.True(run.RunUntil(() => Find<CircusLotteryBox>() == null, 300));
+            TastyCircusController.Instance.OnRewardButtonClick();
+            Assert.True(run.RunUntil(() => Find<CircusLotteryBox>() != null, 300));
+            run.RunUntil(() => false, 30);
+            Find<CircusLotteryBox>().OnClickBtn();
+            Assert.Equal(coins, user.TastyCircus.Coin);
             Assert.DoesNotContain(run.Log, l => l.StartsWith("Exception"));
         }
         GameServer.Stop();
