@@ -123,6 +123,11 @@ public class DevToolsTests
             config.OnButtonOKClick();
             var lm = LevelEditorController.levelModel;
             Assert.Equal((1, 1), (lm.GetElementWeightCount(), lm.GetGiftPackDrops()[1].itemCount));
+            // Removing the selected drop 1 (its bomb row on screen) leaves drop 2 with no rows.
+            Config(c); drops.OnButtonAddDropClick();
+            drops.OnButtonIdClick(drops.idItems.GetChild(0) as RectTransform); drops.OnButtonRemoveDropClick();
+            LELevelConfigPanel.current.OnButtonOKClick();
+            Assert.Equal(new[] { (2, 0) }, lm.GetGiftPackDrops().Select(d => (d.Key, d.Value.itemCount)));
         }
     }
 
