@@ -145,6 +145,11 @@ public class DevToolsTests
             c.Save(); EngineHost.RunFrames(2);
             c.Push(); run.RunUntil(() => EditorScene.Alert == "Push level(1) successfully!", 100);
             Assert.Equal("alice", LevelServer.Current.GetLevel(7, 1)?.User);
+            // A copy of the pushed level to level 2 is pushed too.
+            c.CopyLevel(7, 1, 2); EngineHost.RunFrames(1);
+            c.StartCoroutine(c.PushLevel(2));
+            Assert.True(run.RunUntil(() => EditorScene.Alert == "Push level(2) successfully!", 100), EditorScene.Alert);
+            Assert.Equal("alice", LevelServer.Current.GetLevel(7, 2)?.User);
             c.DeleteLevel(1); EngineHost.RunFrames(2);
             LEAlertPanel.current.buttonYes.onClick.Invoke(); EngineHost.RunFrames(3);
             Assert.False(LevelEditorController.db.HasLevelData(7, 1));
