@@ -123,6 +123,11 @@ public class DevToolsTests
             config.OnButtonOKClick();
             var lm = LevelEditorController.levelModel;
             Assert.Equal((1, 1), (lm.GetElementWeightCount(), lm.GetGiftPackDrops()[1].itemCount));
+            // Removing the selected drop 1 (its bomb row on screen) leaves drop 2 with no rows.
+            Config(c); drops.OnButtonAddDropClick();
+            drops.OnButtonIdClick(drops.idItems.GetChild(0) as RectTransform); drops.OnButtonRemoveDropClick();
+            LELevelConfigPanel.current.OnButtonOKClick();
+            Assert.Equal(new[] { (2, 0) }, lm.GetGiftPackDrops().Select(d => (d.Key, d.Value.itemCount)));
         }
     }
 
@@ -140,6 +145,11 @@ public class DevToolsTests
             c.Save(); EngineHost.RunFrames(2);
             c.Push(); run.RunUntil(() => EditorScene.Alert == "Push level(1) successfully!", 100);
             Assert.Equal("alice", LevelServer.Current.GetLevel(7, 1)?.User);
+            // A copy of the pushed level to level 2 is pushed too.
+            c.CopyLevel(7, 1, 2); EngineHost.RunFrames(1);
+            c.StartCoroutine(c.PushLevel(2));
+            Assert.True(run.RunUntil(() => EditorScene.Alert == "Push level(2) successfully!", 100), EditorScene.Alert);
+            Assert.Equal("alice", LevelServer.Current.GetLevel(7, 2)?.User);
             c.DeleteLevel(1); EngineHost.RunFrames(2);
             LEAlertPanel.current.buttonYes.onClick.Invoke(); EngineHost.RunFrames(3);
             Assert.False(LevelEditorController.db.HasLevelData(7, 1));
