@@ -152,7 +152,7 @@ public class ActivityTests
         PlayIn(run, LevelLaunchSource.Weeks, win: true);
         Assert.Equal(chances - 1, GameManager.Instance.User.WeekRaceData.PlayTimes);
         Await<LevelSucc>(run);
-        var clock = LevelWeeksProp.Current; // J25: each lemon collected flew to the weeks clock and charged it
+        var clock = LevelWeeksProp.Current; // Each lemon collected flew to the weeks clock and charged it
         Assert.True(run.RunUntil(() => Mathf.Approximately(clock.energy.anchoredPosition.y, clock.top * 3f / CommonConfig.lemonBoosterEnableCount), 60));
         Assert.True(run.RunUntil(() => GameServer.Current.RaceScores.Count == 1, 300));
         // the bottom bar makes room for the weeks clock; the top bar counts the lemons up, into the level log

@@ -17,7 +17,7 @@ public class DailyTests
 
     static T Field<T>(object o, string name) => (T)o.GetType().GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(o);
 
-    // J50: the daily bonus panel, once it has claimed today, offers to double it by a video; with no
+    // The daily bonus panel, once it has claimed today, offers to double it by a video; with no
     // ad ready the panel grants today's award again at once (as the code means) and closes.
     [Fact]
     public void TheDailyBonusVideoWithNoAdGrantsTheAwardAndCloses()
@@ -48,7 +48,7 @@ public class DailyTests
         }
     }
 
-    // J69: the map's free-gift entry opens the gift box; with no ad ready no gift was prepared, so its
+    // The map's free-gift entry opens the gift box; with no ad ready no gift was prepared, so its
     // watch button only closes the box with no diamonds.
     [Fact]
     public void TheFreeGiftWithNoAdGivesNothing() => Isolated.Run(GetType(), nameof(FreeGift), Won1());
@@ -72,7 +72,7 @@ public class DailyTests
 
     static SideBarTab Tab<T>() where T : SideBarPanel => Object.FindObjectsOfType<SideBarTab>().Single(t => t.panelView is T);
 
-    // J54/J51: the side bar's quest tab opens the quest panel (the others stay shut), a second tap
+    // The side bar's quest tab opens the quest panel (the others stay shut), a second tap
     // closes the bar, and so does Escape (each waits for the bar's clip to end); its three slots hold three
     // quests of the sheet; a quest's skip asks in the skip box, whose yes puts another quest in its place.
     [Fact]
@@ -109,7 +109,7 @@ public class DailyTests
         }
     }
 
-    // J53: a player with a level passed opens the achievement tab; the first tier is claimable, its
+    // A player with a level passed opens the achievement tab; the first tier is claimable, its
     // claim opens the award box, whose OK grants the award and lights a star (the next tier shows).
     [Fact]
     public void AnAchievementIsClaimed() => Isolated.Run(GetType(), nameof(Achievement), Won1());
@@ -137,7 +137,7 @@ public class DailyTests
         }
     }
 
-    // J52/J51: a new player quits level 1, and the map gives quests; level 1 then won completes the star
+    // A new player quits level 1, and the map gives quests; level 1 then won completes the star
     // quests, so back on the map the quest-completed box shows; its claim opens the side bar's quest
     // tab, where the quest's reward is claimed and granted.
     [Fact]
@@ -183,7 +183,7 @@ public class DailyTests
         }
     }
 
-    // J70: with the wheel switched on by the game server, out of moves the +5 moves box holds the
+    // With the wheel switched on by the game server, out of moves the +5 moves box holds the
     // lucky wheel; its first free spin stops on the new player's prize, 5 moves, claimed: play goes on.
     [Fact]
     public void TheLuckyWheelSpinsForAPrize()
@@ -222,7 +222,7 @@ public class DailyTests
         }
     }
 
-    // J51/J54: the map's quest entry: once the quest panel has shown the new quests, none done, it is
+    // The map's quest entry: once the quest panel has shown the new quests, none done, it is
     // dark; with the quests done, the next map lights it.
     [Fact]
     public void TheQuestEntryLightsWithQuestsDone() => Isolated.Run(GetType(), nameof(QuestNotice), Won1());

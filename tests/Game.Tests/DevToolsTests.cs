@@ -33,7 +33,7 @@ public class DevToolsTests
         c.mainUI.allDrawItems.GetChild(item).GetComponent<Button>().onClick.Invoke(); EngineHost.RunFrames(1);
     }
 
-    // Issue 11, editor: draw (a red piece; a blue one from the full palette), copy and delete change the cells;
+    // Editor: draw (a red piece; a blue one from the full palette), copy and delete change the cells;
     // undo and redo walk them back and forth.
     [Fact]
     public void EditorPaintsAndUndoesAndRedoes() => Isolated.Run(GetType(), nameof(Paint));
@@ -61,8 +61,8 @@ public class DevToolsTests
         }
     }
 
-    // Issue 11, editor: moves, targets and stars set and cells painted are saved to the level's file
-    // and come back when the level is reopened; the saved level passes validation. J103: the target is
+    // Editor: moves, targets and stars set and cells painted are saved to the level's file
+    // and come back when the level is reopened; the saved level passes validation. The target is
     // chosen in the config panel (its slot tapped, the blue piece picked from the targets list, an amount).
     [Fact]
     public void EditorSavesAndReopensALevel() => Isolated.Run(GetType(), nameof(SaveReopen));
@@ -95,7 +95,7 @@ public class DevToolsTests
         }
     }
 
-    // J101/J103, editor: the levels panel lists the saved level and selects it; the config panel adds an
+    // Editor: the levels panel lists the saved level and selects it; the config panel adds an
     // element weight row (a bomb: its subtype titled so) and a gift drop with a row, saved into the level.
     [Fact]
     public void EditorListsLevelsAndConfiguresALevel() => Isolated.Run(GetType(), nameof(Panels));
@@ -131,7 +131,7 @@ public class DevToolsTests
         }
     }
 
-    // Issue 11, editor: a saved level is pushed to the level server (by its designer), deleted here,
+    // Editor: a saved level is pushed to the level server (by its designer), deleted here,
     // pulled back and opens with the same cells.
     [Fact]
     public void EditorPushesAndPullsALevel() => Isolated.Run(GetType(), nameof(PushPull));
@@ -160,9 +160,9 @@ public class DevToolsTests
         }
     }
 
-    // Issue 11, editor: a generator without a defined id fails validation, so the test button (which
+    // Editor: a generator without a defined id fails validation, so the test button (which
     // saves first) refuses the test with the reason; once undone, the level is tested in the game:
-    // GameManager.TestLevelSeed loads the level scene with the editor's level and its moves. J104: the
+    // GameManager.TestLevelSeed loads the level scene with the editor's level and its moves. The
     // pieces painted (red, red, blue, red) stand on the board and the player's swap matches the reds.
     [Fact]
     public void EditorRefusesAnInvalidLevelAndTestsAValidOne() => Isolated.Run(GetType(), nameof(TestInGame));
@@ -194,7 +194,7 @@ public class DevToolsTests
         }
     }
 
-    // J100: with the level server down, the Versions button offers the versions the sign-in listed
+    // With the level server down, the Versions button offers the versions the sign-in listed
     // (their metadata kept locally), with the server's failure shown.
     [Fact]
     public void EditorVersionsOfflineOffersTheLocalVersions() => Isolated.Run(GetType(), nameof(VersionsOffline));
@@ -246,7 +246,7 @@ public class DevToolsTests
             Command(p, " Go to Level", "2");
             Assert.True(run.RunUntil(() => LevelController.Current != null, 600));
             Assert.Equal(2, run.Game.currLevel);
-            // J107: auto-run shows the robot view, whose start (one play) has the robot play the level to its end;
+            // Auto-run shows the robot view, whose start (one play) has the robot play the level to its end;
             // the view then shows the play won and lists its record.
             Command(p = OpenCheat(run), "自动跑关");
             Assert.True(p.transform.Find("SimView").gameObject.activeSelf);
@@ -262,7 +262,7 @@ public class DevToolsTests
         }
     }
 
-    // Issue 11, robot: StartTest plays levels 1 to 2 by itself through LevelController and Engine,
+    // Robot: StartTest plays levels 1 to 2 by itself through LevelController and Engine,
     // OnLevelEnd records each (J107: a win with the moves left), and UploadTestData sends the record to the upload server.
     [Fact]
     public void RobotPlaysLevelsAndUploadsItsRecord() => Isolated.Run(GetType(), nameof(Robot));
@@ -286,7 +286,7 @@ public class DevToolsTests
 
     static string Shown(string name) => GameObject.Find(name).GetComponent<Text>().text;
 
-    // Issue 11, replay: GamePlayTracker records a played level (grid states between its exchanges) and
+    // Replay: GamePlayTracker records a played level (grid states between its exchanges) and
     // the replay scene, paused, plays it back step by step until the level's end.
     [Fact]
     public void TrackerRecordsALevelAndReplaySceneStepsThroughIt() => Isolated.Run(GetType(), nameof(Replay));
@@ -316,7 +316,7 @@ public class DevToolsTests
             Assert.Equal(Enumerable.Range(0, n + 1).Reverse().Select(k => "剩余操作次数: " + k + " / " + n), left);
             Assert.Equal("过关!", Shown("stateText"));
             Assert.DoesNotContain(run.Log, l => l.StartsWith("Exception"));
-            // J108: replayed again, four steps in (two operations), a step back redraws the state
+            // Replayed again, four steps in (two operations), a step back redraws the state
             // before the second operation, and the replay goes on in step to the level's end.
             rs.StartGameReplay(1, 0); rs.Pause();
             for (int i = 0; i < 4; i++) { rs.NextStep(); EngineHost.RunFrames(1); }

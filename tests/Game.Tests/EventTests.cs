@@ -135,7 +135,7 @@ public class EventTests
         GameServer.Stop();
     }
 
-    // J74: the circus group ends at its last level: with the first won, the second won, back on the
+    // The circus group ends at its last level: with the first won, the second won, back on the
     // map the pass award box pays the group's reward, 10 diamonds.
     [Fact]
     public void CircusGroupEndsAtItsLastLevelAndPaysItsAward() => Isolated.Run(GetType(), nameof(CircusPass), GameRun.NewFolder());
@@ -190,7 +190,7 @@ public class EventTests
         GameServer.Stop();
     }
 
-    // J72/J82: the sample group holds a level for each of the track's five places and ends at the
+    // The sample group holds a level for each of the track's five places and ends at the
     // fifth: with four places won, its level won, back on the map the pass award box pays the
     // group's reward: 10 diamonds and a timed start booster (5 for 5 minutes); closed, the lottery
     // box follows.
@@ -223,7 +223,7 @@ public class EventTests
         GameServer.Stop();
     }
 
-    // J36: the track's fourth place is level 9, with four diamond boxes; broken in its play (each
+    // The track's fourth place is level 9, with four diamond boxes; broken in its play (each
     // one's effect asks for its view), the level won pays a diamond a box.
     [Fact]
     public void HalloweenDiamondBoxesPayOnTheWin() => Isolated.Run(GetType(), nameof(DiamondBoxes), GameRun.NewFolder());

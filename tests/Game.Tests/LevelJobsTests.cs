@@ -82,7 +82,7 @@ public class LevelJobsTests
         Assert.True(run.RunUntil(() => Find<AddFiveStep>() != null, 3000));
     }
 
-    // J24/J40: each booster button, then a tap on a cell, uses the booster (the count drops, the
+    // Each booster button, then a tap on a cell, uses the booster (the count drops, the
     // board plays a round); with none left the button opens the buy box: diamonds buy 3, too few
     // diamonds open the diamond shop instead.
     [Fact]
@@ -120,7 +120,7 @@ public class LevelJobsTests
         }
     }
 
-    // J25: in level 7 (the red-green charge, full at 3) the Cross booster clears 10 red and green
+    // In level 7 (the red-green charge, full at 3) the Cross booster clears 10 red and green
     // pieces; each counts (its view still on the board when the engine counts it), so the meter
     // fills and fires a colour bomb at the round's end.
     [Fact]
@@ -140,7 +140,7 @@ public class LevelJobsTests
         }
     }
 
-    // J30: out of moves, +5 moves for 90 diamonds gives 5 moves and play goes on; the second time
+    // Out of moves, +5 moves for 90 diamonds gives 5 moves and play goes on; the second time
     // costs 150, more than is left, and the diamond shop opens.
     [Fact]
     public void FiveMovesAreBoughtWithDiamonds() => Isolated.Run(GetType(), nameof(FiveMoves), Won1());
@@ -164,7 +164,7 @@ public class LevelJobsTests
         }
     }
 
-    // J22/J23: level 2 played to its end from the map, each move the swap toward the targets
+    // Level 2 played to its end from the map, each move the swap toward the targets
     // (MainLoopTests.Play): the board settles after every move (a piece whose side-shake was cut
     // short by its fall kept the shift, stalled its diagonal fall and froze the board at 6 moves left).
     [Fact]
@@ -180,7 +180,7 @@ public class LevelJobsTests
         }
     }
 
-    // J32: the fail box's replay spends a life and loads the level afresh.
+    // The fail box's replay spends a life and loads the level afresh.
     [Fact]
     public void FailedLevelIsReplayed() => Isolated.Run(GetType(), nameof(Replay), Won1());
 
@@ -203,7 +203,7 @@ public class LevelJobsTests
         }
     }
 
-    // J18/J21/J40: a start booster picked on the start box is spent and lands on the board as a striped
+    // A start booster picked on the start box is spent and lands on the board as a striped
     // piece; back at the start box with none left, it opens the buy box: diamonds buy 3 (the sheet's
     // cheapest start-booster row, 60).
     [Fact]
@@ -239,7 +239,7 @@ public class LevelJobsTests
         }
     }
 
-    // J46/J47: with no lives Play opens the lives box instead of the level; a recovery interval
+    // With no lives Play opens the lives box instead of the level; a recovery interval
     // later (the clock the game reads: now minus the last recovery) the engine's frames give one
     // back; the box's buy fills them for diamonds.
     [Fact]
@@ -266,7 +266,7 @@ public class LevelJobsTests
         }
     }
 
-    // J34: back from the background, the settings bar's exit and Escape in a level ask to quit; quitting goes to the map with the life spent and nothing passed; J108: its replay ends quit.
+    // Back from the background, the settings bar's exit and Escape in a level ask to quit; quitting goes to the map with the life spent and nothing passed; its replay ends quit.
     [Fact]
     public void LevelIsQuit() => Isolated.Run(GetType(), nameof(Quit), Won1());
 
@@ -294,7 +294,7 @@ public class LevelJobsTests
             ToMap(run);
             Assert.Equal(lives, user.EnergyStatus.Energy);
             Assert.Equal(1, user.CurrMaxLevel);
-            UnityEngine.SceneManagement.SceneManager.LoadScene("ReplayScene"); // J108: the quit game's replay ends quit
+            UnityEngine.SceneManagement.SceneManager.LoadScene("ReplayScene"); // The quit game's replay ends quit
             Assert.True(run.RunUntil(() => ReplayScene.Instance != null, 10));
             ReplayScene.Instance.StartGameReplay(2, 0);
             var state = GameObject.Find("stateText").GetComponent<UnityEngine.UI.Text>();
@@ -302,7 +302,7 @@ public class LevelJobsTests
         }
     }
 
-    // J86: the map's settings bar turns sound and music off: saved in the user, the music stops and
+    // The map's settings bar turns sound and music off: saved in the user, the music stops and
     // no effect plays.
     [Fact]
     public void TheSettingsBarTurnsSoundOffAndCloses() => Isolated.Run(GetType(), nameof(Settings), Won1());
@@ -329,7 +329,7 @@ public class LevelJobsTests
             Assert.DoesNotContain(sound.GetComponents<AudioSource>(), s => s.isPlaying);
             Assert.Contains("\"soundEnabled\":false", Saved(folder));
             Assert.Contains("\"musicEnabled\":false", Saved(folder));
-            // J7: Escape and a tap outside close the open bar (the map stays); its exit goes to the launcher.
+            // Escape and a tap outside close the open bar (the map stays); its exit goes to the launcher.
             foreach (System.Action close in new System.Action[] { Escape, bar.OnTouchOverlay, bar.OnBtExitClick })
             {
                 Assert.True(run.RunUntil(() => !bar.IsAnimation));
@@ -342,7 +342,7 @@ public class LevelJobsTests
         }
     }
 
-    // J85: tutoConf row 1 (actLv 1: the game shows it in the level after actLv, to a player whose
+    // TutoConf row 1 (actLv 1: the game shows it in the level after actLv, to a player whose
     // highest level is actLv) shows on level 2; a tap ends it, and the user has it passed.
     [Fact]
     public void TutorialIsShownAndTappedThrough() => Isolated.Run(GetType(), nameof(Tutorial), Won1());

@@ -14,7 +14,7 @@ using UnityEngine;
 using Xunit;
 using static MainLoopTests;
 
-// Issue 10: the map's jobs (zones, auto boxes, skins, deep links, notices, alerts, language, group id).
+// The map's jobs (zones, auto boxes, skins, deep links, notices, alerts, language, group id).
 public class MapTests
 {
 
@@ -67,7 +67,7 @@ public class MapTests
 
     static bool Shown<T>() where T : Object => Find<T>() != null;
 
-    // J11, J14: a won level 1 leads to the map, which unlocks level 2 (its marker moves there) and then opens
+    // A won level 1 leads to the map, which unlocks level 2 (its marker moves there) and then opens
     // level 2's start box by itself; scrolled away, MoveToCurrentLevel brings level 2 to the middle of the view.
     // Level 2 won, the map glides up to level 3 and opens its box: the head and level 3's button glide with it.
     [Fact]
@@ -109,7 +109,7 @@ public class MapTests
         }
     }
 
-    // J13: the sample's levels lie over two zones. With the sample's open levels (MaxOpenLevel 3) in zone 1 both
+    // The sample's levels lie over two zones. With the sample's open levels (MaxOpenLevel 3) in zone 1 both
     // arrows are closed, and a tap keeps zone 1; with levels open past zone 1 (and past the last zone laid out)
     // the next arrow shows and opens zone 2, whose previous arrow goes back (in place of it). No download is asked.
     [Theory]
@@ -139,7 +139,7 @@ public class MapTests
         finally { GameServer.Stop(); }
     }
 
-    // J16, J14: a second balloon skin gained, the map's auto chain opens the skin guide once; a long press
+    // A second balloon skin gained, the map's auto chain opens the skin guide once; a long press
     // (over 0.5 s) on the balloon opens the skin change box, a short one nothing.
     [Fact]
     public void ASecondSkinGetsTheGuideAndTheLongPressOpensTheSkinBox() => OnTheMap(nameof(BalloonSkin));
@@ -167,7 +167,7 @@ public class MapTests
         }
     }
 
-    // J83: the app opened by a link (the platform's OnDeepLink): the map asks the game server, whose reward
+    // The app opened by a link (the platform's OnDeepLink): the map asks the game server, whose reward
     // (50 diamonds) the DeepLinkRewardBox grants at OK; with the server gone, a second link gives the
     // connect-failed box.
     [Fact]
@@ -192,7 +192,7 @@ public class MapTests
         }
     }
 
-    // J88: the notification reminder (ShowNotiPromptBox, as the map's code 0 opens it) shows its text; OK
+    // The notification reminder (ShowNotiPromptBox, as the map's code 0 opens it) shows its text; OK
     // closes it and calls the chain back.
     [Fact]
     public void TheNotificationReminderClosesAndCallsBack() => OnTheMap(nameof(NotificationReminder));
@@ -210,7 +210,7 @@ public class MapTests
         }
     }
 
-    // J89: a locked booster in level 1's start box is refused with an alert naming its unlock level.
+    // A locked booster in level 1's start box is refused with an alert naming its unlock level.
     [Fact]
     public void ALockedBoosterGivesAnAlert() => OnTheMap(nameof(LockedBooster));
 
@@ -228,7 +228,7 @@ public class MapTests
         }
     }
 
-    // J89: in a running week race, Play with the game server down shows the loading panel, then the
+    // In a running week race, Play with the game server down shows the loading panel, then the
     // connection-failed box; its Retry, the server back, joins the race, starts the race's level and
     // leaves no loading panel.
     [Fact]
@@ -259,7 +259,7 @@ public class MapTests
         }
     }
 
-    // J90: the launcher's texts come from langConf in the device's language; a language the game has no
+    // The launcher's texts come from langConf in the device's language; a language the game has no
     // code for falls back to English.
     [Theory]
     [InlineData(SystemLanguage.French, "Jouer en invité")]
@@ -278,7 +278,7 @@ public class MapTests
         }
     }
 
-    // J99: a group id written to group.db is read at the next start; one past the config groups falls back
+    // A group id written to group.db is read at the next start; one past the config groups falls back
     // to a computed group inside them.
     [Fact]
     public void TheGroupIdIsKeptAcrossStarts()
@@ -299,7 +299,7 @@ public class MapTests
         }
     }
 
-    // J93: the launch logs the user in: a last login before today's local midnight starts the day's online
+    // The launch logs the user in: a last login before today's local midnight starts the day's online
     // time afresh; one from earlier today keeps it.
     [Theory]
     [InlineData(true)]
@@ -323,7 +323,7 @@ public class MapTests
             return run.Game.User.TodayOnlineTime;
     }
 
-    // J93: a resume the same day keeps the day's counters; a resume into a new day (the last login
+    // A resume the same day keeps the day's counters; a resume into a new day (the last login
     // yesterday) starts the day: OnNewDayStart resets them (energy accepts, ad plays).
     [Fact]
     public void AResumeIntoANewDayStartsIt() => Isolated.Run(GetType(), nameof(NewDayResume));
@@ -344,7 +344,7 @@ public class MapTests
         }
     }
 
-    // J98/J13: a new install has no bundle stored: on a slow line they download from the launch while the
+    // A new install has no bundle stored: on a slow line they download from the launch while the
     // player is on the map, whose downloading entry, and the download box it opens, show the percent
     // (the average with the map zones' stream, none here: 50 at the end); the next start downloads nothing.
     [Fact]

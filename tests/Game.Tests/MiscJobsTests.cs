@@ -23,7 +23,7 @@ public class MiscJobsTests
         return run;
     }
 
-    // J48: an event's countdown energy is set full, spent, and comes back one point per interval
+    // An event's countdown energy is set full, spent, and comes back one point per interval
     // (not before the interval has run); a function without energy changes nothing.
     [Fact]
     public void EventEnergyRecoversByCountdown() => Isolated.Run(GetType(), nameof(Energy), Won1());
@@ -45,7 +45,7 @@ public class MiscJobsTests
         }
     }
 
-    // J94: Play spends a life; the lives-full notification is scheduled through the Android bridge
+    // Play spends a life; the lives-full notification is scheduled through the Android bridge
     // (id 10, due when the missing life has come back).
     [Fact]
     public void SpentLifeSchedulesTheLivesFullNotification() => Isolated.Run(GetType(), nameof(Notify), Won1());
@@ -67,7 +67,7 @@ public class MiscJobsTests
         }
     }
 
-    // J49/J68: the map side bar's video buttons: with no ad ready they grant nothing and show no ad;
+    // The map side bar's video buttons: with no ad ready they grant nothing and show no ad;
     // with ads made ready by the test before the map, the free-life button gives a life and the diamond
     // button the map slot's diamonds, each once its video is watched, and a sync away meanwhile
     // does not count the diamonds again.
@@ -112,7 +112,7 @@ public class MiscJobsTests
         Servers.GameServer.Stop();
     }
 
-    // J17: the Halloween spider on the map comes down once an ad is made ready by the test;
+    // The Halloween spider on the map comes down once an ad is made ready by the test;
     // a tap on it draws the map-diamond slot's odds (the seeded draw gives a diamond) and flies one
     // diamond to the player.
     [Fact]
@@ -135,7 +135,7 @@ public class MiscJobsTests
         }
     }
 
-    // J66: an interstitial trigger with no ad ready shows nothing and the map goes on.
+    // An interstitial trigger with no ad ready shows nothing and the map goes on.
     [Fact]
     public void InterstitialWithoutAdShowsNothing() => Isolated.Run(GetType(), nameof(Interstitial), Won1());
 
@@ -153,7 +153,7 @@ public class MiscJobsTests
         }
     }
 
-    // J65/J66: the ad config service makes the level-pass slot an interstitial and the game server's
+    // The ad config service makes the level-pass slot an interstitial and the game server's
     // ad config opens its entry: with an interstitial ready, a level won from the map plays it from the
     // win box.
     [Fact]
@@ -187,7 +187,7 @@ public class MiscJobsTests
         finally { Servers.AdConfigServer.Stop(); Servers.GameServer.Stop(); }
     }
 
-    // J66: with no per-slot config served, each slot's default has the slot's own ad type: pausing a
+    // With no per-slot config served, each slot's default has the slot's own ad type: pausing a
     // level (its entry opened by the game server) plays the level-stop interstitial, the only ad ready.
     [Fact]
     public void LevelPausePlaysItsInterstitialWithTheDefaults() => Isolated.Run(GetType(), nameof(PauseInterstitial), Won1());
@@ -212,7 +212,7 @@ public class MiscJobsTests
         Servers.GameServer.Stop();
     }
 
-    // J98: the launch's asset download finds nothing missing (the first start stored the bundles): the map is built, no download box.
+    // The launch's asset download finds nothing missing (the first start stored the bundles): the map is built, no download box.
     [Fact]
     public void NothingMissingMeansNoDownloadBox() => Isolated.Run(GetType(), nameof(Download), Won1());
 
@@ -227,7 +227,7 @@ public class MiscJobsTests
         }
     }
 
-    // J82: a timed start booster won in an event (the sample Halloween group's pass award, see
+    // A timed start booster won in an event (the sample Halloween group's pass award, see
     // EventTests) runs its own clock (5 -> 300 s) and lands on the board at the next level's start
     // without spending owned boosters.
     [Fact]
@@ -253,7 +253,7 @@ public class MiscJobsTests
         }
     }
 
-    // J26: left idle for the hint interval, the level shows a hint: one piece leans toward the
+    // Left idle for the hint interval, the level shows a hint: one piece leans toward the
     // piece it can swap with (a pair the board offers); the player's swap takes the hint away.
     [Fact]
     public void IdleLevelHintsASwappablePair() => Isolated.Run(GetType(), nameof(Hint), Won1());
@@ -282,7 +282,7 @@ public class MiscJobsTests
         }
     }
 
-    // J25: in a level with the red-green charge (level 7, full at 3), red and green pieces cleared
+    // In a level with the red-green charge (level 7, full at 3), red and green pieces cleared
     // fill the meter; full, it fires at the round's end: a colour bomb lands on the board.
     [Fact]
     public void FullRedGreenMeterFiresAColourBomb() => Isolated.Run(GetType(), nameof(RedGreen), GameRun.NewFolder());
@@ -316,7 +316,7 @@ public class MiscJobsTests
         }
     }
 
-    // J37: from the second Christmas level on (christmasStartBoosterOpenLevel 2), the level's first
+    // From the second Christmas level on (christmasStartBoosterOpenLevel 2), the level's first
     // round end opens the add-booster box (ShowGeneralBox<AddStartPropBox>), which offers the boosters
     // the player owns (a square bomb here); OK spends it and places it on the board, and play goes on.
     [Fact]
@@ -365,7 +365,7 @@ public class MiscJobsTests
         Servers.GameServer.Stop();
     }
 
-    // J37: a Halloween player past the wheel's start group (1 here; group 1 finished) gets the wheel
+    // A Halloween player past the wheel's start group (1 here; group 1 finished) gets the wheel
     // at the level's first round end; its spin gives start boosters that land on the board, then
     // play goes on.
     [Fact]

@@ -10,7 +10,7 @@ using Servers;
 using UnityEngine;
 using Xunit;
 
-// Issue 8: the game's own service helpers against the server and SDK stand-ins, from the start.
+// The game's own service helpers against the server and SDK stand-ins, from the start.
 public class ServicesTests
 {
 
@@ -272,7 +272,7 @@ public class ServicesTests
         }
     }
 
-    // (8) J8: a config package is checked against every sheet the game needs, after the launch too
+    // A config package is checked against every sheet the game needs, after the launch too
     // (which has read them): one without `levels` is refused, the full one accepted.
     [Fact]
     public void AConfigPackageWithoutASheetIsRefused() => Isolated.Run(GetType(), nameof(ConfigPackage));
@@ -288,7 +288,7 @@ public class ServicesTests
         }
     }
 
-    // (9) J10: a level-1 player whose save an older app version wrote visits the map: CommonConf has
+    // A level-1 player whose save an older app version wrote visits the map: CommonConf has
     // the new-version mail off (and asks level 30), so no reward box is offered.
     [Fact]
     public void NoNewVersionRewardWhenTheConfigHasItOff()
@@ -311,7 +311,7 @@ public class ServicesTests
         }
     }
 
-    // (10) J95/J96: the tracker posts what it holds when the app pauses or quits; a post that fails (no
+    // The tracker posts what it holds when the app pauses or quits; a post that fails (no
     // tracking server yet) keeps its events for the next one.
     [Fact]
     public void TrackingIsSentOnPauseAndQuitAndKeptWhenAPostFails() => Isolated.Run(GetType(), nameof(Tracking));

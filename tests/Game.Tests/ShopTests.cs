@@ -68,7 +68,7 @@ public class ShopTests
         Assert.True(run.RunUntil(() => Find<PurchasePromptBox>() == null, 600));
     }
 
-    // J87/J38/J39: the top bar's "+" opens the diamond shop, priced in the IAP sheet's units; an item's
+    // The top bar's "+" opens the diamond shop, priced in the IAP sheet's units; an item's
     // buy ends unpaid at the store and the prompt shows it cancelled with nothing granted; paid (the
     // test's own marks at the store and the check server) the prompt grants the pack's diamonds, as
     // many as the shop shows (diamond2: 550 in both sheets). The "+" of lives opens the lives box.
@@ -111,7 +111,7 @@ public class ShopTests
         finally { Stop(); }
     }
 
-    // J41: the shop's "subscribe" opens the subscription box; subscribing unpaid ends in the prompt
+    // The shop's "subscribe" opens the subscription box; subscribing unpaid ends in the prompt
     // with no gift and no subscription; paid, the box turns to its claim view, grants the gift and
     // the subscription runs its days; Claim closes it.
     [Fact]
@@ -148,7 +148,7 @@ public class ShopTests
         finally { Stop(); }
     }
 
-    // J42: with the holiday sale switched on by the game server, whose clock stands in the sheet's holiday
+    // With the holiday sale switched on by the game server, whose clock stands in the sheet's holiday
     // window, the map shows the sale box; closed, the map's sale entry opens it again; its buy, paid,
     // grants the sale's pack and ends the sale.
     [Fact]
@@ -183,7 +183,7 @@ public class ShopTests
         finally { Stop(); }
     }
 
-    // J43: the game server's online sale (level reached, inside its window) shows its box on the
+    // The game server's online sale (level reached, inside its window) shows its box on the
     // map as the first show of the day; its buy, unpaid, grants nothing and leaves the sale unbought;
     // closed, the map's entry opens it again.
     [Fact]
@@ -214,7 +214,7 @@ public class ShopTests
         finally { Stop(); }
     }
 
-    // J44: the diamond shop shows the first-pay offer to a synced player who never paid; its buy,
+    // The diamond shop shows the first-pay offer to a synced player who never paid; its buy,
     // paid, grants the starter pack and the offer is gone.
     [Fact]
     public void FirstPayOfferIsBought() => Isolated.Run(GetType(), nameof(FirstPay), Won1());
@@ -243,7 +243,7 @@ public class ShopTests
         finally { Stop(); }
     }
 
-    // J81: the game server's buy-diamond activity (2 h of unlimited lives), with the first-pay offer
+    // The game server's buy-diamond activity (2 h of unlimited lives), with the first-pay offer
     // switched off, shows the shop's row; the pack it flags (diamond2), paid, adds its diamonds and the lives.
     [Fact]
     public void BuyDiamondActivityAddsUnlimitedLives() => Isolated.Run(GetType(), nameof(BuyDiamondActivity), Won1());
@@ -278,7 +278,7 @@ public class ShopTests
         finally { Stop(); }
     }
 
-    // J45: with the lamp switched on and its level reached, the map opens the magic lamp through the
+    // With the lamp switched on and its level reached, the map opens the magic lamp through the
     // popup manager; a wish spends its diamonds for more and moves to the next tier.
     [Fact]
     public void MagicLampWishGivesDiamonds() => Isolated.Run(GetType(), nameof(MagicLamp), Won1());

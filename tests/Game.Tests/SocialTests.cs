@@ -7,7 +7,7 @@ using Servers;
 using UnityEngine;
 using Xunit;
 
-// J55-J64: the social jobs on the map, with the game server stand-in and the Facebook stand-in
+// The social jobs on the map, with the game server stand-in and the Facebook stand-in
 // (never logged in unless the scenario logs in itself; every request, share and login ends cancelled).
 public class SocialTests
 {
@@ -59,7 +59,7 @@ public class SocialTests
         finally { GameServer.Stop(); }
     }
 
-    // J55: at the first map entry at the connect level the map offers the connect box by itself; its
+    // At the first map entry at the connect level the map offers the connect box by itself; its
     // Facebook button's login ends cancelled: still a guest, no diamonds, no award box.
     [Fact]
     public void FacebookConnectBoxGivesNothingWhenTheLoginIsCancelled() => Run(nameof(ConnectBox));
@@ -79,7 +79,7 @@ public class SocialTests
         }
     }
 
-    // J56: with the like function open at the like level the map offers the like box once; Like opens
+    // With the like function open at the like level the map offers the like box once; Like opens
     // the page and the award view, whose claim pays the like award once: the entry is then gone.
     [Fact]
     public void LikeBoxOpensThePageAndPaysOnce() => Run(nameof(Like));
@@ -101,7 +101,7 @@ public class SocialTests
         }
     }
 
-    // J57: a guest's "ask" on the lives box asks for the login, which ends cancelled; logged in (with no
+    // A guest's "ask" on the lives box asks for the login, which ends cancelled; logged in (with no
     // friends) it opens the friends box, whose Send sends to no one: the request ends cancelled, the
     // server gets no gift and the lives box comes back.
     [Fact]
@@ -129,7 +129,7 @@ public class SocialTests
         }
     }
 
-    // J58: a friend's life in the server inbox reaches a logged-in player's messages on the map; it is
+    // A friend's life in the server inbox reaches a logged-in player's messages on the map; it is
     // refused while the lives are full; then accepting it adds a life, sends one back and takes it out of
     // the inbox.
     [Fact]
@@ -165,7 +165,7 @@ public class SocialTests
         }
     }
 
-    // J59: the friend-count box lists its tiers but offers none to a player without friends; Invite asks for the login,
+    // The friend-count box lists its tiers but offers none to a player without friends; Invite asks for the login,
     // which ends cancelled: nothing is granted.
     [Fact]
     public void FriendCountBoxInviteNeedsALogin() => Run(nameof(FriendCount));
@@ -189,7 +189,7 @@ public class SocialTests
         }
     }
 
-    // J60: a logged-in player's start box shows the rank bar, which asks the server for the friends'
+    // A logged-in player's start box shows the rank bar, which asks the server for the friends'
     // scores of that level: only the player is ranked, on the bar's first row; the answer has the bar
     // redraw its list (it passed no level, and the bar's check of it threw).
     [Fact]
@@ -210,7 +210,7 @@ public class SocialTests
         }
     }
 
-    // J61: a pending share is offered on the map to a logged-in player; the share ends cancelled and
+    // A pending share is offered on the map to a logged-in player; the share ends cancelled and
     // grants nothing. A guest's pending share is dropped unoffered.
     [Fact]
     public void ShareBoxShareEndsCancelled()
@@ -244,7 +244,7 @@ public class SocialTests
         }
     }
 
-    // J62: at the e-mail level the map offers the e-mail box: a guest types an address, which the server
+    // At the e-mail level the map offers the e-mail box: a guest types an address, which the server
     // keeps; once the server reports it, a logged-in player's e-mail entry pays the reward. The Facebook
     // and auto panels open through their own calls.
     [Fact]
@@ -291,7 +291,7 @@ public class SocialTests
         }
     }
 
-    // J63: a week race ended with a rank leaves a reward mail: the mail entry shows and opens the
+    // A week race ended with a rank leaves a reward mail: the mail entry shows and opens the
     // week race reward box.
     [Fact]
     public void AWeekRaceRankLeavesARewardMail() => Run(nameof(AwardMail));
@@ -314,7 +314,7 @@ public class SocialTests
         }
     }
 
-    // J64: back on the map after winning level 24 at the frontier, the rate box opens; OK opens the
+    // Back on the map after winning level 24 at the frontier, the rate box opens; OK opens the
     // store page.
     [Fact]
     public void RateBoxOpensTheStorePage() => Run(nameof(Rate));

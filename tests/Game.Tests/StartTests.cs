@@ -5,7 +5,7 @@ using Xunit;
 
 public class StartTests
 {
-    // J1-J3: Main -> launcher -> config pack -> new user saved -> LaunchComplete with the launcher's buttons;
+    // Main -> launcher -> config pack -> new user saved -> LaunchComplete with the launcher's buttons;
     // the shipped sheets agree with the code that reads them: no config error is logged.
     [Fact]
     public void FirstStartMakesAndSavesAUserAndShowsTheLauncher() => Isolated.Run(GetType(), nameof(FirstStart), GameRun.NewFolder());
@@ -23,7 +23,7 @@ public class StartTests
         }
     }
 
-    // J3: a second start reads user.db (XXTEA) back instead of making a new user.
+    // A second start reads user.db (XXTEA) back instead of making a new user.
     [Fact]
     public void SecondStartLoadsTheSavedUser()
     {
@@ -41,7 +41,7 @@ public class StartTests
         }
     }
 
-    // J91: quitting the app saves the user at once (OnApplicationQuit).
+    // Quitting the app saves the user at once (OnApplicationQuit).
     [Fact]
     public void QuitSavesTheUser() => Isolated.Run(GetType(), nameof(Quit), GameRun.NewFolder());
 
@@ -56,7 +56,7 @@ public class StartTests
         }
     }
 
-    // J1: with no assets server the bundle index can't be had: Init answers a failure code, and Main's error
+    // With no assets server the bundle index can't be had: Init answers a failure code, and Main's error
     // branch leaves the downloaders as they were and never loads the launcher.
     [Fact]
     public void NoAssetsServerStopsTheBoot() => Isolated.Run(GetType(), nameof(NoAssetsServer));
@@ -74,7 +74,7 @@ public class StartTests
         }
     }
 
-    // J2: a sheet the pack does not hold is reported as GameConfig reports it.
+    // A sheet the pack does not hold is reported as GameConfig reports it.
     [Fact]
     public void AMissingSheetIsReported() => Isolated.Run(GetType(), nameof(MissingSheet));
 
