@@ -225,7 +225,7 @@ public class DevToolsTests
         p.onButtonClick(System.Array.Find(p.GetComponentsInChildren<Button>(true), b => b.name == name).gameObject);
     }
 
-    // Issue 11, cheat panel (its authorisation stays closed; the test opens the panel): the launcher's
+    // Cheat panel (its authorisation stays closed; the test opens the panel): the launcher's
     // Set Group ID writes the group, the map's +1000 Cash pays, its Go to Level starts that level, where auto-run has the
     // robot play it, and Moves To 1 leaves one move.
     [Fact]
