@@ -31,13 +31,13 @@ public class AdditionConfig
 		string res = null;
 		switch (type)
 		{
-			// Both layer types share the "ice" art and hp selects the variant, e.g. hp 2 gives
+			// Each layer type has its own art and hp selects the variant, e.g. hp 2 gives
 			// "ice2". Other types return null.
 			case AdditionType.IceLayer:
 				res = "ice";
 				break;
 			case AdditionType.Cloud:
-				res = "ice";
+				res = "cloud";
 				break;
 		}
 
