@@ -71,12 +71,12 @@ public class CollectRandomConfig
 						// Dictionary.Add throws on a key that was already added.
 						collNumConf.Add(iter.Key, iter.Value.i);
 						CollectRandomConfigUnit conf = new CollectRandomConfigUnit();
+                        conf.ParseConf(iter.Key, iter.Value.i);
 						if(conf.type == CollectionType.Rabbit)
 						{
 							break;
 						}
 
-                        conf.ParseConf(iter.Key, iter.Value.i);
                         confList.Add(conf);
 						break;
 					}
