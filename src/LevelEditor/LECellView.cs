@@ -466,7 +466,7 @@ namespace LevelEditor
 		
 		/// <summary>
 		/// Paints visible properties from another cell. For a generator, the facing of LEDirection
-		/// is turned toward the first missing neighbour, checked below, above, left, then right.
+		/// is turned away from the first missing neighbour, checked above, below, left, then right.
 		/// </summary>
 		public void DrawFrom(LECellView cellView, Direction dir)
 		{
