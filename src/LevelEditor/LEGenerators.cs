@@ -576,8 +576,8 @@ namespace LevelEditor
             RectTransform content = presetQueueView.Find("Content") as RectTransform;
             if (model != null)
             {
-                // The cycles field is written here and read back with int.Parse in
-                // SaveCurrGenerator. Text that is not an integer makes that save throw.
+                // The cycles field is written here and read back in SaveCurrGenerator, where
+                // text that is not an integer counts as 1.
                 InputField cycles = content.transform.Find("TextCycles/InputCycles").GetComponent<InputField>();
                 cycles.text = model.cycles.ToString();
                 LEGenPresetQueueElem elem = null;
@@ -848,9 +848,8 @@ namespace LevelEditor
             {
                 LEGenPresetQueueModel presetQueue = model.presetQueue;
                 InputField cycles = presetQueueView.Find("Content/TextCycles/InputCycles").GetComponent<InputField>();
-                // int.Parse throws on empty or non-numeric text, and the exception then aborts the
-                // switch or save that called this.
-                presetQueue.cycles = int.Parse(cycles.text);
+                int cycleTimes;
+                presetQueue.cycles = int.TryParse(cycles.text, out cycleTimes) ? cycleTimes : 1;
                 int i = 0;
                 for (int n = presetQueueItems.childCount; i < n; i++)
                 {
