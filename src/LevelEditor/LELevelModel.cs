@@ -2685,6 +2685,7 @@ namespace LevelEditor
 				return;
 			}
 			
+			MTJSONObject borders = _grid.data["borders"];
 			_grid.Save();
 			
 			// 网格保存后触发
@@ -2696,13 +2697,17 @@ namespace LevelEditor
 			// 保存前的处理
 			CheckCollectionsOnSaveSeed();
 
+			// Stored as a clone so the saved seed and the working copy can be edited separately
+			// afterwards; this must come after the collection step above, and before the star
+			// scores, which read the stored seed 0.
+			_seedDataList[seedIndex] = _seedData.Clone();
+
 			// 自动得分
 			CheckAutoStarScoresOnSaveSeed();
 
-			// Stored as a clone so the saved seed and the working copy can be edited separately
-			// afterwards; this must come last so the collection and star score steps above are
-			// included.
-			_seedDataList[seedIndex] = _seedData.Clone();
+			// The stored copy keeps the borders that Save moved to the saved origin; the working
+			// grid goes on with its own, whose keys match its cells.
+			if (borders != null) _grid.data.Set("borders", borders);
 		}
 		
 		private void CheckTargetsOnSave()
