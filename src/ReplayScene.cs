@@ -253,6 +253,8 @@ public class ReplayScene : MonoBehaviour {
 						// This looks ahead to the next record to set the next deadline. When both
 						// lists are exhausted the deadline stays put, and the following frame
 						// finds nothing and stops playback.
+						gridState = null;
+						opera = null;
 						if (_curStateId < GamePlayTracker.Instance.ReplayDataGridState.Count) {
 							gridState = GamePlayTracker.Instance.ReplayDataGridState[_curStateId];
 						}
@@ -282,8 +284,7 @@ public class ReplayScene : MonoBehaviour {
 						if (_pause) {
 							RemoveAllSwapable();
 							ShowAllSwapable();
-							// opera may be a record already consumed, or null if the lists ran
-							// out. UpdateHint reads opera without a null check.
+							// opera is null once the operations ran out, which hides the hint.
 							UpdateHint(opera);
 						}
 					}
@@ -713,6 +714,13 @@ public class ReplayScene : MonoBehaviour {
 							}
 							break;
 
+						case ElementType.Mob:
+							{
+								resName = "Level/Elements/SpineMob";
+								skinName = "default";
+							}
+							break;
+
 						case ElementType.Fairy:
 							{
 								resName = "Level/Elements/SpineFairy";
@@ -1049,10 +1057,11 @@ public class ReplayScene : MonoBehaviour {
 			_startTime = _roundDataList[_curRoundId - 2].roundTime;
 			_roundTime = _roundDataList[_curRoundId - 1].roundTime;
 			
-			// The counters are reset so that consuming continues right after the rebuilt state.
+			// The counters are reset so that consuming continues right after the rebuilt state. The
+			// rounds before it that are not states are the operations already played.
 			_curRoundId = priorGridIdx + 1;
 			_curStateId = _roundDataList[priorGridIdx].subId + 1;
-			_curOperationId = _roundDataList[_curRoundId].subId;
+			_curOperationId = _curRoundId - _curStateId;
 			
 			ClearAnimationTempData();
 
@@ -1060,9 +1069,9 @@ public class ReplayScene : MonoBehaviour {
 				RemoveAllSwapable();
 				ShowAllSwapable ();
 
-				// This assumes an operation remains at _curOperationId. Indexing past the end
-				// throws.
-				OperationItem opera = GamePlayTracker.Instance.ReplayDataOperation[_curOperationId];
+				// With no operation left the hint is hidden.
+				List<OperationItem> operations = GamePlayTracker.Instance.ReplayDataOperation;
+				OperationItem opera = _curOperationId < operations.Count ? operations[_curOperationId] : null;
 				UpdateHint(opera);
 			}
 		}
