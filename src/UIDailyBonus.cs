@@ -298,9 +298,9 @@ public class UIDailyBonus : PopupPanel, UICacheInfo
     {
         this.StopAction(autoScrollAction);
         FlyProps(false);
-        // This flag makes the entry treat the panel as open from now on, so a later network
-        // failure shows a prompt.
-        UIDailyBonusEntry.current.isShowing = true;
+        // The entry no longer treats the panel as open, so a later network failure shows no
+        // prompt.
+        UIDailyBonusEntry.current.isShowing = false;
         PopupPanelManager.Current.HideDailyBonus(this, PopupPanelCloseType.Close);
     }
 
