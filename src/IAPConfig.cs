@@ -86,7 +86,7 @@ public class IAPConfig
 					IAPItem iAPItem = new IAPItem();
 					// A missing field makes the dictionary indexer throw, aborting the whole load.
 					iAPItem.iapKey = dict3["googlePlayKey"].s;
-					iAPItem.defaultPrice = dict3["value"].i;
+					iAPItem.defaultPrice = dict3["value"].f;
 					iAPItem.icon = dict3["icon"].s;
 					iAPItem.desKey = dict3["desKey"].s;
 					// Only the value 1 sets the flag; any other value leaves it false.
