@@ -264,12 +264,11 @@ public class Engine : MonoBehaviour
 			int[] levelColorWeight = LevelController.Current.level.levelGeneratorModels.levelColorWeight;
 			for(int i=0; i<levelColorWeight.Length; i++)
 			{
-				// Here the raw array index is the color index, with no +1 shift as in
-				// GetDefaultColorWeights. The two methods agree only if the array's layout matches
-				// one of them.
+				// levelColorWeight[i] is the weight of color index i + 1, as in
+				// GetDefaultColorWeights.
 				if(levelColorWeight[i]>0)
 				{
-					colorsUsed.Add(i);
+					colorsUsed.Add(i + 1);
 				}
 			}
 		}
