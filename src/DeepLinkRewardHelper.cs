@@ -52,7 +52,7 @@ public class DeepLinkRewardHelper : Singleton<DeepLinkRewardHelper>
     /// <param name="type"></param>
     public void HandleRequestResult(int type, string award)
     {
-        // The int is cast without a range check. 0 is NotGot, 1 is NotLoginGot, 2 is LoginGot.
+        // The int is cast without a range check, e.g. 1 is Valid and 2 is HasGot.
         _rewardType = (DeepLinkRewardType)type;
         _awardStr = award;
         // Goes through RewardDic so the dictionary is created on first use.
