@@ -97,7 +97,7 @@ public class ShopTests
                 Assert.Equal(cash + 100, user.Cash);
                 Assert.Equal(new[] { key }, PurchaseCheckServer.Current.Checked);
                 var second = Find<DiamondShopBox>().items[1];
-                Assert.Equal(("$2.00", "$10.00", "550"), (item.price.text, second.price.text, second.disNum.text));
+                Assert.Equal(("$1.99", "$10.00", "550"), (item.price.text, second.price.text, second.disNum.text));
                 Paid(IAPConfig.Current.GetIAPItemByKey("diamond2").iapKey);
                 second.OnBuy();
                 Continue(run, SolreTraResult.Succ);
