@@ -92,6 +92,13 @@ public class DevToolsTests
             var back = Slot(Config(c));
             Assert.Equal((ItemType.Element, (int)ElementType.Jelly, ElementColor.Blue, 30), (back.type, back.subtype, back.color, back.amount));
             Assert.Equal("", LELevelModel.CanTest(lm.data, 0) ?? "");
+            // A row grown below the grid and a border in it: saved twice, the border stays where
+            // it was drawn and reopens one row up, where the saved grid starts.
+            var g = lm.grid; g.AddGrid(-1, 0, g.rowSpan + 1, g.colSpan); g.AddCellBorder(-2, 1);
+            c.Save(); EngineHost.RunFrames(2); c.Save(); EngineHost.RunFrames(2);
+            Assert.True(g.HasCellBorder(-2, 1));
+            c.CloseCurrentLevel(); c.OpenLevel(1); EngineHost.RunFrames(3);
+            Assert.True(lm.grid.HasCellBorder(0, 1));
         }
     }
 
@@ -128,6 +135,14 @@ public class DevToolsTests
             drops.OnButtonIdClick(drops.idItems.GetChild(0) as RectTransform); drops.OnButtonRemoveDropClick();
             LELevelConfigPanel.current.OnButtonOKClick();
             Assert.Equal(new[] { (2, 0) }, lm.GetGiftPackDrops().Select(d => (d.Key, d.Value.itemCount)));
+            // A new generator whose preset queue's cycles field is left empty saves with one cycle.
+            var gens = Config(c).generatorsView.GetComponent<LEGenerators>();
+            gens.toggleUseOldData.isOn = false; gens.OnToggleUseOldDataValueChanged(false);
+            gens.OnButtonAddGeneratorClick();
+            var queue = gens.presetQueueView.Find("ToggleTitle").GetComponent<Toggle>(); queue.isOn = true; gens.OnViewToggleValueChanged(queue);
+            gens.presetQueueView.Find("Content/TextCycles/InputCycles").GetComponent<InputField>().text = "";
+            LELevelConfigPanel.current.OnButtonOKClick();
+            Assert.Equal(1, lm.GetGenerators()[0].presetQueue.cycles);
         }
     }
 
@@ -307,13 +322,17 @@ public class DevToolsTests
             var rs = ReplayScene.Instance;
             rs.StartGameReplay(1, 0); rs.Pause(); EngineHost.RunFrames(1);
             Assert.True(rs.elementHolder.childCount > 0);
-            var left = new List<string> { Shown("operationText") };
+            var left = new List<string> { Shown("operationText") }; var hinted = new List<bool>();
             for (int i = 0; i < 10 * n && Shown("stateText") != "过关!"; i++)
             {
                 rs.NextStep(); EngineHost.RunFrames(1);
-                if (Shown("operationText") != left[left.Count - 1]) left.Add(Shown("operationText"));
+                if (Shown("operationText") == left[left.Count - 1]) continue;
+                left.Add(Shown("operationText"));
+                hinted.Add(Enumerable.Range(0, rs.nextHintHolder.childCount).Any(h => rs.nextHintHolder.GetChild(h).gameObject.activeSelf));
             }
             Assert.Equal(Enumerable.Range(0, n + 1).Reverse().Select(k => "剩余操作次数: " + k + " / " + n), left);
+            // Each operation played hints the next one; after the last one nothing is hinted.
+            Assert.Equal(Enumerable.Range(1, n).Select(k => k < n), hinted);
             Assert.Equal("过关!", Shown("stateText"));
             Assert.DoesNotContain(run.Log, l => l.StartsWith("Exception"));
             // Replayed again, four steps in (two operations), a step back redraws the state
